@@ -1,0 +1,56 @@
+using System.Text;
+using UnityEngine;
+using UTNotifications;
+
+public class Configuration : MonoBehaviour
+{
+    public static Configuration instance = null;
+    [HideInInspector]
+    public bool gameloaded;
+    void Awake()
+    {
+        if (instance == null)
+        {
+            instance = this;
+            DontDestroyOnLoad(gameObject);
+        }
+        else if (instance != null)
+            Destroy(gameObject);
+    }
+    public void InitSettings()
+    {
+    }
+
+    void Start()
+    {
+        UTNotifications.Manager.Instance.OnNotificationClicked += (notification) =>
+        {
+          
+        };
+        UTNotifications.Manager.Instance.Initialize(false, 0, false);
+
+    }
+    public void GameLoaded()
+    {
+        int firstGame = PlayerPrefs.GetInt("IsFirstGame",0);
+        gameloaded = true;
+        InitSettings();
+        if(firstGame==0)
+            PlayerPrefs.SetInt("IsFirstGame",1);
+
+        AnalyticHelper.instance.GameLoaded(firstGame==0);
+        AdsManager.instance.SetNextAdsTime();
+    }
+    public static void ScheduleNotification()
+    {
+        string uTile = UnityEngine.Application.productName;
+        string u1 = LocalizationManager.instance.GetString("PUSH_1");
+        string u2 = LocalizationManager.instance.GetString("PUSH_2");
+        string u3 = LocalizationManager.instance.GetString("PUSH_3");
+        UTNotifications.Manager.Instance.CancelAllNotifications();
+        UTNotifications.Manager.Instance.ScheduleNotification(UTNotifications.TimeUtils.DaysToSeconds(1), uTile, u1, 1);
+        UTNotifications.Manager.Instance.ScheduleNotificationRepeating(UTNotifications.TimeUtils.DaysToSeconds(3),UTNotifications.TimeUtils.DaysToSeconds(9), uTile, u2, 2);
+        UTNotifications.Manager.Instance.ScheduleNotificationRepeating(UTNotifications.TimeUtils.DaysToSeconds(6), UTNotifications.TimeUtils.DaysToSeconds(9), uTile, u3, 3);
+        UTNotifications.Manager.Instance.ScheduleNotificationRepeating(UTNotifications.TimeUtils.DaysToSeconds(9), UTNotifications.TimeUtils.DaysToSeconds(9), uTile, u1, 4);
+    }
+}

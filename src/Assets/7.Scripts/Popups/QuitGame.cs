@@ -1,0 +1,17 @@
+using Evvezo.PianoMagicTiles.Util; using UnityEngine;
+using UnityEngine.UI;
+
+public class QuitGame : PopupUI
+{
+    public static QuitGame instance;
+
+    #region General methods
+    public void Init()
+    {
+        if (instance == null)
+        {
+            instance = this;
+        }
+    }
+    #endregion
+}

@@ -1,0 +1,5 @@
+public enum SaleType
+{
+	GLOBAL_SALE,
+	SPECIAL_OFFER
+}

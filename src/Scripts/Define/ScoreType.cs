@@ -1,0 +1,1 @@
+public enum ScoreType { BALL, REDBALL, JUMP, GOALLINE, RANK, WORD };

@@ -1,0 +1,1 @@
+public enum ShopType { NONE, BALL, ROAD, TREASURE, FREE, GOLD, DIAMON, LIVE};

@@ -1,0 +1,1 @@
+public enum SongObjectType { NORMAL, MY_SONG };

@@ -1,0 +1,1 @@
+public enum UIAniPosition { TOP_LEFT, TOP_RIGHT, BOTTOM_LEFT, BOTTOM_RIGHT, CENTER }
