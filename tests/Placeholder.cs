@@ -1,0 +1,2 @@
+using Xunit;
+public class PlaceholderTests { [Fact] public void Runs() { Assert.True(true); } }
