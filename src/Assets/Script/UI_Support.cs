@@ -502,7 +502,7 @@ public class UISupport : MonoBehaviour
         }
     }
 
-    public void ShowPopup(string name, float delay)
+    public void ShowPopup(string name, float delay = 0)
     {
         StartCoroutine(_ShowPopup(name, delay));
     }

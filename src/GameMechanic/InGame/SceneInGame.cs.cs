@@ -897,7 +897,7 @@ public class GameController : MonoBehaviour
         return noteCount;
     }
 
-    public void CheckMisteryReward(float delay)
+    public void CheckMisteryReward(float delay = 0)
     {
         Debug.Log("Mistery Count: " + misteryCount);
         if (delay == 0)

@@ -14,5 +14,6 @@ public enum Currency
 	VIP,
 	AV,
 	COMING_SOON,
-	NOTE
+	NOTE,
+	FREE
 }

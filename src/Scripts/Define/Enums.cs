@@ -26,6 +26,7 @@ public enum Income_Type
 public enum LOCATION_NAME
 {
 	POPUP_CLOSE,
+	NONE = POPUP_CLOSE,
 	HOME,
 	SETTINGS,
 	ACHIEVEMENT,
@@ -78,7 +79,8 @@ public enum LeaderboardType
 
 public enum LineMode { 
 	THREE, 
-	FOUR 
+	FOUR,
+	OneLine = THREE
 };
 
 public enum NoticeMessageId

@@ -1,5 +1,6 @@
 public enum SaleType
 {
 	GLOBAL_SALE,
-	SPECIAL_OFFER
+	SPECIAL_OFFER,
+	NONE
 }

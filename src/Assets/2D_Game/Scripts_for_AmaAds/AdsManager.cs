@@ -145,7 +145,7 @@ public class AdsManager : MonoBehaviour
 		
 	}
 	//Lên lịch quảng cáo - FULL VIDEO ADS
-	public void SetNextAdsTime(int opt)
+	public void SetNextAdsTime(int opt = 0)
 	{
 		 nextGameCount = 0;
 		if (opt == 0)

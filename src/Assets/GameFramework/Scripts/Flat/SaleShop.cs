@@ -52,7 +52,7 @@ public class SaleShop : SettingUI
 
     public void Init()
     {
-        if (GSetting.saleType == SaleType.SALE)
+        if (GSetting.saleType == SaleType.GLOBAL_SALE)
         {
             title.text = LocalizationManager.instance.GetString("GLOBAL_SALES");
         }
