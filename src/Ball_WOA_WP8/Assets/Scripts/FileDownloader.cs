@@ -631,7 +631,9 @@ public class FileDownloader : MonoBehaviour {
 	public static string GetStreamingPath()
 	{
 		string path = Application.streamingAssetsPath + "/";
+#if UNITY_ANDROID
 		path = "jar:file://" + Application.dataPath + "!/assets/";
+#endif
 		return path;
 	}
 	
