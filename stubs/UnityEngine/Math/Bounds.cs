@@ -1,0 +1,47 @@
+// Stand-in for UnityEngine.Bounds: an axis-aligned box given by its centre and size.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    public struct Bounds : IEquatable<Bounds>
+    {
+        public Vector3 center;
+        public Vector3 size;
+
+        public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
+
+        public Vector3 extents
+        {
+            get => size * 0.5f;
+            set => size = value * 2f;
+        }
+
+        public Vector3 min => center - extents;
+        public Vector3 max => center + extents;
+
+        public bool Intersects(Bounds other) =>
+            min.x <= other.max.x && max.x >= other.min.x &&
+            min.y <= other.max.y && max.y >= other.min.y &&
+            min.z <= other.max.z && max.z >= other.min.z;
+
+        public bool Contains(Vector3 point) =>
+            point.x >= min.x && point.x <= max.x && point.y >= min.y && point.y <= max.y && point.z >= min.z && point.z <= max.z;
+
+        public void Encapsulate(Vector3 point)
+        {
+            Vector3 lo = Vector3.Min(min, point), hi = Vector3.Max(max, point);
+            center = (lo + hi) * 0.5f;
+            size = hi - lo;
+        }
+
+        public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.size == b.size;
+        public static bool operator !=(Bounds a, Bounds b) => !(a == b);
+
+        public bool Equals(Bounds other) => center.Equals(other.center) && size.Equals(other.size);
+        public override bool Equals(object obj) => obj is Bounds b && Equals(b);
+        public override int GetHashCode() => HashCode.Combine(center, size);
+
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "Center: {0}, Extents: {1}", center, extents);
+    }
+}
