@@ -1,0 +1,210 @@
+// Stands in for UnityEngine.WWW, WWWForm and UnityEngine.Networking.UnityWebRequest: a local path or file:// URL
+// is read from disk, http(s):// goes through HttpClient, asynchronously; isDone turns true when finished.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+    internal static class Fetch
+    {
+        static readonly HttpClient s_Http = new HttpClient();
+        static readonly System.Collections.Concurrent.ConcurrentDictionary<Task, bool> s_InFlight = new System.Collections.Concurrent.ConcurrentDictionary<Task, bool>();
+
+        // Starts a request; done runs on a pool thread with the result.
+        internal static void Start(string url, Action<Result> done)
+        {
+            Task t = Get(url).ContinueWith(r => done(r.Result), TaskScheduler.Default);
+            s_InFlight[t] = true;
+            t.ContinueWith(x => s_InFlight.TryRemove(x, out _), TaskScheduler.Default);
+        }
+
+        // Each frame first waits (real time, up to the limit) for the requests in flight, so a request made in one
+        // frame is answered by the next and a run repeats.
+        internal static void WaitForRequests(float seconds)
+        {
+            if (seconds <= 0f || s_InFlight.IsEmpty) return;
+            var tasks = new List<Task>(s_InFlight.Keys);
+            try { Task.WaitAll(tasks.ToArray(), TimeSpan.FromSeconds(seconds)); }
+            catch (AggregateException) { }
+        }
+
+        internal sealed class Result
+        {
+            internal byte[] Bytes;
+            internal string Error;
+            internal long Code;
+        }
+
+        internal static async Task<Result> Get(string url)
+        {
+            var r = new Result();
+            try
+            {
+                if (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+                {
+                    using HttpResponseMessage resp = await s_Http.GetAsync(url).ConfigureAwait(false);
+                    r.Code = (long)resp.StatusCode;
+                    r.Bytes = await resp.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                    if (!resp.IsSuccessStatusCode) r.Error = (int)resp.StatusCode + " " + resp.ReasonPhrase;
+                }
+                else
+                {
+                    string path = url;
+                    if (url.StartsWith("file:", StringComparison.OrdinalIgnoreCase)) path = new Uri(url).LocalPath;
+                    if (!File.Exists(path))
+                    {
+                        r.Error = "Couldn't open file " + path;
+                        r.Bytes = Array.Empty<byte>();
+                    }
+                    else
+                    {
+                        r.Bytes = await File.ReadAllBytesAsync(path).ConfigureAwait(false);
+                        r.Code = 200;
+                    }
+                }
+            }
+            catch (Exception e) when (e is HttpRequestException || e is IOException || e is UriFormatException
+                                      || e is TaskCanceledException || e is InvalidOperationException || e is UnauthorizedAccessException)
+            {
+                r.Error = e.Message;
+                r.Bytes ??= Array.Empty<byte>();
+            }
+            return r;
+        }
+    }
+
+    [Obsolete("Use UnityWebRequest")]
+    public class WWW : CustomYieldInstruction, IDisposable
+    {
+        volatile Fetch.Result m_Result;
+        Texture2D m_Texture;
+
+        public WWW(string url)
+        {
+            this.url = url;
+            Fetch.Start(url, r => m_Result = r);
+        }
+
+        public string url { get; }
+
+        public bool isDone => m_Result != null;
+
+        public float progress => isDone ? 1f : 0f;
+
+        public override bool keepWaiting => !isDone;
+
+        public string error => m_Result?.Error;
+
+        public byte[] bytes => m_Result?.Bytes ?? Array.Empty<byte>();
+
+        public string text => Encoding.UTF8.GetString(bytes);
+
+        public Texture2D texture
+        {
+            get
+            {
+                if (m_Texture == null)
+                {
+                    m_Texture = new Texture2D(2, 2);
+                    if (isDone && m_Result.Error == null) m_Texture.LoadImage(m_Result.Bytes);
+                }
+                return m_Texture;
+            }
+        }
+
+        public void Dispose() { }
+    }
+
+    public class WWWForm
+    {
+        readonly List<(string name, byte[] data, string fileName)> m_Fields = new List<(string, byte[], string)>();
+
+        public void AddBinaryData(string fieldName, byte[] contents, string fileName)
+            => m_Fields.Add((fieldName, contents ?? Array.Empty<byte>(), fileName ?? "file.dat"));
+    }
+}
+
+namespace UnityEngine.Networking
+{
+    public class DownloadHandler
+    {
+        internal byte[] m_Data;
+
+        public byte[] data => m_Data;
+
+        public string text => m_Data == null ? null : Encoding.UTF8.GetString(m_Data);
+
+        public bool isDone => m_Data != null;
+    }
+
+    public class UnityWebRequestAsyncOperation : AsyncOperation
+    {
+        public UnityWebRequest webRequest { get; internal set; }
+    }
+
+    public class UnityWebRequest : IDisposable
+    {
+        public enum Result
+        {
+            InProgress = 0,
+            Success = 1,
+            ConnectionError = 2,
+            ProtocolError = 3,
+            DataProcessingError = 4,
+        }
+
+        readonly UnityWebRequestAsyncOperation m_Operation = new UnityWebRequestAsyncOperation();
+        volatile Fetch.Result m_Result;
+
+        public UnityWebRequest(string url) : this(url, "GET") { }
+
+        public UnityWebRequest(string url, string method)
+        {
+            this.url = url;
+            this.method = method;
+            downloadHandler = new DownloadHandler();
+            m_Operation.webRequest = this;
+        }
+
+        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET");
+
+        public string url { get; set; }
+
+        public string method { get; set; }
+
+        public DownloadHandler downloadHandler { get; set; }
+
+        public bool isDone => m_Result != null;
+
+        public float downloadProgress => isDone ? 1f : 0f;
+
+        public long responseCode => m_Result?.Code ?? 0;
+
+        public string error => m_Result?.Error;
+
+        public bool isNetworkError => m_Result != null && m_Result.Error != null && m_Result.Code == 0;
+
+        public bool isHttpError => m_Result != null && m_Result.Code >= 400;
+
+        public Result result => m_Result == null ? Result.InProgress
+            : m_Result.Error == null ? Result.Success
+            : m_Result.Code >= 400 ? Result.ProtocolError : Result.ConnectionError;
+
+        public UnityWebRequestAsyncOperation SendWebRequest()
+        {
+            Fetch.Start(url, r =>
+            {
+                if (downloadHandler != null) downloadHandler.m_Data = r.Bytes;
+                m_Result = r;
+                m_Operation.m_IsDone = true;
+            });
+            return m_Operation;
+        }
+
+        public void Dispose() { }
+    }
+}
