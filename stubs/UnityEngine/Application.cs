@@ -26,14 +26,19 @@ namespace UnityEngine
 
         public delegate void AdvertisingIdentifierCallback(string advertisingId, bool trackingEnabled, string errorMsg);
 
+        static string s_DataSetting, s_DataPath;
+
         public static string persistentDataPath
         {
             get
             {
-                string path = Engine.DataFolder ?? Environment.GetEnvironmentVariable("GAME_DATA_PATH");
-                if (string.IsNullOrEmpty(path)) path = Path.Combine(Path.GetTempPath(), "color-ball-run-data");
+                string setting = Engine.DataFolder ?? Environment.GetEnvironmentVariable("GAME_DATA_PATH");
+                if (s_DataPath != null && setting == s_DataSetting && Directory.Exists(s_DataPath)) return s_DataPath;
+                string path = string.IsNullOrEmpty(setting) ? Path.Combine(Path.GetTempPath(), "color-ball-run-data") : setting;
                 path = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar);
                 Directory.CreateDirectory(path);
+                s_DataSetting = setting;
+                s_DataPath = path;
                 return path;
             }
         }

@@ -68,6 +68,15 @@ namespace UnityEngine
         static readonly EngineSyncContext s_SyncContext = new EngineSyncContext();
         internal static TaskScheduler Scheduler => s_Scheduler;
 
+        /// <summary>For scene builders: a prefab (an object outside the scenes, getting no messages, whose copies are
+        /// active), marked as stand-in data like Resources prefabs.</summary>
+        public static GameObject NewPrefab(string name)
+        {
+            GameObject go = StandIn.NewObject(name, null);
+            go.m_PrefabAsset = true;
+            return go;
+        }
+
         // ---- stepping ----
 
         /// <summary>Steps one frame.</summary>
@@ -99,7 +108,6 @@ namespace UnityEngine
                 return;
             }
             SynchronizationContext previous = SynchronizationContext.Current;
-            Thread previousThread = s_Thread;
             s_Thread = Thread.CurrentThread;
             var task = new Task(() =>
             {
@@ -116,7 +124,6 @@ namespace UnityEngine
             finally
             {
                 SynchronizationContext.SetSynchronizationContext(previous);
-                if (s_EngineDepth == 0) s_Thread = previousThread ?? s_Thread;
             }
             if (task.IsFaulted) ExceptionDispatchInfo.Capture(task.Exception.InnerException).Throw();
         }
@@ -239,6 +246,7 @@ namespace UnityEngine
             }
             if (typeof(RectTransform).IsAssignableFrom(type)) return SwapToRectTransform(go);
             if (type == typeof(Transform)) return go.m_Transform;
+            if (type.Namespace != null && type.Namespace.StartsWith("UnityEngine.UI", StringComparison.Ordinal)) SwapToRectTransform(go);
 
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
@@ -507,7 +515,11 @@ namespace UnityEngine
                 s_Building = true;
                 try { s_Scenes[name](); }
                 catch (Exception e) { LogException(e); }
-                finally { s_Building = false; }
+                finally
+                {
+                    StandIn.DropReplaced();
+                    s_Building = false;
+                }
                 ActivateAll();
                 ProcessDestroys();
                 SceneManagement.SceneManager.RaiseSceneLoaded();

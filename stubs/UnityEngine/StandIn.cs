@@ -88,7 +88,11 @@ namespace UnityEngine
                 else if (IsList(ft)) f.SetValue(target, Activator.CreateInstance(ft));
                 else if (typeof(Object).IsAssignableFrom(ft))
                 {
-                    if (owner != null && s_Depth <= MaxDepth) f.SetValue(target, Make(ft, f.Name, owner));
+                    if (owner == null || s_Depth > MaxDepth) continue;
+                    Object made = Make(ft, f.Name, owner);
+                    f.SetValue(target, made);
+                    GameObject madeObject = made as GameObject ?? (made as Component)?.m_GameObject;
+                    if (Engine.s_Building && madeObject != null) s_Made.Add((target, f, made, madeObject, owner));
                 }
                 else if (IsSerializableClass(ft) && s_Depth <= MaxDepth && ft.GetConstructor(Type.EmptyTypes) != null)
                 {
@@ -101,6 +105,24 @@ namespace UnityEngine
             }
         }
 
+        // Objects made for fields while a builder runs; those the builder replaced are dropped when it returns.
+        static readonly List<(object target, FieldInfo field, Object made, GameObject madeObject, GameObject owner)> s_Made
+            = new List<(object, FieldInfo, Object, GameObject, GameObject)>();
+
+        internal static void DropReplaced()
+        {
+            foreach (var m in s_Made)
+            {
+                if (Object.IsDead(m.madeObject) || Object.IsDead(m.owner)) continue;
+                bool stillUsed = ReferenceEquals(m.field.GetValue(m.target), m.made);
+                bool moved = m.madeObject.m_PrefabAsset ? false : !ReferenceEquals(m.madeObject.m_Transform.m_Parent, m.owner.m_Transform);
+                if (!stillUsed && !moved) Engine.DestroyNow(m.madeObject);
+            }
+            s_Made.Clear();
+        }
+
+        // A field named like a prefab gets a prefab: an object outside the scenes that gets no messages and whose
+        // copies are active. Other fields get a child object of the owner.
         static Object Make(Type type, string fieldName, GameObject owner)
         {
             bool template = fieldName.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
@@ -108,8 +130,8 @@ namespace UnityEngine
             {
                 if (type.IsAbstract || type.IsInterface) return null;
                 GameObject go = NewObject(fieldName, owner);
-                if (template) go.m_ActiveSelf = false;
-                go.m_Transform.SetParent(owner.m_Transform, false);
+                if (template) go.m_PrefabAsset = true;
+                else go.m_Transform.SetParent(owner.m_Transform, false);
                 if (type == typeof(GameObject)) return go;
                 if (type == typeof(Transform)) return go.m_Transform;
                 if (typeof(RectTransform).IsAssignableFrom(type)) return Engine.SwapToRectTransform(go);
