@@ -19,7 +19,6 @@ namespace UnityEngine
         internal bool m_Done;
         internal object m_Wait;
         internal int m_WaitFrame;
-        internal int m_WaitFixedStep;
         internal Coroutines.Phase m_WaitPhase;
         internal double m_WaitUntil;
 
@@ -91,7 +90,7 @@ namespace UnityEngine
 
     internal static class Coroutines
     {
-        internal enum Phase { None, Fixed, Update, EndOfFrame }
+        internal enum Phase { None, Update, EndOfFrame }
 
         static readonly List<Coroutine> s_All = new List<Coroutine>();
         static Phase s_Phase;
@@ -173,7 +172,6 @@ namespace UnityEngine
                 co.m_Wait = current;
                 co.m_WaitFrame = Time.frameCount;
                 co.m_WaitPhase = s_Phase;
-                co.m_WaitFixedStep = Time.fixedStepCount;
                 if (current is WaitForSeconds w) co.m_WaitUntil = Time.timeAsDouble + w.m_Seconds;
                 return;
             }

@@ -166,6 +166,7 @@ namespace UnityEngine
             Application.ResetState();
             Random.InitState(0);
             Exceptions.Clear();
+            FrameLength = 1f / 60f;
         }
 
         static void Frame()
@@ -180,7 +181,6 @@ namespace UnityEngine
                 {
                     Broadcast("FixedUpdate", null, null, true);
                     Physics.Step();
-                    Coroutines.Tick(Coroutines.Phase.Fixed);
                 }
                 Time.EndFixedSteps();
                 RunStarts();
@@ -264,7 +264,7 @@ namespace UnityEngine
             }
             go.AttachComponent(c);
             RegisterComponent(c);
-            if (go.m_StandIn) StandIn.Fill(c);
+            StandIn.Fill(c);
             if (!s_Building && c is MonoBehaviour mb && go.IsLive) Activate(mb);
             return c;
         }

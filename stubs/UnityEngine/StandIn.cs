@@ -19,8 +19,10 @@ namespace UnityEngine
             return ns != null && (ns == "UnityEngine" || ns.StartsWith("UnityEngine.", StringComparison.Ordinal));
         }
 
+        // A component the stand-in may add on its own: a concrete one, not one of the base classes.
         internal static bool CanAutoAdd(Type t)
-            => typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && t != typeof(Transform);
+            => typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && t != typeof(Transform)
+               && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(Collider);
 
         // A field Unity would serialize: public or [SerializeField], not static, const, readonly or [NonSerialized].
         internal static bool IsSerialized(FieldInfo f)
@@ -61,6 +63,8 @@ namespace UnityEngine
             }
         }
 
+        // Unity never leaves a serialized string, array, list or [Serializable] class null; on stand-in objects
+        // (owner given) fields of Object types get stand-in objects too.
         internal static void Fill(Component c)
         {
             Type type = c.GetType();
@@ -68,7 +72,7 @@ namespace UnityEngine
             s_Depth++;
             try
             {
-                FillFields(c, type, c.m_GameObject);
+                FillFields(c, type, c.m_GameObject.m_StandIn ? c.m_GameObject : null);
             }
             finally
             {

@@ -7,7 +7,7 @@ namespace UnityEngine
         static float s_DeltaTime, s_UnscaledDeltaTime;
         static float s_FixedDeltaTime = 0.02f;
         static float s_TimeScale = 1f;
-        static int s_FrameCount, s_FixedSteps;
+        static int s_FrameCount;
         static bool s_InFixedStep;
 
         public static float time => (float)(s_InFixedStep ? s_FixedTime : s_Time);
@@ -15,8 +15,6 @@ namespace UnityEngine
         public static float deltaTime => s_InFixedStep ? s_FixedDeltaTime : s_DeltaTime;
 
         public static float unscaledDeltaTime => s_UnscaledDeltaTime;
-
-        public static float fixedTime => (float)s_FixedTime;
 
         public static float fixedDeltaTime
         {
@@ -38,8 +36,6 @@ namespace UnityEngine
 
         internal static double realtimeAsDouble => s_Realtime;
 
-        internal static int fixedStepCount => s_FixedSteps;
-
         internal static void BeginFrame(float frameLength)
         {
             s_FrameCount++;
@@ -54,7 +50,6 @@ namespace UnityEngine
             if (s_FixedTime + s_FixedDeltaTime <= s_Time + 1e-9)
             {
                 s_FixedTime += s_FixedDeltaTime;
-                s_FixedSteps++;
                 s_InFixedStep = true;
                 return true;
             }
@@ -70,7 +65,7 @@ namespace UnityEngine
             s_DeltaTime = s_UnscaledDeltaTime = 0f;
             s_FixedDeltaTime = 0.02f;
             s_TimeScale = 1f;
-            s_FrameCount = s_FixedSteps = 0;
+            s_FrameCount = 0;
             s_InFixedStep = false;
         }
     }
