@@ -1,0 +1,57 @@
+// Support shared by the SDK stand-ins (no SDK of its own): ids kept in files of the data folder, and
+// callbacks handed to the frame loop's task scheduler, the way an SDK answers on Unity's thread at a later frame.
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using UnityEngine;
+
+namespace StandIns
+{
+    internal static class LocalFiles
+    {
+        internal static string PathOf(string fileName) => Path.Combine(Application.persistentDataPath, fileName);
+
+        internal static string Read(string fileName)
+        {
+            string path = PathOf(fileName);
+            return File.Exists(path) ? File.ReadAllText(path) : null;
+        }
+
+        internal static void Write(string fileName, string text)
+        {
+            Directory.CreateDirectory(Application.persistentDataPath);
+            File.WriteAllText(PathOf(fileName), text);
+        }
+
+        internal static void Delete(string fileName)
+        {
+            string path = PathOf(fileName);
+            if (File.Exists(path)) File.Delete(path);
+        }
+
+        // An id made once per data folder and kept in fileName.
+        internal static string StableId(string fileName, Func<string> make)
+        {
+            string id = Read(fileName)?.Trim();
+            if (string.IsNullOrEmpty(id))
+            {
+                id = make();
+                Write(fileName, id);
+            }
+            return id;
+        }
+    }
+
+    internal static class Later
+    {
+        internal static void Run(Action action)
+        {
+            Task.Factory.StartNew(() =>
+            {
+                try { action(); }
+                catch (Exception e) { Debug.LogError(e.ToString()); }
+            }, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Current);
+        }
+    }
+}
