@@ -22,7 +22,7 @@ public class JSONObject
 
     JSONObject(Kind kind) { this.kind = kind; }
 
-    // Malformed text gives a null value (Count -1). maxDepth below 0: no limit; containers nested deeper are
+    // Malformed text gives a null value (Count -1); a trailing comma is let pass, as the library does. maxDepth below 0: no limit; containers nested deeper are
     // dropped, or kept as raw text with storeExcessLevels. Strict: the text must be an object or an array.
     public JSONObject(string text, int maxDepth = -2, bool storeExcessLevels = false, bool strict = false)
     {
@@ -191,7 +191,13 @@ public class JSONObject
                 o.items.Add(ParseValue(depth + 1));
                 SkipSpace();
                 if (pos >= text.Length) throw new FormatException("unexpected end");
-                if (text[pos] == ',') { pos++; continue; }
+                if (text[pos] == ',')
+                {
+                    pos++;
+                    SkipSpace();
+                    if (pos < text.Length && text[pos] == close) { pos++; return o; }
+                    continue;
+                }
                 if (text[pos] == close) { pos++; return o; }
                 throw new FormatException("',' or '" + close + "' expected");
             }
