@@ -95,7 +95,7 @@ public class InfiniteTest : MonoBehaviour
         var nextSpline = GetNextSpline(TrackSpline);
         TrackSpline = nextSpline ;
         var startPoint = GetStartPoint(TrackSpline);
-        RunnerController.Instance.SwitchTo(TrackSpline,0f) ;
+        RunnerController.Instance.SwitchTo(TrackSpline,0f,0f) ;
         Debug.Log(RunnerController.Instance.transform.position);
     }
 }
