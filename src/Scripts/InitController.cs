@@ -260,6 +260,7 @@ public class InitController : MonoBehaviour
         this.sprLoading.gameObject.SetActive(true);
 
         yield return new WaitForSeconds(1);
+        Configuration.instance.GameLoaded();
        
         if (GSetting.IsFirstPlay && !GSetting.IsUseContentTool)
         {
