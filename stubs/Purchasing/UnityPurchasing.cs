@@ -121,7 +121,7 @@ namespace UnityEngine.Purchasing
     {
         // What the store console would hold: each product with the price the game gave it (stand-in).
         internal readonly List<ProductDefinition> definitions = new List<ProductDefinition>();
-        internal readonly Dictionary<string, decimal?> prices = new Dictionary<string, decimal?>();
+        internal readonly Dictionary<string, decimal> prices = new Dictionary<string, decimal>();
 
         ConfigurationBuilder() { }
 
@@ -130,18 +130,9 @@ namespace UnityEngine.Purchasing
             return new ConfigurationBuilder();
         }
 
-        public ConfigurationBuilder AddProduct(string id, ProductType type)
-        {
-            return Add(id, type, null);
-        }
-
-        // Stand-in: the price that the real store's console holds for this product, in US dollars.
+        // Stand-in: the real AddProduct(id, type) takes no price, the store's console holds it; here the game
+        // gives the price it knows (US dollars), which the store then shows as the product's localized price.
         public ConfigurationBuilder AddProduct(string id, ProductType type, decimal price)
-        {
-            return Add(id, type, price);
-        }
-
-        ConfigurationBuilder Add(string id, ProductType type, decimal? price)
         {
             if (!prices.ContainsKey(id))
             {
@@ -166,8 +157,7 @@ namespace UnityEngine.Purchasing
             List<Product> products = new List<Product>();
             foreach (ProductDefinition definition in builder.definitions)
             {
-                decimal? price = builder.prices[definition.id];
-                string priceString = price.HasValue ? price.Value.ToString("C", dollars) : string.Empty;
+                string priceString = builder.prices[definition.id].ToString("C", dollars);
                 products.Add(new Product(definition, new ProductMetadata(priceString)));
             }
             Debug.Log("[Unity IAP stand-in] store ready with " + products.Count + " products");

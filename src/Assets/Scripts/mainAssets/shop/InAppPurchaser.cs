@@ -55,14 +55,12 @@ public class InAppPurchaser : MonoBehaviour, IStoreListener
                 continue;
             }
             JSONObject price = songEvents[i].GetField("price");
-            if (price != null)
+            if (price == null)
             {
-                builder.AddProduct(iap.str, ProductType.NonConsumable, (decimal)price.f);
+                Debug.Log("InAppPurchaser: event song " + iap.str + " has no price, not for sale");
+                continue;
             }
-            else
-            {
-                builder.AddProduct(iap.str, ProductType.NonConsumable);
-            }
+            builder.AddProduct(iap.str, ProductType.NonConsumable, (decimal)price.f);
         }
         UnityPurchasing.Initialize(this, builder);
     }
