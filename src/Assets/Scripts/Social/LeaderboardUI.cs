@@ -428,6 +428,11 @@ public class LeaderboardUI : SettingUI
         BtnClose_Click();
     }
 
+    public void SetProfilePhoto(string url)
+    {
+        LoadAvatar(window.Find("YourScore/Avatar/Mask/Pic").gameObject.GetComponent<RawImage>(), url, 0);
+    }
+
     public void LoadAvatar(RawImage image, string url, int id)
     {
         StartCoroutine(_LoadAvatar(image, url, id));

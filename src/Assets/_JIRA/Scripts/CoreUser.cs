@@ -340,8 +340,8 @@ public class UserEntry {
         name = user.DisplayName;
         profileKey = "/Users/" + auId;
         photoUrl = "https://graph.facebook.com/" + fbId + "/picture?type=large";
-        if (LeaderBoardUI.instance != null) {
-            LeaderBoardUI.instance.SetProfilePhoto(photoUrl);
+        if (LeaderboardUI.Instance != null) {
+            LeaderboardUI.Instance.SetProfilePhoto(photoUrl);
         }
 
     }

@@ -1,0 +1,7 @@
+// How a SettingUI window comes in and goes out.
+public enum WAnimation
+{
+    MOVE,
+    FADE_MOVE,
+    FADE
+}
