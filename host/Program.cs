@@ -1,0 +1,35 @@
+// The start: does Unity's part and nothing more. Registers the scene builders, loads "0.Init",
+// steps frames until the game quits or --seconds N of game time have passed; the game's log
+// (Debug.Log) goes to standard output.
+using System;
+using System.Globalization;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Host
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            double seconds = double.PositiveInfinity;
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--seconds" && i + 1 < args.Length)
+                    seconds = double.Parse(args[++i], CultureInfo.InvariantCulture);
+                else
+                {
+                    Console.Error.WriteLine("usage: Host [--seconds N]");
+                    return 2;
+                }
+            }
+
+            Scenes.Register();
+            SceneManager.LoadScene(Scenes.Init);
+            while (!Application.quitRequested && Time.timeAsDouble < seconds)
+                Engine.Step();
+            Engine.Quit();
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,573 @@
+// The scenes Unity would load from its scene files: one builder per scene name the game loads.
+// Each creates the scene's objects with their components, parents them as the scripts expect,
+// and sets the Inspector values the scripts read. Serialized object fields left null here are
+// filled by the stand-in's data rule (see shared/ENGINE.md, "Scenes").
+using System;
+using System.Collections.Generic;
+using FluffyUnderware.Curvy;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static class Scenes
+    {
+        public const string Init = "0.Init";
+        public const string Home = "1.Home";
+        public const string Game = "2.Game";
+
+        // Roots of the scene being built: kept inactive while built, so that every Awake
+        // sees the Inspector values, then switched on together.
+        static readonly List<GameObject> roots = new List<GameObject>();
+        // Panel windows that start hidden: switched off once their panel's Awake has run.
+        static readonly List<GameObject> hidden = new List<GameObject>();
+
+        /// <summary>Registers a builder for each scene the game loads.</summary>
+        public static void Register()
+        {
+            SceneManager.RegisterScene(Init, BuildInit);
+            SceneManager.RegisterScene(Home, BuildHome);
+            SceneManager.RegisterScene(Game, BuildGame);
+        }
+
+        // ---------------------------------------------------------------- 0.Init
+
+        public static void BuildInit()
+        {
+            // The boot screen and its controller (release build: ads on, release on, content tool off).
+            GameObject init = Root("InitController");
+            InitController ic = init.AddComponent<InitController>();
+            ic.isRelease = true;
+            ic.isTest = false;
+            ic.isGodMode = false;
+            ic.isActiveAds = true;
+            ic.isUseContentTool = false;
+            ic.isActiveFacebook = true;
+            ic.isShowChallenge = true;
+            ic.isActiveNoteEvent = true;
+            ic.isDisableEndlessMode = false;
+            ic.isActiveCurvyRemote = true;
+            ic.isShowTimeInRoad = false;
+            ic.isForScreenRecord = false;
+            ic.isActiveCameraRadius = false;
+            ic.loadedSongData = false;
+            ic.loadedShopData = false;
+            ic.loadedAchievementData = false;
+            ic.sprLoadingBg = Ui<Image>(init, "Background");
+            ic.sprLoading = Ui<Image>(init, "Background/Loading");
+
+            // Data, services and assets the game keeps across scenes: one root kept by
+            // GameSupport's DontDestroyOnLoad, as their own Awake keeps nothing.
+            GameObject support = Root("GameSupport");
+            support.AddComponent<GameSupport>();
+            support.AddComponent<PlayerData>();
+            support.AddComponent<SongItemData>();
+            support.AddComponent<ShopData>();
+            support.AddComponent<AchievementData>();
+            support.AddComponent<FileDownloader>();
+            support.AddComponent<RemoteCfg>();
+            support.AddComponent<LocalizationManager>();
+            support.AddComponent<SoundManager>();
+            support.AddComponent<SuperpoweredSDK>();
+            support.AddComponent<InAppPurchaser>();
+            BuildPrefabSupport(support.AddComponent<PrefabSupport>());
+
+            // The UI root kept across scenes: loading screens, header bars, popups, fly-to-header effects.
+            BuildUISupport();
+
+            // Analytics, attribution, notifications, sign-in and cloud, ads: each keeps itself.
+            Root("AnalyticHelper").AddComponent<AnalyticHelper>();
+            AppsFlyerInit appsFlyer = Root("AppsFlyerInit").AddComponent<AppsFlyerInit>();
+            appsFlyer.appsFlyerKey = "YOUR_APPSFLYER_DEV_KEY";
+            Root("Configuration").AddComponent<Configuration>();
+            Root("CoreUser").AddComponent<CoreUser>();
+            Root("FirebaseSDK").AddComponent<FirebaseSDK>();
+
+            GameObject ads = Root("AdsManager");
+            AdsManager adsManager = ads.AddComponent<AdsManager>();
+            AdNetwork network = Child(ads, "AdNetwork").AddComponent<AdNetwork>();
+            adsManager.mainAdn = network;
+            adsManager.secondaryAdn = network;
+            adsManager.adn = network;
+            adsManager.secondaryCountries = new List<string>();
+            adsManager.allowBanner = true;
+
+            Finish();
+        }
+
+        static void BuildUISupport()
+        {
+            GameObject root = Root("UISupport");
+            root.AddComponent<Canvas>();
+            UISupport ui = root.AddComponent<UISupport>();
+            ui.screenHeight = 1920;
+            ui.uiCamera = Child(root, "UICamera").AddComponent<Camera>();
+
+            Ui<Image>(root, "1.BlackBackground");
+            Ui<Text>(root, "1.BlackBackground/Loading");
+            ui.TutorialBackground = Ui<Image>(root, "2.TutorialBackground");
+            Ui<Text>(root, "2.TutorialBackground/Label/LbDownloading");
+            Ui<Text>(root, "2.TutorialBackground/Label/LbLoading");
+            Ui<Image>(root, "2.TutorialBackground/Loading");
+            Ui<Image>(root, "2.TutorialBackground/Loading/Fill");
+            Ui<Image>(root, "2.TutorialBackground/Loading/Pin");
+            ui.handSprs = new[] { Ui<Image>(root, "2.TutorialBackground/Hand/0"), Ui<Image>(root, "2.TutorialBackground/Hand/1") };
+            Child(root, "PopupUI");
+
+            // Header: lives, gold and diamond bars with their icons, values and "more" buttons.
+            ui.header = Child(root, "Header").transform;
+            ui.liveBar = Bar(root, "Header/Live", out ui.lbLive, out ui.btnMoreLive);
+            ui.goldBar = Bar(root, "Header/Gold", out ui.lbGold, out ui.btnMoreGold);
+            ui.diamondBar = Bar(root, "Header/Diamond", out ui.lbDiamon, out ui.btnMoreDiamon);
+            ui.lbLiveCountDown = Ui<Text>(root, "Header/Live/CountDown");
+
+            GameObject adsOverlay = Child(root, "AdsSupport");
+            ui.objAdsSupport = adsOverlay;
+            hidden.Add(adsOverlay);
+
+            Child(root, "FlatEffect").AddComponent<FlatEffect>();
+        }
+
+        static Transform Bar(GameObject root, string path, out Text value, out Button more)
+        {
+            Transform bar = Child(root, path).transform;
+            Ui<Image>(root, path + "/Icon");
+            value = Ui<Text>(root, path + "/Value");
+            more = Ui<Button>(root, path + "/BtnMore");
+            return bar;
+        }
+
+        // The ball prefabs (one per ball of the shop table), their skins, one road material per road.
+        static void BuildPrefabSupport(PrefabSupport prefabs)
+        {
+            CountShopRows(out int balls, out int roads);
+            var ballPrefabs = new GameObject[Math.Max(balls, 1)];
+            for (int i = 0; i < ballPrefabs.Length; i++)
+            {
+                GameObject ball = Template(prefabs.gameObject, "ball_" + (i + 1));
+                ball.AddComponent<BoxCollider>();
+                GameObject body = Child(ball, "Body");
+                body.AddComponent<MeshFilter>();
+                body.AddComponent<MeshRenderer>().materials = new[] { new Material(Shader.Find("Standard")) };
+                ballPrefabs[i] = ball;
+            }
+            prefabs.ballPrefabs = ballPrefabs;
+            prefabs.ballTextures = new Texture2D[4];
+            for (int i = 0; i < 4; i++) prefabs.ballTextures[i] = new Texture2D(2, 2);
+
+            prefabs.roadMaterials = new List<Material>();
+            for (int i = 0; i < Math.Max(roads, 1); i++)
+                prefabs.roadMaterials.Add(new Material(Shader.Find("Standard")) { name = "road_" + (i + 1) });
+
+            GameObject shadow = Template(prefabs.gameObject, "shadowPrefab");
+            shadow.AddComponent<SpriteRenderer>();
+            prefabs.shadowPrefab = shadow;
+        }
+
+        static void CountShopRows(out int balls, out int roads)
+        {
+            balls = 0;
+            roads = 0;
+            TextAsset table = Resources.Load<TextAsset>("shopconfig");
+            if (table == null) return;
+            string[] lines = table.text.Replace("\r", string.Empty).Split('\n');
+            for (int i = 1; i < lines.Length; i++)
+            {
+                string[] cells = lines[i].Split(',');
+                if (cells.Length < 7) continue;
+                string type = cells[6].Trim();
+                if (type == "BALL") balls++;
+                else if (type == "ROAD") roads++;
+            }
+        }
+
+        // ---------------------------------------------------------------- 1.Home
+
+        public static void BuildHome()
+        {
+            GameObject canvas = Root("Canvas");
+            canvas.AddComponent<Canvas>();
+            HomeController home = canvas.AddComponent<HomeController>();
+            home.Background = Ui<Image>(canvas, "Background");
+
+            // The three tabs: song list, shops, settings.
+            GameObject homeTab = Child(canvas, "Home");
+            home.homeTrans = homeTab.transform;
+            ScrollRect scroll = Ui<ScrollRect>(homeTab, "levelScroll");
+            home.levelScroll = scroll;
+            Ui<RectTransform>(homeTab, "levelScroll/Viewport");
+            Ui<RectTransform>(homeTab, "levelScroll/Viewport/Content");
+            Ui<RectTransform>(homeTab, "levelScroll/Viewport/Content/Head");
+            home.headItem = homeTab.transform.Find("levelScroll/Viewport/Content/Head");
+            home.btnPlay = Ui<Button>(homeTab, "BtnPlay");
+            home.btnLetgo = Ui<Button>(homeTab, "BtnLetgo");
+            home.lastSongName = Ui<Text>(homeTab, "BtnLetgo/SongName");
+            home.btnChallenge = Ui<Button>(homeTab, "BtnChallenge");
+            home.btnNoteEvent = Ui<Button>(homeTab, "BtnNoteEvent");
+            home.btnSale = Ui<Button>(homeTab, "BtnSale");
+            home.lbSaleTime = Ui<Text>(homeTab, "BtnSale/Time");
+            home.objHead = Child(homeTab, "Head");
+            home.btnFreeItem = Ui<Button>(homeTab, "Head/BtnFreeItem");
+            home.btnAchievement = Ui<Button>(homeTab, "Head/BtnAchievement");
+            home.achievementClaimDot = Child(homeTab, "Head/BtnAchievement/Dot");
+            home.achievementCount = Ui<Text>(homeTab, "Head/BtnAchievement/Dot/Count");
+            home.objHeadLoggedIn = Child(homeTab, "HeadLoggedIn");
+            home.btnFreeItemLoggedIn = Ui<Button>(homeTab, "HeadLoggedIn/BtnFreeItem");
+            home.btnAchievementLoggedIn = Ui<Button>(homeTab, "HeadLoggedIn/BtnAchievement");
+            home.sprAvatar = Ui<RawImage>(homeTab, "HeadLoggedIn/Avatar");
+            home.lbRank = Ui<Text>(homeTab, "HeadLoggedIn/Rank");
+            home.btnLeaderboard = Ui<Button>(homeTab, "HeadLoggedIn/BtnLeaderboard");
+
+            GameObject shopTab = Child(canvas, "Shop");
+            home.shopTrans = shopTab.transform;
+            BuildShop(shopTab);
+
+            GameObject settingTab = Child(canvas, "Settings");
+            home.settingTrans = settingTab.transform;
+            BuildSettings(settingTab);
+
+            // Tab bar.
+            home.btnHome = TabButton(canvas, "TabBar/BtnHome");
+            home.btnShop = TabButton(canvas, "TabBar/BtnShop");
+            home.btnSettings = TabButton(canvas, "TabBar/BtnSettings");
+            home.sprLine1 = Ui<Image>(canvas, "TabBar/Line1");
+            home.sprLine2 = Ui<Image>(canvas, "TabBar/Line2");
+
+            // Windows opened over the home screen.
+            DailyReward daily = Panel<DailyReward>(canvas, "DailyReward");
+            daily.giftParent = Child(daily.gameObject, "Window/Gifts").transform;
+            for (int i = 0; i < 5; i++)
+            {
+                string gift = "Window/Gifts/" + i;
+                Ui<Image>(daily.gameObject, gift);
+                if (i == 4) Ui<Image>(daily.gameObject, gift + "/image");
+                Ui<Image>(daily.gameObject, gift + "/check");
+                Ui<Text>(daily.gameObject, gift + "/day");
+                Ui<Text>(daily.gameObject, gift + "/value");
+            }
+            daily.iconTrans = new Transform[5];
+            for (int i = 0; i < 5; i++) daily.iconTrans[i] = Child(daily.gameObject, "Window/Icons/" + i).transform;
+            daily.btnClaim = Ui<Button>(daily.gameObject, "Window/BtnClaim");
+            daily.btnDoubleReward = Ui<Button>(daily.gameObject, "Window/BtnDoubleReward");
+            daily.lbCountDown = Ui<Text>(daily.gameObject, "Window/CountDown");
+
+            ChallengeUI challenge = Panel<ChallengeUI>(canvas, "ChallengeUI");
+            challenge.lbScores = UiArray<Text>(challenge.gameObject, "Window/Scores", 3);
+            challenge.lbEarnValues = UiArray<Text>(challenge.gameObject, "Window/EarnValues", 3);
+            challenge.sprPoints = UiArray<Image>(challenge.gameObject, "Window/Points", 3);
+            challenge.sprEarnStatus = UiArray<Image>(challenge.gameObject, "Window/EarnStatus", 3);
+            challenge.aniEarnStatus = UiArray<Animator>(challenge.gameObject, "Window/EarnStatus", 3);
+            challenge.objEarn = ObjArray(challenge.gameObject, "Window/Earn", 3);
+            challenge.objDone = ObjArray(challenge.gameObject, "Window/Done", 3);
+
+            AchievementUI achievements = Panel<AchievementUI>(canvas, "AchievementUI");
+
+            LeaderboardUI leaderboard = Panel<LeaderboardUI>(canvas, "LeaderboardUI");
+            Ui<Image>(leaderboard.gameObject, "Window/YourScore/Line1");
+            Ui<Image>(leaderboard.gameObject, "Window/YourScore/Line2");
+
+            PremiumShop premium = Panel<PremiumShop>(canvas, "PremiumShop");
+            Ui<Image>(premium.gameObject, "Window/Background");
+            Ui<Text>(premium.gameObject, "Window/Background/Title");
+
+            SaleShop sale = Panel<SaleShop>(canvas, "SaleShop");
+            Panel<FreeItemShop>(canvas, "FreeItemShop");
+            Panel<FileSelector>(canvas, "FileSelector");
+
+            // The shop's 3D ball preview.
+            GameObject view = Root("View3DBall");
+            View3DBall view3D = view.AddComponent<View3DBall>();
+            view3D.camera = Child(view, "Camera").AddComponent<Camera>();
+
+            Finish();
+        }
+
+        static Button TabButton(GameObject root, string path)
+        {
+            Button button = Ui<Button>(root, path);
+            Ui<Image>(root, path + "/Icon");
+            return button;
+        }
+
+        static void BuildShop(GameObject shopTab)
+        {
+            ShopManager shop = shopTab.AddComponent<ShopManager>();
+            foreach (string tab in new[] { "BtnBall", "BtnRoad", "BtnTreasure" })
+            {
+                Ui<Button>(shopTab, "TabBar/" + tab);
+                Ui<Image>(shopTab, "TabBar/" + tab + "/Icon");
+            }
+            shop.ballShopTrans = Child(shopTab, "BallShop").transform;
+            shop.roadShopTrans = Child(shopTab, "RoadShop").transform;
+            shop.treasureShopTrans = Child(shopTab, "TreasureShop").transform;
+            shop.ballList = Ui<RectTransform>(shopTab, "BallShop/List");
+            shop.ballDescription = Ui<Text>(shopTab, "BallShop/Description");
+            shop.btnBallUnlock = Ui<Button>(shopTab, "BallShop/BtnUnlock");
+            shop.btnBallUnlockAds = Ui<Button>(shopTab, "BallShop/BtnUnlockADS");
+            shop.btnBallSelect = Ui<Button>(shopTab, "BallShop/BtnSelect");
+            shop.objBallSelected = Child(shopTab, "BallShop/Selected");
+            shop.roadList = Ui<RectTransform>(shopTab, "RoadShop/List");
+            shop.roadDescription = Ui<Text>(shopTab, "RoadShop/Description");
+            shop.demoRoadItem = Ui<Image>(shopTab, "RoadShop/Demo");
+            shop.btnRoadUnlock = Ui<Button>(shopTab, "RoadShop/BtnUnlock");
+            shop.btnRoadUnlockAds = Ui<Button>(shopTab, "RoadShop/BtnUnlockADS");
+            shop.btnRoadSelect = Ui<Button>(shopTab, "RoadShop/BtnSelect");
+            shop.objRoadSelected = Child(shopTab, "RoadShop/Selected");
+            shop.shopList = Ui<RectTransform>(shopTab, "TreasureShop/List");
+            shop.titleDiamond = Child(shopTab, "TreasureShop/List/TitleDiamond").transform;
+            shop.titleGold = Child(shopTab, "TreasureShop/List/TitleGold").transform;
+            shop.titleLive = Child(shopTab, "TreasureShop/List/TitleLive").transform;
+            shop.btnPayVIP = Ui<Button>(shopTab, "TreasureShop/BtnPayVIP");
+            shop.lbVIPPrice = Ui<Text>(shopTab, "TreasureShop/BtnPayVIP/Price");
+        }
+
+        static void BuildSettings(GameObject settingTab)
+        {
+            SettingManager settings = settingTab.AddComponent<SettingManager>();
+            settings.btnSound = Toggle(settingTab, "BtnSound");
+            settings.btnMusic = Toggle(settingTab, "BtnMusic");
+            settings.btnLanguage = Ui<Button>(settingTab, "BtnLanguage");
+            Ui<Image>(settingTab, "BtnLanguage/Arrow");
+            Ui<Text>(settingTab, "BtnLanguage/Lang");
+            settings.objLanguage = Child(settingTab, "Language");
+            settings.objCredit = Child(settingTab, "Credit");
+            int languages = Enum.GetValues(typeof(Language)).Length;
+            settings.btnChooseLanguage = UiArray<Button>(settingTab, "Language/List", languages);
+            settings.btnCloseLanguage = Ui<Button>(settingTab, "Language/BtnClose");
+            settings.btnShowAds = Ui<Button>(settingTab, "Debug/BtnShowAds");
+            settings.btnSelect = Ui<Button>(settingTab, "Debug/BtnSelect");
+            settings.btnGodMode = Toggle(settingTab, "Debug/GodMode/BtnGodMode");
+            settings.btnRemoveNoteEvent = Ui<Button>(settingTab, "Debug/BtnRemoveNoteEvent");
+            settings.lbVersion = Ui<Text>(settingTab, "Version");
+            settings.btnRate = Ui<Button>(settingTab, "BtnRate");
+            settings.lbRate = Ui<Text>(settingTab, "BtnRate/Label");
+            settings.btnShowFirebaseId = Ui<Button>(settingTab, "BtnShowFirebaseId");
+            settings.btnSwitchContentMode = Ui<Button>(settingTab, "BtnSwitchContentMode");
+        }
+
+        // A button with "On"/"Off" images, each with a label as its first child.
+        static Button Toggle(GameObject root, string path)
+        {
+            Button button = Ui<Button>(root, path);
+            Ui<Image>(root, path + "/On");
+            Ui<Text>(root, path + "/On/Label");
+            Ui<Image>(root, path + "/Off");
+            Ui<Text>(root, path + "/Off/Label");
+            return button;
+        }
+
+        // ---------------------------------------------------------------- 2.Game
+
+        public static void BuildGame()
+        {
+            // The road: three splines one after another, the runner that carries the ball along them.
+            GameObject runnerRoot = Root("Runner");
+            RunnerController runner = runnerRoot.AddComponent<RunnerController>();
+
+            GameObject ballObject = Child(runnerRoot, "Ball");
+            BallController ball = BuildBall(ballObject);
+
+            GameObject cameraObject = Child(runnerRoot, "Main Camera");
+            Camera mainCamera = cameraObject.AddComponent<Camera>();
+            cameraObject.tag = "MainCamera";
+            cameraObject.AddComponent<GameCam>();
+
+            GameObject track = Root("InfiniteRun");
+            InfiniteRun run = track.AddComponent<InfiniteRun>();
+            Child(track, "Obstascle");
+            run.ListSplines = new List<CurvySpline>();
+            for (int i = 0; i < 3; i++) run.ListSplines.Add(Child(track, "Spline" + i).AddComponent<CurvySpline>());
+            run.TrackSpline = run.ListSplines[0];
+            run.CurrSpline = run.ListSplines[0];
+            run.Controller = runner;
+            run.speedDefault = 40f;
+            run.colorSpeed = 2f;
+            run.listSwitchLineNumber = new List<SwitchLineNumber>();
+            run.ListSplineSettings = new List<SplineSetting>();
+            run.roundSupport = Ui<Image>(track, "RoundSupport");
+
+            // The song's player: reads the chart and hands the note tracks to the game.
+            Root("SongController").AddComponent<SongController>();
+
+            // The in-game UI: HUD, tutorial, pause, end screen, mystery box reward.
+            GameObject canvas = Root("Canvas");
+            canvas.AddComponent<Canvas>();
+            GameController game = canvas.AddComponent<GameController>();
+            game.ball = ball;
+            game.mainCamera = mainCamera;
+            game.uiCamera = Child(canvas, "UICamera").AddComponent<Camera>();
+            game.timeScale = 1f;
+            game.btnPlay = Ui<Button>(canvas, "BtnPlay");
+            game.btnNextAction = Ui<Button>(canvas, "BtnNextAction");
+            GameObject endless = Child(canvas, "EndlessMode");
+            endless.AddComponent<Image>();
+            Ui<Text>(endless, "Label");
+            game.endlessMode = endless;
+            GameObject progress = Child(canvas, "ProgressBar");
+            Ui<Image>(progress, "fill");
+            for (int i = 0; i < 3; i++) Ui<Image>(progress, "stars/" + i);
+            game.progressBar = progress;
+            game.scoreLb = Ui<Text>(canvas, "Score");
+            game.lbScoreStatus = Ui<Text>(canvas, "ScoreStatus");
+            game.goldBar = Bar(canvas, "Bars/Gold");
+            game.misteryBar = Bar(canvas, "Bars/Mistery");
+            game.noteBar = Bar(canvas, "Bars/Note");
+            game.tutorialTrans = Child(canvas, "Tutorial").transform;
+            game.sprTutorialBg = Ui<Image>(canvas, "Tutorial/Background");
+            game.sprTutorial = Ui<Image>(canvas, "Tutorial/Hand");
+            game.btnGo = Ui<Button>(canvas, "Tutorial/BtnGo");
+            game.subTutorial = Child(canvas, "SubTutorial");
+            GameObject pause = Child(canvas, "Pause");
+            pause.AddComponent<Image>();
+            game.objPause = pause;
+            game.aniPause = pause.AddComponent<AniFade>();
+            game.btnResume = Ui<Button>(canvas, "Pause/BtnResume");
+            game.fadeEndGameEffect = Ui<Image>(canvas, "FadeEndGame");
+            game.gateEndGame = Child(track, "GateEndGame").transform;
+            game.gateEndGameEffect = Ui<ParticleSystem>(track, "GateEndGame/Effect");
+            game.objEndGameEffect_1 = Child(track, "EndGameEffect_1");
+            game.objEndGameEffect_2 = Child(track, "EndGameEffect_2");
+            hidden.Add(pause);
+
+            EndGame end = Panel<EndGame>(canvas, "EndGame");
+            end.stars = UiArray<Image>(end.gameObject, "Window/Stars", 3);
+            end.btnHome = Ui<Button>(end.gameObject, "Window/Buttons/BtnHome");
+            Ui<Image>(end.gameObject, "Window/Buttons/BtnHome/Icon");
+            end.btnShare = Ui<Button>(end.gameObject, "Window/Buttons/BtnShare");
+            Ui<Image>(end.gameObject, "Window/Buttons/BtnShare/Icon");
+            end.btnReplay = Ui<Button>(end.gameObject, "Window/Buttons/BtnReplay");
+            end.btnReplayAds = Ui<Button>(end.gameObject, "Window/Buttons/BtnReplayAds");
+            end.tranButtons = end.transform.Find("Window/Buttons");
+            Ui<Image>(end.gameObject, "Window/SongUnlock/BG");
+            Ui<Image>(end.gameObject, "Window/SongUnlock/Line/0");
+            Ui<Image>(end.gameObject, "Window/SongUnlock/Line/1");
+
+            Panel<MisteryBoxReward>(canvas, "MisteryBoxReward");
+
+            Finish();
+        }
+
+        static BallController BuildBall(GameObject ballObject)
+        {
+            BoxCollider collider = ballObject.AddComponent<BoxCollider>();
+            collider.isTrigger = true;
+            ballObject.AddComponent<Rigidbody>();
+            Child(ballObject, "UVFake");
+            ballObject.transform.Find("UVFake");
+            Ui<TrailRenderer>(ballObject, "Trail");
+            Ui<ParticleSystem>(ballObject, "Die");
+            Ui<SpriteRenderer>(ballObject, "Shadow");
+            Ui<TextMesh>(ballObject, "Score");
+            Ui<ParticleSystem>(ballObject, "Earn");
+            Ui<ParticleSystem>(ballObject, "Earn/0");
+            Ui<ParticleSystem>(ballObject, "Earn/1");
+            Ui<ParticleSystem>(ballObject, "Earn/1/0");
+            Ui<ParticleSystem>(ballObject, "Earn/1/1");
+            Ui<ParticleSystem>(ballObject, "Hit");
+            Ui<ParticleSystem>(ballObject, "EarnGold");
+            return ballObject.AddComponent<BallController>();
+        }
+
+        static Transform Bar(GameObject root, string path)
+        {
+            Transform bar = Child(root, path).transform;
+            Ui<Image>(root, path + "/Icon");
+            Ui<Text>(root, path + "/Value");
+            return bar;
+        }
+
+        // ---------------------------------------------------------------- building blocks
+
+        // A panel in SettingUI's form: a "Window" (Image) with its "0.BtnClose", fading in and out,
+        // hidden until opened.
+        static T Panel<T>(GameObject parent, string name) where T : SettingUI
+        {
+            GameObject panel = Child(parent, name);
+            GameObject window = Child(panel, "Window");
+            window.AddComponent<Image>();
+            Ui<Button>(panel, "Window/0.BtnClose");
+            Ui<Image>(panel, "Window/0.BtnClose");
+            T ui = panel.AddComponent<T>();
+            ui.windowAnimation = WAnimation.FADE;
+            ui.windowStartPos = WStartPos.TOP;
+            ui.hasBtnClose = true;
+            ui.needSetAnchor = false;
+            ui.moveTime = 0.2f;
+            ui.aniFade = null;
+            ui.window = null;
+            ui.background = null;
+            ui.btnClose = null;
+            ui.btnCloseGround = null;
+            hidden.Add(window);
+            return ui;
+        }
+
+        static GameObject Root(string name)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            roots.Add(go);
+            return go;
+        }
+
+        // The object at a '/'-separated path under root, made where missing.
+        static GameObject Child(GameObject root, string path)
+        {
+            Transform current = root.transform;
+            foreach (string part in path.Split('/'))
+            {
+                Transform next = null;
+                for (int i = 0; i < current.childCount; i++)
+                    if (current.GetChild(i).name == part) { next = current.GetChild(i); break; }
+                if (next == null)
+                {
+                    var go = new GameObject(part);
+                    go.transform.SetParent(current, false);
+                    next = go.transform;
+                }
+                current = next;
+            }
+            return current.gameObject;
+        }
+
+        // An inactive template under the given object, as Unity keeps a prefab reference.
+        static GameObject Template(GameObject parent, string name)
+        {
+            GameObject go = Child(parent, name);
+            go.SetActive(false);
+            return go;
+        }
+
+        static T Ui<T>(GameObject root, string path) where T : Component
+        {
+            GameObject go = Child(root, path);
+            T[] existing = go.GetComponents<T>();
+            return existing.Length > 0 ? existing[0] : go.AddComponent<T>();
+        }
+
+        static T[] UiArray<T>(GameObject root, string path, int count) where T : Component
+        {
+            var items = new T[count];
+            for (int i = 0; i < count; i++) items[i] = Ui<T>(root, path + "/" + i);
+            return items;
+        }
+
+        static GameObject[] ObjArray(GameObject root, string path, int count)
+        {
+            var items = new GameObject[count];
+            for (int i = 0; i < count; i++) items[i] = Child(root, path + "/" + i);
+            return items;
+        }
+
+        // Switch the scene on: every Awake runs with the Inspector values set, then the windows
+        // that start closed are hidden.
+        static void Finish()
+        {
+            foreach (GameObject root in roots) root.SetActive(true);
+            foreach (GameObject go in hidden) if (go) go.SetActive(false);
+            roots.Clear();
+            hidden.Clear();
+        }
+    }
+}
