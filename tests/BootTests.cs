@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using Host;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The start of the game as a player meets it: a new install boots into the tutorial song, a returning
+// one into Home with the save kept, and boot goes on with the defaults when remote config never answers.
+// Each test starts the engine afresh on a data folder of its own, through the host's scene builders.
+public class BootTests : IDisposable
+{
+    const int Fps = 60;
+    readonly string dataFolder;
+    readonly string remoteConfigFile;
+
+    public BootTests()
+    {
+        dataFolder = Path.Combine(Path.GetTempPath(), "boot-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dataFolder);
+        remoteConfigFile = dataFolder + "-remote.json";
+        Engine.Reset();
+        Application.persistentDataPath = dataFolder;
+        Environment.SetEnvironmentVariable("REMOTE_CONFIG_FILE", null);
+        Scenes.Register();
+    }
+
+    public void Dispose()
+    {
+        Engine.Reset();
+        Environment.SetEnvironmentVariable("REMOTE_CONFIG_FILE", null);
+        try { Directory.Delete(dataFolder, true); } catch (IOException) { }
+        try { File.Delete(remoteConfigFile); } catch (IOException) { }
+    }
+
+    // The remote-config console answers these values.
+    void RemoteConfig(string json)
+    {
+        File.WriteAllText(remoteConfigFile, json);
+        Environment.SetEnvironmentVariable("REMOTE_CONFIG_FILE", remoteConfigFile);
+    }
+
+    static string ActiveScene => SceneManager.GetActiveScene().name;
+
+    static bool Boot(string scene, int seconds)
+    {
+        SceneManager.LoadScene(Scenes.Init);
+        return Engine.RunUntil(() => ActiveScene == scene, seconds * Fps);
+    }
+
+    [Fact]
+    public void ANewInstallSeedsTheRemoteValuesAndLandsInTheTutorial()
+    {
+        RemoteConfig("{\"InitGold\": 321, \"InitDiamond\": 45, \"InitLive\": 6}");
+
+        Assert.True(Boot(Scenes.Game, 30), "still in " + ActiveScene);
+
+        Assert.Equal(321, PlayerData.Instance.Gold);
+        Assert.Equal(45, PlayerData.Instance.Diamond);
+        Assert.Equal(6, PlayerData.Instance.Live);
+        Assert.Equal(321, PlayerPrefs.GetInt("PlayerGold"));
+        Assert.Contains(1, PlayerData.Instance.UnlockedBall);
+        Assert.Contains(1, PlayerData.Instance.UnlockedRoad);
+        Assert.NotEmpty(GSetting.ListSong);
+        Assert.NotEmpty(GSetting.ListShopItem);
+        Assert.NotEmpty(GSetting.ListAchievement);
+        Assert.Equal(GSetting.FirstSong, GSetting.ListSong[0].Path);
+        Assert.Equal(GSetting.FirstSong, GSetting.ListSong[GSetting.SelectedId].Path);
+        Assert.Equal(1, AchievementData.GetInt(AchievementType.LOGIN_DAY));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ASecondStartLandsInHomeWithTheSaveKept()
+    {
+        RemoteConfig("{\"InitGold\": 321, \"InitDiamond\": 45, \"InitLive\": 6}");
+        Assert.True(Boot(Scenes.Game, 30), "first start still in " + ActiveScene);
+        PlayerData.Instance.SetIntValue("PlayerGold", 500);
+        PlayerPrefs.Save();
+
+        Engine.Reset();
+        Application.persistentDataPath = dataFolder;
+        RemoteConfig("{\"InitGold\": 999}");
+        Assert.True(Boot(Scenes.Home, 30), "second start still in " + ActiveScene);
+
+        Assert.Equal(500, PlayerData.Instance.Gold);
+        Assert.Equal(45, PlayerData.Instance.Diamond);
+        Assert.Contains(1, PlayerData.Instance.UnlockedBall);
+        Assert.NotNull(HomeController.Instance);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void BootCarriesOnWithTheDefaultsWhenRemoteConfigNeverAnswers()
+    {
+        RemoteConfig("{\"InitGold\": 321}");
+        SceneManager.LoadScene(Scenes.Init);
+        // Firebase never comes up, so remote config is never fetched.
+        FirebaseSDK.instance.enabled = false;
+
+        Engine.Step(9 * Fps);
+        Assert.False(RemoteCfg.loaded);
+        Assert.False(InitController.Instance.loadedSongData);
+        Assert.Equal(Scenes.Init, ActiveScene);
+
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Game, 20 * Fps), "still in " + ActiveScene);
+        Assert.False(RemoteCfg.loaded);
+        Assert.Equal(RemoteCfg.GetInt(RemoteKey.InitGold), PlayerData.Instance.Gold);
+        Assert.NotEqual(321, PlayerData.Instance.Gold);
+        Assert.NotEmpty(GSetting.ListSong);
+        Assert.Empty(Engine.Exceptions);
+    }
+}
