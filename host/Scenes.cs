@@ -142,10 +142,12 @@ namespace Host
         static void BuildPrefabSupport(PrefabSupport prefabs)
         {
             CountShopRows(out int balls, out int roads);
+            GameObject holder = Child(prefabs.gameObject, "Prefabs");
+            holder.SetActive(false);
             var ballPrefabs = new GameObject[Math.Max(balls, 1)];
             for (int i = 0; i < ballPrefabs.Length; i++)
             {
-                GameObject ball = Template(prefabs.gameObject, "ball_" + (i + 1));
+                GameObject ball = Child(holder, "ball_" + (i + 1));
                 ball.AddComponent<BoxCollider>();
                 GameObject body = Child(ball, "Body");
                 body.AddComponent<MeshFilter>();
@@ -160,7 +162,7 @@ namespace Host
             for (int i = 0; i < Math.Max(roads, 1); i++)
                 prefabs.roadMaterials.Add(new Material(Shader.Find("Standard")) { name = "road_" + (i + 1) });
 
-            GameObject shadow = Template(prefabs.gameObject, "shadowPrefab");
+            GameObject shadow = Child(holder, "shadow");
             shadow.AddComponent<SpriteRenderer>();
             prefabs.shadowPrefab = shadow;
         }
@@ -196,7 +198,7 @@ namespace Host
             home.homeTrans = homeTab.transform;
             ScrollRect scroll = Ui<ScrollRect>(homeTab, "levelScroll");
             home.levelScroll = scroll;
-            Ui<RectTransform>(homeTab, "levelScroll/Viewport");
+            Ui<RectTransform>(homeTab, "levelScroll/Viewport").sizeDelta = new Vector2(1080f, 1500f);
             Ui<RectTransform>(homeTab, "levelScroll/Viewport/Content");
             Ui<RectTransform>(homeTab, "levelScroll/Viewport/Content/Head");
             home.headItem = homeTab.transform.Find("levelScroll/Viewport/Content/Head");
@@ -386,6 +388,7 @@ namespace Host
             run.listSwitchLineNumber = new List<SwitchLineNumber>();
             run.ListSplineSettings = new List<SplineSetting>();
             run.roundSupport = Ui<Image>(track, "RoundSupport");
+            BuildRoadObjects(run);
 
             // The song's player: reads the chart and hands the note tracks to the game.
             Root("SongController").AddComponent<SongController>();
@@ -429,6 +432,7 @@ namespace Host
             game.objEndGameEffect_1 = Child(track, "EndGameEffect_1");
             game.objEndGameEffect_2 = Child(track, "EndGameEffect_2");
             hidden.Add(pause);
+            hidden.Add(game.tutorialTrans.gameObject);
 
             EndGame end = Panel<EndGame>(canvas, "EndGame");
             end.stars = UiArray<Image>(end.gameObject, "Window/Stars", 3);
@@ -446,6 +450,62 @@ namespace Host
             Panel<MisteryBoxReward>(canvas, "MisteryBoxReward");
 
             Finish();
+        }
+
+        // What the ball meets on the road, as the prefabs hold it: triggers tagged as BallController
+        // tells them apart, named so that a ball's parent tells its kind.
+        static void BuildRoadObjects(InfiniteRun run)
+        {
+            GameObject prefabs = Child(run.gameObject, "Prefabs");
+            prefabs.SetActive(false);
+
+            GameObject staticBall = Child(prefabs, "staticball");
+            run.staticBallTrapPrefab = staticBall.AddComponent<StaticBall>();
+            Ui<TextMesh>(staticBall, "TimeAppear");
+            Child(staticBall, "Arrow");
+            Ui<SpriteRenderer>(staticBall, "Shadow");
+            Trigger(staticBall, "MissTracker", "MissStaticTracker", new Vector3(11.5f, 2f, 0.5f)).transform.localPosition = new Vector3(0, 1f, -3f);
+
+            GameObject moveBall = Child(prefabs, "moveball");
+            run.moveBallTrapPrefab = moveBall.AddComponent<MoveBall>();
+            Ui<TextMesh>(moveBall, "TimeAppear");
+            Child(moveBall, "Arrow");
+            Ui<SpriteRenderer>(moveBall, "Shadow");
+            Trigger(moveBall, "MissTracker", "MissMoveTracker", new Vector3(11.5f, 2f, 0.5f)).transform.localPosition = new Vector3(0, 1f, -3f);
+
+            GameObject whiteGate = Child(prefabs, "whitegate");
+            BoxCollider gate = whiteGate.AddComponent<BoxCollider>();
+            gate.isTrigger = true;
+            gate.size = new Vector3(11.5f, 4f, 0.5f);
+            whiteGate.tag = "WhiteGate";
+            run.whiteGatePrefab = whiteGate.AddComponent<WhiteGate>();
+            Ui<MeshRenderer>(whiteGate, "Body");
+            Ui<TextMesh>(whiteGate, "TimeAppear");
+
+            GameObject box = Child(prefabs, "misterybox");
+            run.misteryBoxPrefab = box.AddComponent<MisteryBox>();
+            Trigger(box, "Box", "Mistery", new Vector3(2f, 2f, 2f));
+            Ui<ParticleSystem>(box, "Explore");
+            Ui<TextMesh>(box, "TimeAppear");
+
+            GameObject explore = Child(prefabs, "ballexplore");
+            run.ballExplorePrefab = explore.AddComponent<BallExplore>();
+            foreach (string part in new[] { "Explore", "Explore/Beam", "Explore/Dust", "Explore/InnerRing", "Explore/GrowRing" })
+                Ui<ParticleSystem>(explore, part);
+
+            GameObject note = Trigger(prefabs, "note", "NoteEvent", new Vector3(2f, 2f, 2f));
+            Ui<ParticleSystem>(note, "Explore");
+            run.notePrefab = note;
+        }
+
+        static GameObject Trigger(GameObject parent, string name, string tag, Vector3 size)
+        {
+            GameObject go = Child(parent, name);
+            BoxCollider collider = go.AddComponent<BoxCollider>();
+            collider.isTrigger = true;
+            collider.size = size;
+            go.tag = tag;
+            return go;
         }
 
         static BallController BuildBall(GameObject ballObject)
@@ -529,14 +589,6 @@ namespace Host
                 current = next;
             }
             return current.gameObject;
-        }
-
-        // An inactive template under the given object, as Unity keeps a prefab reference.
-        static GameObject Template(GameObject parent, string name)
-        {
-            GameObject go = Child(parent, name);
-            go.SetActive(false);
-            return go;
         }
 
         static T Ui<T>(GameObject root, string path) where T : Component
