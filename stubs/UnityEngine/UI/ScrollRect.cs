@@ -1,0 +1,42 @@
+// Stand-in for UnityEngine.UI.ScrollRect: holds its content and scroll position; setting the position raises onValueChanged.
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class ScrollRect : UIBehaviour
+    {
+        [Serializable]
+        public class ScrollRectEvent : UnityEvent<Vector2>
+        {
+        }
+
+        [SerializeField] private RectTransform m_Content;
+        [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
+        private Vector2 m_NormalizedPosition = new Vector2(0f, 1f);
+
+        public RectTransform content
+        {
+            get => m_Content;
+            set => m_Content = value;
+        }
+
+        public ScrollRectEvent onValueChanged
+        {
+            get => m_OnValueChanged;
+            set => m_OnValueChanged = value;
+        }
+
+        public Vector2 normalizedPosition
+        {
+            get => m_NormalizedPosition;
+            set
+            {
+                if (m_NormalizedPosition == value) return;
+                m_NormalizedPosition = value;
+                m_OnValueChanged.Invoke(value);
+            }
+        }
+    }
+}
