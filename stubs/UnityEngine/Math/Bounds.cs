@@ -20,21 +20,6 @@ namespace UnityEngine
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
 
-        public bool Intersects(Bounds other) =>
-            min.x <= other.max.x && max.x >= other.min.x &&
-            min.y <= other.max.y && max.y >= other.min.y &&
-            min.z <= other.max.z && max.z >= other.min.z;
-
-        public bool Contains(Vector3 point) =>
-            point.x >= min.x && point.x <= max.x && point.y >= min.y && point.y <= max.y && point.z >= min.z && point.z <= max.z;
-
-        public void Encapsulate(Vector3 point)
-        {
-            Vector3 lo = Vector3.Min(min, point), hi = Vector3.Max(max, point);
-            center = (lo + hi) * 0.5f;
-            size = hi - lo;
-        }
-
         public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.size == b.size;
         public static bool operator !=(Bounds a, Bounds b) => !(a == b);
 

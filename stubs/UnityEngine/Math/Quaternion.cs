@@ -65,9 +65,9 @@ namespace UnityEngine
 
         public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
+        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => Nlerp(a, b, Mathf.Clamp01(t));
 
-        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
+        private static Quaternion Nlerp(Quaternion a, Quaternion b, float t)
         {
             if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
             return Normalize(new Quaternion(
@@ -79,7 +79,7 @@ namespace UnityEngine
             t = Mathf.Clamp01(t);
             float dot = Dot(a, b);
             if (dot < 0f) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); dot = -dot; }
-            if (dot > 0.9995f) return LerpUnclamped(a, b, t);
+            if (dot > 0.9995f) return Nlerp(a, b, t);
             double theta = Math.Acos(dot);
             double sin = Math.Sin(theta);
             float wa = (float)(Math.Sin((1 - t) * theta) / sin);
