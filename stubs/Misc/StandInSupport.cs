@@ -1,9 +1,7 @@
 // Support shared by the SDK stand-ins (no SDK of its own): ids kept in files of the data folder, and
-// callbacks handed to the frame loop's task scheduler, the way an SDK answers on Unity's thread at a later frame.
+// callbacks handed to the frame loop's scheduler, the way an SDK answers on Unity's thread at a later frame.
 using System;
 using System.IO;
-using System.Threading;
-using System.Threading.Tasks;
 using UnityEngine;
 
 namespace StandIns
@@ -45,13 +43,7 @@ namespace StandIns
 
     internal static class Later
     {
-        internal static void Run(Action action)
-        {
-            Task.Factory.StartNew(() =>
-            {
-                try { action(); }
-                catch (Exception e) { Debug.LogError(e.ToString()); }
-            }, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Current);
-        }
+        // Runs at the next frame's pump of the engine's scheduler (its exceptions are logged as Unity logs them).
+        internal static void Run(Action action) => Engine.Post(_ => action(), null);
     }
 }
