@@ -35,6 +35,12 @@ namespace Evvezo.ContentTool
         static string key;
         static bool newestFirst;
 
+        internal static void Restart()
+        {
+            key = null;
+            newestFirst = false;
+        }
+
         public static void InitKey(string contentKey) => key = contentKey;
 
         public static void InitSortingType(AmaContentSortingType sortingType) => newestFirst = sortingType == AmaContentSortingType.DESCENDING;

@@ -66,6 +66,7 @@ namespace Facebook.Unity
 
         public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity = null)
         {
+            AccessToken.CurrentAccessToken = null;
             string[] session = LocalFiles.Read(SessionFile)?.Split('\n');
             if (session != null && session.Length >= 3)
                 SignIn(session[0], session[1], session[2]);
@@ -142,6 +143,8 @@ namespace Facebook.Unity
             }
             return new Result("Unsupported request: " + method + " " + query, null);
         }
+
+        internal static void Restart() => AccessToken.CurrentAccessToken = null;
 
         static void SignIn(string id, string name, string token)
         {

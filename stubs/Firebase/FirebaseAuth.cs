@@ -46,6 +46,8 @@ namespace Firebase.Auth
 
         public static FirebaseAuth DefaultInstance => defaultInstance ??= new FirebaseAuth();
 
+        internal static void Restart() => defaultInstance = null;
+
         EventHandler stateChanged;
 
         public FirebaseUser CurrentUser { get; private set; }

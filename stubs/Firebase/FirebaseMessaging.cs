@@ -33,5 +33,11 @@ namespace Firebase.Messaging
         }
 
         public static event EventHandler<MessageReceivedEventArgs> MessageReceived;
+
+        internal static void Restart()
+        {
+            tokenReceived = null;
+            MessageReceived = null;
+        }
     }
 }

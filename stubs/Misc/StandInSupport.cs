@@ -41,6 +41,21 @@ namespace StandIns
         }
     }
 
+    // A new start of the app (the engine's Reset): what the SDKs keep in the app's memory goes; what their
+    // services keep (Facebook's accounts and friends, the database, scheduled notifications) stays.
+    internal static class SdkStandIns
+    {
+        internal static void Restart()
+        {
+            Facebook.Unity.FB.Restart();
+            Firebase.Auth.FirebaseAuth.Restart();
+            Firebase.Messaging.FirebaseMessaging.Restart();
+            UTNotifications.Manager.Instance.Restart();
+            Evvezo.ContentTool.AmaContentTool.Restart();
+            Amanotes.ContentTool.AmaContentTool.Restart();
+        }
+    }
+
     internal static class Later
     {
         // Runs at the next frame's pump of the engine's scheduler (its exceptions are logged as Unity logs them).

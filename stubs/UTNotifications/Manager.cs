@@ -34,6 +34,8 @@ namespace UTNotifications
 
         public event OnNotificationClickHandler OnNotificationClicked;
 
+        internal void Restart() => OnNotificationClicked = null;
+
         public bool Initialize(bool willHandleReceivedNotifications, int startId = 0, bool incrementalId = false)
         {
             Debug.Log("UTNotifications initialized");
