@@ -26,7 +26,8 @@ namespace Host
 
             Scenes.Register();
             SceneManager.LoadScene(Scenes.Init);
-            while (!Application.quitRequested && Time.timeAsDouble < seconds)
+            double frames = seconds / Engine.FrameLength;
+            for (long frame = 0; frame < frames && !Engine.QuitRequested; frame++)
                 Engine.Step();
             Engine.Quit();
             return 0;

@@ -87,9 +87,9 @@ namespace Host
             GameObject ads = Root("AdsManager");
             AdsManager adsManager = ads.AddComponent<AdsManager>();
             AdNetwork network = Child(ads, "AdNetwork").AddComponent<AdNetwork>();
-            Replace(ref adsManager.mainAdn, network);
-            Replace(ref adsManager.secondaryAdn, network);
-            Replace(ref adsManager.adn, network);
+            adsManager.mainAdn = network;
+            adsManager.secondaryAdn = network;
+            adsManager.adn = network;
             adsManager.secondaryCountries = new List<string>();
             adsManager.allowBanner = true;
 
@@ -381,9 +381,9 @@ namespace Host
             Child(track, "Obstascle");
             run.ListSplines = new List<CurvySpline>();
             for (int i = 0; i < 3; i++) run.ListSplines.Add(Child(track, "Spline" + i).AddComponent<CurvySpline>());
-            Replace(ref run.TrackSpline, run.ListSplines[0]);
-            Replace(ref run.CurrSpline, run.ListSplines[0]);
-            Replace(ref run.Controller, runner);
+            run.TrackSpline = run.ListSplines[0];
+            run.CurrSpline = run.ListSplines[0];
+            run.Controller = runner;
             run.speedDefault = 40f;
             run.colorSpeed = 2f;
             run.listSwitchLineNumber = new List<SwitchLineNumber>();
@@ -398,7 +398,7 @@ namespace Host
             GameObject canvas = Root("Canvas");
             canvas.AddComponent<Canvas>();
             GameController game = canvas.AddComponent<GameController>();
-            Replace(ref game.ball, ball);
+            game.ball = ball;
             game.mainCamera = mainCamera;
             game.uiCamera = Child(canvas, "UICamera").AddComponent<Camera>();
             game.timeScale = 1f;
@@ -562,18 +562,6 @@ namespace Host
             ui.btnCloseGround = null;
             hidden.Add(window);
             return ui;
-        }
-
-        // Points a field at the scene's own object, ending the stand-in object the data rule made
-        // for it, so that no second BallController, RunnerController or AdNetwork wakes up.
-        static void Replace<T>(ref T field, T value) where T : UnityEngine.Object
-        {
-            T old = field;
-            field = value;
-            if (old == null || ReferenceEquals(old, value)) return;
-            GameObject go = old as GameObject ?? (old as Component)?.gameObject;
-            GameObject keep = value as GameObject ?? (value as Component)?.gameObject;
-            if (go != null && go != keep) UnityEngine.Object.DestroyImmediate(go);
         }
 
         static GameObject Root(string name)

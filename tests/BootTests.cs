@@ -20,7 +20,7 @@ public class BootTests : IDisposable
         Directory.CreateDirectory(dataFolder);
         remoteConfigFile = dataFolder + "-remote.json";
         Engine.Reset();
-        Application.persistentDataPath = dataFolder;
+        Engine.DataFolder = dataFolder;
         Environment.SetEnvironmentVariable("REMOTE_CONFIG_FILE", null);
         Scenes.Register();
     }
@@ -28,6 +28,7 @@ public class BootTests : IDisposable
     public void Dispose()
     {
         Engine.Reset();
+        Engine.DataFolder = null;
         Environment.SetEnvironmentVariable("REMOTE_CONFIG_FILE", null);
         try { Directory.Delete(dataFolder, true); } catch (IOException) { }
         try { File.Delete(remoteConfigFile); } catch (IOException) { }
@@ -79,7 +80,7 @@ public class BootTests : IDisposable
         PlayerPrefs.Save();
 
         Engine.Reset();
-        Application.persistentDataPath = dataFolder;
+        Engine.DataFolder = dataFolder;
         RemoteConfig("{\"InitGold\": 999}");
         Assert.True(Boot(Scenes.Home, 30), "second start still in " + ActiveScene);
 
