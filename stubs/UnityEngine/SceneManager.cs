@@ -15,10 +15,6 @@ namespace UnityEngine.SceneManagement
         internal string m_Name;
 
         public string name => m_Name;
-
-        public bool isLoaded => m_Handle != 0 && m_Handle == Engine.s_SceneHandle;
-
-        public int handle => m_Handle;
     }
 
     public static class SceneManager
