@@ -8,6 +8,8 @@ namespace UnityEngine
         public static float DefaultLength { get; set; } = 120f;
 
         float m_Length = -1f;
+        int m_Frequency = 44100;
+        int m_Channels = 2;
 
         public float length
         {
@@ -15,11 +17,23 @@ namespace UnityEngine
             set => m_Length = value;
         }
 
-        public int frequency => 44100;
+        public int frequency => m_Frequency;
 
-        public int samples => (int)(length * frequency);
+        public int samples => (int)(length * m_Frequency);
 
-        public int channels => 2;
+        public int channels => m_Channels;
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            frequency = frequency > 0 ? frequency : 44100;
+            return new AudioClip
+            {
+                name = name,
+                m_Frequency = frequency,
+                m_Channels = channels,
+                m_Length = (float)lengthSamples / frequency,
+            };
+        }
     }
 
     public class AudioSource : Behaviour
