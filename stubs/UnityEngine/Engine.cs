@@ -276,31 +276,13 @@ namespace UnityEngine
             if (c is MonoBehaviour mb) s_Behaviours.Add(mb);
         }
 
-        // Unity UI objects carry a RectTransform in place of the Transform; asked for one, the object gets one.
+        // Unity UI objects carry a RectTransform in place of the Transform. Here every object's Transform is made as a
+        // RectTransform and becomes one in earnest (its rectangle counts for its children) once asked for as one, so
+        // references taken to the Transform before stay good.
         internal static RectTransform SwapToRectTransform(GameObject go)
         {
-            if (go.m_Transform is RectTransform existing) return existing;
-            Transform old = go.m_Transform;
-            var rt = new RectTransform();
-            rt.CopyFrom(old);
-            rt.m_GameObject = go;
-            rt.m_Parent = old.m_Parent;
-            if (old.m_Parent != null)
-            {
-                int i = old.m_Parent.m_Children.IndexOf(old);
-                old.m_Parent.m_Children[i] = rt;
-            }
-            foreach (Transform child in old.m_Children)
-            {
-                child.m_Parent = rt;
-                rt.m_Children.Add(child);
-            }
-            old.m_Children.Clear();
-            old.m_Parent = null;
-            old.m_Destroyed = true;
-            go.m_Components[go.m_Components.IndexOf(old)] = rt;
-            go.m_Transform = rt;
-            RegisterComponent(rt);
+            var rt = (RectTransform)go.m_Transform;
+            rt.m_IsRect = true;
             return rt;
         }
 

@@ -21,7 +21,7 @@ namespace UnityEngine
         {
             this.name = name;
             m_StandIn = Engine.s_Building || Engine.s_StandInCreation > 0;
-            m_Transform = new Transform();
+            m_Transform = new RectTransform();
             AttachComponent(m_Transform);
             Engine.Register(this);
         }
@@ -95,10 +95,9 @@ namespace UnityEngine
 
         public Component GetComponent(Type type)
         {
+            if (type == typeof(RectTransform)) return Engine.SwapToRectTransform(this);
             Component c = FindComponent(type);
             if (c != null) return c;
-            if (type == typeof(RectTransform) || type.IsSubclassOf(typeof(RectTransform)))
-                return Engine.SwapToRectTransform(this);
             if (m_StandIn && !m_Destroyed && StandIn.CanAutoAdd(type)) return AddComponent(type);
             return null;
         }

@@ -9,6 +9,7 @@ namespace UnityEngine
             Vertical = 1,
         }
 
+        internal bool m_IsRect;     // asked for as a RectTransform (a UI object): its rectangle counts for its children
         internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         internal Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
         internal Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
@@ -43,11 +44,7 @@ namespace UnityEngine
         {
             get
             {
-                if (m_Parent is RectTransform p)
-                {
-                    Vector2 s = p.Size;
-                    return s;
-                }
+                if (m_Parent is RectTransform p && p.m_IsRect) return p.Size;
                 return new Vector2(0f, 0f);
             }
         }
@@ -68,7 +65,7 @@ namespace UnityEngine
             get
             {
                 Vector2 ps = ParentSize;
-                Vector2 pp = m_Parent is RectTransform p ? p.m_Pivot : new Vector2(0.5f, 0.5f);
+                Vector2 pp = m_Parent is RectTransform p && p.m_IsRect ? p.m_Pivot : new Vector2(0.5f, 0.5f);
                 float ax = m_AnchorMin.x + (m_AnchorMax.x - m_AnchorMin.x) * m_Pivot.x;
                 float ay = m_AnchorMin.y + (m_AnchorMax.y - m_AnchorMin.y) * m_Pivot.y;
                 return new Vector2((ax - pp.x) * ps.x, (ay - pp.y) * ps.y);
@@ -128,13 +125,6 @@ namespace UnityEngine
                 m_SizeDelta = new Vector2(size - (m_AnchorMax.x - m_AnchorMin.x) * ps.x, m_SizeDelta.y);
             else
                 m_SizeDelta = new Vector2(m_SizeDelta.x, size - (m_AnchorMax.y - m_AnchorMin.y) * ps.y);
-        }
-
-        internal void CopyFrom(Transform t)
-        {
-            m_LocalPosition = t.m_LocalPosition;
-            m_LocalRotation = t.m_LocalRotation;
-            m_LocalScale = t.m_LocalScale;
         }
     }
 }

@@ -230,6 +230,7 @@ namespace UnityEngine
                 if (c is RectTransform srt)
                 {
                     var r = new RectTransform();
+                    r.m_IsRect = srt.m_IsRect;
                     r.m_AnchorMin = srt.m_AnchorMin;
                     r.m_AnchorMax = srt.m_AnchorMax;
                     r.m_Pivot = srt.m_Pivot;
