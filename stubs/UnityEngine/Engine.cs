@@ -134,8 +134,9 @@ namespace UnityEngine
         /// <summary>Sends OnApplicationQuit to the active scripts, as Unity does when the player ends.</summary>
         public static void Quit() => Run(() => Broadcast("OnApplicationQuit", null, null, false));
 
-        /// <summary>Ends every object (OnDisable/OnDestroy), clears time, input, coroutines, loaded resources and cached prefs.
-        /// Registered scene builders and folder settings are kept.</summary>
+        /// <summary>A new start of the app: ends every object (OnDisable/OnDestroy), clears time, input, coroutines,
+        /// loaded resources, cached prefs and the SDK stand-ins' in-memory state. Registered scene builders and folder
+        /// settings are kept.</summary>
         public static void Reset()
         {
             Run(() =>
@@ -167,6 +168,7 @@ namespace UnityEngine
             Random.InitState(0);
             Exceptions.Clear();
             FrameLength = 1f / 60f;
+            StandIns.SdkStandIns.Restart();
         }
 
         static void Frame()
