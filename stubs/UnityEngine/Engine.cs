@@ -383,14 +383,10 @@ namespace UnityEngine
 
         // ---- destroying ----
 
+        // Destroy: at the end of the current frame (of the next one when called between frames, as by a test's tap).
         internal static void RequestDestroy(Object obj)
         {
             if (Object.IsDead(obj) || obj.m_DestroyPending) return;
-            if (!s_InFrame && !s_Loading)
-            {
-                DestroyNow(obj);
-                return;
-            }
             obj.m_DestroyPending = true;
             s_PendingDestroy.Add(obj);
         }
