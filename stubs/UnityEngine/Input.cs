@@ -7,23 +7,7 @@ namespace UnityEngine
     public enum KeyCode
     {
         None = 0,
-        Backspace = 8,
-        Tab = 9,
-        Return = 13,
         Escape = 27,
-        Space = 32,
-        Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52,
-        Alpha5 = 53, Alpha6 = 54, Alpha7 = 55, Alpha8 = 56, Alpha9 = 57,
-        A = 97, B = 98, C = 99, D = 100, E = 101, F = 102, G = 103, H = 104, I = 105, J = 106, K = 107, L = 108, M = 109,
-        N = 110, O = 111, P = 112, Q = 113, R = 114, S = 115, T = 116, U = 117, V = 118, W = 119, X = 120, Y = 121, Z = 122,
-        UpArrow = 273,
-        DownArrow = 274,
-        RightArrow = 275,
-        LeftArrow = 276,
-        Menu = 319,
-        Mouse0 = 323,
-        Mouse1 = 324,
-        Mouse2 = 325,
     }
 
     public static class Input
@@ -53,15 +37,15 @@ namespace UnityEngine
 
         // ---- setters for runs and tests (not Unity members) ----
 
-        /// <summary>Presses a mouse button (or a touch) at the current mousePosition: down this frame, held until released.</summary>
+        /// <summary>Presses a mouse button (a finger) at mousePosition: down during the next frame, held until released.</summary>
         public static void PressMouseButton(int button)
         {
             if (!Valid(button)) return;
-            if (!s_Held[button]) s_Down[button] = true;
+            s_Down[button] = true;
             s_Held[button] = true;
         }
 
-        /// <summary>Releases a mouse button: up this frame, no longer held.</summary>
+        /// <summary>Releases a mouse button: up during the next frame, no longer held.</summary>
         public static void ReleaseMouseButton(int button)
         {
             if (!Valid(button)) return;
@@ -69,13 +53,14 @@ namespace UnityEngine
             s_Held[button] = false;
         }
 
-        /// <summary>Presses a key (KeyCode.Escape is the phone's Back): down this frame, held until released.</summary>
+        /// <summary>Presses a key (KeyCode.Escape is the phone's Back): down during the next frame, held until released.</summary>
         public static void PressKey(KeyCode key)
         {
-            if (s_KeysHeld.Add(key)) s_KeysDown.Add(key);
+            s_KeysHeld.Add(key);
+            s_KeysDown.Add(key);
         }
 
-        /// <summary>Releases a key: up this frame.</summary>
+        /// <summary>Releases a key: up during the next frame.</summary>
         public static void ReleaseKey(KeyCode key)
         {
             if (s_KeysHeld.Remove(key)) s_KeysUp.Add(key);
