@@ -1,6 +1,5 @@
 // Stands in for the AppsFlyer attribution SDK (legacy v4 Unity API, global static class AppsFlyer):
-// settings and events are logged; the AppsFlyer id of this install is made once per data folder.
-using System;
+// settings and events are logged; the AppsFlyer id of this install is the same at every start of the install.
 using System.Collections.Generic;
 using System.Linq;
 using StandIns;
@@ -8,8 +7,6 @@ using UnityEngine;
 
 public static class AppsFlyer
 {
-    const string IdFile = "appsflyer_id.txt";
-
     public static void setAppsFlyerKey(string key) => Debug.Log("AppsFlyer key set");
 
     public static void setIsDebug(bool shouldEnable) => Debug.Log("AppsFlyer debug " + shouldEnable);
@@ -25,9 +22,5 @@ public static class AppsFlyer
     }
 
     public static string getAppsFlyerId() =>
-        LocalFiles.StableId(IdFile, () =>
-        {
-            var random = new System.Random();
-            return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + "-" + random.Next(1000000, 9999999) + random.Next(100000000, 999999999);
-        });
+        InstallIds.Digits("appsflyer id", 13) + "-" + InstallIds.Digits("appsflyer id suffix", 16);
 }

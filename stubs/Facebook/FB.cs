@@ -1,6 +1,6 @@
 // Stands in for the Facebook SDK for Unity (Facebook.Unity): init, login, logout, Graph API calls.
 // A login signs in a local account: id and name from the environment variables FB_USER_ID and FB_USER_NAME,
-// else an id made once per data folder. The session is kept in a file of the data folder, so a second start is
+// else an id of this install (its data folder). The session is kept in a file of the data folder, so a second start is
 // still logged in, as on a phone. Graph answers come from what a run gave FacebookStandIn (friends) and from
 // what the game posted. Callbacks come at a later frame, as the SDK's do.
 using System;
@@ -57,7 +57,6 @@ namespace Facebook.Unity
     public static class FB
     {
         const string SessionFile = "facebook_session.txt";
-        const string LocalIdFile = "facebook_local_user_id.txt";
 
         // Tokens this stand-in handed out, with the account each belongs to (what Facebook's server knows).
         static readonly Dictionary<string, (string id, string name)> issuedTokens = new Dictionary<string, (string, string)>();
@@ -78,11 +77,11 @@ namespace Facebook.Unity
         {
             string id = Environment.GetEnvironmentVariable(FacebookStandIn.UserIdVariable);
             if (string.IsNullOrEmpty(id))
-                id = LocalFiles.StableId(LocalIdFile, () => "10" + new System.Random().NextInt64(1000000000000L, 9999999999999L));
+                id = "10" + InstallIds.Digits("facebook user", 13);
             string name = Environment.GetEnvironmentVariable(FacebookStandIn.UserNameVariable);
             if (string.IsNullOrEmpty(name))
                 name = "Player " + id.Substring(Math.Max(0, id.Length - 4));
-            string token = "local-" + Guid.NewGuid().ToString("N");
+            string token = "local-" + InstallIds.Hex("facebook token " + id + " " + issuedTokens.Count, 32);
             SignIn(id, name, token);
             LocalFiles.Write(SessionFile, id + "\n" + name + "\n" + token);
             Debug.Log("FB login: " + id + " (" + name + ") with " + string.Join(",", permissions ?? Enumerable.Empty<string>()));

@@ -1,5 +1,4 @@
-// Stands in for Firebase Instance ID (Firebase.InstanceId): the push token of this install, made once per data folder.
-using System;
+// Stands in for Firebase Instance ID (Firebase.InstanceId): the push token of this install, the same at every start of the install.
 using System.Threading.Tasks;
 using StandIns;
 
@@ -7,12 +6,10 @@ namespace Firebase.InstanceId
 {
     public class FirebaseInstanceId
     {
-        const string TokenFile = "firebase_instance_token.txt";
-
         public static FirebaseInstanceId DefaultInstance { get; } = new FirebaseInstanceId();
 
         public Task<string> GetTokenAsync() => Task.FromResult(Token);
 
-        internal static string Token => LocalFiles.StableId(TokenFile, () => "local-" + Guid.NewGuid().ToString("N"));
+        internal static string Token => "local-" + InstallIds.Hex("instance id token", 32);
     }
 }

@@ -1,7 +1,10 @@
-// Support shared by the SDK stand-ins (no SDK of its own): ids kept in files of the data folder, and
+// Support shared by the SDK stand-ins (no SDK of its own): ids of this install, files of the data folder, and
 // callbacks handed to the frame loop's scheduler, the way an SDK answers on Unity's thread at a later frame.
 using System;
 using System.IO;
+using System.Numerics;
+using System.Security.Cryptography;
+using System.Text;
 using UnityEngine;
 
 namespace StandIns
@@ -27,18 +30,19 @@ namespace StandIns
             string path = PathOf(fileName);
             if (File.Exists(path)) File.Delete(path);
         }
+    }
 
-        // An id made once per data folder and kept in fileName.
-        internal static string StableId(string fileName, Func<string> make)
-        {
-            string id = Read(fileName)?.Trim();
-            if (string.IsNullOrEmpty(id))
-            {
-                id = make();
-                Write(fileName, id);
-            }
-            return id;
-        }
+    // Ids of this install (its data folder) for a purpose: the same at every start, another for another folder.
+    internal static class InstallIds
+    {
+        static byte[] Hash(string purpose) =>
+            SHA256.HashData(Encoding.UTF8.GetBytes(SystemInfo.deviceUniqueIdentifier + ":" + purpose));
+
+        internal static string Hex(string purpose, int length) =>
+            Convert.ToHexString(Hash(purpose)).ToLowerInvariant().Substring(0, length);
+
+        internal static string Digits(string purpose, int length) =>
+            new BigInteger(Hash(purpose), isUnsigned: true).ToString().Substring(0, length);
     }
 
     // A new start of the app (the engine's Reset): what the SDKs keep in the app's memory goes; what their
