@@ -16,7 +16,6 @@ public class PrefabSupport : MonoBehaviour
         if (Instance == null)
         {
             Instance = this;
-            DontDestroyOnLoad(gameObject);
         }
     }
 }

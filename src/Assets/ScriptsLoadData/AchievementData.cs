@@ -25,7 +25,6 @@ public class AchievementData : MonoBehaviour
         if (Instance == null)
         {
             Instance = this;
-            DontDestroyOnLoad(gameObject);
             counters = null;
         }
     }

@@ -24,7 +24,6 @@ public class RemoteCfg : MonoBehaviour
         if (instance == null)
         {
             instance = this;
-            DontDestroyOnLoad(gameObject);
             loaded = false;
             values = LoadDefaults();
         }
