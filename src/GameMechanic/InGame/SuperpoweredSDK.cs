@@ -5,12 +5,10 @@ using UnityEngine;
 // The game's music player, a wrapper over the native Superpowered player. The native player is a device the game
 // cannot have here, so the wrapper plays the opened song through an AudioSource: positions are seconds of song time,
 // the speed is the tempo rate, the volume is music on (1) / off (0) times the song's own songVolume (0..1).
-// Nothing decodes the mp3: the song lasts as long as its file would at 128 kbit/s.
+// Nothing decodes the mp3 here: the opened song plays as the engine's blank clip named after it (Songs/<name>).
 public class SuperpoweredSDK : MonoBehaviour
 {
     public static SuperpoweredSDK Instance;
-
-    const float Mp3BitRate = 128000f;
 
     AudioSource source;
     float volume = 1f;
@@ -52,9 +50,7 @@ public class SuperpoweredSDK : MonoBehaviour
             source.clip = null;
             return false;
         }
-        const int frequency = 44100;
-        float seconds = new FileInfo(path).Length * 8f / Mp3BitRate;
-        source.clip = AudioClip.Create(Path.GetFileNameWithoutExtension(path), Mathf.Max(1, (int)(seconds * frequency)), 2, frequency, false);
+        source.clip = Resources.Load<AudioClip>("Songs/" + Path.GetFileNameWithoutExtension(path));
         source.time = 0;
         Debug.Log("SuperpoweredSDK: opened " + path);
         return true;
