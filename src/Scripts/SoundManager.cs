@@ -20,7 +20,7 @@ public class SoundManager : MonoBehaviour
         }
         else if (instance != this)
         {
-            Destroy(gameObject);
+            Destroy(this);
             return;
         }
         source = gameObject.AddComponent<AudioSource>();

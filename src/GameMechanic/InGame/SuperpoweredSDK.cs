@@ -31,7 +31,7 @@ public class SuperpoweredSDK : MonoBehaviour
         }
         else if (Instance != this)
         {
-            Destroy(gameObject);
+            Destroy(this);
             return;
         }
         source = gameObject.AddComponent<AudioSource>();

@@ -23,7 +23,7 @@ public class InAppPurchaser : MonoBehaviour, IStoreListener
         }
         else if (instance != this)
         {
-            Destroy(gameObject);
+            Destroy(this);
         }
     }
 
