@@ -6,7 +6,7 @@ public class View3DBall : MonoBehaviour
 {
     public static View3DBall Instance;
 
-    public new Camera camera;
+    public Camera camera;
     public GameObject circleAnimation;
 
     Transform stage;
