@@ -24,6 +24,7 @@ namespace Host
                 }
             }
 
+            SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("[host] scene " + scene.name + " loaded");
             Scenes.Register();
             SceneManager.LoadScene(Scenes.Init);
             double frames = seconds / Engine.FrameLength;

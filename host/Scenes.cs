@@ -35,6 +35,8 @@ namespace Host
 
         public static void BuildInit()
         {
+            ShapePopups();
+
             // The boot screen and its controller (release build: ads on, release on, content tool off).
             GameObject init = Root("InitController");
             InitController ic = init.AddComponent<InitController>();
@@ -76,6 +78,9 @@ namespace Host
             // The UI root kept across scenes: loading screens, header bars, popups, fly-to-header effects.
             BuildUISupport();
 
+            // The icons that fly into the header bars (it keeps itself).
+            Root("FlatEffect").AddComponent<FlatEffect>();
+
             // Analytics, attribution, notifications, sign-in and cloud, ads: each keeps itself.
             Root("AnalyticHelper").AddComponent<AnalyticHelper>();
             AppsFlyerInit appsFlyer = Root("AppsFlyerInit").AddComponent<AppsFlyerInit>();
@@ -96,10 +101,16 @@ namespace Host
             Finish();
         }
 
+        // Popups load from Resources as prefabs; the children the code reaches by index are laid out here.
+        static void ShapePopups()
+        {
+            GameObject continuePlay = Resources.Load<GameObject>("Prefabs/Popup/ContinuePlay");
+            for (int i = 0; i < 3; i++) Child(continuePlay, "Window/Stars/ShineStars/" + i);
+        }
+
         static void BuildUISupport()
         {
             GameObject root = Root("UISupport");
-            root.AddComponent<Canvas>();
             UISupport ui = root.AddComponent<UISupport>();
             ui.screenHeight = 1920;
             ui.uiCamera = Child(root, "UICamera").AddComponent<Camera>();
@@ -127,7 +138,6 @@ namespace Host
             ui.objAdsSupport = adsOverlay;
             hidden.Add(adsOverlay);
 
-            Child(root, "FlatEffect").AddComponent<FlatEffect>();
         }
 
         static Transform Bar(GameObject root, string path, out Text value, out Button more)
@@ -151,17 +161,14 @@ namespace Host
                 GameObject ball = Child(holder, "ball_" + (i + 1));
                 ball.AddComponent<BoxCollider>();
                 GameObject body = Child(ball, "Body");
-                body.AddComponent<MeshFilter>();
-                body.AddComponent<MeshRenderer>().materials = new[] { new Material(Shader.Find("Standard")) };
+                body.AddComponent<Renderer>().sharedMaterials = new[] { Resources.Load<Material>("Materials/Ball") };
                 ballPrefabs[i] = ball;
             }
             prefabs.ballPrefabs = ballPrefabs;
-            prefabs.ballTextures = new Texture2D[4];
-            for (int i = 0; i < 4; i++) prefabs.ballTextures[i] = new Texture2D(2, 2);
 
             prefabs.roadMaterials = new List<Material>();
             for (int i = 0; i < Math.Max(roads, 1); i++)
-                prefabs.roadMaterials.Add(new Material(Shader.Find("Standard")) { name = "road_" + (i + 1) });
+                prefabs.roadMaterials.Add(Resources.Load<Material>("Materials/Road_" + (i + 1)));
 
             GameObject shadow = Child(holder, "shadow");
             shadow.AddComponent<SpriteRenderer>();
@@ -190,7 +197,6 @@ namespace Host
         public static void BuildHome()
         {
             GameObject canvas = Root("Canvas");
-            canvas.AddComponent<Canvas>();
             HomeController home = canvas.AddComponent<HomeController>();
             home.Background = Ui<Image>(canvas, "Background");
 
@@ -203,6 +209,8 @@ namespace Host
             Ui<RectTransform>(homeTab, "levelScroll/Viewport/Content");
             Ui<RectTransform>(homeTab, "levelScroll/Viewport/Content/Head");
             home.headItem = homeTab.transform.Find("levelScroll/Viewport/Content/Head");
+            // A song row of the list (the prefab the list pools): its three stars in order.
+            for (int i = 0; i < 3; i++) Ui<Image>(home.songPrefab.gameObject, "Stars/" + i);
             home.btnPlay = Ui<Button>(homeTab, "BtnPlay");
             home.btnLetgo = Ui<Button>(homeTab, "BtnLetgo");
             home.lastSongName = Ui<Text>(homeTab, "BtnLetgo/SongName");
@@ -275,7 +283,6 @@ namespace Host
             Ui<Text>(premium.gameObject, "Window/Background/Title");
 
             SaleShop sale = Panel<SaleShop>(canvas, "SaleShop");
-            Panel<FreeItemShop>(canvas, "FreeItemShop");
             Panel<FileSelector>(canvas, "FileSelector");
 
             // The shop's 3D ball preview.
@@ -337,6 +344,7 @@ namespace Host
             settings.objCredit = Child(settingTab, "Credit");
             int languages = Enum.GetValues(typeof(Language)).Length;
             settings.btnChooseLanguage = UiArray<Button>(settingTab, "Language/List", languages);
+            for (int i = 0; i < languages; i++) Ui<Text>(settingTab, "Language/List/" + i + "/Label");
             settings.btnCloseLanguage = Ui<Button>(settingTab, "Language/BtnClose");
             settings.btnShowAds = Ui<Button>(settingTab, "Debug/BtnShowAds");
             settings.btnSelect = Ui<Button>(settingTab, "Debug/BtnSelect");
@@ -396,7 +404,6 @@ namespace Host
 
             // The in-game UI: HUD, tutorial, pause, end screen, mystery box reward.
             GameObject canvas = Root("Canvas");
-            canvas.AddComponent<Canvas>();
             GameController game = canvas.AddComponent<GameController>();
             game.ball = ball;
             game.mainCamera = mainCamera;
@@ -448,7 +455,16 @@ namespace Host
             Ui<Image>(end.gameObject, "Window/SongUnlock/Line/0");
             Ui<Image>(end.gameObject, "Window/SongUnlock/Line/1");
 
-            Panel<MisteryBoxReward>(canvas, "MisteryBoxReward");
+            MisteryBoxReward mistery = Panel<MisteryBoxReward>(canvas, "MisteryBoxReward");
+            mistery.objEarn = Child(mistery.gameObject, "Window/Earn").transform;
+            for (int i = 0; i < 2; i++)
+            {
+                Ui<Image>(mistery.gameObject, "Window/Earn/" + i + "/Icon");
+                Ui<Text>(mistery.gameObject, "Window/Earn/" + i + "/Value");
+            }
+
+            // Shares the end screen's picture.
+            Root("ScreenShot").AddComponent<ScreenShot>();
 
             Finish();
         }
@@ -480,7 +496,7 @@ namespace Host
             gate.size = new Vector3(11.5f, 4f, 0.5f);
             whiteGate.tag = "WhiteGate";
             run.whiteGatePrefab = whiteGate.AddComponent<WhiteGate>();
-            Ui<MeshRenderer>(whiteGate, "Body");
+            Ui<Renderer>(whiteGate, "Body");
             Ui<TextMesh>(whiteGate, "TimeAppear");
 
             GameObject box = Child(prefabs, "misterybox");
