@@ -1,9 +1,7 @@
 // Support shared by the SDK stand-ins (no SDK of its own): ids kept in files of the data folder, and
-// callbacks handed to the frame loop's task scheduler, the way an SDK answers on Unity's thread at a later frame.
+// callbacks handed to the frame loop's scheduler, the way an SDK answers on Unity's thread at a later frame.
 using System;
 using System.IO;
-using System.Threading;
-using System.Threading.Tasks;
 using UnityEngine;
 
 namespace StandIns
@@ -43,15 +41,24 @@ namespace StandIns
         }
     }
 
+    // A new start of the app (the engine's Reset): what the SDKs keep in the app's memory goes; what their
+    // services keep (Facebook's accounts and friends, the database, scheduled notifications) stays.
+    internal static class SdkStandIns
+    {
+        internal static void Restart()
+        {
+            Facebook.Unity.FB.Restart();
+            Firebase.Auth.FirebaseAuth.Restart();
+            Firebase.Messaging.FirebaseMessaging.Restart();
+            UTNotifications.Manager.Instance.Restart();
+            Evvezo.ContentTool.AmaContentTool.Restart();
+            Amanotes.ContentTool.AmaContentTool.Restart();
+        }
+    }
+
     internal static class Later
     {
-        internal static void Run(Action action)
-        {
-            Task.Factory.StartNew(() =>
-            {
-                try { action(); }
-                catch (Exception e) { Debug.LogError(e.ToString()); }
-            }, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Current);
-        }
+        // Runs at the next frame's pump of the engine's scheduler (its exceptions are logged as Unity logs them).
+        internal static void Run(Action action) => Engine.Post(_ => action(), null);
     }
 }
