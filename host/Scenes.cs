@@ -17,10 +17,7 @@ namespace Host
         public const string Home = "1.Home";
         public const string Game = "2.Game";
 
-        // Roots of the scene being built: kept inactive while built, so that every Awake
-        // sees the Inspector values, then switched on together.
-        static readonly List<GameObject> roots = new List<GameObject>();
-        // Panel windows that start hidden: switched off once their panel's Awake has run.
+        // Objects that start hidden (closed windows, loading screens, the pause overlay).
         static readonly List<GameObject> hidden = new List<GameObject>();
 
         /// <summary>Registers a builder for each scene the game loads.</summary>
@@ -203,8 +200,7 @@ namespace Host
             // The three tabs: song list, shops, settings.
             GameObject homeTab = Child(canvas, "Home");
             home.homeTrans = homeTab.transform;
-            ScrollRect scroll = Ui<ScrollRect>(homeTab, "levelScroll");
-            home.levelScroll = scroll;
+            home.levelScroll = Ui<ScrollRect>(homeTab, "levelScroll");
             Ui<RectTransform>(homeTab, "levelScroll/Viewport").sizeDelta = new Vector2(1080f, 1500f);
             Ui<RectTransform>(homeTab, "levelScroll/Viewport/Content");
             Ui<RectTransform>(homeTab, "levelScroll/Viewport/Content/Head");
@@ -272,7 +268,7 @@ namespace Host
             challenge.objEarn = ObjArray(challenge.gameObject, "Window/Earn", 3);
             challenge.objDone = ObjArray(challenge.gameObject, "Window/Done", 3);
 
-            AchievementUI achievements = Panel<AchievementUI>(canvas, "AchievementUI");
+            Panel<AchievementUI>(canvas, "AchievementUI");
 
             LeaderboardUI leaderboard = Panel<LeaderboardUI>(canvas, "LeaderboardUI");
             Ui<Image>(leaderboard.gameObject, "Window/YourScore/Line1");
@@ -282,7 +278,7 @@ namespace Host
             Ui<Image>(premium.gameObject, "Window/Background");
             Ui<Text>(premium.gameObject, "Window/Background/Title");
 
-            SaleShop sale = Panel<SaleShop>(canvas, "SaleShop");
+            Panel<SaleShop>(canvas, "SaleShop");
             Panel<FileSelector>(canvas, "FileSelector");
 
             // The shop's 3D ball preview.
@@ -435,8 +431,13 @@ namespace Host
             game.aniPause = pause.AddComponent<AniFade>();
             game.btnResume = Ui<Button>(canvas, "Pause/BtnResume");
             game.fadeEndGameEffect = Ui<Image>(canvas, "FadeEndGame");
-            game.gateEndGame = Child(track, "GateEndGame").transform;
-            game.gateEndGameEffect = Ui<ParticleSystem>(track, "GateEndGame/Effect");
+            // The gate at the end of the song: the ball sets off its effect, then the white fade.
+            GameObject gate = Child(track, "GateEndGame");
+            game.gateEndGame = gate.transform;
+            game.gateEndGameEffect = Ui<ParticleSystem>(gate, "Effect");
+            Trigger(gate, "EndGameEffectCollider", "Untagged", new Vector3(12f, 4f, 1f)).transform.localPosition = new Vector3(0, 1f, -20f);
+            Trigger(gate, "Gate", "EndGameObj", new Vector3(12f, 4f, 1f)).transform.localPosition = new Vector3(0, 1f, 0);
+            hidden.Add(gate);
             game.objEndGameEffect_1 = Child(track, "EndGameEffect_1");
             game.objEndGameEffect_2 = Child(track, "EndGameEffect_2");
             hidden.Add(pause);
@@ -580,13 +581,7 @@ namespace Host
             return ui;
         }
 
-        static GameObject Root(string name)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            roots.Add(go);
-            return go;
-        }
+        static GameObject Root(string name) => new GameObject(name);
 
         // The object at a '/'-separated path under root, made where missing.
         static GameObject Child(GameObject root, string path)
@@ -629,13 +624,11 @@ namespace Host
             return items;
         }
 
-        // Switch the scene on: every Awake runs with the Inspector values set, then the windows
-        // that start closed are hidden.
+        // The engine wakes the scene up once its builder returns; what starts hidden is switched off first
+        // (AniFade still finds the Images and Texts of a closed window).
         static void Finish()
         {
-            foreach (GameObject root in roots) root.SetActive(true);
-            foreach (GameObject go in hidden) if (go) go.SetActive(false);
-            roots.Clear();
+            foreach (GameObject go in hidden) go.SetActive(false);
             hidden.Clear();
         }
     }

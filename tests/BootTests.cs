@@ -68,6 +68,10 @@ public class BootTests : IDisposable
         Assert.Equal(GSetting.FirstSong, GSetting.ListSong[0].Path);
         Assert.Equal(GSetting.FirstSong, GSetting.ListSong[GSetting.SelectedId].Path);
         Assert.Equal(1, AchievementData.GetInt(AchievementType.LOGIN_DAY));
+        // The tutorial song's level gets built: the tutorial shows over the tap-to-play button.
+        Assert.True(GSetting.IsFirstPlay);
+        Assert.True(Engine.RunUntil(() => GameController.Instance.tutorialTrans.gameObject.activeSelf, 10 * Fps));
+        Assert.True(GameController.Instance.btnPlay.gameObject.activeSelf);
         Assert.Empty(Engine.Exceptions);
     }
 
