@@ -102,6 +102,7 @@ namespace Host
         static void ShapePopups()
         {
             GameObject continuePlay = Resources.Load<GameObject>("Prefabs/Popup/ContinuePlay");
+            Ui<Image>(continuePlay, "Window");
             for (int i = 0; i < 3; i++) Child(continuePlay, "Window/Stars/ShineStars/" + i);
         }
 
