@@ -483,14 +483,14 @@ namespace Host
             Ui<TextMesh>(staticBall, "TimeAppear");
             Child(staticBall, "Arrow");
             Ui<SpriteRenderer>(staticBall, "Shadow");
-            Trigger(staticBall, "MissTracker", "MissStaticTracker", new Vector3(11.5f, 2f, 0.5f)).transform.localPosition = new Vector3(0, 1f, -3f);
+            Trigger(staticBall, "MissTracker", "MissStaticTracker", new Vector3(11.5f, 2f, 0.5f)).transform.localPosition = new Vector3(0, 1f, 3f);
 
             GameObject moveBall = Child(prefabs, "moveball");
             run.moveBallTrapPrefab = moveBall.AddComponent<MoveBall>();
             Ui<TextMesh>(moveBall, "TimeAppear");
             Child(moveBall, "Arrow");
             Ui<SpriteRenderer>(moveBall, "Shadow");
-            Trigger(moveBall, "MissTracker", "MissMoveTracker", new Vector3(11.5f, 2f, 0.5f)).transform.localPosition = new Vector3(0, 1f, -3f);
+            Trigger(moveBall, "MissTracker", "MissMoveTracker", new Vector3(11.5f, 2f, 0.5f)).transform.localPosition = new Vector3(0, 1f, 3f);
 
             GameObject whiteGate = Child(prefabs, "whitegate");
             BoxCollider gate = whiteGate.AddComponent<BoxCollider>();
