@@ -35,7 +35,7 @@ namespace Host
             ShapePopups();
 
             // The boot screen and its controller (release build: ads on, release on, content tool off).
-            GameObject init = Root("InitController");
+            GameObject init = UiRoot("InitController");
             InitController ic = init.AddComponent<InitController>();
             ic.isRelease = true;
             ic.isTest = false;
@@ -108,7 +108,7 @@ namespace Host
 
         static void BuildUISupport()
         {
-            GameObject root = Root("UISupport");
+            GameObject root = UiRoot("UISupport");
             UISupport ui = root.AddComponent<UISupport>();
             ui.screenHeight = 1920;
             ui.uiCamera = Child(root, "UICamera").AddComponent<Camera>();
@@ -194,7 +194,7 @@ namespace Host
 
         public static void BuildHome()
         {
-            GameObject canvas = Root("Canvas");
+            GameObject canvas = UiRoot("Canvas");
             HomeController home = canvas.AddComponent<HomeController>();
             home.Background = Ui<Image>(canvas, "Background");
 
@@ -400,7 +400,7 @@ namespace Host
             Root("SongController").AddComponent<SongController>();
 
             // The in-game UI: HUD, tutorial, pause, end screen, mystery box reward.
-            GameObject canvas = Root("Canvas");
+            GameObject canvas = UiRoot("Canvas");
             GameController game = canvas.AddComponent<GameController>();
             game.ball = ball;
             game.mainCamera = mainCamera;
@@ -584,6 +584,15 @@ namespace Host
 
         static GameObject Root(string name) => new GameObject(name);
 
+        // The root of a UI (a canvas): it and every object made under it carry a RectTransform, as in Unity,
+        // so no Transform the scripts hold is swapped for one later.
+        static GameObject UiRoot(string name)
+        {
+            var go = new GameObject(name);
+            go.AddComponent<RectTransform>();
+            return go;
+        }
+
         // The object at a '/'-separated path under root, made where missing.
         static GameObject Child(GameObject root, string path)
         {
@@ -596,6 +605,7 @@ namespace Host
                 if (next == null)
                 {
                     var go = new GameObject(part);
+                    if (current is RectTransform) go.AddComponent<RectTransform>();
                     go.transform.SetParent(current, false);
                     next = go.transform;
                 }
