@@ -91,6 +91,7 @@ public class BootTests : IDisposable
         Assert.Equal(500, PlayerData.Instance.Gold);
         Assert.Equal(45, PlayerData.Instance.Diamond);
         Assert.Contains(1, PlayerData.Instance.UnlockedBall);
+        Assert.False(GSetting.IsFirstPlay);
         Assert.NotNull(HomeController.Instance);
         Assert.Empty(Engine.Exceptions);
     }
