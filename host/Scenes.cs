@@ -17,10 +17,7 @@ namespace Host
         public const string Home = "1.Home";
         public const string Game = "2.Game";
 
-        // Roots of the scene being built: kept inactive while built, so that every Awake
-        // sees the Inspector values, then switched on together.
-        static readonly List<GameObject> roots = new List<GameObject>();
-        // Panel windows that start hidden: switched off once their panel's Awake has run.
+        // Objects that start hidden (closed windows, loading screens, the pause overlay).
         static readonly List<GameObject> hidden = new List<GameObject>();
 
         /// <summary>Registers a builder for each scene the game loads.</summary>
@@ -35,8 +32,10 @@ namespace Host
 
         public static void BuildInit()
         {
+            ShapePopups();
+
             // The boot screen and its controller (release build: ads on, release on, content tool off).
-            GameObject init = Root("InitController");
+            GameObject init = UiRoot("InitController");
             InitController ic = init.AddComponent<InitController>();
             ic.isRelease = true;
             ic.isTest = false;
@@ -76,6 +75,9 @@ namespace Host
             // The UI root kept across scenes: loading screens, header bars, popups, fly-to-header effects.
             BuildUISupport();
 
+            // The icons that fly into the header bars (it keeps itself).
+            Root("FlatEffect").AddComponent<FlatEffect>();
+
             // Analytics, attribution, notifications, sign-in and cloud, ads: each keeps itself.
             Root("AnalyticHelper").AddComponent<AnalyticHelper>();
             AppsFlyerInit appsFlyer = Root("AppsFlyerInit").AddComponent<AppsFlyerInit>();
@@ -96,10 +98,17 @@ namespace Host
             Finish();
         }
 
+        // Popups load from Resources as prefabs; the children the code reaches by index are laid out here.
+        static void ShapePopups()
+        {
+            GameObject continuePlay = Resources.Load<GameObject>("Prefabs/Popup/ContinuePlay");
+            Ui<Image>(continuePlay, "Window");
+            for (int i = 0; i < 3; i++) Child(continuePlay, "Window/Stars/ShineStars/" + i);
+        }
+
         static void BuildUISupport()
         {
-            GameObject root = Root("UISupport");
-            root.AddComponent<Canvas>();
+            GameObject root = UiRoot("UISupport");
             UISupport ui = root.AddComponent<UISupport>();
             ui.screenHeight = 1920;
             ui.uiCamera = Child(root, "UICamera").AddComponent<Camera>();
@@ -127,7 +136,6 @@ namespace Host
             ui.objAdsSupport = adsOverlay;
             hidden.Add(adsOverlay);
 
-            Child(root, "FlatEffect").AddComponent<FlatEffect>();
         }
 
         static Transform Bar(GameObject root, string path, out Text value, out Button more)
@@ -151,17 +159,14 @@ namespace Host
                 GameObject ball = Child(holder, "ball_" + (i + 1));
                 ball.AddComponent<BoxCollider>();
                 GameObject body = Child(ball, "Body");
-                body.AddComponent<MeshFilter>();
-                body.AddComponent<MeshRenderer>().materials = new[] { new Material(Shader.Find("Standard")) };
+                body.AddComponent<Renderer>().sharedMaterials = new[] { Resources.Load<Material>("Materials/Ball") };
                 ballPrefabs[i] = ball;
             }
             prefabs.ballPrefabs = ballPrefabs;
-            prefabs.ballTextures = new Texture2D[4];
-            for (int i = 0; i < 4; i++) prefabs.ballTextures[i] = new Texture2D(2, 2);
 
             prefabs.roadMaterials = new List<Material>();
             for (int i = 0; i < Math.Max(roads, 1); i++)
-                prefabs.roadMaterials.Add(new Material(Shader.Find("Standard")) { name = "road_" + (i + 1) });
+                prefabs.roadMaterials.Add(Resources.Load<Material>("Materials/Road_" + (i + 1)));
 
             GameObject shadow = Child(holder, "shadow");
             shadow.AddComponent<SpriteRenderer>();
@@ -189,20 +194,20 @@ namespace Host
 
         public static void BuildHome()
         {
-            GameObject canvas = Root("Canvas");
-            canvas.AddComponent<Canvas>();
+            GameObject canvas = UiRoot("Canvas");
             HomeController home = canvas.AddComponent<HomeController>();
             home.Background = Ui<Image>(canvas, "Background");
 
             // The three tabs: song list, shops, settings.
             GameObject homeTab = Child(canvas, "Home");
             home.homeTrans = homeTab.transform;
-            ScrollRect scroll = Ui<ScrollRect>(homeTab, "levelScroll");
-            home.levelScroll = scroll;
+            home.levelScroll = Ui<ScrollRect>(homeTab, "levelScroll");
             Ui<RectTransform>(homeTab, "levelScroll/Viewport").sizeDelta = new Vector2(1080f, 1500f);
             Ui<RectTransform>(homeTab, "levelScroll/Viewport/Content");
             Ui<RectTransform>(homeTab, "levelScroll/Viewport/Content/Head");
             home.headItem = homeTab.transform.Find("levelScroll/Viewport/Content/Head");
+            // A song row of the list (the prefab the list pools): its three stars in order.
+            for (int i = 0; i < 3; i++) Ui<Image>(home.songPrefab.gameObject, "Stars/" + i);
             home.btnPlay = Ui<Button>(homeTab, "BtnPlay");
             home.btnLetgo = Ui<Button>(homeTab, "BtnLetgo");
             home.lastSongName = Ui<Text>(homeTab, "BtnLetgo/SongName");
@@ -264,7 +269,7 @@ namespace Host
             challenge.objEarn = ObjArray(challenge.gameObject, "Window/Earn", 3);
             challenge.objDone = ObjArray(challenge.gameObject, "Window/Done", 3);
 
-            AchievementUI achievements = Panel<AchievementUI>(canvas, "AchievementUI");
+            Panel<AchievementUI>(canvas, "AchievementUI");
 
             LeaderboardUI leaderboard = Panel<LeaderboardUI>(canvas, "LeaderboardUI");
             Ui<Image>(leaderboard.gameObject, "Window/YourScore/Line1");
@@ -274,8 +279,7 @@ namespace Host
             Ui<Image>(premium.gameObject, "Window/Background");
             Ui<Text>(premium.gameObject, "Window/Background/Title");
 
-            SaleShop sale = Panel<SaleShop>(canvas, "SaleShop");
-            Panel<FreeItemShop>(canvas, "FreeItemShop");
+            Panel<SaleShop>(canvas, "SaleShop");
             Panel<FileSelector>(canvas, "FileSelector");
 
             // The shop's 3D ball preview.
@@ -337,6 +341,7 @@ namespace Host
             settings.objCredit = Child(settingTab, "Credit");
             int languages = Enum.GetValues(typeof(Language)).Length;
             settings.btnChooseLanguage = UiArray<Button>(settingTab, "Language/List", languages);
+            for (int i = 0; i < languages; i++) Ui<Text>(settingTab, "Language/List/" + i + "/Label");
             settings.btnCloseLanguage = Ui<Button>(settingTab, "Language/BtnClose");
             settings.btnShowAds = Ui<Button>(settingTab, "Debug/BtnShowAds");
             settings.btnSelect = Ui<Button>(settingTab, "Debug/BtnSelect");
@@ -395,8 +400,7 @@ namespace Host
             Root("SongController").AddComponent<SongController>();
 
             // The in-game UI: HUD, tutorial, pause, end screen, mystery box reward.
-            GameObject canvas = Root("Canvas");
-            canvas.AddComponent<Canvas>();
+            GameObject canvas = UiRoot("Canvas");
             GameController game = canvas.AddComponent<GameController>();
             game.ball = ball;
             game.mainCamera = mainCamera;
@@ -428,8 +432,13 @@ namespace Host
             game.aniPause = pause.AddComponent<AniFade>();
             game.btnResume = Ui<Button>(canvas, "Pause/BtnResume");
             game.fadeEndGameEffect = Ui<Image>(canvas, "FadeEndGame");
-            game.gateEndGame = Child(track, "GateEndGame").transform;
-            game.gateEndGameEffect = Ui<ParticleSystem>(track, "GateEndGame/Effect");
+            // The gate at the end of the song: the ball sets off its effect, then the white fade.
+            GameObject gate = Child(track, "GateEndGame");
+            game.gateEndGame = gate.transform;
+            game.gateEndGameEffect = Ui<ParticleSystem>(gate, "Effect");
+            Trigger(gate, "EndGameEffectCollider", "Untagged", new Vector3(12f, 4f, 1f)).transform.localPosition = new Vector3(0, 1f, -20f);
+            Trigger(gate, "Gate", "EndGameObj", new Vector3(12f, 4f, 1f)).transform.localPosition = new Vector3(0, 1f, 0);
+            hidden.Add(gate);
             game.objEndGameEffect_1 = Child(track, "EndGameEffect_1");
             game.objEndGameEffect_2 = Child(track, "EndGameEffect_2");
             hidden.Add(pause);
@@ -448,7 +457,16 @@ namespace Host
             Ui<Image>(end.gameObject, "Window/SongUnlock/Line/0");
             Ui<Image>(end.gameObject, "Window/SongUnlock/Line/1");
 
-            Panel<MisteryBoxReward>(canvas, "MisteryBoxReward");
+            MisteryBoxReward mistery = Panel<MisteryBoxReward>(canvas, "MisteryBoxReward");
+            mistery.objEarn = Child(mistery.gameObject, "Window/Earn").transform;
+            for (int i = 0; i < 2; i++)
+            {
+                Ui<Image>(mistery.gameObject, "Window/Earn/" + i + "/Icon");
+                Ui<Text>(mistery.gameObject, "Window/Earn/" + i + "/Value");
+            }
+
+            // Shares the end screen's picture.
+            Root("ScreenShot").AddComponent<ScreenShot>();
 
             Finish();
         }
@@ -465,14 +483,14 @@ namespace Host
             Ui<TextMesh>(staticBall, "TimeAppear");
             Child(staticBall, "Arrow");
             Ui<SpriteRenderer>(staticBall, "Shadow");
-            Trigger(staticBall, "MissTracker", "MissStaticTracker", new Vector3(11.5f, 2f, 0.5f)).transform.localPosition = new Vector3(0, 1f, -3f);
+            Trigger(staticBall, "MissTracker", "MissStaticTracker", new Vector3(11.5f, 2f, 0.5f)).transform.localPosition = new Vector3(0, 1f, 3f);
 
             GameObject moveBall = Child(prefabs, "moveball");
             run.moveBallTrapPrefab = moveBall.AddComponent<MoveBall>();
             Ui<TextMesh>(moveBall, "TimeAppear");
             Child(moveBall, "Arrow");
             Ui<SpriteRenderer>(moveBall, "Shadow");
-            Trigger(moveBall, "MissTracker", "MissMoveTracker", new Vector3(11.5f, 2f, 0.5f)).transform.localPosition = new Vector3(0, 1f, -3f);
+            Trigger(moveBall, "MissTracker", "MissMoveTracker", new Vector3(11.5f, 2f, 0.5f)).transform.localPosition = new Vector3(0, 1f, 3f);
 
             GameObject whiteGate = Child(prefabs, "whitegate");
             BoxCollider gate = whiteGate.AddComponent<BoxCollider>();
@@ -480,7 +498,7 @@ namespace Host
             gate.size = new Vector3(11.5f, 4f, 0.5f);
             whiteGate.tag = "WhiteGate";
             run.whiteGatePrefab = whiteGate.AddComponent<WhiteGate>();
-            Ui<MeshRenderer>(whiteGate, "Body");
+            Ui<Renderer>(whiteGate, "Body");
             Ui<TextMesh>(whiteGate, "TimeAppear");
 
             GameObject box = Child(prefabs, "misterybox");
@@ -564,11 +582,14 @@ namespace Host
             return ui;
         }
 
-        static GameObject Root(string name)
+        static GameObject Root(string name) => new GameObject(name);
+
+        // The root of a UI (a canvas): it and every object made under it carry a RectTransform, as in Unity,
+        // so no Transform the scripts hold is swapped for one later.
+        static GameObject UiRoot(string name)
         {
             var go = new GameObject(name);
-            go.SetActive(false);
-            roots.Add(go);
+            go.AddComponent<RectTransform>();
             return go;
         }
 
@@ -584,6 +605,7 @@ namespace Host
                 if (next == null)
                 {
                     var go = new GameObject(part);
+                    if (current is RectTransform) go.AddComponent<RectTransform>();
                     go.transform.SetParent(current, false);
                     next = go.transform;
                 }
@@ -613,13 +635,11 @@ namespace Host
             return items;
         }
 
-        // Switch the scene on: every Awake runs with the Inspector values set, then the windows
-        // that start closed are hidden.
+        // The engine wakes the scene up once its builder returns; what starts hidden is switched off first
+        // (AniFade still finds the Images and Texts of a closed window).
         static void Finish()
         {
-            foreach (GameObject root in roots) root.SetActive(true);
-            foreach (GameObject go in hidden) if (go) go.SetActive(false);
-            roots.Clear();
+            foreach (GameObject go in hidden) go.SetActive(false);
             hidden.Clear();
         }
     }
