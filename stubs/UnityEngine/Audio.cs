@@ -81,8 +81,6 @@ namespace UnityEngine
             m_Time = 0f;
         }
 
-        public void PlayOneShot(AudioClip clip) { }
-
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
 
         internal static void Advance(float seconds)

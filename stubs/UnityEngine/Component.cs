@@ -23,13 +23,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
 
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-
-        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
-
-        public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
 
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
 

@@ -502,7 +502,6 @@ namespace UnityEngine
                 }
                 ActivateAll();
                 ProcessDestroys();
-                SceneManagement.SceneManager.RaiseSceneLoaded();
             }
             finally
             {

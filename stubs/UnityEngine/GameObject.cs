@@ -117,19 +117,9 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public Component[] GetComponents(Type type)
+        public T GetComponentInChildren<T>()
         {
-            var list = new List<Component>();
-            foreach (Component c in m_Components)
-                if (!c.m_Destroyed && type.IsInstanceOfType(c)) list.Add(c);
-            return list.ToArray();
-        }
-
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            foreach (GameObject go in Subtree(includeInactive))
+            foreach (GameObject go in Subtree(false))
                 foreach (Component c in go.m_Components)
                     if (!c.m_Destroyed && c is T t) return t;
             return default;

@@ -1,5 +1,5 @@
 // Stands in for UnityEngine.Input and KeyCode: state a run or a test sets through the setters below;
-// "this frame" states (pressed, released) clear after each frame.
+// what is pressed "this frame" clears after each frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,10 +12,8 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly bool[] s_Held = new bool[3], s_Down = new bool[3], s_Up = new bool[3];
-        static readonly HashSet<KeyCode> s_KeysHeld = new HashSet<KeyCode>();
+        static readonly bool[] s_Held = new bool[3], s_Down = new bool[3];
         static readonly HashSet<KeyCode> s_KeysDown = new HashSet<KeyCode>();
-        static readonly HashSet<KeyCode> s_KeysUp = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition { get; set; }
 
@@ -25,13 +23,7 @@ namespace UnityEngine
 
         public static bool GetMouseButtonDown(int button) => Valid(button) && s_Down[button];
 
-        public static bool GetMouseButtonUp(int button) => Valid(button) && s_Up[button];
-
-        public static bool GetKey(KeyCode key) => s_KeysHeld.Contains(key);
-
         public static bool GetKeyDown(KeyCode key) => s_KeysDown.Contains(key);
-
-        public static bool GetKeyUp(KeyCode key) => s_KeysUp.Contains(key);
 
         static bool Valid(int button) => button >= 0 && button < 3;
 
@@ -45,39 +37,26 @@ namespace UnityEngine
             s_Held[button] = true;
         }
 
-        /// <summary>Releases a mouse button: up during the next frame, no longer held.</summary>
+        /// <summary>Releases a mouse button: no longer held.</summary>
         public static void ReleaseMouseButton(int button)
         {
             if (!Valid(button)) return;
-            if (s_Held[button]) s_Up[button] = true;
             s_Held[button] = false;
         }
 
-        /// <summary>Presses a key (KeyCode.Escape is the phone's Back): down during the next frame, held until released.</summary>
-        public static void PressKey(KeyCode key)
-        {
-            s_KeysHeld.Add(key);
-            s_KeysDown.Add(key);
-        }
-
-        /// <summary>Releases a key: up during the next frame.</summary>
-        public static void ReleaseKey(KeyCode key)
-        {
-            if (s_KeysHeld.Remove(key)) s_KeysUp.Add(key);
-        }
+        /// <summary>Presses a key (KeyCode.Escape is the phone's Back): down during the next frame.</summary>
+        public static void PressKey(KeyCode key) => s_KeysDown.Add(key);
 
         internal static void EndFrame()
         {
-            for (int i = 0; i < 3; i++) s_Down[i] = s_Up[i] = false;
+            for (int i = 0; i < 3; i++) s_Down[i] = false;
             s_KeysDown.Clear();
-            s_KeysUp.Clear();
         }
 
         internal static void Reset()
         {
             EndFrame();
             for (int i = 0; i < 3; i++) s_Held[i] = false;
-            s_KeysHeld.Clear();
             mousePosition = new Vector3(0f, 0f, 0f);
             multiTouchEnabled = true;
         }

@@ -32,12 +32,6 @@ namespace UnityEngine
             return Overwrite(json, obj, type);
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrWhiteSpace(json) || objectToOverwrite == null) return;
-            Overwrite(json, objectToOverwrite, objectToOverwrite.GetType());
-        }
-
         static object Overwrite(string json, object obj, Type type)
         {
             JsonDocument doc;

@@ -67,8 +67,6 @@ namespace UnityEngine
             else Engine.DelayDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.m_GameObject;

@@ -3,12 +3,6 @@ using System;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode
-    {
-        Single = 0,
-        Additive = 1,
-    }
-
     public struct Scene
     {
         internal int m_Handle;
@@ -26,9 +20,5 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName) => Engine.LoadScene(sceneName);
 
         public static Scene GetActiveScene() => new Scene { m_Handle = Engine.s_SceneHandle, m_Name = Engine.s_ActiveScene };
-
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-
-        internal static void RaiseSceneLoaded() => sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);
     }
 }

@@ -1,6 +1,5 @@
 // Stands in for UnityEngine.Transform and Space: the hierarchy, local and world position/rotation/scale.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -11,7 +10,7 @@ namespace UnityEngine
         Self = 1,
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform m_Parent;
         internal readonly List<Transform> m_Children = new List<Transform>();
@@ -44,8 +43,6 @@ namespace UnityEngine
             if (index < 0 || index >= m_Children.Count) throw new UnityException("Transform child out of bounds");
             return m_Children[index];
         }
-
-        public IEnumerator GetEnumerator() => new List<Transform>(m_Children).GetEnumerator();
 
         public void SetParent(Transform parent) => SetParent(parent, true);
 
@@ -119,13 +116,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool IsChildOf(Transform parent)
-        {
-            for (Transform t = this; t != null; t = t.m_Parent)
-                if (ReferenceEquals(t, parent)) return true;
-            return false;
-        }
-
         // ---- local values ----
 
         public Vector3 localPosition
@@ -189,44 +179,20 @@ namespace UnityEngine
 
         public Vector3 up => TMath.Rotate(rotation, new Vector3(0f, 1f, 0f));
 
-        public Vector3 TransformPoint(Vector3 p)
+        internal Vector3 TransformPoint(Vector3 p)
         {
             Vector3 scaled = new Vector3(p.x * m_LocalScale.x, p.y * m_LocalScale.y, p.z * m_LocalScale.z);
             Vector3 v = TMath.Add(m_LocalPosition, TMath.Rotate(m_LocalRotation, scaled));
             return m_Parent == null ? v : m_Parent.TransformPoint(v);
         }
 
-        public Vector3 InverseTransformPoint(Vector3 p)
+        internal Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 local = m_Parent == null ? p : m_Parent.InverseTransformPoint(p);
             Vector3 v = TMath.Rotate(TMath.Inverse(m_LocalRotation), TMath.Sub(local, m_LocalPosition));
             return new Vector3(Div(v.x, m_LocalScale.x), Div(v.y, m_LocalScale.y), Div(v.z, m_LocalScale.z));
         }
 
-        public Vector3 TransformDirection(Vector3 d) => TMath.Rotate(rotation, d);
-
-        public Vector3 InverseTransformDirection(Vector3 d) => TMath.Rotate(TMath.Inverse(rotation), d);
-
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
-
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position = TMath.Add(position, relativeTo == Space.World ? translation : TransformDirection(translation));
-        }
-
-        public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
-
-        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
-
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = TMath.FromEuler(eulers);
-            if (relativeTo == Space.Self) localRotation = TMath.Mul(m_LocalRotation, q);
-            else rotation = TMath.Mul(q, rotation);
-        }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self)
-            => Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
     }
 
     // Quaternion and vector arithmetic on the plain fields, so the hierarchy does not lean on the math types' extras.
