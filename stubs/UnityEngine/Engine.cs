@@ -61,7 +61,6 @@ namespace UnityEngine
         static readonly List<(Object obj, double time)> s_DelayedDestroy = new List<(Object, double)>();
         static string s_PendingScene;
         internal static string s_ActiveScene = "";
-        internal static int s_SceneHandle;
         internal static readonly Dictionary<string, Action> s_Scenes = new Dictionary<string, Action>();
 
         static readonly EngineScheduler s_Scheduler = new EngineScheduler();
@@ -135,8 +134,8 @@ namespace UnityEngine
         public static void Quit() => Run(() => Broadcast("OnApplicationQuit", null, null, false));
 
         /// <summary>A new start of the app: ends every object (OnDisable/OnDestroy), clears time, input, coroutines,
-        /// loaded resources, cached prefs and the SDK stand-ins' in-memory state. Registered scene builders and folder
-        /// settings are kept.</summary>
+        /// loaded resources, cached prefs, sceneLoaded and Logged handlers and the SDK stand-ins' in-memory state. Registered scene
+        /// builders and folder settings are kept.</summary>
         public static void Reset()
         {
             Run(() =>
@@ -151,7 +150,6 @@ namespace UnityEngine
             s_DelayedDestroy.Clear();
             s_PendingScene = null;
             s_ActiveScene = "";
-            s_SceneHandle = 0;
             s_Building = false;
             s_StandInCreation = 0;
             s_InFrame = false;
@@ -169,6 +167,8 @@ namespace UnityEngine
             Exceptions.Clear();
             FrameLength = 1f / 60f;
             StandIns.SdkStandIns.Restart();
+            SceneManagement.SceneManager.ClearHandlers();
+            Logged = null;
         }
 
         static void Frame()
@@ -491,7 +491,6 @@ namespace UnityEngine
                         DestroyNow(go);
                 Compact();
                 s_ActiveScene = name;
-                s_SceneHandle++;
                 s_Building = true;
                 try { s_Scenes[name](); }
                 catch (Exception e) { LogException(e); }
@@ -502,6 +501,7 @@ namespace UnityEngine
                 }
                 ActivateAll();
                 ProcessDestroys();
+                SceneManagement.SceneManager.RaiseSceneLoaded();
             }
             finally
             {

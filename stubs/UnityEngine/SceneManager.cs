@@ -3,9 +3,14 @@ using System;
 
 namespace UnityEngine.SceneManagement
 {
+    public enum LoadSceneMode
+    {
+        Single = 0,
+        Additive = 1,
+    }
+
     public struct Scene
     {
-        internal int m_Handle;
         internal string m_Name;
 
         public string name => m_Name;
@@ -19,6 +24,12 @@ namespace UnityEngine.SceneManagement
         /// <summary>Loads the named scene: at the end of the current frame, or now when no frame is running.</summary>
         public static void LoadScene(string sceneName) => Engine.LoadScene(sceneName);
 
-        public static Scene GetActiveScene() => new Scene { m_Handle = Engine.s_SceneHandle, m_Name = Engine.s_ActiveScene };
+        public static Scene GetActiveScene() => new Scene { m_Name = Engine.s_ActiveScene };
+
+        public static event Action<Scene, LoadSceneMode> sceneLoaded;
+
+        internal static void RaiseSceneLoaded() => sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);
+
+        internal static void ClearHandlers() => sceneLoaded = null;
     }
 }
