@@ -47,8 +47,8 @@ namespace UnityEngine
         /// <summary>Presses a key (KeyCode.Escape is the phone's Back): down during the next frame.</summary>
         public static void PressKey(KeyCode key) => s_KeysDown.Add(key);
 
-        /// <summary>Releases a key. The game reads keys only as pressed this frame, so this only drops a press not yet seen.</summary>
-        public static void ReleaseKey(KeyCode key) => s_KeysDown.Remove(key);
+        /// <summary>Releases a key. The game reads keys only as pressed this frame, so a release changes nothing it reads.</summary>
+        public static void ReleaseKey(KeyCode key) { }
 
         internal static void EndFrame()
         {
