@@ -11,7 +11,6 @@ namespace UnityEngine.SceneManagement
 
     public struct Scene
     {
-        internal int m_Handle;
         internal string m_Name;
 
         public string name => m_Name;
@@ -25,10 +24,12 @@ namespace UnityEngine.SceneManagement
         /// <summary>Loads the named scene: at the end of the current frame, or now when no frame is running.</summary>
         public static void LoadScene(string sceneName) => Engine.LoadScene(sceneName);
 
-        public static Scene GetActiveScene() => new Scene { m_Handle = Engine.s_SceneHandle, m_Name = Engine.s_ActiveScene };
+        public static Scene GetActiveScene() => new Scene { m_Name = Engine.s_ActiveScene };
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
         internal static void RaiseSceneLoaded() => sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);
+
+        internal static void ClearHandlers() => sceneLoaded = null;
     }
 }
