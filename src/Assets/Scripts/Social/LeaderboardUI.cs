@@ -77,6 +77,10 @@ public class LeaderboardUI : SettingUI
 
     public void Init(string boardId = "Total")
     {
+        if (boardId != selectedBoardId)
+        {
+            globalList = null;
+        }
         selectedBoardId = boardId;
         if (boardId != "Total")
         {

@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Facebook.MiniJSON;
+using Facebook.Unity;
+using Firebase.Database;
+using Host;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Facebook login, cloud save and leaderboards, through CoreUser, LeaderboardUI and AchievementUI on the
+// Facebook and Firebase stand-ins. The stand-in database is one per process: each test clears it first.
+public class SocialTests : GameTest
+{
+    const string Song = "CantSlowDown_ReaktorProductions";
+    static DatabaseReference Db => FirebaseDatabase.DefaultInstance.RootReference;
+    readonly List<string> otherFolders = new List<string>();
+
+    public SocialTests()
+    {
+        Db.RemoveValueAsync();
+        FacebookStandIn.FriendIds.Clear();
+        Environment.SetEnvironmentVariable(FacebookStandIn.UserIdVariable, "1001");
+        Environment.SetEnvironmentVariable(FacebookStandIn.UserNameVariable, "Ana");
+    }
+
+    public override void Dispose()
+    {
+        Environment.SetEnvironmentVariable(FacebookStandIn.UserIdVariable, null);
+        Environment.SetEnvironmentVariable(FacebookStandIn.UserNameVariable, null);
+        FacebookStandIn.FriendIds.Clear();
+        base.Dispose();
+        foreach (string folder in otherFolders)
+            try { Directory.Delete(folder, true); } catch (IOException) { }
+    }
+
+    static object Read(string path) => Db.Child(path).GetValueAsync().Result.Value;
+
+    static void Seed(string path, object value) =>
+        Db.UpdateChildrenAsync(new Dictionary<string, object> { { path, value } });
+
+    // A player already in the cloud: name, Facebook link, scores on the boards.
+    static void SeedPlayer(string auId, string name, string fbId, Dictionary<string, int> scores)
+    {
+        Seed("Users/" + auId + "/name", name);
+        if (fbId != null)
+        {
+            Seed("Users/" + auId + "/fbId", fbId);
+            Seed("Links/" + fbId, auId);
+        }
+        foreach (var score in scores)
+        {
+            Seed("Users/" + auId + "/score/" + score.Key, score.Value);
+            Seed("LeaderBoards/" + score.Key + "/" + auId, score.Value);
+        }
+    }
+
+    // The same player on another phone: a new install on a data folder of its own, past the tutorial, in Home.
+    void StartAtHomeOnAnotherPhone()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        otherFolders.Add(folder);
+        foreach (Func<bool> start in new Func<bool>[] { () => Boot(Scenes.Game), () => Boot(Scenes.Home) })
+        {
+            Engine.Reset();
+            Engine.DataFolder = folder;
+            Scenes.Register();
+            Assert.True(start(), "still in " + ActiveScene);
+            PlayerPrefs.Save();
+        }
+        Engine.Step(Fps);
+    }
+
+    // The Facebook button of the achievements window, until the friends are loaded.
+    static void LogInFromAchievements()
+    {
+        HomeController.Instance.btnAchievement.onClick.Invoke();
+        Engine.Step(Fps / 2);
+        Assert.True(AchievementUI.Instance.btnFacebookLogin.gameObject.activeSelf);
+        AchievementUI.Instance.btnFacebookLogin.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => CoreUser.instance.loadedFriend, 5 * Fps), "friends never loaded");
+        Engine.Step(Fps / 2);
+    }
+
+    // The rows the leaderboard shows, top to bottom.
+    static List<LeaderboardObject> Rows() =>
+        LeaderboardUI.Instance.contents.GetComponentsInChildren<LeaderboardObject>()
+            .OrderByDescending(row => row.transform.localPosition.y).ToList();
+
+    static string Label(LeaderboardObject row, string child) => row.transform.Find(child).GetComponent<Text>().text;
+
+    static Dictionary<string, object> GameData(string auId) =>
+        (Dictionary<string, object>)Json.Deserialize((string)Read("Users/" + auId + "/gameData"));
+
+    [Fact]
+    public void FirstLoginCreatesAndBacksUpTheCloudProfileRewardsAndLoadsFriends()
+    {
+        SeedPlayer("bo-uid", "Bo", "2002", new Dictionary<string, int> { { "Total", 500 } });
+        FacebookStandIn.FriendIds.Add("2002");
+        StartAtHome();
+        int diamonds = PlayerData.Instance.Diamond;
+
+        LogInFromAchievements();
+
+        UserEntry me = CoreUser.instance.user;
+        Assert.Equal("Ana", me.name);
+        Assert.Equal("1001", me.fbId);
+        Assert.Equal("Ana", Read("Users/" + me.auId + "/name"));
+        Assert.Equal("1001", Read("Users/" + me.auId + "/fbId"));
+        Assert.Equal(me.auId, Read("Links/1001"));
+        Assert.Equal(0L, Read("LeaderBoards/Total/" + me.auId));
+        Assert.NotNull(Read("Users/" + me.auId + "/createdDate"));
+        Assert.Equal((long)diamonds, GameData(me.auId)["PlayerDiamond"]);
+        // The first login unlocks its achievement, to claim in the window (which shows the player now).
+        Assert.Equal(1, AchievementData.GetInt(AchievementType.FIRST_CONNECT_SOCIAL));
+        Assert.Contains(1, PlayerData.Instance.UnlockedAchievement);
+        Assert.True(AchievementUI.Instance.objRanking.activeSelf);
+        Assert.Equal("Ana", AchievementUI.Instance.lbName.text);
+        // Friends from /me/friends through Links, ranked with the player.
+        List<UserEntry> friends = CoreUser.instance.GetFriendList("Total");
+        Assert.Equal(new[] { "Bo", "Ana" }, friends.Select(u => u.name));
+        Assert.Equal(new long[] { 1, 2 }, friends.Select(u => u.ranks["Total"]));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void PauseBacksUpTheSaveAndALoginOnAnotherPhoneRestoresIt()
+    {
+        StartAtHome();
+        LogInFromAchievements();
+        string auId = CoreUser.instance.user.auId;
+        PlayerData.Instance.SetIntValue("PlayerGold", 777);
+        PlayerData.Instance.SetSongScore(Song + ".mp3", 0.5f, 2, 420);
+        AchievementData.SetInt(AchievementType.SHARE_SONG, 1);
+
+        Engine.Pause(true);
+        Dictionary<string, object> backup = GameData(auId);
+        Assert.Equal(777L, backup["PlayerGold"]);
+        Assert.Contains(Song + ".mp3,0.5,2,420", (string)backup["SongScore"]);
+
+        StartAtHomeOnAnotherPhone();
+        Assert.NotEqual(777, PlayerData.Instance.Gold);
+        LogInFromAchievements();
+
+        Assert.Equal(auId, CoreUser.instance.user.auId);
+        Assert.Equal(777, PlayerData.Instance.Gold);
+        Assert.Equal(420, PlayerData.Instance.GetSongBestScore(Song + ".mp3"));
+        Assert.Equal(1, AchievementData.GetInt(AchievementType.SHARE_SONG));
+        // The restored phone backs up the same save.
+        Engine.Pause(true);
+        Dictionary<string, object> again = GameData(auId);
+        foreach (var pair in backup)
+            Assert.True(Equals(pair.Value, again[pair.Key]), pair.Key + ": " + pair.Value + " then " + again[pair.Key]);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void LeaderboardsRankThePlayerAmongGlobalAndFriendsScoresPerBoard()
+    {
+        SeedPlayer("p900", "Cy", null, new Dictionary<string, int> { { "Total", 900 }, { Song, 1000 } });
+        SeedPlayer("bo-uid", "Bo", "2002", new Dictionary<string, int> { { "Total", 500 }, { Song, 400 } });
+        SeedPlayer("p200", "Di", null, new Dictionary<string, int> { { "Total", 200 }, { Song, 250 } });
+        SeedPlayer("p100", "Ed", null, new Dictionary<string, int> { { "Total", 100 } });
+        SeedPlayer("p50", "Fi", null, new Dictionary<string, int> { { "Total", 50 } });
+        FacebookStandIn.FriendIds.Add("2002");
+        StartAtHome();
+        PlayerData.Instance.SetSongScore(Song + ".mp3", 0.5f, 1, 300);
+
+        LogInFromAchievements();
+        AchievementUI.Instance.btnCloseSub.onClick.Invoke();
+        Engine.Step(Fps / 2);
+        // The achievements header, opened again with the friends loaded: third of all, second among friends.
+        HomeController.Instance.btnAchievement.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => AchievementUI.Instance.lbRankGlobal.text != "-", Fps));
+        Assert.Equal("3", AchievementUI.Instance.lbRankGlobal.text);
+        Assert.Equal("2", AchievementUI.Instance.lbRankFriend.text);
+        AchievementUI.Instance.btnCloseSub.onClick.Invoke();
+        Engine.Step(Fps / 2);
+
+        // A song's board: friends first, then everyone on that song.
+        SongObject card = HomeController.Instance.levelScroll.GetComponentsInChildren<SongObject>()
+            .First(s => s.songInfor != null && s.songInfor.Path == Song + ".mp3");
+        card.transform.Find("BtnRanking").GetComponent<Button>().onClick.Invoke();
+        Engine.Step(Fps / 2);
+        Assert.Equal("Can't Slow Down", LeaderboardUI.Instance.lbTitle.text);
+        Assert.Equal(new[] { "Bo", "Ana" }, Rows().Select(r => Label(r, "Name")));
+        LeaderboardUI.Instance.btnGlobal.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => Rows().Count == 4, Fps), "rows: " + string.Join(",", Rows().Select(r => Label(r, "Name"))));
+        Assert.Equal(new[] { "Cy", "Bo", "Ana", "Di" }, Rows().Select(r => Label(r, "Name")));
+        Assert.Equal(new[] { "Score: 1000", "Score: 400", "Score: 300", "Score: 250" }, Rows().Select(r => Label(r, "Score")));
+        Assert.Equal(new long[] { 1, 2, 3, 4 }, Rows().Select(r => r.itemInfor.ranks[Song]));
+        Assert.Equal("4.", Label(Rows()[3], "Id"));
+        LeaderboardUI.Instance.BtnCloseSub_Click();
+        Engine.Step(Fps / 2);
+
+        // The Total board from the achievements window.
+        HomeController.Instance.btnAchievement.onClick.Invoke();
+        Engine.Step(Fps / 2);
+        AchievementUI.Instance.btnRanking.onClick.Invoke();
+        Engine.Step(Fps / 2);
+        Assert.Equal("Score : 300", LeaderboardUI.Instance.lbMyScore.text);
+        Assert.Equal(new[] { "Bo", "Ana" }, Rows().Select(r => Label(r, "Name")));
+        LeaderboardUI.Instance.btnGlobal.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => Rows().Count == 6, Fps), "rows: " + Rows().Count);
+        Assert.Equal(new[] { "Cy", "Bo", "Ana", "Di", "Ed", "Fi" }, Rows().Select(r => Label(r, "Name")));
+        Assert.Equal(new long[] { 1, 2, 3, 4, 5, 6 }, Rows().Select(r => r.itemInfor.ranks["Total"]));
+        Assert.Empty(Engine.Exceptions);
+    }
+}
