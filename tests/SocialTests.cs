@@ -209,4 +209,48 @@ public class SocialTests : GameTest
         Assert.Equal(new long[] { 1, 2, 3, 4, 5, 6 }, Rows().Select(r => r.itemInfor.ranks["Total"]));
         Assert.Empty(Engine.Exceptions);
     }
+
+    static AchievementObject AchievementRow(int id) =>
+        AchievementUI.Instance.contents.GetComponentsInChildren<AchievementObject>().First(a => a.itemInfor.Id == id);
+
+    static void Tap(Component row, string button) => row.transform.Find(button).GetComponent<Button>().onClick.Invoke();
+
+    [Fact]
+    public void AchievementsWindowShowsProgressAndClaimsCurrencyAndBallRewards()
+    {
+        StartAtHome();
+        LogInFromAchievements();
+        int diamonds = PlayerData.Instance.Diamond;
+
+        // The login's achievement: done 1/1, its 5 diamonds fly to the header.
+        Assert.Equal("1/1", AchievementRow(1).transform.Find("LbLockStatus").GetComponent<Text>().text);
+        Assert.Equal("0/1", AchievementRow(2).transform.Find("LbLockStatus").GetComponent<Text>().text);
+        Assert.False(AchievementRow(2).transform.Find("BtnClaim").gameObject.activeSelf);
+        Tap(AchievementRow(1), "BtnClaim");
+        Assert.Equal(diamonds + 5, PlayerData.Instance.Diamond);
+        Assert.Contains(1, PlayerData.Instance.ReceivedAchievement);
+        Assert.True(AchievementRow(1).transform.Find("Done").gameObject.activeSelf);
+        Assert.False(AchievementRow(1).transform.Find("BtnClaim").gameObject.activeSelf);
+        Assert.True(Engine.RunUntil(() => UISupport.Instance.lbDiamon.text == (diamonds + 5).ToString(), 3 * Fps));
+
+        // The special row sends the player to rate the game, and its reward can be claimed.
+        Tap(AchievementRow(3), "BtnSpecial");
+        Assert.Contains(UISupport.GetAppUrl(), Application.OpenedURLs);
+        Assert.True(AchievementRow(3).transform.Find("BtnClaim").gameObject.activeSelf);
+
+        // A ball reward: 30 stars collected, claimed in the window opened again.
+        AchievementData.SetInt(AchievementType.TOTAL_STAR, 30);
+        AchievementUI.Instance.btnCloseSub.onClick.Invoke();
+        Engine.Step(Fps / 2);
+        HomeController.Instance.btnAchievement.onClick.Invoke();
+        Engine.Step(Fps / 2);
+        Assert.Equal("30/30", AchievementRow(6).transform.Find("LbLockStatus").GetComponent<Text>().text);
+        Assert.DoesNotContain(5, PlayerData.Instance.UnlockedBall);
+        Tap(AchievementRow(6), "BtnClaim");
+        Engine.Step(Fps);
+        Assert.Contains(5, PlayerData.Instance.UnlockedBall);
+        Assert.True(ReceiveSpecial.instance != null && ReceiveSpecial.instance.window.gameObject.activeSelf);
+        Assert.Contains(6, PlayerData.Instance.ReceivedAchievement);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
