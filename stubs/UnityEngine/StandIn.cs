@@ -92,7 +92,8 @@ namespace UnityEngine
                 else if (IsList(ft)) f.SetValue(target, Activator.CreateInstance(ft));
                 else if (typeof(Object).IsAssignableFrom(ft))
                 {
-                    if (owner == null || s_Depth > MaxDepth) continue;
+                    // A field hidden from the Inspector was never wired by hand: the scene data holds null for it.
+                    if (owner == null || s_Depth > MaxDepth || f.IsDefined(typeof(HideInInspector), false)) continue;
                     Object made = Make(ft, f.Name, owner);
                     f.SetValue(target, made);
                     GameObject madeObject = made as GameObject ?? (made as Component)?.m_GameObject;
