@@ -200,8 +200,9 @@ namespace UnityEngine
                         s_DelayedDestroy.RemoveAt(i);
                     }
                 ProcessDestroys();
-                while (s_PendingScene != null)
+                if (s_PendingScene != null)
                 {
+                    // A load asked for while this one runs waits for the next frame's end, as in Unity.
                     string scene = s_PendingScene;
                     s_PendingScene = null;
                     DoLoadScene(scene);
@@ -468,16 +469,7 @@ namespace UnityEngine
                 s_PendingScene = name;
                 return;
             }
-            Run(() =>
-            {
-                DoLoadScene(name);
-                while (s_PendingScene != null)
-                {
-                    string next = s_PendingScene;
-                    s_PendingScene = null;
-                    DoLoadScene(next);
-                }
-            });
+            Run(() => DoLoadScene(name));
         }
 
         static void DoLoadScene(string name)
