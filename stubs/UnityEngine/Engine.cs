@@ -140,8 +140,15 @@ namespace UnityEngine
         {
             Run(() =>
             {
-                foreach (GameObject go in s_Objects.ToArray())
-                    if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyNow(go);
+                // What OnDestroy handlers make meanwhile is ended too; anything left is marked destroyed.
+                for (int pass = 0; pass < 3; pass++)
+                    foreach (GameObject go in s_Objects.ToArray())
+                        if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyNow(go);
+                foreach (GameObject go in s_Objects)
+                {
+                    go.m_Destroyed = true;
+                    foreach (Component c in go.m_Components) c.m_Destroyed = true;
+                }
             });
             s_Objects.Clear();
             s_Behaviours.Clear();
