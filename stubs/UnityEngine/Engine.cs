@@ -29,8 +29,8 @@ namespace UnityEngine
         /// <summary>Set by Application.Quit(): the host's loop ends.</summary>
         public static bool QuitRequested { get; set; }
 
-        /// <summary>Real seconds a frame waits, before it starts, for WWW/UnityWebRequest requests in flight
-        /// (so a request is answered by the next frame and runs repeat); 0: frames do not wait.</summary>
+        /// <summary>Frames wait, before they start, for WWW/UnityWebRequest requests in flight (so a request is answered
+        /// by the next frame and runs repeat), each request for at most this many real seconds; 0: frames do not wait.</summary>
         public static float RequestWait { get; set; } = 10f;
 
         /// <summary>True while a frame is being stepped.</summary>

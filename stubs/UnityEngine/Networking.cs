@@ -12,24 +12,30 @@ namespace UnityEngine
     internal static class Fetch
     {
         static readonly HttpClient s_Http = new HttpClient();
-        static readonly System.Collections.Concurrent.ConcurrentDictionary<Task, bool> s_InFlight = new System.Collections.Concurrent.ConcurrentDictionary<Task, bool>();
+        static readonly System.Diagnostics.Stopwatch s_Clock = System.Diagnostics.Stopwatch.StartNew();
+        static readonly System.Collections.Concurrent.ConcurrentDictionary<Task, double> s_InFlight = new System.Collections.Concurrent.ConcurrentDictionary<Task, double>();
 
         // Starts a request; done runs on a pool thread with the result.
         internal static void Start(string url, Action<Result> done)
         {
             Task t = Get(url).ContinueWith(r => done(r.Result), TaskScheduler.Default);
-            s_InFlight[t] = true;
+            s_InFlight[t] = s_Clock.Elapsed.TotalSeconds;
             t.ContinueWith(x => s_InFlight.TryRemove(x, out _), TaskScheduler.Default);
         }
 
-        // Each frame first waits (real time, up to the limit) for the requests in flight, so a request made in one
-        // frame is answered by the next and a run repeats.
+        // Each frame first waits for the requests in flight, so a request made in one frame is answered by the next
+        // and a run repeats; a request that takes longer than the limit (real seconds from its start) no longer holds
+        // the frames back.
         internal static void WaitForRequests(float seconds)
         {
             if (seconds <= 0f || s_InFlight.IsEmpty) return;
-            var tasks = new List<Task>(s_InFlight.Keys);
-            try { Task.WaitAll(tasks.ToArray(), TimeSpan.FromSeconds(seconds)); }
-            catch (AggregateException) { }
+            foreach (var pair in s_InFlight.ToArray())
+            {
+                double left = pair.Value + seconds - s_Clock.Elapsed.TotalSeconds;
+                if (left <= 0) continue;
+                try { pair.Key.Wait(TimeSpan.FromSeconds(left)); }
+                catch (AggregateException) { }
+            }
         }
 
         internal sealed class Result
