@@ -11,7 +11,7 @@ namespace UnityEngine
         internal bool m_ActiveSelf = true;
         internal bool m_DontDestroyOnLoad;
         internal bool m_StandIn;        // made by a scene builder or by the stand-in: the data rule applies
-        internal bool m_PrefabAsset;    // a Resources prefab: not in any scene, gets no messages
+        internal bool m_PrefabAsset;    // a prefab (Resources, data rule, Engine.NewPrefab): in no scene, gets no messages
         internal int m_Serial;
         string m_Tag = "Untagged";
 
@@ -160,10 +160,12 @@ namespace UnityEngine
                 if (!go.activeInHierarchy) continue;
                 if (name.Contains("/"))
                 {
+                    // A path: from a root object down.
                     string path = name.TrimStart('/');
                     int slash = path.IndexOf('/');
-                    if (go.m_Transform.m_Parent != null || go.name != path.Substring(0, slash)) continue;
-                    Transform found = go.m_Transform.FindExisting(path.Substring(slash + 1));
+                    string rootName = slash < 0 ? path : path.Substring(0, slash);
+                    if (go.m_Transform.m_Parent != null || go.name != rootName) continue;
+                    Transform found = slash < 0 ? go.m_Transform : go.m_Transform.FindExisting(path.Substring(slash + 1));
                     if (found != null && found.m_GameObject.activeInHierarchy) return found.m_GameObject;
                 }
                 else if (go.name == name) return go;
