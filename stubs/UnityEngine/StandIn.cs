@@ -88,7 +88,7 @@ namespace UnityEngine
                 object v = f.GetValue(target);
                 if (v != null) continue;
                 if (ft == typeof(string)) f.SetValue(target, "");
-                else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+                else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
                 else if (IsList(ft)) f.SetValue(target, Activator.CreateInstance(ft));
                 else if (typeof(Object).IsAssignableFrom(ft))
                 {
