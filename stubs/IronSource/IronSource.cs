@@ -69,6 +69,13 @@ public class IronSource
 
     IronSource() { }
 
+    // A new start of the app: the SDK is not started until the game inits it again.
+    internal static void Restart()
+    {
+        agent.appKey = null;
+        agent.interstitialReady = false;
+    }
+
     bool Started(string what)
     {
         if (appKey == null)

@@ -10,6 +10,12 @@ namespace UnityEngine.Purchasing
     public static class StandInStore
     {
         public static bool Pays;
+
+        // A new start of the app: the store answers unpaid again.
+        internal static void Restart()
+        {
+            Pays = false;
+        }
     }
 
     public enum ProductType { Consumable, NonConsumable, Subscription }
