@@ -57,6 +57,8 @@ namespace StandIns
             UTNotifications.Manager.Instance.Restart();
             Evvezo.ContentTool.AmaContentTool.Restart();
             Amanotes.ContentTool.AmaContentTool.Restart();
+            IronSource.Restart();
+            UnityEngine.Purchasing.StandInStore.Restart();
         }
     }
 

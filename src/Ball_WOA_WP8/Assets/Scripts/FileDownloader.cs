@@ -553,6 +553,7 @@ public class FileDownloader : MonoBehaviour {
 		else
 		{
 			Debug.Log(dl.error);
+			InAppPurchaser.instance.Init();
 		}
 	}
     IEnumerator GetListAchievementOnline()
