@@ -34,7 +34,7 @@ namespace UnityEngine
             return m_InstanceId;
         }
 
-        public override string ToString() => name + " (" + GetType().FullName + ")";
+        public override string ToString() => m_Destroyed ? "null" : name + " (" + GetType().FullName + ")";
 
         internal static bool IsDead(Object o) => ReferenceEquals(o, null) || o.m_Destroyed;
 
