@@ -79,7 +79,11 @@ namespace UnityEngine
         // ---- stepping ----
 
         /// <summary>Steps one frame.</summary>
-        public static void Step() => Run(Frame);
+        public static void Step()
+        {
+            if (s_InFrame) throw new InvalidOperationException("Engine.Step called from inside a frame.");
+            Run(Frame);
+        }
 
         /// <summary>Steps the given number of frames.</summary>
         public static void Step(int frames)
