@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -7,48 +5,8 @@ using Xunit;
 
 // The start of the game as a player meets it: a new install boots into the tutorial song, a returning
 // one into Home with the save kept, and boot goes on with the defaults when remote config never answers.
-// Each test starts the engine afresh on a data folder of its own, through the host's scene builders.
-public class BootTests : IDisposable
+public class BootTests : GameTest
 {
-    const int Fps = 60;
-    readonly string dataFolder;
-    readonly string remoteConfigFile;
-
-    public BootTests()
-    {
-        dataFolder = Path.Combine(Path.GetTempPath(), "boot-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dataFolder);
-        remoteConfigFile = dataFolder + "-remote.json";
-        Engine.Reset();
-        Engine.DataFolder = dataFolder;
-        Environment.SetEnvironmentVariable("REMOTE_CONFIG_FILE", null);
-        Scenes.Register();
-    }
-
-    public void Dispose()
-    {
-        Engine.Reset();
-        Engine.DataFolder = null;
-        Environment.SetEnvironmentVariable("REMOTE_CONFIG_FILE", null);
-        try { Directory.Delete(dataFolder, true); } catch (IOException) { }
-        try { File.Delete(remoteConfigFile); } catch (IOException) { }
-    }
-
-    // The remote-config console answers these values.
-    void RemoteConfig(string json)
-    {
-        File.WriteAllText(remoteConfigFile, json);
-        Environment.SetEnvironmentVariable("REMOTE_CONFIG_FILE", remoteConfigFile);
-    }
-
-    static string ActiveScene => SceneManager.GetActiveScene().name;
-
-    static bool Boot(string scene, int seconds)
-    {
-        SceneManager.LoadScene(Scenes.Init);
-        return Engine.RunUntil(() => ActiveScene == scene, seconds * Fps);
-    }
-
     [Fact]
     public void ANewInstallSeedsTheRemoteValuesAndLandsInTheTutorial()
     {
@@ -85,6 +43,7 @@ public class BootTests : IDisposable
 
         Engine.Reset();
         Engine.DataFolder = dataFolder;
+        Scenes.Register();
         RemoteConfig("{\"InitGold\": 999}");
         Assert.True(Boot(Scenes.Home, 30), "second start still in " + ActiveScene);
 
