@@ -104,6 +104,9 @@ namespace Host
             GameObject continuePlay = Resources.Load<GameObject>("Prefabs/Popup/ContinuePlay");
             Ui<Image>(continuePlay, "Window");
             for (int i = 0; i < 3; i++) Child(continuePlay, "Window/Stars/ShineStars/" + i);
+            GameObject receiveCurrency = Resources.Load<GameObject>("Prefabs/Popup/ReceiveCurrency");
+            Ui<Image>(receiveCurrency, "Window");
+            receiveCurrency.AddComponent<ReceiveCurrency>().animate = PopUpAnimate.FADEIN;
         }
 
         static void BuildUISupport()
