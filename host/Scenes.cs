@@ -104,6 +104,14 @@ namespace Host
             GameObject continuePlay = Resources.Load<GameObject>("Prefabs/Popup/ContinuePlay");
             Ui<Image>(continuePlay, "Window");
             for (int i = 0; i < 3; i++) Child(continuePlay, "Window/Stars/ShineStars/" + i);
+
+            // The reward popups fade in: their window's Image is the dimmed backdrop, kept out of the fade.
+            GameObject receiveCurrency = Resources.Load<GameObject>("Prefabs/Popup/ReceiveCurrency");
+            Ui<Image>(receiveCurrency, "Window");
+            receiveCurrency.GetComponent<ReceiveCurrency>().animate = PopUpAnimate.FADEIN;
+            GameObject receiveSpecial = Resources.Load<GameObject>("Prefabs/Popup/ReceiveSpecial");
+            Ui<Image>(receiveSpecial, "Window");
+            receiveSpecial.GetComponent<ReceiveSpecial>().animate = PopUpAnimate.FADEIN;
         }
 
         static void BuildUISupport()
