@@ -75,7 +75,7 @@ public class SaleShop : SettingUI
                 currencyBonus.SetActive(true);
                 Text lbBonus = currencyBonus.transform.Find("Lb").gameObject.GetComponent<Text>();
                 Image iconBonus = currencyBonus.transform.Find("Icon").gameObject.GetComponent<Image>();
-                lbBonus.text = GSetting.saleItem.Earn.ToString();
+                lbBonus.text = GSetting.saleItem.Bonus.ToString();
                 switch (GSetting.saleItem.BonusType)
                 {
                     case Currency.GOLD:
