@@ -83,7 +83,7 @@ public class ReceiveSpecial : PopupUI
         switch (EarnType)
         {
             case Currency.BALL:
-                PlayerData.Instance.CurrBall = EarnId;
+                PlayerData.Instance.SetCurrBall(EarnId);
                 if (HomeController.Instance)
                 {
                     if (HomeController.Instance.currentCenter == HomeController.Instance.shopTrans && ShopManager.Instance.currentCenter == ShopManager.Instance.ballShopTrans)
@@ -104,7 +104,7 @@ public class ReceiveSpecial : PopupUI
                 }
                 break;
             case Currency.ROAD:
-                PlayerData.Instance.CurrRoad = EarnId;
+                PlayerData.Instance.SetCurrRoad(EarnId);
                 if (HomeController.Instance && HomeController.Instance.currentCenter == HomeController.Instance.shopTrans && ShopManager.Instance.currentCenter == ShopManager.Instance.roadShopTrans)
                 {
                     ShopManager.Instance.btnRoadSelect.gameObject.SetActive(false);
