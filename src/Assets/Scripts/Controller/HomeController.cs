@@ -477,7 +477,7 @@ public class HomeController : MonoBehaviour
                 GSetting.saleItem = null;
             }
 
-            if (GSetting.saleItem.EarnType == Currency.VIP && PlayerData.Instance.IsVIP)
+            if (GSetting.saleItem != null && GSetting.saleItem.EarnType == Currency.VIP && PlayerData.Instance.IsVIP)
             {
                 GSetting.saleItem = null;
             }
