@@ -91,6 +91,8 @@ public class ShopTests : GameTest
         OpenShop("BtnBall");
         ShopManager shop = ShopManager.Instance;
         Assert.Equal(shop.ballShopTrans, shop.currentCenter);
+        Assert.True(shop.objBallSelected.activeSelf);
+        Assert.True(View3DBall.Instance.transform.Find("Stage").gameObject.activeSelf);
 
         BallShopObject ball2 = shop.allBallItem.Single(b => b.itemInfor.Earn == 2);
         Assert.True(ball2.isLock);
@@ -246,21 +248,23 @@ public class ShopTests : GameTest
         StartAtHome();
         OpenShop();
         ShopManager shop = ShopManager.Instance;
+        Assert.False(PlayerData.Instance.isInfiniteLive());
         StandInStore.Pays = true;
-
-        Tap(ButtonAt(Row(shop.shopList, 10), "BtnPayUSD"));
-        Engine.Step(Fps);
-        Assert.True(PlayerData.Instance.Infinite24hLive > PlayerData.DTimeToUTime(DateTime.Now.AddHours(23)));
-        Assert.True(PlayerData.Instance.isInfiniteLive());
-        Assert.True(Row(shop.shopList, 10).transform.Find("LbReceived").gameObject.activeSelf);
-        Assert.False(Row(shop.shopList, 10).transform.Find("BtnPayUSD").gameObject.activeSelf);
 
         Tap(shop.btnPayVIP);
         Engine.Step(Fps);
         Assert.True(PlayerData.Instance.IsVIP);
         Assert.Equal(1, PlayerPrefs.GetInt("VIP"));
         Assert.False(PlayerData.Instance.IsAdsOn);
+        Assert.True(PlayerData.Instance.isInfiniteLive());
+        Assert.Equal("∞", UISupport.Instance.lbLive.text);
         Assert.Equal(0.5f, shop.btnPayVIP.GetComponent<Image>().color.a);
+
+        Tap(ButtonAt(Row(shop.shopList, 10), "BtnPayUSD"));
+        Engine.Step(Fps);
+        Assert.True(PlayerData.Instance.Infinite24hLive > PlayerData.DTimeToUTime(DateTime.Now.AddHours(23)));
+        Assert.True(Row(shop.shopList, 10).transform.Find("LbReceived").gameObject.activeSelf);
+        Assert.False(Row(shop.shopList, 10).transform.Find("BtnPayUSD").gameObject.activeSelf);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -485,6 +489,7 @@ public class ShopTests : GameTest
         Tap(shop.allRoadItem.Single(r => r.itemInfor.Earn == 2).GetComponent<Button>());
         Tap(shop.btnRoadUnlock);
         Engine.Step(Fps);
+        Assert.False(View3DBall.Instance.transform.Find("Stage").gameObject.activeSelf);
         popup = UISupport.Instance.transform.Find("PopupUI").GetComponentsInChildren<ReceiveSpecial>().Single();
         Tap(ButtonAt(popup.window, "BtnSelect"));
         Engine.Step(Fps);
