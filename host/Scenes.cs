@@ -101,10 +101,6 @@ namespace Host
         // Popups load from Resources as prefabs; the children the code reaches by index are laid out here.
         static void ShapePopups()
         {
-            GameObject receiveSpecial = Resources.Load<GameObject>("Prefabs/Popup/ReceiveSpecial");
-            Ui<Image>(receiveSpecial, "Window");
-            receiveSpecial.AddComponent<ReceiveSpecial>().animate = PopUpAnimate.FADEIN;
-
             GameObject continuePlay = Resources.Load<GameObject>("Prefabs/Popup/ContinuePlay");
             Ui<Image>(continuePlay, "Window");
             for (int i = 0; i < 3; i++) Child(continuePlay, "Window/Stars/ShineStars/" + i);
