@@ -253,4 +253,51 @@ public class SocialTests : GameTest
         Assert.Contains(6, PlayerData.Instance.ReceivedAchievement);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // A song's chart (three rows of balls: the middle lane's, then the middle lane's, then the left lane's) and its
+    // audio in the data folder's Songs/, as FileDownloader keeps them.
+    void KeepSongFiles()
+    {
+        string track = "[" + string.Join(",", new[] { (1, 1), (2, 0), (3, 4), (5, 1), (6, 4), (8, 1) }.Select((n, i) =>
+            "{\"noteOrder\":" + i + ",\"timeAppear\":" + n.Item1 + ",\"duration\":0,\"type\":\"tap\",\"nodeID\":" + i +
+            ",\"stringIndex\":" + n.Item2 + ",\"isSlash\":false,\"isShake\":false,\"numberNoteID\":0}")) + "]";
+        string songs = Path.Combine(dataFolder, "Songs");
+        Directory.CreateDirectory(songs);
+        File.WriteAllText(Path.Combine(songs, Song + ".bin"), "{\"easy\":" + track + ",\"normal\":" + track + ",\"advance\":" + track + "}");
+        File.WriteAllBytes(Path.Combine(songs, Song + ".mp3"), new byte[6 * 1024]);
+    }
+
+    [Fact]
+    public void ARunsEndPutsTheBestAndTotalScoresOnTheBoards()
+    {
+        StartAtHome();
+        PlayerData.Instance.SetSongScore(Song + ".mp3", 0.1f, 0, 2);
+        PlayerData.Instance.SetSongScore("NeonLights_EvvezoMusic.mp3", 0.5f, 1, 20);
+        LogInFromAchievements();
+        string auId = CoreUser.instance.user.auId;
+        Assert.Equal(22L, Read("LeaderBoards/Total/" + auId));
+        AchievementUI.Instance.btnCloseSub.onClick.Invoke();
+        KeepSongFiles();
+
+        HomeController.Instance.PlaySong(Song + ".mp3", true);
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Game && InfiniteRun.Instance != null
+            && InfiniteRun.Instance.currPosition > 0 && GameController.Instance.btnPlay.gameObject.activeSelf, 10 * Fps));
+        Input.mousePosition = new Vector3(540f, 300f, 0f);
+        Input.PressMouseButton(0);
+        Engine.Step(1);
+        Input.ReleaseMouseButton(0);
+        // The ball keeps the middle lane until it meets a ball of another colour; "Next" leads to the end screen.
+        Assert.True(Engine.RunUntil(() => GameController.Instance.btnNextAction.gameObject.activeSelf, 10 * Fps));
+        int score = GameController.Instance.GetScore();
+        Assert.True(score > 2, "score " + score);
+        GameController.Instance.btnNextAction.onClick.Invoke();
+        Engine.Step(Fps / 2);
+
+        Assert.True(EndGame.Instance.window.gameObject.activeSelf);
+        Assert.Equal((long)score, Read("LeaderBoards/" + Song + "/" + auId));
+        Assert.Equal(score + 20L, Read("LeaderBoards/Total/" + auId));
+        Assert.Equal((long)score, Read("Users/" + auId + "/score/" + Song));
+        Assert.Equal(score + 20L, Read("Users/" + auId + "/score/Total"));
+        Assert.Empty(Engine.Exceptions);
+    }
 }
