@@ -85,6 +85,10 @@ public class SocialTests : GameTest
         Engine.Step(Fps / 2);
     }
 
+    // The song's row in Home's list.
+    static SongObject SongCard() => HomeController.Instance.allSongItem
+        .First(s => s.objectType == 0 && s.songInfor != null && s.songInfor.Path == Song + ".mp3");
+
     // The rows the leaderboard shows, top to bottom.
     static List<LeaderboardObject> Rows() =>
         LeaderboardUI.Instance.contents.GetComponentsInChildren<LeaderboardObject>()
@@ -102,6 +106,7 @@ public class SocialTests : GameTest
         FacebookStandIn.FriendIds.Add("2002");
         StartAtHome();
         int diamonds = PlayerData.Instance.Diamond;
+        Assert.False(SongCard().transform.Find("BtnRanking").gameObject.activeSelf);
 
         LogInFromAchievements();
 
@@ -119,6 +124,9 @@ public class SocialTests : GameTest
         Assert.Contains(1, PlayerData.Instance.UnlockedAchievement);
         Assert.True(AchievementUI.Instance.objRanking.activeSelf);
         Assert.Equal("Ana", AchievementUI.Instance.lbName.text);
+        // Home shows the claim and the songs' boards.
+        Assert.True(HomeController.Instance.achievementClaimDot.activeSelf);
+        Assert.True(SongCard().transform.Find("BtnRanking").gameObject.activeSelf);
         // Friends from /me/friends through Links, ranked with the player.
         List<UserEntry> friends = CoreUser.instance.GetFriendList("Total");
         Assert.Equal(new[] { "Bo", "Ana" }, friends.Select(u => u.name));
@@ -158,6 +166,34 @@ public class SocialTests : GameTest
     }
 
     [Fact]
+    public void ALoggedInPlayerIsSignedInAgainAtTheNextStartAndKeepsTheSaveOfThisPhone()
+    {
+        StartAtHome();
+        LogInFromAchievements();
+        string auId = CoreUser.instance.user.auId;
+        PlayerData.Instance.SetIntValue("PlayerGold", 555);
+        PlayerData.Instance.SetSongScore(Song + ".mp3", 0.5f, 1, 40);
+        PlayerPrefs.Save();
+
+        Engine.Reset();
+        Engine.DataFolder = dataFolder;
+        Scenes.Register();
+        Assert.True(Boot(Scenes.Home));
+        Assert.True(Engine.RunUntil(() => CoreUser.instance.loadedFriend, 5 * Fps), "friends never loaded");
+        Engine.Step(Fps);
+
+        // No tap: the kept session signs in; the cloud save (gold 200) is not restored over this phone's.
+        Assert.Equal(auId, CoreUser.instance.user.auId);
+        Assert.Equal(555, PlayerData.Instance.Gold);
+        Assert.NotEqual(555L, GameData(auId)["PlayerGold"]);
+        // The profile's scores are brought up to date.
+        Assert.Equal(40L, Read("LeaderBoards/Total/" + auId));
+        Assert.Equal(40L, Read("LeaderBoards/" + Song + "/" + auId));
+        Assert.True(SongCard().transform.Find("BtnRanking").gameObject.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void LeaderboardsRankThePlayerAmongGlobalAndFriendsScoresPerBoard()
     {
         SeedPlayer("p900", "Cy", null, new Dictionary<string, int> { { "Total", 900 }, { Song, 1000 } });
@@ -181,9 +217,7 @@ public class SocialTests : GameTest
         Engine.Step(Fps / 2);
 
         // A song's board: friends first, then everyone on that song.
-        SongObject card = HomeController.Instance.levelScroll.GetComponentsInChildren<SongObject>()
-            .First(s => s.songInfor != null && s.songInfor.Path == Song + ".mp3");
-        card.transform.Find("BtnRanking").GetComponent<Button>().onClick.Invoke();
+        SongCard().transform.Find("BtnRanking").GetComponent<Button>().onClick.Invoke();
         Engine.Step(Fps / 2);
         Assert.Equal("Can't Slow Down", LeaderboardUI.Instance.lbTitle.text);
         Assert.Equal(new[] { "Bo", "Ana" }, Rows().Select(r => Label(r, "Name")));
