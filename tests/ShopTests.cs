@@ -10,12 +10,6 @@ using Xunit;
 // shops, the free items, the sale and special offer, and the reward popups the purchases open.
 public class ShopTests : GameTest
 {
-    public override void Dispose()
-    {
-        StandInStore.Pays = false;
-        base.Dispose();
-    }
-
     static void Tap(Button button)
     {
         button.onClick.Invoke();
@@ -66,14 +60,6 @@ public class ShopTests : GameTest
         Scenes.Register();
         Assert.True(Boot(Scenes.Home), "restart still in " + ActiveScene);
         Engine.Step(Fps);
-    }
-
-    // Remote config with these members, the online shop table included: the game starts the store once it has
-    // fetched that table (here the game's own table, from disk).
-    void Remote(string members = null)
-    {
-        string table = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "shopconfig.csv").Replace("\\", "/");
-        RemoteConfig("{\"ShopConfigPath\": \"" + table + "\"" + (members == null ? "" : ", " + members) + "}");
     }
 
     static string Stamp(DateTime time)
@@ -193,7 +179,6 @@ public class ShopTests : GameTest
     [Fact]
     public void TreasureShopListsThePacksInTableOrderAndPaysDiamondsForGold()
     {
-        Remote();
         StartAtHome();
         PlayerData.Instance.SetIntValue("PlayerDiamond", 100);
         PlayerData.Instance.SetIntValue("PlayerGold", 0);
@@ -220,7 +205,6 @@ public class ShopTests : GameTest
     [Fact]
     public void TreasureShopDollarPackIsCreditedOnlyWhenTheStorePays()
     {
-        Remote();
         StartAtHome();
         PlayerData.Instance.SetIntValue("PlayerDiamond", 10);
         OpenShop();
@@ -244,7 +228,6 @@ public class ShopTests : GameTest
     [Fact]
     public void TreasureShopVipTurnsAdsOffAndLivesInfiniteAnd24HourLivesStart()
     {
-        Remote();
         StartAtHome();
         OpenShop();
         ShopManager shop = ShopManager.Instance;
@@ -273,7 +256,6 @@ public class ShopTests : GameTest
     [Fact]
     public void PremiumShopFromTheHeaderListsThatCurrencysPacksAndOpensDiamondsWhenShort()
     {
-        Remote();
         StartAtHome();
         PlayerData.Instance.SetIntValue("PlayerDiamond", 40);
         PremiumShop premium = PremiumShop.Instance;
@@ -370,7 +352,7 @@ public class ShopTests : GameTest
     [Fact]
     public void GlobalSaleShowsItsPackAndCountdownAndPaysEarnAndBonusOnlyWhenTheStorePays()
     {
-        Remote("\"GlobalSales\": [" + GlobalSale("DIAMOND", 500, "GOLD", 1000) + "], \"SpecialOffers\": []");
+        RemoteConfig("{\"GlobalSales\": [" + GlobalSale("DIAMOND", 500, "GOLD", 1000) + "], \"SpecialOffers\": []}");
         StartAtHome();
         int gold = PlayerData.Instance.Gold;
         int diamond = PlayerData.Instance.Diamond;
@@ -411,7 +393,7 @@ public class ShopTests : GameTest
     [Fact]
     public void BuyingA24HourLivesSaleEndsTheSale()
     {
-        Remote("\"GlobalSales\": [" + GlobalSale("LIVE24H", 1, "DIAMOND", 30) + "], \"SpecialOffers\": []");
+        RemoteConfig("{\"GlobalSales\": [" + GlobalSale("LIVE24H", 1, "DIAMOND", 30) + "], \"SpecialOffers\": []}");
         StartAtHome();
         int diamond = PlayerData.Instance.Diamond;
         Tap(HomeController.Instance.btnSale);
@@ -432,7 +414,7 @@ public class ShopTests : GameTest
     {
         string offer = "{\"LoginDay\": 1, \"PackName\": \"FIRST DAY\", \"SalePercent\": 40, \"PriceOld\": 3.99, \"PriceIdOld\": \"offer.old\", "
             + "\"PriceNew\": 1.99, \"PriceIdNew\": \"offer.new\", \"EarnType\": \"GOLD\", \"Earn\": 300, \"BonusType\": \"BALL\", \"Bonus\": 6, \"Hours\": HOURS}";
-        Remote("\"GlobalSales\": [], \"SpecialOffers\": [" + offer.Replace("HOURS", "24") + "]");
+        RemoteConfig("{\"GlobalSales\": [], \"SpecialOffers\": [" + offer.Replace("HOURS", "24") + "]}");
         StartAtHome();
         Assert.Equal(SaleType.SPECIAL_OFFER, GSetting.saleType);
         Assert.True(HomeController.Instance.btnSale.gameObject.activeSelf);
@@ -454,7 +436,7 @@ public class ShopTests : GameTest
         Assert.Empty(Engine.Exceptions);
 
         // An offer whose hours are over is not shown.
-        Remote("\"GlobalSales\": [], \"SpecialOffers\": [" + offer.Replace("HOURS", "0") + "]");
+        RemoteConfig("{\"GlobalSales\": [], \"SpecialOffers\": [" + offer.Replace("HOURS", "0") + "]}");
         Restart();
         Assert.Empty(Engine.Exceptions);
         Assert.Null(GSetting.saleItem);
