@@ -64,7 +64,7 @@ public class ShopTests : GameTest
 
     static string Stamp(DateTime time)
     {
-        return time.ToString("yyyy-MM-ddTHH:mm:ss");
+        return time.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
     }
 
     // ---------------------------------------------------------------- ball and road shops
