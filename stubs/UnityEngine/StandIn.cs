@@ -88,11 +88,12 @@ namespace UnityEngine
                 object v = f.GetValue(target);
                 if (v != null) continue;
                 if (ft == typeof(string)) f.SetValue(target, "");
-                else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+                else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
                 else if (IsList(ft)) f.SetValue(target, Activator.CreateInstance(ft));
                 else if (typeof(Object).IsAssignableFrom(ft))
                 {
-                    if (owner == null || s_Depth > MaxDepth) continue;
+                    // A field hidden from the Inspector was never wired by hand: the scene data holds null for it.
+                    if (owner == null || s_Depth > MaxDepth || f.IsDefined(typeof(HideInInspector), false)) continue;
                     Object made = Make(ft, f.Name, owner);
                     f.SetValue(target, made);
                     GameObject madeObject = made as GameObject ?? (made as Component)?.m_GameObject;
