@@ -104,6 +104,7 @@ public class SocialTests : GameTest
     {
         SeedPlayer("bo-uid", "Bo", "2002", new Dictionary<string, int> { { "Total", 500 } });
         FacebookStandIn.FriendIds.Add("2002");
+        FacebookStandIn.FriendIds.Add("3003");
         StartAtHome();
         int diamonds = PlayerData.Instance.Diamond;
         Assert.False(SongCard().transform.Find("BtnRanking").gameObject.activeSelf);
@@ -127,7 +128,7 @@ public class SocialTests : GameTest
         // Home shows the claim and the songs' boards.
         Assert.True(HomeController.Instance.achievementClaimDot.activeSelf);
         Assert.True(SongCard().transform.Find("BtnRanking").gameObject.activeSelf);
-        // Friends from /me/friends through Links, ranked with the player.
+        // Friends from /me/friends through Links (one never played), ranked with the player.
         List<UserEntry> friends = CoreUser.instance.GetFriendList("Total");
         Assert.Equal(new[] { "Bo", "Ana" }, friends.Select(u => u.name));
         Assert.Equal(new long[] { 1, 2 }, friends.Select(u => u.ranks["Total"]));
@@ -332,6 +333,33 @@ public class SocialTests : GameTest
         Assert.Equal(score + 20L, Read("LeaderBoards/Total/" + auId));
         Assert.Equal((long)score, Read("Users/" + auId + "/score/" + Song));
         Assert.Equal(score + 20L, Read("Users/" + auId + "/score/Total"));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void WithManyPlayersAboveTheGlobalBoardShowsTheTopTwentyAndTheHeaderThePlayersRank()
+    {
+        for (int i = 1; i <= 22; i++)
+            SeedPlayer("p" + i, "P" + i, null, new Dictionary<string, int> { { "Total", 1000 - i } });
+        SeedPlayer("low", "Low", null, new Dictionary<string, int> { { "Total", 10 } });
+        StartAtHome();
+        PlayerData.Instance.SetSongScore(Song + ".mp3", 0.5f, 1, 300);
+        LogInFromAchievements();
+        AchievementUI.Instance.btnCloseSub.onClick.Invoke();
+        Engine.Step(Fps / 2);
+
+        HomeController.Instance.btnAchievement.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => AchievementUI.Instance.lbRankGlobal.text != "-", Fps));
+        Assert.Equal("23", AchievementUI.Instance.lbRankGlobal.text);
+        Assert.Equal("1", AchievementUI.Instance.lbRankFriend.text);
+        AchievementUI.Instance.btnRanking.onClick.Invoke();
+        Engine.Step(Fps / 2);
+        Assert.Equal(new[] { "Ana" }, Rows().Select(r => Label(r, "Name")));
+        LeaderboardUI.Instance.btnGlobal.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => Rows().Count == 20, Fps), "rows: " + Rows().Count);
+        Assert.Equal(Enumerable.Range(1, 20).Select(i => "P" + i), Rows().Select(r => Label(r, "Name")));
+        Assert.Equal(Enumerable.Range(1, 20).Select(i => (long)i), Rows().Select(r => r.itemInfor.ranks["Total"]));
+        Assert.Equal("20.", Label(Rows()[19], "Id"));
         Assert.Empty(Engine.Exceptions);
     }
 }
