@@ -1,25 +1,68 @@
-// Support for the two content-tool stand-ins (Evvezo.ContentTool and Amanotes.ContentTool): reads the song
-// catalogue that stands in for the content service, a JSON file named by the environment variable
-// CONTENT_TOOL_FILE: an array of {"songName", "singer", "urlSong", "urlContent", "lastUpdated"}.
+// Support for the two content-tool stand-ins (Evvezo.ContentTool and Amanotes.ContentTool), which differ only
+// in names: the tool they share reads the song catalogue that stands in for the content service, a JSON file
+// named by the environment variable CONTENT_TOOL_FILE: an array of {"songName", "singer", "urlSong",
+// "urlContent", "lastUpdated"}. With none set, or without a key, the result is a failure. The answer comes at a
+// later frame, as from the service.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using UnityEngine;
 
 namespace StandIns
 {
-    internal sealed class ContentCatalogEntry
+    public class ContentSong
     {
-        internal string songName, singer, urlSong, urlContent, lastUpdated;
+        public string songName;
+        public string singer;
+        public string urlSong;
+        public string urlContent;
+        public string lastUpdated;
     }
 
-    internal static class ContentCatalogFile
+    public class ContentResult<TCode, TSong>
     {
-        internal const string Variable = "CONTENT_TOOL_FILE";
+        public TCode resultCode;
+        public List<TSong> linkData;
+        public string info;
+    }
 
-        // The entries, newest first when newestFirst is set, else in file order; null with error set on failure.
-        internal static List<ContentCatalogEntry> Load(string key, bool newestFirst, out string error)
+    // Each closed type keeps its own key and order, so each namespace's tool has its own.
+    public abstract class ContentTool<TCode, TSong, TResult>
+        where TSong : ContentSong, new() where TResult : ContentResult<TCode, TSong>, new()
+    {
+        const string Variable = "CONTENT_TOOL_FILE";
+
+        static string key;
+        static bool newestFirst;
+
+        internal static void Restart()
+        {
+            key = null;
+            newestFirst = false;
+        }
+
+        public static void InitKey(string contentKey) => key = contentKey;
+
+        protected static void SortNewestFirst(bool on) => newestFirst = on;
+
+        protected static void Load(Action<TResult> onDone, TCode success, TCode failure)
+        {
+            List<TSong> songs = Read(out string error);
+            var result = new TResult { resultCode = failure, info = error, linkData = new List<TSong>() };
+            if (songs != null)
+            {
+                result.resultCode = success;
+                result.info = songs.Count + " songs";
+                result.linkData = songs;
+            }
+            Debug.Log("Content tool: " + result.resultCode + ", " + result.info);
+            Later.Run(() => onDone(result));
+        }
+
+        // The songs, newest first when newestFirst is set, else in file order; null with error set on failure.
+        static List<TSong> Read(out string error)
         {
             error = null;
             if (string.IsNullOrEmpty(key)) { error = "The content tool key is not set (InitKey)."; return null; }
@@ -29,10 +72,10 @@ namespace StandIns
 
             var json = new JSONObject(File.ReadAllText(path));
             if (!json.IsArray) { error = "The content catalogue is not a JSON array: " + path; return null; }
-            var entries = new List<ContentCatalogEntry>();
+            var songs = new List<TSong>();
             for (int i = 0; i < json.Count; i++)
             {
-                entries.Add(new ContentCatalogEntry
+                songs.Add(new TSong
                 {
                     songName = Text(json[i], "songName"),
                     singer = Text(json[i], "singer"),
@@ -42,8 +85,8 @@ namespace StandIns
                 });
             }
             if (newestFirst)
-                entries = entries.OrderByDescending(e => e.lastUpdated, Comparer<string>.Create(CompareDates)).ToList();
-            return entries;
+                songs = songs.OrderByDescending(s => s.lastUpdated, Comparer<string>.Create(CompareDates)).ToList();
+            return songs;
         }
 
         static string Text(JSONObject item, string field)

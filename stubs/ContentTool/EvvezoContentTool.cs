@@ -1,12 +1,7 @@
 // Stands in for Evvezo.ContentTool (the older Evvezo name of the content tool; InitController uses it): the remote song catalogue.
-// The catalogue comes from the JSON file named by the environment variable CONTENT_TOOL_FILE (see
-// ContentCatalogFile.cs); with none set, or without a key, the result is a failure. The answer comes at a
-// later frame, as from the service.
+// The tool itself is shared with Amanotes.ContentTool (see ContentCatalogFile.cs); here are its Evvezo names.
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using StandIns;
-using UnityEngine;
 
 namespace Evvezo.ContentTool
 {
@@ -14,52 +9,18 @@ namespace Evvezo.ContentTool
 
     public enum AmaContentSortingType { DESCENDING }
 
-    public class AmaInfoWithContent
+    public class AmaInfoWithContent : ContentSong { }
+
+    public class AmaInfoWithContentResult : ContentResult<AmaContentResultCode, AmaInfoWithContent> { }
+
+    public sealed class AmaContentTool : ContentTool<AmaContentResultCode, AmaInfoWithContent, AmaInfoWithContentResult>
     {
-        public string songName;
-        public string singer;
-        public string urlSong;
-        public string urlContent;
-        public string lastUpdated;
-    }
+        AmaContentTool() { }
 
-    public class AmaInfoWithContentResult
-    {
-        public AmaContentResultCode resultCode;
-        public List<AmaInfoWithContent> linkData;
-        public string info;
-    }
+        public static void InitSortingType(AmaContentSortingType sortingType) =>
+            SortNewestFirst(sortingType == AmaContentSortingType.DESCENDING);
 
-    public static class AmaContentTool
-    {
-        static string key;
-        static bool newestFirst;
-
-        internal static void Restart()
-        {
-            key = null;
-            newestFirst = false;
-        }
-
-        public static void InitKey(string contentKey) => key = contentKey;
-
-        public static void InitSortingType(AmaContentSortingType sortingType) => newestFirst = sortingType == AmaContentSortingType.DESCENDING;
-
-        public static void LoadDataWithContentFiles(Action<AmaInfoWithContentResult> onDone)
-        {
-            List<ContentCatalogEntry> entries = ContentCatalogFile.Load(key, newestFirst, out string error);
-            var result = new AmaInfoWithContentResult { resultCode = AmaContentResultCode.FAIL, info = error, linkData = new List<AmaInfoWithContent>() };
-            if (entries != null)
-            {
-                result.resultCode = AmaContentResultCode.SUCCEESS;
-                result.info = entries.Count + " songs";
-                result.linkData = entries.Select(e => new AmaInfoWithContent
-                {
-                    songName = e.songName, singer = e.singer, urlSong = e.urlSong, urlContent = e.urlContent, lastUpdated = e.lastUpdated,
-                }).ToList();
-            }
-            Debug.Log("Content tool: " + result.resultCode + ", " + result.info);
-            Later.Run(() => onDone(result));
-        }
+        public static void LoadDataWithContentFiles(Action<AmaInfoWithContentResult> onDone) =>
+            Load(onDone, AmaContentResultCode.SUCCEESS, AmaContentResultCode.FAIL);
     }
 }
