@@ -42,7 +42,7 @@ namespace Facebook.MiniJSON
                     foreach (JsonElement item in e.EnumerateArray()) list.Add(ToObject(item));
                     return list;
                 case JsonValueKind.String: return e.GetString();
-                case JsonValueKind.Number: return e.TryGetInt64(out long whole) ? whole : e.GetDouble();
+                case JsonValueKind.Number: return e.TryGetInt64(out long whole) ? (object)whole : e.GetDouble();
                 case JsonValueKind.True: return true;
                 case JsonValueKind.False: return false;
                 default: return null;
