@@ -204,9 +204,14 @@ namespace UnityEngine
             return original is GameObject ? root : (Object)map[original];
         }
 
+        // An asset (material, texture...) is copied through its copy constructor where it has one, else field by field.
         static Object CloneAsset(Object original)
         {
-            var copy = (Object)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(original, null);
+            Type t = original.GetType();
+            ConstructorInfo copyCtor = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { t }, null);
+            var copy = copyCtor != null
+                ? (Object)copyCtor.Invoke(new object[] { original })
+                : (Object)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(original, null);
             copy.m_InstanceId = 0;
             copy.m_DestroyPending = false;
             copy.name = original.name + "(Clone)";
