@@ -98,12 +98,37 @@ namespace Host
             Finish();
         }
 
-        // Popups load from Resources as prefabs; the children the code reaches by index are laid out here.
+        // Popups load from Resources as prefabs: what their prefab files hold is laid out here — a UI window,
+        // the children the code reaches by index, and the Inspector's fade-in for the popups whose Init takes
+        // some of the window's Images and Texts out of the fade.
         static void ShapePopups()
         {
-            GameObject continuePlay = Resources.Load<GameObject>("Prefabs/Popup/ContinuePlay");
-            Ui<Image>(continuePlay, "Window");
+            GameObject continuePlay = PopupPrefab("ContinuePlay");
             for (int i = 0; i < 3; i++) Child(continuePlay, "Window/Stars/ShineStars/" + i);
+
+            FadingPopup<NoteEventUI>("NoteEventUI");
+            Ui<Image>(PopupPrefab("NoteEventUI"), "Window/BtnClaim");
+            FadingPopup<NoteEventTry>("NoteEventTry");
+            Ui<Text>(PopupPrefab("NoteEventTry"), "Window/SongNameShadow");
+            FadingPopup<UnlockEventSong>("UnlockEventSong");
+            Ui<Text>(PopupPrefab("UnlockEventSong"), "Window/SongNameShadow");
+            FadingPopup<ReceiveCurrency>("ReceiveCurrency");
+            FadingPopup<ReceiveSpecial>("ReceiveSpecial");
+        }
+
+        static GameObject PopupPrefab(string name)
+        {
+            GameObject prefab = Resources.Load<GameObject>("Prefabs/Popup/" + name);
+            if (!(prefab.transform is RectTransform)) prefab.AddComponent<RectTransform>();
+            Ui<Image>(prefab, "Window");
+            return prefab;
+        }
+
+        static void FadingPopup<T>(string name) where T : PopupUI
+        {
+            GameObject prefab = PopupPrefab(name);
+            T popup = prefab.GetComponents<T>().Length > 0 ? prefab.GetComponents<T>()[0] : prefab.AddComponent<T>();
+            popup.animate = PopUpAnimate.FADEIN;
         }
 
         static void BuildUISupport()
@@ -212,6 +237,7 @@ namespace Host
             home.btnLetgo = Ui<Button>(homeTab, "BtnLetgo");
             home.lastSongName = Ui<Text>(homeTab, "BtnLetgo/SongName");
             home.btnChallenge = Ui<Button>(homeTab, "BtnChallenge");
+            hidden.Add(home.btnChallenge.gameObject); // shown once a challenge is on
             home.btnNoteEvent = Ui<Button>(homeTab, "BtnNoteEvent");
             home.btnSale = Ui<Button>(homeTab, "BtnSale");
             home.lbSaleTime = Ui<Text>(homeTab, "BtnSale/Time");
@@ -269,7 +295,15 @@ namespace Host
             challenge.objEarn = ObjArray(challenge.gameObject, "Window/Earn", 3);
             challenge.objDone = ObjArray(challenge.gameObject, "Window/Done", 3);
 
-            Panel<AchievementUI>(canvas, "AchievementUI");
+            // Achievements, with the player's ranking in place of the login button once signed in.
+            AchievementUI achievements = Panel<AchievementUI>(canvas, "AchievementUI");
+            achievements.objRanking = Child(achievements.gameObject, "Window/Ranking");
+            achievements.btnRanking = Ui<Button>(achievements.gameObject, "Window/Ranking/BtnRanking");
+            achievements.sprAvatar = Ui<RawImage>(achievements.gameObject, "Window/Ranking/Avatar");
+            achievements.lbName = Ui<Text>(achievements.gameObject, "Window/Ranking/Name");
+            achievements.lbRankGlobal = Ui<Text>(achievements.gameObject, "Window/Ranking/RankGlobal");
+            achievements.lbRankFriend = Ui<Text>(achievements.gameObject, "Window/Ranking/RankFriend");
+            achievements.btnFacebookLogin = Ui<Button>(achievements.gameObject, "Window/BtnFacebookLogin");
 
             LeaderboardUI leaderboard = Panel<LeaderboardUI>(canvas, "LeaderboardUI");
             Ui<Image>(leaderboard.gameObject, "Window/YourScore/Line1");
@@ -578,6 +612,14 @@ namespace Host
             ui.background = null;
             ui.btnClose = null;
             ui.btnCloseGround = null;
+            // What the panel's other fields got from the data rule sits in its window, as in the prefab,
+            // and hides with it.
+            var made = new List<Transform>();
+            for (int i = 0; i < panel.transform.childCount; i++) made.Add(panel.transform.GetChild(i));
+            foreach (Transform t in made)
+                if (t.gameObject != window && t.name != "window" && t.name != "background" && t.name != "btnClose"
+                    && t.name != "btnCloseGround" && t.name != "aniFade")
+                    t.SetParent(window.transform, false);
             hidden.Add(window);
             return ui;
         }
