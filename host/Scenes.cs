@@ -53,8 +53,8 @@ namespace Host
             ic.loadedSongData = false;
             ic.loadedShopData = false;
             ic.loadedAchievementData = false;
-            ic.sprLoadingBg = Ui<Image>(init, "Background");
-            ic.sprLoading = Ui<Image>(init, "Background/Loading");
+            ic.sprLoadingBg = At<Image>(init, "Background");
+            ic.sprLoading = At<Image>(init, "Background/Loading");
 
             // Data, services and assets the game keeps across scenes: one root kept by
             // GameSupport's DontDestroyOnLoad, as their own Awake keeps nothing.
@@ -107,11 +107,11 @@ namespace Host
             for (int i = 0; i < 3; i++) Child(continuePlay, "Window/Stars/ShineStars/" + i);
 
             FadingPopup<NoteEventUI>("NoteEventUI");
-            Ui<Image>(PopupPrefab("NoteEventUI"), "Window/BtnClaim");
+            At<Image>(PopupPrefab("NoteEventUI"), "Window/BtnClaim");
             FadingPopup<NoteEventTry>("NoteEventTry");
-            Ui<Text>(PopupPrefab("NoteEventTry"), "Window/SongNameShadow");
+            At<Text>(PopupPrefab("NoteEventTry"), "Window/SongNameShadow");
             FadingPopup<UnlockEventSong>("UnlockEventSong");
-            Ui<Text>(PopupPrefab("UnlockEventSong"), "Window/SongNameShadow");
+            At<Text>(PopupPrefab("UnlockEventSong"), "Window/SongNameShadow");
             FadingPopup<ReceiveCurrency>("ReceiveCurrency");
             FadingPopup<ReceiveSpecial>("ReceiveSpecial");
         }
@@ -120,7 +120,7 @@ namespace Host
         {
             GameObject prefab = Resources.Load<GameObject>("Prefabs/Popup/" + name);
             if (!(prefab.transform is RectTransform)) prefab.AddComponent<RectTransform>();
-            Ui<Image>(prefab, "Window");
+            At<Image>(prefab, "Window");
             return prefab;
         }
 
@@ -138,16 +138,16 @@ namespace Host
             ui.screenHeight = 1920;
             ui.uiCamera = Child(root, "UICamera").AddComponent<Camera>();
 
-            hidden.Add(Ui<Image>(root, "1.BlackBackground").gameObject);
-            Ui<Text>(root, "1.BlackBackground/Loading");
-            ui.TutorialBackground = Ui<Image>(root, "2.TutorialBackground");
+            hidden.Add(At<Image>(root, "1.BlackBackground").gameObject);
+            At<Text>(root, "1.BlackBackground/Loading");
+            ui.TutorialBackground = At<Image>(root, "2.TutorialBackground");
             hidden.Add(ui.TutorialBackground.gameObject);
-            Ui<Text>(root, "2.TutorialBackground/Label/LbDownloading");
-            Ui<Text>(root, "2.TutorialBackground/Label/LbLoading");
-            Ui<Image>(root, "2.TutorialBackground/Loading");
-            Ui<Image>(root, "2.TutorialBackground/Loading/Fill");
-            Ui<Image>(root, "2.TutorialBackground/Loading/Pin");
-            ui.handSprs = new[] { Ui<Image>(root, "2.TutorialBackground/Hand/0"), Ui<Image>(root, "2.TutorialBackground/Hand/1") };
+            At<Text>(root, "2.TutorialBackground/Label/LbDownloading");
+            At<Text>(root, "2.TutorialBackground/Label/LbLoading");
+            At<Image>(root, "2.TutorialBackground/Loading");
+            At<Image>(root, "2.TutorialBackground/Loading/Fill");
+            At<Image>(root, "2.TutorialBackground/Loading/Pin");
+            ui.handSprs = new[] { At<Image>(root, "2.TutorialBackground/Hand/0"), At<Image>(root, "2.TutorialBackground/Hand/1") };
             Child(root, "PopupUI");
 
             // Header: lives, gold and diamond bars with their icons, values and "more" buttons.
@@ -155,7 +155,7 @@ namespace Host
             ui.liveBar = Bar(root, "Header/Live", out ui.lbLive, out ui.btnMoreLive);
             ui.goldBar = Bar(root, "Header/Gold", out ui.lbGold, out ui.btnMoreGold);
             ui.diamondBar = Bar(root, "Header/Diamond", out ui.lbDiamon, out ui.btnMoreDiamon);
-            ui.lbLiveCountDown = Ui<Text>(root, "Header/Live/CountDown");
+            ui.lbLiveCountDown = At<Text>(root, "Header/Live/CountDown");
 
             GameObject adsOverlay = Child(root, "AdsSupport");
             ui.objAdsSupport = adsOverlay;
@@ -166,9 +166,9 @@ namespace Host
         static Transform Bar(GameObject root, string path, out Text value, out Button more)
         {
             Transform bar = Child(root, path).transform;
-            Ui<Image>(root, path + "/Icon");
-            value = Ui<Text>(root, path + "/Value");
-            more = Ui<Button>(root, path + "/BtnMore");
+            At<Image>(root, path + "/Icon");
+            value = At<Text>(root, path + "/Value");
+            more = At<Button>(root, path + "/BtnMore");
             return bar;
         }
 
@@ -221,37 +221,37 @@ namespace Host
         {
             GameObject canvas = UiRoot("Canvas");
             HomeController home = canvas.AddComponent<HomeController>();
-            home.Background = Ui<Image>(canvas, "Background");
+            home.Background = At<Image>(canvas, "Background");
 
             // The three tabs: song list, shops, settings.
             GameObject homeTab = Child(canvas, "Home");
             home.homeTrans = homeTab.transform;
-            home.levelScroll = Ui<ScrollRect>(homeTab, "levelScroll");
-            Ui<RectTransform>(homeTab, "levelScroll/Viewport").sizeDelta = new Vector2(1080f, 1500f);
-            Ui<RectTransform>(homeTab, "levelScroll/Viewport/Content");
-            Ui<RectTransform>(homeTab, "levelScroll/Viewport/Content/Head");
+            home.levelScroll = At<ScrollRect>(homeTab, "levelScroll");
+            At<RectTransform>(homeTab, "levelScroll/Viewport").sizeDelta = new Vector2(1080f, 1500f);
+            At<RectTransform>(homeTab, "levelScroll/Viewport/Content");
+            At<RectTransform>(homeTab, "levelScroll/Viewport/Content/Head");
             home.headItem = homeTab.transform.Find("levelScroll/Viewport/Content/Head");
             // A song row of the list (the prefab the list pools): its three stars in order.
-            for (int i = 0; i < 3; i++) Ui<Image>(home.songPrefab.gameObject, "Stars/" + i);
-            home.btnPlay = Ui<Button>(homeTab, "BtnPlay");
-            home.btnLetgo = Ui<Button>(homeTab, "BtnLetgo");
-            home.lastSongName = Ui<Text>(homeTab, "BtnLetgo/SongName");
-            home.btnChallenge = Ui<Button>(homeTab, "BtnChallenge");
+            for (int i = 0; i < 3; i++) At<Image>(home.songPrefab.gameObject, "Stars/" + i);
+            home.btnPlay = At<Button>(homeTab, "BtnPlay");
+            home.btnLetgo = At<Button>(homeTab, "BtnLetgo");
+            home.lastSongName = At<Text>(homeTab, "BtnLetgo/SongName");
+            home.btnChallenge = At<Button>(homeTab, "BtnChallenge");
             hidden.Add(home.btnChallenge.gameObject); // shown once a challenge is on
-            home.btnNoteEvent = Ui<Button>(homeTab, "BtnNoteEvent");
-            home.btnSale = Ui<Button>(homeTab, "BtnSale");
-            home.lbSaleTime = Ui<Text>(homeTab, "BtnSale/Time");
+            home.btnNoteEvent = At<Button>(homeTab, "BtnNoteEvent");
+            home.btnSale = At<Button>(homeTab, "BtnSale");
+            home.lbSaleTime = At<Text>(homeTab, "BtnSale/Time");
             home.objHead = Child(homeTab, "Head");
-            home.btnFreeItem = Ui<Button>(homeTab, "Head/BtnFreeItem");
-            home.btnAchievement = Ui<Button>(homeTab, "Head/BtnAchievement");
+            home.btnFreeItem = At<Button>(homeTab, "Head/BtnFreeItem");
+            home.btnAchievement = At<Button>(homeTab, "Head/BtnAchievement");
             home.achievementClaimDot = Child(homeTab, "Head/BtnAchievement/Dot");
-            home.achievementCount = Ui<Text>(homeTab, "Head/BtnAchievement/Dot/Count");
+            home.achievementCount = At<Text>(homeTab, "Head/BtnAchievement/Dot/Count");
             home.objHeadLoggedIn = Child(homeTab, "HeadLoggedIn");
-            home.btnFreeItemLoggedIn = Ui<Button>(homeTab, "HeadLoggedIn/BtnFreeItem");
-            home.btnAchievementLoggedIn = Ui<Button>(homeTab, "HeadLoggedIn/BtnAchievement");
-            home.sprAvatar = Ui<RawImage>(homeTab, "HeadLoggedIn/Avatar");
-            home.lbRank = Ui<Text>(homeTab, "HeadLoggedIn/Rank");
-            home.btnLeaderboard = Ui<Button>(homeTab, "HeadLoggedIn/BtnLeaderboard");
+            home.btnFreeItemLoggedIn = At<Button>(homeTab, "HeadLoggedIn/BtnFreeItem");
+            home.btnAchievementLoggedIn = At<Button>(homeTab, "HeadLoggedIn/BtnAchievement");
+            home.sprAvatar = At<RawImage>(homeTab, "HeadLoggedIn/Avatar");
+            home.lbRank = At<Text>(homeTab, "HeadLoggedIn/Rank");
+            home.btnLeaderboard = At<Button>(homeTab, "HeadLoggedIn/BtnLeaderboard");
 
             GameObject shopTab = Child(canvas, "Shop");
             home.shopTrans = shopTab.transform;
@@ -265,8 +265,8 @@ namespace Host
             home.btnHome = TabButton(canvas, "TabBar/BtnHome");
             home.btnShop = TabButton(canvas, "TabBar/BtnShop");
             home.btnSettings = TabButton(canvas, "TabBar/BtnSettings");
-            home.sprLine1 = Ui<Image>(canvas, "TabBar/Line1");
-            home.sprLine2 = Ui<Image>(canvas, "TabBar/Line2");
+            home.sprLine1 = At<Image>(canvas, "TabBar/Line1");
+            home.sprLine2 = At<Image>(canvas, "TabBar/Line2");
 
             // Windows opened over the home screen.
             DailyReward daily = Panel<DailyReward>(canvas, "DailyReward");
@@ -274,44 +274,44 @@ namespace Host
             for (int i = 0; i < 5; i++)
             {
                 string gift = "Window/Gifts/" + i;
-                Ui<Image>(daily.gameObject, gift);
-                if (i == 4) Ui<Image>(daily.gameObject, gift + "/image");
-                Ui<Image>(daily.gameObject, gift + "/check");
-                Ui<Text>(daily.gameObject, gift + "/day");
-                Ui<Text>(daily.gameObject, gift + "/value");
+                At<Image>(daily.gameObject, gift);
+                if (i == 4) At<Image>(daily.gameObject, gift + "/image");
+                At<Image>(daily.gameObject, gift + "/check");
+                At<Text>(daily.gameObject, gift + "/day");
+                At<Text>(daily.gameObject, gift + "/value");
             }
             daily.iconTrans = new Transform[5];
             for (int i = 0; i < 5; i++) daily.iconTrans[i] = Child(daily.gameObject, "Window/Icons/" + i).transform;
-            daily.btnClaim = Ui<Button>(daily.gameObject, "Window/BtnClaim");
-            daily.btnDoubleReward = Ui<Button>(daily.gameObject, "Window/BtnDoubleReward");
-            daily.lbCountDown = Ui<Text>(daily.gameObject, "Window/CountDown");
+            daily.btnClaim = At<Button>(daily.gameObject, "Window/BtnClaim");
+            daily.btnDoubleReward = At<Button>(daily.gameObject, "Window/BtnDoubleReward");
+            daily.lbCountDown = At<Text>(daily.gameObject, "Window/CountDown");
 
             ChallengeUI challenge = Panel<ChallengeUI>(canvas, "ChallengeUI");
-            challenge.lbScores = UiArray<Text>(challenge.gameObject, "Window/Scores", 3);
-            challenge.lbEarnValues = UiArray<Text>(challenge.gameObject, "Window/EarnValues", 3);
-            challenge.sprPoints = UiArray<Image>(challenge.gameObject, "Window/Points", 3);
-            challenge.sprEarnStatus = UiArray<Image>(challenge.gameObject, "Window/EarnStatus", 3);
-            challenge.aniEarnStatus = UiArray<Animator>(challenge.gameObject, "Window/EarnStatus", 3);
+            challenge.lbScores = AtArray<Text>(challenge.gameObject, "Window/Scores", 3);
+            challenge.lbEarnValues = AtArray<Text>(challenge.gameObject, "Window/EarnValues", 3);
+            challenge.sprPoints = AtArray<Image>(challenge.gameObject, "Window/Points", 3);
+            challenge.sprEarnStatus = AtArray<Image>(challenge.gameObject, "Window/EarnStatus", 3);
+            challenge.aniEarnStatus = AtArray<Animator>(challenge.gameObject, "Window/EarnStatus", 3);
             challenge.objEarn = ObjArray(challenge.gameObject, "Window/Earn", 3);
             challenge.objDone = ObjArray(challenge.gameObject, "Window/Done", 3);
 
             // Achievements, with the player's ranking in place of the login button once signed in.
             AchievementUI achievements = Panel<AchievementUI>(canvas, "AchievementUI");
             achievements.objRanking = Child(achievements.gameObject, "Window/Ranking");
-            achievements.btnRanking = Ui<Button>(achievements.gameObject, "Window/Ranking/BtnRanking");
-            achievements.sprAvatar = Ui<RawImage>(achievements.gameObject, "Window/Ranking/Avatar");
-            achievements.lbName = Ui<Text>(achievements.gameObject, "Window/Ranking/Name");
-            achievements.lbRankGlobal = Ui<Text>(achievements.gameObject, "Window/Ranking/RankGlobal");
-            achievements.lbRankFriend = Ui<Text>(achievements.gameObject, "Window/Ranking/RankFriend");
-            achievements.btnFacebookLogin = Ui<Button>(achievements.gameObject, "Window/BtnFacebookLogin");
+            achievements.btnRanking = At<Button>(achievements.gameObject, "Window/Ranking/BtnRanking");
+            achievements.sprAvatar = At<RawImage>(achievements.gameObject, "Window/Ranking/Avatar");
+            achievements.lbName = At<Text>(achievements.gameObject, "Window/Ranking/Name");
+            achievements.lbRankGlobal = At<Text>(achievements.gameObject, "Window/Ranking/RankGlobal");
+            achievements.lbRankFriend = At<Text>(achievements.gameObject, "Window/Ranking/RankFriend");
+            achievements.btnFacebookLogin = At<Button>(achievements.gameObject, "Window/BtnFacebookLogin");
 
             LeaderboardUI leaderboard = Panel<LeaderboardUI>(canvas, "LeaderboardUI");
-            Ui<Image>(leaderboard.gameObject, "Window/YourScore/Line1");
-            Ui<Image>(leaderboard.gameObject, "Window/YourScore/Line2");
+            At<Image>(leaderboard.gameObject, "Window/YourScore/Line1");
+            At<Image>(leaderboard.gameObject, "Window/YourScore/Line2");
 
             PremiumShop premium = Panel<PremiumShop>(canvas, "PremiumShop");
-            Ui<Image>(premium.gameObject, "Window/Background");
-            Ui<Text>(premium.gameObject, "Window/Background/Title");
+            At<Image>(premium.gameObject, "Window/Background");
+            At<Text>(premium.gameObject, "Window/Background/Title");
 
             Panel<SaleShop>(canvas, "SaleShop");
             Panel<FileSelector>(canvas, "FileSelector");
@@ -326,8 +326,8 @@ namespace Host
 
         static Button TabButton(GameObject root, string path)
         {
-            Button button = Ui<Button>(root, path);
-            Ui<Image>(root, path + "/Icon");
+            Button button = At<Button>(root, path);
+            At<Image>(root, path + "/Icon");
             return button;
         }
 
@@ -336,31 +336,31 @@ namespace Host
             ShopManager shop = shopTab.AddComponent<ShopManager>();
             foreach (string tab in new[] { "BtnBall", "BtnRoad", "BtnTreasure" })
             {
-                Ui<Button>(shopTab, "TabBar/" + tab);
-                Ui<Image>(shopTab, "TabBar/" + tab + "/Icon");
+                At<Button>(shopTab, "TabBar/" + tab);
+                At<Image>(shopTab, "TabBar/" + tab + "/Icon");
             }
             shop.ballShopTrans = Child(shopTab, "BallShop").transform;
             shop.roadShopTrans = Child(shopTab, "RoadShop").transform;
             shop.treasureShopTrans = Child(shopTab, "TreasureShop").transform;
-            shop.ballList = Ui<RectTransform>(shopTab, "BallShop/List");
-            shop.ballDescription = Ui<Text>(shopTab, "BallShop/Description");
-            shop.btnBallUnlock = Ui<Button>(shopTab, "BallShop/BtnUnlock");
-            shop.btnBallUnlockAds = Ui<Button>(shopTab, "BallShop/BtnUnlockADS");
-            shop.btnBallSelect = Ui<Button>(shopTab, "BallShop/BtnSelect");
+            shop.ballList = At<RectTransform>(shopTab, "BallShop/List");
+            shop.ballDescription = At<Text>(shopTab, "BallShop/Description");
+            shop.btnBallUnlock = At<Button>(shopTab, "BallShop/BtnUnlock");
+            shop.btnBallUnlockAds = At<Button>(shopTab, "BallShop/BtnUnlockADS");
+            shop.btnBallSelect = At<Button>(shopTab, "BallShop/BtnSelect");
             shop.objBallSelected = Child(shopTab, "BallShop/Selected");
-            shop.roadList = Ui<RectTransform>(shopTab, "RoadShop/List");
-            shop.roadDescription = Ui<Text>(shopTab, "RoadShop/Description");
-            shop.demoRoadItem = Ui<Image>(shopTab, "RoadShop/Demo");
-            shop.btnRoadUnlock = Ui<Button>(shopTab, "RoadShop/BtnUnlock");
-            shop.btnRoadUnlockAds = Ui<Button>(shopTab, "RoadShop/BtnUnlockADS");
-            shop.btnRoadSelect = Ui<Button>(shopTab, "RoadShop/BtnSelect");
+            shop.roadList = At<RectTransform>(shopTab, "RoadShop/List");
+            shop.roadDescription = At<Text>(shopTab, "RoadShop/Description");
+            shop.demoRoadItem = At<Image>(shopTab, "RoadShop/Demo");
+            shop.btnRoadUnlock = At<Button>(shopTab, "RoadShop/BtnUnlock");
+            shop.btnRoadUnlockAds = At<Button>(shopTab, "RoadShop/BtnUnlockADS");
+            shop.btnRoadSelect = At<Button>(shopTab, "RoadShop/BtnSelect");
             shop.objRoadSelected = Child(shopTab, "RoadShop/Selected");
-            shop.shopList = Ui<RectTransform>(shopTab, "TreasureShop/List");
+            shop.shopList = At<RectTransform>(shopTab, "TreasureShop/List");
             shop.titleDiamond = Child(shopTab, "TreasureShop/List/TitleDiamond").transform;
             shop.titleGold = Child(shopTab, "TreasureShop/List/TitleGold").transform;
             shop.titleLive = Child(shopTab, "TreasureShop/List/TitleLive").transform;
-            shop.btnPayVIP = Ui<Button>(shopTab, "TreasureShop/BtnPayVIP");
-            shop.lbVIPPrice = Ui<Text>(shopTab, "TreasureShop/BtnPayVIP/Price");
+            shop.btnPayVIP = At<Button>(shopTab, "TreasureShop/BtnPayVIP");
+            shop.lbVIPPrice = At<Text>(shopTab, "TreasureShop/BtnPayVIP/Price");
         }
 
         static void BuildSettings(GameObject settingTab)
@@ -368,34 +368,34 @@ namespace Host
             SettingManager settings = settingTab.AddComponent<SettingManager>();
             settings.btnSound = Toggle(settingTab, "BtnSound");
             settings.btnMusic = Toggle(settingTab, "BtnMusic");
-            settings.btnLanguage = Ui<Button>(settingTab, "BtnLanguage");
-            Ui<Image>(settingTab, "BtnLanguage/Arrow");
-            Ui<Text>(settingTab, "BtnLanguage/Lang");
+            settings.btnLanguage = At<Button>(settingTab, "BtnLanguage");
+            At<Image>(settingTab, "BtnLanguage/Arrow");
+            At<Text>(settingTab, "BtnLanguage/Lang");
             settings.objLanguage = Child(settingTab, "Language");
             settings.objCredit = Child(settingTab, "Credit");
             int languages = Enum.GetValues(typeof(Language)).Length;
-            settings.btnChooseLanguage = UiArray<Button>(settingTab, "Language/List", languages);
-            for (int i = 0; i < languages; i++) Ui<Text>(settingTab, "Language/List/" + i + "/Label");
-            settings.btnCloseLanguage = Ui<Button>(settingTab, "Language/BtnClose");
-            settings.btnShowAds = Ui<Button>(settingTab, "Debug/BtnShowAds");
-            settings.btnSelect = Ui<Button>(settingTab, "Debug/BtnSelect");
+            settings.btnChooseLanguage = AtArray<Button>(settingTab, "Language/List", languages);
+            for (int i = 0; i < languages; i++) At<Text>(settingTab, "Language/List/" + i + "/Label");
+            settings.btnCloseLanguage = At<Button>(settingTab, "Language/BtnClose");
+            settings.btnShowAds = At<Button>(settingTab, "Debug/BtnShowAds");
+            settings.btnSelect = At<Button>(settingTab, "Debug/BtnSelect");
             settings.btnGodMode = Toggle(settingTab, "Debug/GodMode/BtnGodMode");
-            settings.btnRemoveNoteEvent = Ui<Button>(settingTab, "Debug/BtnRemoveNoteEvent");
-            settings.lbVersion = Ui<Text>(settingTab, "Version");
-            settings.btnRate = Ui<Button>(settingTab, "BtnRate");
-            settings.lbRate = Ui<Text>(settingTab, "BtnRate/Label");
-            settings.btnShowFirebaseId = Ui<Button>(settingTab, "BtnShowFirebaseId");
-            settings.btnSwitchContentMode = Ui<Button>(settingTab, "BtnSwitchContentMode");
+            settings.btnRemoveNoteEvent = At<Button>(settingTab, "Debug/BtnRemoveNoteEvent");
+            settings.lbVersion = At<Text>(settingTab, "Version");
+            settings.btnRate = At<Button>(settingTab, "BtnRate");
+            settings.lbRate = At<Text>(settingTab, "BtnRate/Label");
+            settings.btnShowFirebaseId = At<Button>(settingTab, "BtnShowFirebaseId");
+            settings.btnSwitchContentMode = At<Button>(settingTab, "BtnSwitchContentMode");
         }
 
         // A button with "On"/"Off" images, each with a label as its first child.
         static Button Toggle(GameObject root, string path)
         {
-            Button button = Ui<Button>(root, path);
-            Ui<Image>(root, path + "/On");
-            Ui<Text>(root, path + "/On/Label");
-            Ui<Image>(root, path + "/Off");
-            Ui<Text>(root, path + "/Off/Label");
+            Button button = At<Button>(root, path);
+            At<Image>(root, path + "/On");
+            At<Text>(root, path + "/On/Label");
+            At<Image>(root, path + "/Off");
+            At<Text>(root, path + "/Off/Label");
             return button;
         }
 
@@ -427,7 +427,7 @@ namespace Host
             run.colorSpeed = 2f;
             run.listSwitchLineNumber = new List<SwitchLineNumber>();
             run.ListSplineSettings = new List<SplineSetting>();
-            run.roundSupport = Ui<Image>(track, "RoundSupport");
+            run.roundSupport = At<Image>(track, "RoundSupport");
             BuildRoadObjects(run);
 
             // The song's player: reads the chart and hands the note tracks to the game.
@@ -440,36 +440,36 @@ namespace Host
             game.mainCamera = mainCamera;
             game.uiCamera = Child(canvas, "UICamera").AddComponent<Camera>();
             game.timeScale = 1f;
-            game.btnPlay = Ui<Button>(canvas, "BtnPlay");
-            game.btnNextAction = Ui<Button>(canvas, "BtnNextAction");
+            game.btnPlay = At<Button>(canvas, "BtnPlay");
+            game.btnNextAction = At<Button>(canvas, "BtnNextAction");
             GameObject endless = Child(canvas, "EndlessMode");
             endless.AddComponent<Image>();
-            Ui<Text>(endless, "Label");
+            At<Text>(endless, "Label");
             game.endlessMode = endless;
             GameObject progress = Child(canvas, "ProgressBar");
-            Ui<Image>(progress, "fill");
-            for (int i = 0; i < 3; i++) Ui<Image>(progress, "stars/" + i);
+            At<Image>(progress, "fill");
+            for (int i = 0; i < 3; i++) At<Image>(progress, "stars/" + i);
             game.progressBar = progress;
-            game.scoreLb = Ui<Text>(canvas, "Score");
-            game.lbScoreStatus = Ui<Text>(canvas, "ScoreStatus");
+            game.scoreLb = At<Text>(canvas, "Score");
+            game.lbScoreStatus = At<Text>(canvas, "ScoreStatus");
             game.goldBar = Bar(canvas, "Bars/Gold");
             game.misteryBar = Bar(canvas, "Bars/Mistery");
             game.noteBar = Bar(canvas, "Bars/Note");
             game.tutorialTrans = Child(canvas, "Tutorial").transform;
-            game.sprTutorialBg = Ui<Image>(canvas, "Tutorial/Background");
-            game.sprTutorial = Ui<Image>(canvas, "Tutorial/Hand");
-            game.btnGo = Ui<Button>(canvas, "Tutorial/BtnGo");
+            game.sprTutorialBg = At<Image>(canvas, "Tutorial/Background");
+            game.sprTutorial = At<Image>(canvas, "Tutorial/Hand");
+            game.btnGo = At<Button>(canvas, "Tutorial/BtnGo");
             game.subTutorial = Child(canvas, "SubTutorial");
             GameObject pause = Child(canvas, "Pause");
             pause.AddComponent<Image>();
             game.objPause = pause;
             game.aniPause = pause.AddComponent<AniFade>();
-            game.btnResume = Ui<Button>(canvas, "Pause/BtnResume");
-            game.fadeEndGameEffect = Ui<Image>(canvas, "FadeEndGame");
+            game.btnResume = At<Button>(canvas, "Pause/BtnResume");
+            game.fadeEndGameEffect = At<Image>(canvas, "FadeEndGame");
             // The gate at the end of the song: the ball sets off its effect, then the white fade.
             GameObject gate = Child(track, "GateEndGame");
             game.gateEndGame = gate.transform;
-            game.gateEndGameEffect = Ui<ParticleSystem>(gate, "Effect");
+            game.gateEndGameEffect = At<ParticleSystem>(gate, "Effect");
             Trigger(gate, "EndGameEffectCollider", "Untagged", new Vector3(12f, 4f, 1f)).transform.localPosition = new Vector3(0, 1f, -20f);
             Trigger(gate, "Gate", "EndGameObj", new Vector3(12f, 4f, 1f)).transform.localPosition = new Vector3(0, 1f, 0);
             hidden.Add(gate);
@@ -479,24 +479,24 @@ namespace Host
             hidden.Add(game.tutorialTrans.gameObject);
 
             EndGame end = Panel<EndGame>(canvas, "EndGame");
-            end.stars = UiArray<Image>(end.gameObject, "Window/Stars", 3);
-            end.btnHome = Ui<Button>(end.gameObject, "Window/Buttons/BtnHome");
-            Ui<Image>(end.gameObject, "Window/Buttons/BtnHome/Icon");
-            end.btnShare = Ui<Button>(end.gameObject, "Window/Buttons/BtnShare");
-            Ui<Image>(end.gameObject, "Window/Buttons/BtnShare/Icon");
-            end.btnReplay = Ui<Button>(end.gameObject, "Window/Buttons/BtnReplay");
-            end.btnReplayAds = Ui<Button>(end.gameObject, "Window/Buttons/BtnReplayAds");
+            end.stars = AtArray<Image>(end.gameObject, "Window/Stars", 3);
+            end.btnHome = At<Button>(end.gameObject, "Window/Buttons/BtnHome");
+            At<Image>(end.gameObject, "Window/Buttons/BtnHome/Icon");
+            end.btnShare = At<Button>(end.gameObject, "Window/Buttons/BtnShare");
+            At<Image>(end.gameObject, "Window/Buttons/BtnShare/Icon");
+            end.btnReplay = At<Button>(end.gameObject, "Window/Buttons/BtnReplay");
+            end.btnReplayAds = At<Button>(end.gameObject, "Window/Buttons/BtnReplayAds");
             end.tranButtons = end.transform.Find("Window/Buttons");
-            Ui<Image>(end.gameObject, "Window/SongUnlock/BG");
-            Ui<Image>(end.gameObject, "Window/SongUnlock/Line/0");
-            Ui<Image>(end.gameObject, "Window/SongUnlock/Line/1");
+            At<Image>(end.gameObject, "Window/SongUnlock/BG");
+            At<Image>(end.gameObject, "Window/SongUnlock/Line/0");
+            At<Image>(end.gameObject, "Window/SongUnlock/Line/1");
 
             MisteryBoxReward mistery = Panel<MisteryBoxReward>(canvas, "MisteryBoxReward");
             mistery.objEarn = Child(mistery.gameObject, "Window/Earn").transform;
             for (int i = 0; i < 2; i++)
             {
-                Ui<Image>(mistery.gameObject, "Window/Earn/" + i + "/Icon");
-                Ui<Text>(mistery.gameObject, "Window/Earn/" + i + "/Value");
+                At<Image>(mistery.gameObject, "Window/Earn/" + i + "/Icon");
+                At<Text>(mistery.gameObject, "Window/Earn/" + i + "/Value");
             }
 
             // Shares the end screen's picture.
@@ -514,16 +514,16 @@ namespace Host
 
             GameObject staticBall = Child(prefabs, "staticball");
             run.staticBallTrapPrefab = staticBall.AddComponent<StaticBall>();
-            Ui<TextMesh>(staticBall, "TimeAppear");
+            At<TextMesh>(staticBall, "TimeAppear");
             Child(staticBall, "Arrow");
-            Ui<SpriteRenderer>(staticBall, "Shadow");
+            At<SpriteRenderer>(staticBall, "Shadow");
             Trigger(staticBall, "MissTracker", "MissStaticTracker", new Vector3(11.5f, 2f, 0.5f)).transform.localPosition = new Vector3(0, 1f, 3f);
 
             GameObject moveBall = Child(prefabs, "moveball");
             run.moveBallTrapPrefab = moveBall.AddComponent<MoveBall>();
-            Ui<TextMesh>(moveBall, "TimeAppear");
+            At<TextMesh>(moveBall, "TimeAppear");
             Child(moveBall, "Arrow");
-            Ui<SpriteRenderer>(moveBall, "Shadow");
+            At<SpriteRenderer>(moveBall, "Shadow");
             Trigger(moveBall, "MissTracker", "MissMoveTracker", new Vector3(11.5f, 2f, 0.5f)).transform.localPosition = new Vector3(0, 1f, 3f);
 
             GameObject whiteGate = Child(prefabs, "whitegate");
@@ -532,22 +532,22 @@ namespace Host
             gate.size = new Vector3(11.5f, 4f, 0.5f);
             whiteGate.tag = "WhiteGate";
             run.whiteGatePrefab = whiteGate.AddComponent<WhiteGate>();
-            Ui<Renderer>(whiteGate, "Body");
-            Ui<TextMesh>(whiteGate, "TimeAppear");
+            At<Renderer>(whiteGate, "Body");
+            At<TextMesh>(whiteGate, "TimeAppear");
 
             GameObject box = Child(prefabs, "misterybox");
             run.misteryBoxPrefab = box.AddComponent<MisteryBox>();
             Trigger(box, "Box", "Mistery", new Vector3(2f, 2f, 2f));
-            Ui<ParticleSystem>(box, "Explore");
-            Ui<TextMesh>(box, "TimeAppear");
+            At<ParticleSystem>(box, "Explore");
+            At<TextMesh>(box, "TimeAppear");
 
             GameObject explore = Child(prefabs, "ballexplore");
             run.ballExplorePrefab = explore.AddComponent<BallExplore>();
             foreach (string part in new[] { "Explore", "Explore/Beam", "Explore/Dust", "Explore/InnerRing", "Explore/GrowRing" })
-                Ui<ParticleSystem>(explore, part);
+                At<ParticleSystem>(explore, part);
 
             GameObject note = Trigger(prefabs, "note", "NoteEvent", new Vector3(2f, 2f, 2f));
-            Ui<ParticleSystem>(note, "Explore");
+            At<ParticleSystem>(note, "Explore");
             run.notePrefab = note;
         }
 
@@ -567,26 +567,25 @@ namespace Host
             collider.isTrigger = true;
             ballObject.AddComponent<Rigidbody>();
             Child(ballObject, "UVFake");
-            ballObject.transform.Find("UVFake");
-            Ui<TrailRenderer>(ballObject, "Trail");
-            Ui<ParticleSystem>(ballObject, "Die");
-            Ui<SpriteRenderer>(ballObject, "Shadow");
-            Ui<TextMesh>(ballObject, "Score");
-            Ui<ParticleSystem>(ballObject, "Earn");
-            Ui<ParticleSystem>(ballObject, "Earn/0");
-            Ui<ParticleSystem>(ballObject, "Earn/1");
-            Ui<ParticleSystem>(ballObject, "Earn/1/0");
-            Ui<ParticleSystem>(ballObject, "Earn/1/1");
-            Ui<ParticleSystem>(ballObject, "Hit");
-            Ui<ParticleSystem>(ballObject, "EarnGold");
+            At<TrailRenderer>(ballObject, "Trail");
+            At<ParticleSystem>(ballObject, "Die");
+            At<SpriteRenderer>(ballObject, "Shadow");
+            At<TextMesh>(ballObject, "Score");
+            At<ParticleSystem>(ballObject, "Earn");
+            At<ParticleSystem>(ballObject, "Earn/0");
+            At<ParticleSystem>(ballObject, "Earn/1");
+            At<ParticleSystem>(ballObject, "Earn/1/0");
+            At<ParticleSystem>(ballObject, "Earn/1/1");
+            At<ParticleSystem>(ballObject, "Hit");
+            At<ParticleSystem>(ballObject, "EarnGold");
             return ballObject.AddComponent<BallController>();
         }
 
         static Transform Bar(GameObject root, string path)
         {
             Transform bar = Child(root, path).transform;
-            Ui<Image>(root, path + "/Icon");
-            Ui<Text>(root, path + "/Value");
+            At<Image>(root, path + "/Icon");
+            At<Text>(root, path + "/Value");
             return bar;
         }
 
@@ -599,8 +598,8 @@ namespace Host
             GameObject panel = Child(parent, name);
             GameObject window = Child(panel, "Window");
             window.AddComponent<Image>();
-            Ui<Button>(panel, "Window/0.BtnClose");
-            Ui<Image>(panel, "Window/0.BtnClose");
+            At<Button>(panel, "Window/0.BtnClose");
+            At<Image>(panel, "Window/0.BtnClose");
             T ui = panel.AddComponent<T>();
             ui.windowAnimation = WAnimation.FADE;
             ui.windowStartPos = WStartPos.TOP;
@@ -656,17 +655,18 @@ namespace Host
             return current.gameObject;
         }
 
-        static T Ui<T>(GameObject root, string path) where T : Component
+        // The component T of the object at that path, added where missing.
+        static T At<T>(GameObject root, string path) where T : Component
         {
             GameObject go = Child(root, path);
             T[] existing = go.GetComponents<T>();
             return existing.Length > 0 ? existing[0] : go.AddComponent<T>();
         }
 
-        static T[] UiArray<T>(GameObject root, string path, int count) where T : Component
+        static T[] AtArray<T>(GameObject root, string path, int count) where T : Component
         {
             var items = new T[count];
-            for (int i = 0; i < count; i++) items[i] = Ui<T>(root, path + "/" + i);
+            for (int i = 0; i < count; i++) items[i] = At<T>(root, path + "/" + i);
             return items;
         }
 
