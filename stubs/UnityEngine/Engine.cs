@@ -29,8 +29,8 @@ namespace UnityEngine
         /// <summary>Set by Application.Quit(): the host's loop ends.</summary>
         public static bool QuitRequested { get; set; }
 
-        /// <summary>Real seconds a frame waits, before it starts, for WWW/UnityWebRequest requests in flight
-        /// (so a request is answered by the next frame and runs repeat); 0: frames do not wait.</summary>
+        /// <summary>Frames wait, before they start, for WWW/UnityWebRequest requests in flight (so a request is answered
+        /// by the next frame and runs repeat), each request for at most this many real seconds; 0: frames do not wait.</summary>
         public static float RequestWait { get; set; } = 10f;
 
         /// <summary>True while a frame is being stepped.</summary>
@@ -79,7 +79,11 @@ namespace UnityEngine
         // ---- stepping ----
 
         /// <summary>Steps one frame.</summary>
-        public static void Step() => Run(Frame);
+        public static void Step()
+        {
+            if (s_InFrame) throw new InvalidOperationException("Engine.Step called from inside a frame.");
+            Run(Frame);
+        }
 
         /// <summary>Steps the given number of frames.</summary>
         public static void Step(int frames)
@@ -140,8 +144,15 @@ namespace UnityEngine
         {
             Run(() =>
             {
-                foreach (GameObject go in s_Objects.ToArray())
-                    if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyNow(go);
+                // What OnDestroy handlers make meanwhile is ended too; anything left is marked destroyed.
+                for (int pass = 0; pass < 3; pass++)
+                    foreach (GameObject go in s_Objects.ToArray())
+                        if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyNow(go);
+                foreach (GameObject go in s_Objects)
+                {
+                    go.m_Destroyed = true;
+                    foreach (Component c in go.m_Components) c.m_Destroyed = true;
+                }
             });
             s_Objects.Clear();
             s_Behaviours.Clear();
@@ -200,8 +211,9 @@ namespace UnityEngine
                         s_DelayedDestroy.RemoveAt(i);
                     }
                 ProcessDestroys();
-                while (s_PendingScene != null)
+                if (s_PendingScene != null)
                 {
+                    // A load asked for while this one runs waits for the next frame's end, as in Unity.
                     string scene = s_PendingScene;
                     s_PendingScene = null;
                     DoLoadScene(scene);
@@ -468,16 +480,7 @@ namespace UnityEngine
                 s_PendingScene = name;
                 return;
             }
-            Run(() =>
-            {
-                DoLoadScene(name);
-                while (s_PendingScene != null)
-                {
-                    string next = s_PendingScene;
-                    s_PendingScene = null;
-                    DoLoadScene(next);
-                }
-            });
+            Run(() => DoLoadScene(name));
         }
 
         static void DoLoadScene(string name)
