@@ -1,0 +1,285 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Host;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Xunit.Abstractions;
+
+public class GameplayTests : GameTest
+{
+    readonly ITestOutputHelper output;
+    readonly List<string> logs = new List<string>();
+
+    public GameplayTests(ITestOutputHelper output)
+    {
+        this.output = output;
+        Engine.Logged += OnLogged;
+    }
+
+    public override void Dispose()
+    {
+        Engine.Logged -= OnLogged;
+        base.Dispose();
+    }
+
+    void OnLogged(LogType type, string message) => logs.Add(message);
+
+    static InfiniteRun Run => InfiniteRun.Instance;
+    static GameController Game => GameController.Instance;
+    static float BallX => BallController.Instance.transform.localPosition.x;
+
+    // The finger: pressed where the drag starts, its x moved so that the drag carries the ball to a lateral target.
+    float pressX, pressBallX;
+    bool pressed;
+    // From this road distance on (in this endless round) the player steers into a ball of another colour.
+    float blunderAt = float.MaxValue;
+    int blunderRound;
+    readonly Dictionary<MoveBall, float> lastMoveX = new Dictionary<MoveBall, float>();
+
+    void Press()
+    {
+        pressX = 540f;
+        pressBallX = BallX;
+        Input.mousePosition = new Vector3(pressX, 300f, 0f);
+        Input.PressMouseButton(0);
+        pressed = true;
+    }
+
+    void Release()
+    {
+        Input.ReleaseMouseButton(0);
+        pressed = false;
+    }
+
+    void SteerTo(float x)
+    {
+        float drag = (x - pressBallX) * Screen.width / RemoteCfg.GetFloat(RemoteKey.FingerSpeed);
+        Input.mousePosition = new Vector3(pressX + drag, 300f, 0f);
+    }
+
+    // A player's eye on the road: the lateral place the ball should hold for the nearest thing ahead.
+    float? Target()
+    {
+        Texture own = PrefabSupport.Instance.ballTextures[GSetting.ListColor.IndexOf(BallController.Instance.currColor)];
+        float pos = Run.currPosition;
+        float best = float.MaxValue;
+        float? target = null;
+        void Consider(float distance, float? x)
+        {
+            float gap = distance - pos;
+            if (gap < -1.5f || gap >= best || x == null) return;
+            best = gap;
+            target = x;
+        }
+        foreach (ColorBallTrap trap in Run.allColorTraps.Where(t => t.gameObject.activeInHierarchy))
+        {
+            Transform balls = trap.transform.Find("Balls");
+            bool miss = trap.point.distance >= blunderAt && Run.GetSpeedStep() == blunderRound;
+            for (int i = 0; i < balls.childCount; i++)
+            {
+                Transform b = balls.GetChild(i);
+                if (i < (trap.point.isFourBall ? 4 : 3) && (b.GetChild(0).GetComponent<Renderer>().materials[0].GetTexture("_MainTex") == own) != miss)
+                    Consider(trap.point.distance, b.localPosition.x);
+            }
+        }
+        foreach (StaticBall sb in Run.allStaticBallTraps.Where(t => t.gameObject.activeInHierarchy))
+        {
+            float bx = sb.transform.Find("Ball").localPosition.x;
+            Consider(sb.point.distance, sb.isFakeBall ? Avoid(bx) : bx);
+        }
+        foreach (MoveBall mb in Run.allMoveBallTraps.Where(t => t.gameObject.activeInHierarchy))
+        {
+            float bx = mb.transform.Find("Ball").localPosition.x;
+            float dir = lastMoveX.TryGetValue(mb, out float last) ? Math.Sign(bx - last) : 1f;
+            lastMoveX[mb] = bx;
+            float at = bx + dir * GSetting.RunColorTrapSpeed * Math.Max(0f, mb.point.distance - pos) / Run.Controller.Speed;
+            for (int i = 0; i < 4 && (at > 4f || at < -4f); i++) at = at > 4f ? 8f - at : -8f - at;
+            Consider(mb.point.distance, mb.isFakeBall ? Avoid(at) : bx);
+        }
+        foreach (GoldItem gold in Run.allGoldItems.Where(t => t.gameObject.activeInHierarchy))
+            Consider(gold.customTrans.distance, gold.transform.Find("Gold").localPosition.x);
+        foreach (MisteryBox box in Run.allMisteryBoxs.Where(t => t.gameObject.activeInHierarchy))
+            Consider(box.customTrans.distance, 0f);
+        return target;
+    }
+
+    static float? Avoid(float x) => Math.Abs(BallX - x) > 2.5f ? (float?)null : (x > 0 ? x - 3.5f : x + 3.5f);
+
+    // Plays on: presses play when the game waits for it, then steers the ball frame by frame.
+    bool Drive(Func<bool> until, int maxFrames)
+    {
+        return Engine.RunUntil(() =>
+        {
+            if (until()) return true;
+            if (Game.btnPlay.gameObject.activeSelf && !Game.tutorialTrans.gameObject.activeSelf)
+            {
+                if (pressed) Release();
+                else Press();
+            }
+            else if (Game.isPlaying && pressed)
+            {
+                float? x = Target();
+                if (x != null) SteerTo(Math.Clamp(x.Value, -4.5f, 4.5f));
+            }
+            return false;
+        }, maxFrames);
+    }
+
+    // A short song of three segments: (seconds, string) notes per track; chords list their strings in ascending order.
+    const string SongFile = "CantSlowDown_ReaktorProductions.mp3";
+    static readonly (float, int)[] Easy =
+    {
+        (1f, 1), (2f, 0), (3f, 0), (3f, 1), (3f, 2), (4f, 2), (5f, 1), (5f, 4), (6f, 4),
+        (7.5f, 1), (8.5f, 0), (8.5f, 1), (8.5f, 2), (8.5f, 3), (9.5f, 0), (10.5f, 4), (12f, 2), (13f, 1),
+    };
+    static readonly (float, int)[] Normal = { (4.5f, 0), (12.5f, 2), (12.5f, 4) };
+    static readonly (float, int)[] Advance = { (1.5f, 2), (2.5f, 4), (8f, 0), (8f, 4), (9f, 4), (13.5f, 4) };
+
+    static string Track((float, int)[] notes) => "[" + string.Join(",", notes.Select((n, i) =>
+        "{\"noteOrder\":" + i + ",\"timeAppear\":" + n.Item1.ToString(System.Globalization.CultureInfo.InvariantCulture) +
+        ",\"duration\":0,\"type\":\"tap\",\"nodeID\":" + i + ",\"stringIndex\":" + n.Item2 +
+        ",\"isSlash\":false,\"isShake\":false,\"numberNoteID\":0}")) + "]";
+
+    // A returning player in Home picks the song, whose chart and audio are in the data folder's Songs/, as FileDownloader keeps them.
+    void PlaySong((float, int)[] easy = null, (float, int)[] normal = null, (float, int)[] advance = null)
+    {
+        StartAtHome();
+        string songs = System.IO.Path.Combine(dataFolder, "Songs");
+        System.IO.Directory.CreateDirectory(songs);
+        string name = System.IO.Path.Combine(songs, SongFile.Replace(".mp3", string.Empty));
+        System.IO.File.WriteAllText(name + ".bin", "{\"easy\":" + Track(easy ?? Easy) + ",\"normal\":" + Track(normal ?? Normal) + ",\"advance\":" + Track(advance ?? Advance) + "}");
+        System.IO.File.WriteAllBytes(name + ".mp3", new byte[6 * 1024]);
+        HomeController.Instance.PlaySong(SongFile, true);
+        Assert.True(Engine.RunUntil(LevelReady, 10 * Fps), "still in " + ActiveScene);
+    }
+
+    // The level is built: the ball stands at the start of the road and "tap to play" shows.
+    static bool LevelReady() => ActiveScene == Scenes.Game && InfiniteRun.Instance != null && Run.currPosition > 0 && Game.btnPlay.gameObject.activeSelf;
+
+    void Log(string what) => output.WriteLine($"{what} t={Time.time:F2} pos={Run.currPosition:F1} ball={BallX:F2} spl={Run.GetCurrSplineId()} score={Game.GetScore()} gold={Game.GetGold()} box={Game.GetMistery()} playing={Game.isPlaying} step={Run.GetSpeedStep()}");
+
+
+    // Plays the song until something holds, steering as a player does.
+    void PlayUntil(Func<bool> until, int seconds = 30)
+    {
+        Assert.True(Drive(until, seconds * Fps), $"not reached: pos {Run.currPosition} playing {Game.isPlaying}");
+    }
+
+    static bool Dead => !Game.isPlaying && !BallController.Instance.GetComponent<BoxCollider>().enabled;
+
+    static string Label(Text text) => text.text;
+
+    [Fact]
+    public void TheLevelIsBuiltFromTheSongsNotes()
+    {
+        RemoteConfig("{\"ActiveWhiteGate\": false, \"RenderDistance\": 5000}");
+        PlaySong();
+
+        // Three road segments split at the two lone marks (6 s and 10.5 s), half a second short of each.
+        Assert.Equal(13.5f, GSetting.SongLength);
+        Assert.Equal(3, Run.ListSplineSettings.Count);
+        Assert.Equal(50f + 5.5f * 40f, Run.ListSplineSettings[0].EndDistance);
+        Assert.Equal(50f + 6.5f * 40f, Run.ListSplineSettings[1].StartDistance);
+        Assert.Equal(50f + 10f * 40f, Run.ListSplineSettings[1].EndDistance);
+        Assert.Equal(50f + 11f * 40f, Run.ListSplineSettings[2].StartDistance);
+        Assert.Equal(6f / 13.5f * 430f, Game.stars[0].transform.localPosition.y, 3);
+        Assert.Equal(10.5f / 13.5f * 430f, Game.stars[1].transform.localPosition.y, 3);
+        Assert.Equal(430f, Game.stars[2].transform.localPosition.y, 3);
+
+        // Every obstacle of the chart, each at its note's distance: seven rows of three balls, the colour gate and
+        // the troll gate, a fake and a real standing ball, a fake and a real moving ball, one gold coin, and the
+        // mystery boxes of the segments whose box came up.
+        Assert.Equal(new[] { 1f, 2f, 4f, 7.5f, 9.5f, 12f, 13f }.Select(t => 50f + t * 40f), Run.allColorTraps.Select(t => t.point.distance));
+        Assert.Equal(new[] { 1, 0, 2, 1, 0, 2, 1 }, Run.allColorTraps.Select(t => t.point.line));
+        foreach (ColorBallTrap trap in Run.allColorTraps)
+        {
+            Texture own = PrefabSupport.Instance.ballTextures[GSetting.ListColor.IndexOf(trap.point.listColor[0])];
+            Transform balls = trap.transform.Find("Balls");
+            for (int i = 0; i < 3; i++)
+                Assert.Equal(i == trap.point.line, balls.GetChild(i).GetChild(0).GetComponent<Renderer>().materials[0].GetTexture("_MainTex") == own);
+        }
+        Assert.Equal(new[] { 170f, 390f }, Run.allColorGates.Select(g => g.point.distance));
+        Assert.Equal(new[] { (110f, false), (230f, true) }, Run.allStaticBallTraps.Select(b => (b.point.distance, b.isFakeBall)));
+        Assert.Equal(new[] { (370f, false), (550f, true) }, Run.allMoveBallTraps.Select(b => (b.point.distance, b.isFakeBall)));
+        Assert.Equal(new[] { (250f, 1) }, Run.allGoldItems.Select(g => (g.customTrans.distance, g.customTrans.line)));
+        var boxes = new[] { 150f, 410f, 590f }.Where((d, i) => Game.misteryBox[i]);
+        Assert.Equal(boxes, Run.allMisteryBoxs.Select(b => b.customTrans.distance));
+
+        // The ball waits at the start in the first colour; the sky is the song's theme; "tap to play" shows.
+        Assert.Equal(50f, Run.Controller.Position);
+        Assert.Equal(Run.allColorTraps[0].point.listColor[0], BallController.Instance.currColor);
+        Assert.Same(GameSupport.Instance.LoadSkybox(GSetting.ListSong[GSetting.SelectedId].Theme), RenderSettings.skybox);
+        Assert.True(Game.btnPlay.gameObject.activeSelf);
+        Assert.False(Game.tutorialTrans.gameObject.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ATapPlaysTheSongAndADragSteersTheBallAlongTheRoad()
+    {
+        PlaySong();
+        int spawned = Run.allColorTraps.Count;
+        Assert.All(Run.allColorTraps, t => Assert.True(t.point.distance < 50f + RemoteCfg.GetInt(RemoteKey.RenderDistance)));
+
+        Press();
+        Engine.Step(1);
+        SteerTo(3.5f);
+        Engine.Step(29);
+        Assert.True(Game.isPlaying);
+        Assert.True(SuperpoweredSDK.Instance.IsPlaying());
+        // At the song's speed: the road position follows the run clock, the ball is carried along the spline.
+        Assert.Equal(50f + 40f * Run.GetTimer(), Run.currPosition, 3);
+        Assert.InRange(Run.currPosition, 65f, 75f);
+        Assert.InRange(Run.Controller.Position, 65f, 75f);
+        Assert.Equal(Run.CurrSpline.InterpolateByDistance(Run.Controller.Position), Run.Controller.transform.position);
+        Assert.Equal(3.5f, BallX, 1);
+        // Dragging further holds the ball at the road's edge.
+        SteerTo(9f);
+        Engine.Step(5);
+        Assert.Equal(4.75f, BallX, 2);
+        SteerTo(0f);
+        Engine.Step(12);
+        Assert.Equal(0f, BallX, 1);
+
+        // Obstacles come in as the road ahead opens up.
+        PlayUntil(() => Run.currPosition > 200f);
+        Assert.True(Run.allColorTraps.Count > spawned);
+        Assert.All(Run.allColorTraps, t => Assert.True(t.point.distance < Run.currPosition + RemoteCfg.GetInt(RemoteKey.RenderDistance)));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ContactsTakeBallsOfTheBallsColourGoldAndGateColoursAndAnotherColourKills()
+    {
+        RemoteConfig("{\"ActiveWhiteGate\": false}");
+        PlaySong();
+        ColorGate gate = null;
+        PlayUntil(() => (gate = Run.allColorGates.FirstOrDefault()) != null && Run.currPosition > gate.point.distance + 2f);
+        // Three balls taken: 1 + 2 + 3 with the combo, each "+n" over the ball; the gate gave its colour.
+        Assert.Equal(6, Game.GetScore());
+        Assert.Equal(3, Game.combo);
+        Assert.Equal("6", Game.scoreLb.text);
+        Assert.Equal(gate.point.listColor[0], BallController.Instance.currColor);
+
+        PlayUntil(() => Run.currPosition > 260f);
+        Assert.Equal(1, Game.GetGold());
+        Assert.Equal(10, Game.GetScore());
+        // Every fourth ball taken shows a word of praise.
+        Assert.NotEqual(string.Empty, Game.lbScoreStatus.text);
+
+        // Steered into a ball of another colour: the ball dies, the road and the music stop.
+        blunderAt = 340f;
+        PlayUntil(() => Dead);
+        Assert.InRange(Run.currPosition, 345f, 355f);
+        Assert.Equal(10, Game.GetScore());
+        Engine.Step(Fps);
+        Assert.False(Run.Controller.IsPlaying);
+        Assert.False(SuperpoweredSDK.Instance.IsPlaying());
+        // In endless mode the run waits on "Next".
+        Assert.True(Game.btnNextAction.gameObject.activeSelf);
+        Assert.Contains(logs, l => l.Contains("song_fail") && l.Contains("three-ball"));
+        Assert.Empty(Engine.Exceptions);
+    }
+}
