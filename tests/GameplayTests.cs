@@ -282,4 +282,25 @@ public class GameplayTests : GameTest
         Assert.Contains(logs, l => l.Contains("song_fail") && l.Contains("three-ball"));
         Assert.Empty(Engine.Exceptions);
     }
+
+    [Fact]
+    public void EachColourGateDrawsItsNewColourOrderAtRandom()
+    {
+        RemoteConfig("{\"ActiveWhiteGate\": false, \"RenderDistance\": 5000}");
+        var easy = new List<(float, int)> { (1f, 1), (4.5f, 4), (8.5f, 4), (12f, 1) };
+        for (int i = 0; i < 10; i++) easy.AddRange(new[] { (2f + i, 0), (2f + i, 1), (2f + i, 2) });
+        PlaySong(easy.OrderBy(n => n.Item1).ToArray(), new[] { (12f, 0) }, new[] { (12f, 2) });
+
+        List<ColorGate> gates = Run.allColorGates;
+        Assert.Equal(10, gates.Count);
+        // The new order keeps the old first colour last; the colour of the gate is drawn from the three others,
+        // so the gates do not simply rotate through the start order.
+        for (int i = 1; i < gates.Count; i++)
+        {
+            Assert.Equal(gates[i - 1].point.listColor[0], gates[i].point.listColor[3]);
+            Assert.Equal(4, gates[i].point.listColor.Distinct().Count());
+        }
+        Assert.Contains(Enumerable.Range(1, gates.Count - 1), i => gates[i].point.listColor[0] != gates[i - 1].point.listColor[1]);
+        Assert.Empty(Engine.Exceptions);
+    }
 }

@@ -1132,7 +1132,7 @@ public partial class InfiniteRun : MonoBehaviour
 
                 for (int j = 0; j < GSetting.ColorCount - 2; j++)
                 {
-                    randomIndex = (int)(UnityEngine.Random.RandomRange(0, (float)listPreColors.Count * 100 - 1) / 100);
+                    randomIndex = (int)(UnityEngine.Random.RandomRange(0, (float)listCurrColor.Count * 100 - 1) / 100);
 
                     listNewColors.Add(listCurrColor[randomIndex]);
                     listCurrColor.Remove(listCurrColor[randomIndex]);
