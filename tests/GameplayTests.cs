@@ -303,4 +303,66 @@ public class GameplayTests : GameTest
         Assert.Contains(Enumerable.Range(1, gates.Count - 1), i => gates[i].point.listColor[0] != gates[i - 1].point.listColor[1]);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // The chart without its mystery boxes.
+    static readonly (float, int)[] AdvanceNoBoxes = { (1.5f, 2), (8f, 0), (8f, 4) };
+
+    [Fact]
+    public void TheBallJumpsFromSegmentToSegmentAndTheSongsEndBringsTheEndScreen()
+    {
+        PlaySong(advance: AdvanceNoBoxes);
+        GSetting.IsDisableEndlessMode = true; // a build with endless mode off
+        int gold = PlayerData.Instance.Gold;
+
+        // At the first segment's end the ball leaves the road, flies, and runs on along the second spline.
+        PlayUntil(() => Run.currPosition > Run.ListSplineSettings[0].EndDistance);
+        Assert.Equal(1, Run.GetCurrSplineId());
+        Assert.False(Run.Controller.IsPlaying);
+        PlayUntil(() => Run.Controller.IsPlaying);
+        Assert.Same(Run.ListSplines[1], Run.Controller.Spline);
+        Assert.Equal(Run.currPosition - Run.ListSplineSettings[1].StartDistance, Run.Controller.Position, 0);
+        Assert.Equal(1, Game.GetStar());
+        PlayUntil(() => Run.GetCurrSplineId() == 2 && Run.Controller.IsPlaying);
+        Assert.Same(Run.ListSplines[2], Run.Controller.Spline);
+        Assert.Equal(2, Game.GetStar());
+
+        // Past the last note the road slows to the end gate, the screen fades to white and the end screen opens.
+        PlayUntil(() => Game.isShowEndGame);
+        Assert.True(Game.isWin);
+        Assert.True(Game.fadeEndGameEffect.gameObject.activeSelf);
+        Assert.True(EndGame.Instance.window.gameObject.activeSelf);
+        Assert.Equal(3, Game.GetStar());
+        // Seven rows and the two real balls, every one taken: 1 + 2 + ... + 9.
+        Assert.Equal(45, Game.GetScore());
+        Assert.Equal(45, PlayerData.Instance.GetSongBestScore(SongFile));
+        Assert.Equal(3, PlayerData.Instance.GetSongStar(SongFile));
+        Assert.True(PlayerData.Instance.GetSongPercent(SongFile) >= 1f);
+        Engine.Step(4 * Fps);
+        Assert.Equal("45", EndGame.Instance.lbTotalScore.text);
+        Assert.All(EndGame.Instance.stars, star => Assert.Equal(Color.white, star.color));
+        // The coin picked up and the three-star bonus are credited.
+        Assert.Equal(gold + 1 + GSetting.ListSong[GSetting.SelectedId].StarBonus3, PlayerData.Instance.Gold);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void InEndlessModeTheSongsEndStartsAFasterRound()
+    {
+        PlaySong(advance: AdvanceNoBoxes);
+        PlayUntil(() => Run.GetSpeedStep() == 1);
+        Assert.True(Game.isWin);
+        Assert.Equal(48f, Run.Controller.Speed, 3);
+        PlayUntil(() => Game.endlessMode.activeSelf);
+        Assert.EndsWith(" 1", Game.endlessMode.transform.GetChild(0).GetComponent<Text>().text);
+        // The round starts over from the road's start, the music faster from the song's start.
+        PlayUntil(() => Game.isPlaying && Run.currPosition > 60f);
+        Assert.Same(Run.ListSplines[0], Run.Controller.Spline);
+        Assert.Equal(50f + 48f * Run.GetTimer(), Run.currPosition, 2);
+        Assert.InRange(SuperpoweredSDK.Instance.GetPosition(), 0.01f, 1f);
+        Assert.Equal(3, Game.GetStar());
+        PlayUntil(() => Run.currPosition > 300f);
+        Assert.True(Game.isPlaying);
+        Assert.True(Game.GetScore() > 45);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
