@@ -365,4 +365,112 @@ public class GameplayTests : GameTest
         Assert.True(Game.GetScore() > 45);
         Assert.Empty(Engine.Exceptions);
     }
+
+    static Button PopupButton(string name) => ContinuePlay.instance.transform.Find("Window/" + name).GetComponent<Button>();
+
+    [Fact]
+    public void ADeathInALaterSegmentOffersContinuesByAdThenByDiamondsThenTheEndScreen()
+    {
+        PlaySong(advance: AdvanceNoBoxes);
+        GSetting.IsDisableEndlessMode = true;
+        int diamonds = PlayerData.Instance.Diamond;
+
+        // Dies in the second segment: the continue popup; the first continue ("0|10|20") is free, by an ad.
+        blunderAt = 340f;
+        PlayUntil(() => ContinuePlay.instance != null);
+        Engine.Step(Fps / 2);
+        Assert.True(PopupButton("BtnAds").gameObject.activeSelf);
+        Assert.False(PopupButton("BtnDiamond").gameObject.activeSelf);
+        blunderAt = float.MaxValue;
+        PopupButton("BtnAds").onClick.Invoke();
+        Assert.True(Engine.RunUntil(LevelReady, 3 * Fps));
+        // The run starts again a little into the segment, with the score it had there.
+        Assert.Equal(1, Game.GetContinueCount());
+        Assert.Equal(Run.ListSplineSettings[1].StartDistance + 15f, Run.currPosition, 1);
+        Assert.Equal(10, Game.GetScore());
+        Assert.Equal(1, Run.GetCurrSplineId());
+        Assert.True(BallController.Instance.GetComponent<BoxCollider>().enabled);
+
+        // Dies again: the second continue costs 10 diamonds.
+        blunderAt = 420f;
+        PlayUntil(() => ContinuePlay.instance != null);
+        Engine.Step(Fps / 2);
+        Assert.Equal("x10", PopupButton("BtnDiamond").transform.Find("value").GetComponent<Text>().text);
+        Assert.True(PopupButton("BtnDiamond").gameObject.activeSelf);
+        blunderAt = float.MaxValue;
+        PopupButton("BtnDiamond").onClick.Invoke();
+        Assert.True(Engine.RunUntil(LevelReady, 3 * Fps));
+        Assert.Equal(diamonds - 10, PlayerData.Instance.Diamond);
+        Assert.Equal(2, Game.GetContinueCount());
+
+        // A third death uses up the continues: the end screen, with the stars of the segment reached.
+        blunderAt = 420f;
+        PlayUntil(() => Game.isShowEndGame);
+        Assert.Null(ContinuePlay.instance);
+        Assert.True(EndGame.Instance.window.gameObject.activeSelf);
+        Assert.Equal(1, Game.GetStar());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheContinueCountdownAndNoThanksLeadToTheEndScreen()
+    {
+        PlaySong(advance: AdvanceNoBoxes);
+        GSetting.IsDisableEndlessMode = true;
+        blunderAt = 340f;
+        PlayUntil(() => ContinuePlay.instance != null);
+        Assert.False(PopupButton("BtnNoThanks").gameObject.activeSelf);
+        // The count runs down from ContinueWaitTime; "no thanks" shows after DelayShowNothanks.
+        Engine.Step(RemoteCfg.GetInt(RemoteKey.ContinueWaitTime) * Fps - 30);
+        Assert.True(PopupButton("BtnNoThanks").gameObject.activeSelf);
+        Assert.Equal("1", ContinuePlay.instance.transform.Find("Window/CountDown").GetComponent<Text>().text);
+        Assert.False(Game.isShowEndGame);
+        Engine.Step(Fps);
+        Assert.True(Game.isShowEndGame);
+        Assert.True(EndGame.Instance.window.gameObject.activeSelf);
+        Assert.Equal(0, Game.GetContinueCount());
+
+        // Replay (it costs a life) and die again: "no thanks" goes to the end screen at once.
+        int lives = PlayerData.Instance.Live;
+        Engine.Step(3 * Fps);
+        EndGame.Instance.btnReplay.onClick.Invoke();
+        Assert.Equal(lives - 1, PlayerData.Instance.Live);
+        Assert.True(Engine.RunUntil(LevelReady, 3 * Fps));
+        Assert.Equal(0, Game.GetScore());
+        PlayUntil(() => ContinuePlay.instance != null);
+        Engine.Step(RemoteCfg.GetInt(RemoteKey.DelayShowNothanks) * Fps + 10);
+        PopupButton("BtnNoThanks").onClick.Invoke();
+        Engine.Step(1);
+        Assert.True(Game.isShowEndGame);
+        Assert.True(EndGame.Instance.window.gameObject.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ADirectContinueInALaterRoundResumesWhereTheBallDied()
+    {
+        RemoteConfig("{\"ActiveDirectContinue\": true}");
+        PlaySong(advance: AdvanceNoBoxes);
+        // Round 2 (48 units a second): the ball meets a ball of another colour in the first segment.
+        blunderRound = 1;
+        blunderAt = 200f;
+        PlayUntil(() => Run.GetSpeedStep() == 1 && Dead);
+        float died = Run.currPosition;
+        PlayUntil(() => Game.btnNextAction.gameObject.activeSelf);
+        Game.btnNextAction.onClick.Invoke();
+        PlayUntil(() => ContinuePlay.instance != null);
+        Engine.Step(Fps / 2);
+        blunderAt = float.MaxValue;
+        PopupButton("BtnAds").onClick.Invoke();
+        Assert.True(Engine.RunUntil(LevelReady, 3 * Fps));
+
+        // Back by half a second of road from where it died, the music at the same place of the song.
+        Assert.Equal(died - 20f, Run.currPosition, 0);
+        PlayUntil(() => Game.isPlaying);
+        Engine.Step(2);
+        Assert.InRange(Run.currPosition, died - 20f, died - 10f);
+        Assert.Equal((Run.currPosition - 50f) / 40f, SuperpoweredSDK.Instance.GetPosition(), 1);
+        Assert.Equal(Run.currPosition, Run.Controller.Position + Run.ListSplineSettings[Run.GetCurrSplineId()].StartDistance, 0);
+        Assert.Empty(Engine.Exceptions);
+    }
 }

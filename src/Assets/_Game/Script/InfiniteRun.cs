@@ -477,8 +477,8 @@ public partial class InfiniteRun : MonoBehaviour
             Quaternion rotation = ListSplines[currentId].GetOrientationFast(tf);
             Controller.transform.position = point;
             Controller.transform.rotation = rotation;
-            positionTimer = (currPosition - initPosition) / speedDefault;
-            SuperpoweredSDK.Instance.SetPosition(positionTimer, false);
+            positionTimer = (currPosition - initPosition) / speedDefault / (1 + speedIncrease * currSpeedStep);
+            SuperpoweredSDK.Instance.SetPosition(positionTimer * (1 + speedIncrease * currSpeedStep), false);
 
             float tempPos = currPosition;
             for (int i = 0; i < listObstasclePos.Count; i++)
