@@ -29,8 +29,8 @@ namespace UnityEngine
         /// <summary>Set by Application.Quit(): the host's loop ends.</summary>
         public static bool QuitRequested { get; set; }
 
-        /// <summary>Real seconds a frame waits, before it starts, for WWW/UnityWebRequest requests in flight
-        /// (so a request is answered by the next frame and runs repeat); 0: frames do not wait.</summary>
+        /// <summary>Frames wait, before they start, for WWW/UnityWebRequest requests in flight (so a request is answered
+        /// by the next frame and runs repeat), each request for at most this many real seconds; 0: frames do not wait.</summary>
         public static float RequestWait { get; set; } = 10f;
 
         /// <summary>True while a frame is being stepped.</summary>
@@ -61,7 +61,6 @@ namespace UnityEngine
         static readonly List<(Object obj, double time)> s_DelayedDestroy = new List<(Object, double)>();
         static string s_PendingScene;
         internal static string s_ActiveScene = "";
-        internal static int s_SceneHandle;
         internal static readonly Dictionary<string, Action> s_Scenes = new Dictionary<string, Action>();
 
         static readonly EngineScheduler s_Scheduler = new EngineScheduler();
@@ -80,7 +79,11 @@ namespace UnityEngine
         // ---- stepping ----
 
         /// <summary>Steps one frame.</summary>
-        public static void Step() => Run(Frame);
+        public static void Step()
+        {
+            if (s_InFrame) throw new InvalidOperationException("Engine.Step called from inside a frame.");
+            Run(Frame);
+        }
 
         /// <summary>Steps the given number of frames.</summary>
         public static void Step(int frames)
@@ -135,14 +138,21 @@ namespace UnityEngine
         public static void Quit() => Run(() => Broadcast("OnApplicationQuit", null, null, false));
 
         /// <summary>A new start of the app: ends every object (OnDisable/OnDestroy), clears time, input, coroutines,
-        /// loaded resources, cached prefs and the SDK stand-ins' in-memory state. Registered scene builders and folder
-        /// settings are kept.</summary>
+        /// loaded resources, cached prefs, sceneLoaded and Logged handlers and the SDK stand-ins' in-memory state. Registered scene
+        /// builders and folder settings are kept.</summary>
         public static void Reset()
         {
             Run(() =>
             {
-                foreach (GameObject go in s_Objects.ToArray())
-                    if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyNow(go);
+                // What OnDestroy handlers make meanwhile is ended too; anything left is marked destroyed.
+                for (int pass = 0; pass < 3; pass++)
+                    foreach (GameObject go in s_Objects.ToArray())
+                        if (!go.m_Destroyed && go.m_Transform.m_Parent == null) DestroyNow(go);
+                foreach (GameObject go in s_Objects)
+                {
+                    go.m_Destroyed = true;
+                    foreach (Component c in go.m_Components) c.m_Destroyed = true;
+                }
             });
             s_Objects.Clear();
             s_Behaviours.Clear();
@@ -151,7 +161,6 @@ namespace UnityEngine
             s_DelayedDestroy.Clear();
             s_PendingScene = null;
             s_ActiveScene = "";
-            s_SceneHandle = 0;
             s_Building = false;
             s_StandInCreation = 0;
             s_InFrame = false;
@@ -169,6 +178,8 @@ namespace UnityEngine
             Exceptions.Clear();
             FrameLength = 1f / 60f;
             StandIns.SdkStandIns.Restart();
+            SceneManagement.SceneManager.ClearHandlers();
+            Logged = null;
         }
 
         static void Frame()
@@ -200,8 +211,9 @@ namespace UnityEngine
                         s_DelayedDestroy.RemoveAt(i);
                     }
                 ProcessDestroys();
-                while (s_PendingScene != null)
+                if (s_PendingScene != null)
                 {
+                    // A load asked for while this one runs waits for the next frame's end, as in Unity.
                     string scene = s_PendingScene;
                     s_PendingScene = null;
                     DoLoadScene(scene);
@@ -468,16 +480,7 @@ namespace UnityEngine
                 s_PendingScene = name;
                 return;
             }
-            Run(() =>
-            {
-                DoLoadScene(name);
-                while (s_PendingScene != null)
-                {
-                    string next = s_PendingScene;
-                    s_PendingScene = null;
-                    DoLoadScene(next);
-                }
-            });
+            Run(() => DoLoadScene(name));
         }
 
         static void DoLoadScene(string name)
@@ -491,7 +494,6 @@ namespace UnityEngine
                         DestroyNow(go);
                 Compact();
                 s_ActiveScene = name;
-                s_SceneHandle++;
                 s_Building = true;
                 try { s_Scenes[name](); }
                 catch (Exception e) { LogException(e); }
