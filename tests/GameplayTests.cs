@@ -15,16 +15,10 @@ public class GameplayTests : GameTest
     public GameplayTests(ITestOutputHelper output)
     {
         this.output = output;
-        Engine.Logged += OnLogged;
     }
 
-    public override void Dispose()
-    {
-        Engine.Logged -= OnLogged;
-        base.Dispose();
-    }
-
-    void OnLogged(LogType type, string message) => logs.Add(message);
+    // What the game logs from now on (a new start of the engine drops the listener).
+    void Listen() => Engine.Logged += (type, message) => logs.Add(message);
 
     static InfiniteRun Run => InfiniteRun.Instance;
     static GameController Game => GameController.Instance;
@@ -146,6 +140,7 @@ public class GameplayTests : GameTest
     void PlaySong((float, int)[] easy = null, (float, int)[] normal = null, (float, int)[] advance = null)
     {
         StartAtHome();
+        Listen();
         string songs = System.IO.Path.Combine(dataFolder, "Songs");
         System.IO.Directory.CreateDirectory(songs);
         string name = System.IO.Path.Combine(songs, SongFile.Replace(".mp3", string.Empty));
