@@ -212,6 +212,7 @@ public class HomeTests : GameTest
         Assert.Equal("Snowfall_JAMStudio.mp3", GSetting.ListSong[GSetting.SelectedId].Path);
         Assert.DoesNotContain("Snowfall_JAMStudio.mp3", PlayerData.Instance.UnlockedLevel);
         Assert.Equal(5, PlayerData.Instance.Live);
+
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -344,6 +345,24 @@ public class HomeTests : GameTest
         Assert.False(PlayerData.Instance.IsSoundOn);
         Assert.True(PlayerData.Instance.IsMusicOn);
         Assert.Equal(Language.Spanish, PlayerData.Instance.Language);
+
+        // A build that is not for release shows the debug buttons.
+        GSetting.IsRelease = false;
+        settings = SettingManager.Instance;
+        UISupport.Instance.LoadLevel(Scenes.Home);
+        Assert.True(Engine.RunUntil(() => SettingManager.Instance != settings && SettingManager.Instance != null, 5 * Fps));
+        Engine.Step(5);
+        settings = SettingManager.Instance;
+        Assert.True(settings.btnShowAds.gameObject.activeSelf);
+        Assert.True(settings.btnSelect.gameObject.activeSelf);
+        Assert.True(settings.btnRemoveNoteEvent.gameObject.activeSelf);
+        Assert.True(settings.btnGodMode.transform.parent.gameObject.activeSelf);
+        settings.btnGodMode.onClick.Invoke();
+        Assert.True(GSetting.IsGodMode);
+        Assert.Equal("btn_bg_0", settings.btnGodMode.transform.Find("On").GetComponent<Image>().sprite.name);
+        settings.btnRemoveNoteEvent.onClick.Invoke();
+        Assert.Equal(100, AchievementData.GetInt(AchievementType.NOTE_EVENT));
+        Assert.Equal(0, AchievementData.GetInt(AchievementType.NOTE_EVENT_EARN));
         Assert.Empty(Engine.Exceptions);
     }
 
