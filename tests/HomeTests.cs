@@ -132,6 +132,26 @@ public class HomeTests : GameTest
     }
 
     [Fact]
+    public void TheThirdUnlockedSongStartsTheChallengesAndTheChallengedSongWearsTheBadge()
+    {
+        StartAtHome();
+        Assert.Equal(0, AchievementData.GetInt(AchievementType.ACTIVE_CHALLENGE));
+        Assert.DoesNotContain(Home.allSongItem, r => r.transform.Find("Challenge").gameObject.activeSelf);
+
+        PlayerData.Instance.UnlockLevel(GoldSong);
+        PlayerData.Instance.UnlockLevel(DiamondSong);
+
+        Assert.Equal(1, AchievementData.GetInt(AchievementType.ACTIVE_CHALLENGE));
+        Assert.NotNull(GSetting.CurrentChallenge);
+        Assert.True(Home.btnChallenge.gameObject.activeSelf);
+        SongObject challenged = Row(PlayerData.Instance.CurrChallenge);
+        Assert.True(Shown(challenged, "Challenge"));
+        Assert.Equal("song_challenge", Part(challenged, "Challenge").GetComponent<Image>().sprite.name);
+        Assert.Single(Home.allSongItem, r => r.transform.Find("Challenge").gameObject.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void PlayingASongCostsALifeFetchesItsFilesFromTheMirrorsAndLoadsTheGame()
     {
         ServeSongs(firstMirrorDown: true);
@@ -369,6 +389,7 @@ public class HomeTests : GameTest
     [Fact]
     public void ASpentLifeComesBackAfterTheRecoveryTimeWithTheCountdownInTheHeader()
     {
+        ServeSongs();
         StartAtHome();
         PlayerData.Instance.SetIntValue("PlayerLive", 3);
         double now = PlayerData.DTimeToUTime(DateTime.Now);
@@ -392,6 +413,11 @@ public class HomeTests : GameTest
         PlayerData.Instance.SetVIP(true);
         Engine.Step(Fps + 5);
         Assert.Equal("∞", UISupport.Instance.lbLive.text);
+        // and plays without spending one.
+        Tap(Row(FreeSong), "BtnPlay");
+        Assert.Equal(5, PlayerData.Instance.Live);
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Game, 10 * Fps), "still in " + ActiveScene);
+        Assert.Equal(5, PlayerPrefs.GetInt("PlayerLive"));
         Assert.Empty(Engine.Exceptions);
     }
 
