@@ -33,11 +33,11 @@ public class HomeTests : GameTest
 
     // The song mirrors of remote config point at a server of the test's own, which answers every song with the
     // tutorial's files; other remote values are added as given.
-    void ServeSongs(string extraConfig = "", bool firstMirrorDown = false)
+    void ServeSongs(string extraConfig = "", bool firstMirrorDown = false, bool allMirrorsDown = false)
     {
         server = new SongServer();
-        string mirror1 = server.Url + (firstMirrorDown ? "down/" : "songs/");
-        string mirror2 = server.Url + "songs/";
+        string mirror1 = server.Url + (firstMirrorDown || allMirrorsDown ? "down/" : "songs/");
+        string mirror2 = server.Url + (allMirrorsDown ? "down/" : "songs/");
         RemoteConfig("{\"SongPath\": {\"1\": \"" + mirror1 + "\", \"2\": \"" + mirror2 + "\", \"3\": \"" + mirror2 + "\"}"
             + (extraConfig.Length > 0 ? ", " + extraConfig : "") + "}");
     }
@@ -479,6 +479,29 @@ public class HomeTests : GameTest
         Engine.Step(2 * Fps);
         Assert.Equal(Scenes.Home, ActiveScene);
         Assert.Equal(0, PlayerData.Instance.Live);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void WhenNoMirrorHasTheSongTheDownloadErrorTakesThePlayerBackHome()
+    {
+        ServeSongs(allMirrorsDown: true);
+        StartAtHome();
+        HomeController before = Home;
+
+        Tap(Row(FreeSong), "BtnPlay");
+
+        Assert.True(Engine.RunUntil(() => NoticeMessage.instance != null, 10 * Fps), "no notice");
+        Assert.Equal(9, server.Requests.Count(r => r.EndsWith("/CantSlowDown_ReaktorProductions.mp3")));
+        Assert.Equal(LocalizationManager.instance.GetString("DOWNLOAD_ERROR"),
+            NoticeMessage.instance.window.Find("2.Message").GetComponent<Text>().text);
+        Assert.Equal(Scenes.Home, ActiveScene);
+        Assert.False(File.Exists(Path.Combine(dataFolder, "Songs", "CantSlowDown_ReaktorProductions.mp3")));
+
+        NoticeMessage.instance.window.Find("0.BtnClose").GetComponent<Button>().onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => Home != null && Home != before, 5 * Fps));
+        Assert.False(UISupport.Instance.TutorialBackground.gameObject.activeSelf);
+        Assert.Equal(Scenes.Home, ActiveScene);
         Assert.Empty(Engine.Exceptions);
     }
 
