@@ -107,6 +107,18 @@ namespace Host
             GameObject receiveCurrency = Resources.Load<GameObject>("Prefabs/Popup/ReceiveCurrency");
             Ui<Image>(receiveCurrency, "Window");
             receiveCurrency.AddComponent<ReceiveCurrency>().animate = PopUpAnimate.FADEIN;
+            // The note event's popups fade in; the Images and Texts they take out of the fade are there from the start.
+            Ui<Button>(FadingPopup<NoteEventUI>("NoteEventUI"), "Window/BtnClaim").gameObject.AddComponent<Image>();
+            Ui<Text>(FadingPopup<NoteEventTry>("NoteEventTry"), "Window/SongNameShadow");
+            Ui<Text>(FadingPopup<UnlockEventSong>("UnlockEventSong"), "Window/SongNameShadow");
+        }
+
+        static GameObject FadingPopup<T>(string name) where T : PopupUI
+        {
+            GameObject popup = Resources.Load<GameObject>("Prefabs/Popup/" + name);
+            Ui<Image>(popup, "Window");
+            popup.AddComponent<T>().animate = PopUpAnimate.FADEIN;
+            return popup;
         }
 
         static void BuildUISupport()

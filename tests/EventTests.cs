@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Linq;
+using Host;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The events and popups around the game: the note event, trying its song, the day's challenge, achievement
+// notices, rate us and force update, notice/system messages, the quit prompt, notifications, content-tool mode.
+public class EventTests : GameTest
+{
+    // The note event opens to a player who unlocked no song yet.
+    const string NoteEventOpen = "\"MusicEventAfterUnlockedLevelCount\": 0";
+
+
+    public EventTests()
+    {
+        GSetting.isEventNote = false;
+        GSetting.EventSongUnlocking = null;
+    }
+
+    public override void Dispose()
+    {
+        GSetting.isEventNote = false;
+        GSetting.EventSongUnlocking = null;
+        base.Dispose();
+    }
+
+    // The open popup of that kind under UISupport's popup layer.
+    static T Popup<T>() where T : Component => UISupport.Instance.transform.Find("PopupUI").GetComponentsInChildren<T>(true).SingleOrDefault();
+
+    static string Label(Transform root, string path) => root.Find(path).GetComponent<Text>().text;
+
+    static NoteEventUI OpenNoteEvent()
+    {
+        HomeController.Instance.btnNoteEvent.onClick.Invoke();
+        Engine.Step(Fps);
+        Assert.NotNull(NoteEventUI.instance);
+        return NoteEventUI.instance;
+    }
+
+    // A song downloaded before: the tutorial's files under the song's name in the data folder.
+    void HaveSong(string path)
+    {
+        string songs = Path.Combine(dataFolder, "Songs");
+        Directory.CreateDirectory(songs);
+        foreach (string ext in new[] { ".mp3", ".bin" })
+            File.Copy(Path.Combine(Application.streamingAssetsPath, "Songs", "Unity_TheFatRat_Tutorial" + ext),
+                Path.Combine(songs, path.Replace(".mp3", ext)), true);
+    }
+
+    static void Tap(Transform window, string button) => window.Find(button).GetComponent<Button>().onClick.Invoke();
+
+    [Fact]
+    public void NoteEventBannerTiersClaimsAndTheSongPrize()
+    {
+        RemoteConfig("{" + NoteEventOpen + "}");
+        StartAtHome();
+
+        Assert.True(GSetting.isEventNote);
+        SongObject banner = HomeController.Instance.allSongItem.First(s => s.name == "song-0");
+        Assert.Equal((int)ObjectType.EVENT_NOTE, banner.objectType);
+        Song eventSong = GSetting.ListSong.Single(s => s.PriceType == Currency.NOTE);
+        Assert.Equal("JingleBells_JAMStudio.mp3", eventSong.Path);
+        Assert.Equal("JingleBells_JAMStudio.mp3", GSetting.EventSongUnlocking.Path);
+        Assert.DoesNotContain(eventSong.Path, PlayerData.Instance.UnlockedLevel);
+
+        // 60 notes: the first two tiers (20, 50) are reached.
+        AchievementData.SetInt(AchievementType.NOTE_EVENT, 60);
+        int gold = PlayerData.Instance.Gold, diamond = PlayerData.Instance.Diamond;
+        Transform window = OpenNoteEvent().window;
+        Assert.Equal("You have 60/100 notes", Label(window, "Status"));
+        Assert.Equal("20", Label(window, "Progress/Step/1/Notes"));
+        Assert.Equal("100", Label(window, "Progress/Step/3/Notes"));
+        Assert.EndsWith("days left", Label(window, "RemainTime/Time"));
+        Assert.Equal("Jingle Bells", Label(window, "Progress/SongName"));
+        Assert.True(window.Find("Congratulations").gameObject.activeSelf);
+
+        Tap(window, "BtnClaim");
+        Assert.Equal(gold + 200, PlayerData.Instance.Gold);
+        Assert.Equal(diamond + 20, PlayerData.Instance.Diamond);
+        Assert.Equal(2, AchievementData.GetInt(AchievementType.NOTE_EVENT_EARN));
+        Assert.True(window.Find("Progress/Step/2/Gift/Finish").gameObject.activeSelf);
+        Assert.False(window.Find("Progress/Step/3/Gift/Finish").gameObject.activeSelf);
+        // A second tap gives nothing more.
+        Tap(window, "BtnClaim");
+        Assert.Equal(gold + 200, PlayerData.Instance.Gold);
+        Tap(window, "0.BtnClose");
+        Engine.Step(Fps);
+
+        // The third tier: the event song is the prize, its popup plays it, and the event ends.
+        AchievementData.SetInt(AchievementType.NOTE_EVENT, 100);
+        window = OpenNoteEvent().window;
+        Tap(window, "BtnClaim");
+        Assert.Equal(3, AchievementData.GetInt(AchievementType.NOTE_EVENT_EARN));
+        Assert.False(GSetting.isEventNote);
+        Assert.Contains(PlayerData.Instance.UnlockedEventSong, s => s.Path == eventSong.Path);
+        Assert.Equal(eventSong.Path, GSetting.NoteEventUnlockSong);
+        Assert.DoesNotContain(HomeController.Instance.allSongItem, s => s.objectType == (int)ObjectType.EVENT_NOTE);
+        Engine.Step(Fps);
+        UnlockEventSong prize = Popup<UnlockEventSong>();
+        Assert.Equal("Jingle Bells", Label(prize.window, "SongName"));
+        HaveSong(eventSong.Path);
+        Tap(prize.window, "BtnPlay");
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Game, 10 * Fps), "still in " + ActiveScene);
+        Assert.Equal(eventSong.Path, GSetting.ListSong[GSetting.SelectedId].Path);
+        Assert.Empty(Engine.Exceptions);
+    }
+}
