@@ -107,4 +107,81 @@ public class EventTests : GameTest
         Assert.Equal(eventSong.Path, GSetting.ListSong[GSetting.SelectedId].Path);
         Assert.Empty(Engine.Exceptions);
     }
+
+    // Tries the event song from its row in Home (the ad plays) and taps to play: the level of the tutorial's chart.
+    void TryTheEventSong()
+    {
+        Song eventSong = GSetting.ListSong.Single(s => s.PriceType == Currency.NOTE);
+        HaveSong(eventSong.Path);
+        SongObject row = HomeController.Instance.LoadSongById(GSetting.ListSong.IndexOf(eventSong) + 1);
+        Assert.True(row.transform.Find("BtnTry").gameObject.activeSelf);
+        row.transform.Find("BtnTry").GetComponent<Button>().onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Game && InfiniteRun.Instance != null
+            && InfiniteRun.Instance.currPosition > 0 && GameController.Instance.btnPlay.gameObject.activeSelf, 15 * Fps), "still in " + ActiveScene);
+        Assert.True(GSetting.IsTryPlay);
+        // A god-mode build (InitController.isGodMode): the ball lives through whatever lies on the road.
+        GSetting.IsGodMode = true;
+        Input.mousePosition = new Vector3(540f, 300f, 0f);
+        Input.PressMouseButton(0);
+        Assert.True(Engine.RunUntil(() => GameController.Instance.isPlaying, Fps));
+        Input.ReleaseMouseButton(0);
+    }
+
+    [Fact]
+    public void TryingTheEventSongCountsItsNotesStopsAtTheFirstSegmentAndOffersToJoinTheEvent()
+    {
+        RemoteConfig("{" + NoteEventOpen + "}");
+        StartAtHome();
+        TryTheEventSong();
+
+        InfiniteRun run = InfiniteRun.Instance;
+        // The song's NotePercent put a note over the first jump; the ball takes it as it flies.
+        Assert.Contains(run.allNotes, n => n.name == "Note_1");
+        Assert.True(Engine.RunUntil(() => Popup<NoteEventTry>() != null, 60 * Fps), "no NoteEventTry at " + run.currPosition);
+        Assert.True(run.currPosition < run.ListSplineSettings[0].EndDistance);
+        NoteEventTry offer = Popup<NoteEventTry>();
+        Assert.Equal("Jingle Bells", Label(offer.window, "SongName"));
+        Assert.Equal("JAM Studio", Label(offer.window, "SongAuthor"));
+        Assert.Equal("$1.99", Label(offer.window, "BtnUnlock/Lb"));
+        // The ball flies into the second segment and stays there.
+        Engine.Step(5 * Fps);
+        Assert.False(run.Controller.IsPlaying);
+        Vector3 stopped = BallController.Instance.transform.position;
+        Engine.Step(Fps);
+        Assert.Equal(stopped, BallController.Instance.transform.position);
+        Assert.False(GSetting.IsGodMode);
+        Assert.DoesNotContain(run.allNotes, n => n.name == "Note_1");
+        Assert.Equal(1, GameController.Instance.GetNote());
+        Assert.Equal(1, AchievementData.GetInt(AchievementType.NOTE_EVENT));
+
+        Tap(offer.window, "BtnJoinEvent");
+        Engine.Step(Fps);
+        Assert.Null(Popup<NoteEventTry>());
+        Assert.NotNull(Popup<NoteEventUI>());
+        Assert.Equal("You have 1/100 notes", Label(Popup<NoteEventUI>().window, "Status"));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheTryOfferSellsTheEventSongOnlyWhenTheStorePays()
+    {
+        RemoteConfig("{" + NoteEventOpen + "}");
+        StartAtHome();
+        TryTheEventSong();
+        Assert.True(Engine.RunUntil(() => Popup<NoteEventTry>() != null, 60 * Fps));
+        Engine.Step(Fps);
+        NoteEventTry offer = Popup<NoteEventTry>();
+
+        Tap(offer.window, "BtnUnlock");
+        Engine.Step(Fps);
+        Assert.Empty(PlayerData.Instance.UnlockedEventSong);
+        Assert.NotNull(Popup<NoteEventTry>());
+
+        UnityEngine.Purchasing.StandInStore.Pays = true;
+        Tap(offer.window, "BtnUnlock");
+        Engine.Step(Fps);
+        Assert.Contains(PlayerData.Instance.UnlockedEventSong, s => s.Path == "JingleBells_JAMStudio.mp3");
+        Assert.Null(Popup<NoteEventTry>());
+        Assert.Empty(Engine.Exceptions);
+    }
 }
