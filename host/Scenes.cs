@@ -104,9 +104,14 @@ namespace Host
             GameObject continuePlay = Resources.Load<GameObject>("Prefabs/Popup/ContinuePlay");
             Ui<Image>(continuePlay, "Window");
             for (int i = 0; i < 3; i++) Child(continuePlay, "Window/Stars/ShineStars/" + i);
+
+            // The reward popups fade in: their window's Image is the dimmed backdrop, kept out of the fade.
             GameObject receiveCurrency = Resources.Load<GameObject>("Prefabs/Popup/ReceiveCurrency");
             Ui<Image>(receiveCurrency, "Window");
-            receiveCurrency.AddComponent<ReceiveCurrency>().animate = PopUpAnimate.FADEIN;
+            receiveCurrency.GetComponent<ReceiveCurrency>().animate = PopUpAnimate.FADEIN;
+            GameObject receiveSpecial = Resources.Load<GameObject>("Prefabs/Popup/ReceiveSpecial");
+            Ui<Image>(receiveSpecial, "Window");
+            receiveSpecial.GetComponent<ReceiveSpecial>().animate = PopUpAnimate.FADEIN;
             // The note event's popups fade in; the Images and Texts they take out of the fade are there from the start.
             Ui<Button>(FadingPopup<NoteEventUI>("NoteEventUI"), "Window/BtnClaim").gameObject.AddComponent<Image>();
             Ui<Text>(FadingPopup<NoteEventTry>("NoteEventTry"), "Window/SongNameShadow");
@@ -117,7 +122,7 @@ namespace Host
         {
             GameObject popup = Resources.Load<GameObject>("Prefabs/Popup/" + name);
             Ui<Image>(popup, "Window");
-            popup.AddComponent<T>().animate = PopUpAnimate.FADEIN;
+            popup.GetComponent<T>().animate = PopUpAnimate.FADEIN;
             return popup;
         }
 
