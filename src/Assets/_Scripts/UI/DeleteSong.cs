@@ -40,14 +40,14 @@ public class DeleteSong : PopupUI
     {
         SoundManager.instance.Play(SoundKey.CLICK);
 
-        if (File.Exists(UISupport.GetPersistentPath() + "Songs/" + GSetting.ListSong[GSetting.SelectedId].Level + ".mp3"))
+        if (File.Exists(UISupport.GetPersistentPath() + "Songs/" + GSetting.ListSong[GSetting.SelectedId].Path.Replace(".mp3", string.Empty) + ".mp3"))
         {
-            File.Delete(UISupport.GetPersistentPath() + "Songs/" + GSetting.ListSong[GSetting.SelectedId].Level + ".mp3");
+            File.Delete(UISupport.GetPersistentPath() + "Songs/" + GSetting.ListSong[GSetting.SelectedId].Path.Replace(".mp3", string.Empty) + ".mp3");
         }
 
-        if (File.Exists(UISupport.GetPersistentPath() + "Songs/" + GSetting.ListSong[GSetting.SelectedId].Level + ".rthm"))
+        if (File.Exists(UISupport.GetPersistentPath() + "Songs/" + GSetting.ListSong[GSetting.SelectedId].Path.Replace(".mp3", string.Empty) + ".bin"))
         {
-            File.Delete(UISupport.GetPersistentPath() + "Songs/" + GSetting.ListSong[GSetting.SelectedId].Level + ".rthm");
+            File.Delete(UISupport.GetPersistentPath() + "Songs/" + GSetting.ListSong[GSetting.SelectedId].Path.Replace(".mp3", string.Empty) + ".bin");
         }
 
         GSetting.ListSong.RemoveAt(GSetting.SelectedId);
