@@ -20,6 +20,9 @@ namespace UnityEngine.Events
 
         // A listener added or removed while the event runs takes effect from the next Invoke, as in Unity.
         protected Delegate[] Listeners() => m_Listeners.ToArray();
+
+        // Listeners run on the engine's scheduler, as the game's code does, also when a test taps between frames.
+        protected void Each(Action<Delegate> call) => Engine.Run(() => { foreach (Delegate d in Listeners()) call(d); });
     }
 
     [Serializable]
@@ -27,7 +30,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => Add(call);
         public void RemoveListener(UnityAction call) => Remove(call);
-        public void Invoke() { foreach (Delegate d in Listeners()) ((UnityAction)d)(); }
+        public void Invoke() => Each(d => ((UnityAction)d)());
     }
 
     [Serializable]
@@ -35,7 +38,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
         public void RemoveListener(UnityAction<T0> call) => Remove(call);
-        public void Invoke(T0 arg0) { foreach (Delegate d in Listeners()) ((UnityAction<T0>)d)(arg0); }
+        public void Invoke(T0 arg0) => Each(d => ((UnityAction<T0>)d)(arg0));
     }
 
     [Serializable]
@@ -43,7 +46,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1> call) => Add(call);
         public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
-        public void Invoke(T0 arg0, T1 arg1) { foreach (Delegate d in Listeners()) ((UnityAction<T0, T1>)d)(arg0, arg1); }
+        public void Invoke(T0 arg0, T1 arg1) => Each(d => ((UnityAction<T0, T1>)d)(arg0, arg1));
     }
 
     [Serializable]
@@ -51,7 +54,7 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1, T2> call) => Add(call);
         public void RemoveListener(UnityAction<T0, T1, T2> call) => Remove(call);
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (Delegate d in Listeners()) ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2); }
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2) => Each(d => ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2));
     }
 
     [Serializable]
@@ -59,6 +62,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0, T1, T2, T3> call) => Add(call);
         public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => Remove(call);
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) { foreach (Delegate d in Listeners()) ((UnityAction<T0, T1, T2, T3>)d)(arg0, arg1, arg2, arg3); }
+        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) => Each(d => ((UnityAction<T0, T1, T2, T3>)d)(arg0, arg1, arg2, arg3));
     }
 }
