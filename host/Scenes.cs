@@ -103,6 +103,10 @@ namespace Host
         // some of the window's Images and Texts out of the fade.
         static void ShapePopups()
         {
+            foreach (string name in new[] { "PauseGame", "NoticeMessage", "SystemMessage", "RateUs", "QuitGame", "ForceUpdate",
+                "RemoveADS", "ImportMusic", "DeleteSong", "AchievementUnlock", "AchievementNotice" })
+                PopupPrefab(name);
+
             GameObject continuePlay = PopupPrefab("ContinuePlay");
             for (int i = 0; i < 3; i++) Child(continuePlay, "Window/Stars/ShineStars/" + i);
 
