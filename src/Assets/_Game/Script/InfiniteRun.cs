@@ -477,8 +477,8 @@ public partial class InfiniteRun : MonoBehaviour
             Quaternion rotation = ListSplines[currentId].GetOrientationFast(tf);
             Controller.transform.position = point;
             Controller.transform.rotation = rotation;
-            positionTimer = (currPosition - initPosition) / speedDefault;
-            SuperpoweredSDK.Instance.SetPosition(positionTimer, false);
+            positionTimer = (currPosition - initPosition) / speedDefault / (1 + speedIncrease * currSpeedStep);
+            SuperpoweredSDK.Instance.SetPosition(positionTimer * (1 + speedIncrease * currSpeedStep), false);
 
             float tempPos = currPosition;
             for (int i = 0; i < listObstasclePos.Count; i++)
@@ -1132,7 +1132,7 @@ public partial class InfiniteRun : MonoBehaviour
 
                 for (int j = 0; j < GSetting.ColorCount - 2; j++)
                 {
-                    randomIndex = (int)(UnityEngine.Random.RandomRange(0, (float)listPreColors.Count * 100 - 1) / 100);
+                    randomIndex = (int)(UnityEngine.Random.RandomRange(0, (float)listCurrColor.Count * 100 - 1) / 100);
 
                     listNewColors.Add(listCurrColor[randomIndex]);
                     listCurrColor.Remove(listCurrColor[randomIndex]);
