@@ -22,6 +22,8 @@ public abstract class GameTest : IDisposable
         Engine.DataFolder = dataFolder;
         Environment.SetEnvironmentVariable("REMOTE_CONFIG_FILE", null);
         Scenes.Register();
+        // A new process would start with the game's statics fresh; GSetting.Init() leaves this one as it was.
+        GSetting.isEventNote = false;
     }
 
     public virtual void Dispose()
