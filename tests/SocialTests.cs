@@ -217,7 +217,7 @@ public class SocialTests : GameTest
         AchievementUI.Instance.btnCloseSub.onClick.Invoke();
         Engine.Step(Fps / 2);
 
-        // A song's board: friends first, then everyone on that song.
+        // A song's board: friends first, then everyone on that song (not the Total entries the header loaded).
         SongCard().transform.Find("BtnRanking").GetComponent<Button>().onClick.Invoke();
         Engine.Step(Fps / 2);
         Assert.Equal("Can't Slow Down", LeaderboardUI.Instance.lbTitle.text);
