@@ -21,6 +21,9 @@ public abstract class GameTest : IDisposable
         Engine.Reset();
         Engine.DataFolder = dataFolder;
         Environment.SetEnvironmentVariable("REMOTE_CONFIG_FILE", null);
+        // A new start of the program: no note event is known to run, no song is on trial.
+        GSetting.isEventNote = false;
+        GSetting.IsTryPlay = false;
         Scenes.Register();
     }
 
