@@ -1,0 +1,471 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Host;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Xunit.Abstractions;
+
+public class GameplayTests : GameTest
+{
+    readonly ITestOutputHelper output;
+    readonly List<string> logs = new List<string>();
+
+    public GameplayTests(ITestOutputHelper output)
+    {
+        this.output = output;
+    }
+
+    // What the game logs from now on (a new start of the engine drops the listener).
+    void Listen() => Engine.Logged += (type, message) => logs.Add(message);
+
+    static InfiniteRun Run => InfiniteRun.Instance;
+    static GameController Game => GameController.Instance;
+    static float BallX => BallController.Instance.transform.localPosition.x;
+
+    // The finger: pressed where the drag starts, its x moved so that the drag carries the ball to a lateral target.
+    float pressX, pressBallX;
+    bool pressed;
+    // From this road distance on (in this endless round) the player steers into a ball of another colour.
+    float blunderAt = float.MaxValue;
+    int blunderRound;
+    readonly Dictionary<MoveBall, float> lastMoveX = new Dictionary<MoveBall, float>();
+
+    void Press()
+    {
+        pressX = 540f;
+        pressBallX = BallX;
+        Input.mousePosition = new Vector3(pressX, 300f, 0f);
+        Input.PressMouseButton(0);
+        pressed = true;
+    }
+
+    void Release()
+    {
+        Input.ReleaseMouseButton(0);
+        pressed = false;
+    }
+
+    void SteerTo(float x)
+    {
+        float drag = (x - pressBallX) * Screen.width / RemoteCfg.GetFloat(RemoteKey.FingerSpeed);
+        Input.mousePosition = new Vector3(pressX + drag, 300f, 0f);
+    }
+
+    // A player's eye on the road: the lateral place the ball should hold for the nearest thing ahead.
+    float? Target()
+    {
+        Texture own = PrefabSupport.Instance.ballTextures[GSetting.ListColor.IndexOf(BallController.Instance.currColor)];
+        float pos = Run.currPosition;
+        float best = float.MaxValue;
+        float? target = null;
+        void Consider(float distance, float? x)
+        {
+            float gap = distance - pos;
+            if (gap < -1.5f || gap >= best || x == null) return;
+            best = gap;
+            target = x;
+        }
+        foreach (ColorBallTrap trap in Run.allColorTraps.Where(t => t.gameObject.activeInHierarchy))
+        {
+            Transform balls = trap.transform.Find("Balls");
+            bool miss = trap.point.distance >= blunderAt && Run.GetSpeedStep() == blunderRound;
+            for (int i = 0; i < balls.childCount; i++)
+            {
+                Transform b = balls.GetChild(i);
+                if (i < (trap.point.isFourBall ? 4 : 3) && (b.GetChild(0).GetComponent<Renderer>().materials[0].GetTexture("_MainTex") == own) != miss)
+                    Consider(trap.point.distance, b.localPosition.x);
+            }
+        }
+        foreach (StaticBall sb in Run.allStaticBallTraps.Where(t => t.gameObject.activeInHierarchy))
+        {
+            float bx = sb.transform.Find("Ball").localPosition.x;
+            Consider(sb.point.distance, sb.isFakeBall ? Avoid(bx) : bx);
+        }
+        foreach (MoveBall mb in Run.allMoveBallTraps.Where(t => t.gameObject.activeInHierarchy))
+        {
+            float bx = mb.transform.Find("Ball").localPosition.x;
+            float dir = lastMoveX.TryGetValue(mb, out float last) ? Math.Sign(bx - last) : 1f;
+            lastMoveX[mb] = bx;
+            float at = bx + dir * GSetting.RunColorTrapSpeed * Math.Max(0f, mb.point.distance - pos) / Run.Controller.Speed;
+            for (int i = 0; i < 4 && (at > 4f || at < -4f); i++) at = at > 4f ? 8f - at : -8f - at;
+            Consider(mb.point.distance, mb.isFakeBall ? Avoid(at) : bx);
+        }
+        foreach (GoldItem gold in Run.allGoldItems.Where(t => t.gameObject.activeInHierarchy))
+            Consider(gold.customTrans.distance, gold.transform.Find("Gold").localPosition.x);
+        foreach (MisteryBox box in Run.allMisteryBoxs.Where(t => t.gameObject.activeInHierarchy))
+            Consider(box.customTrans.distance, 0f);
+        return target;
+    }
+
+    static float? Avoid(float x) => Math.Abs(BallX - x) > 2.5f ? (float?)null : (x > 0 ? x - 3.5f : x + 3.5f);
+
+    // Plays on: presses play when the game waits for it, then steers the ball frame by frame.
+    bool Drive(Func<bool> until, int maxFrames)
+    {
+        return Engine.RunUntil(() =>
+        {
+            if (until()) return true;
+            if (Game.btnPlay.gameObject.activeSelf && !Game.tutorialTrans.gameObject.activeSelf)
+            {
+                if (pressed) Release();
+                else Press();
+            }
+            else if (Game.isPlaying && pressed)
+            {
+                float? x = Target();
+                if (x != null) SteerTo(Math.Clamp(x.Value, -4.5f, 4.5f));
+            }
+            return false;
+        }, maxFrames);
+    }
+
+    // A short song of three segments: (seconds, string) notes per track; chords list their strings in ascending order.
+    const string SongFile = "CantSlowDown_ReaktorProductions.mp3";
+    static readonly (float, int)[] Easy =
+    {
+        (1f, 1), (2f, 0), (3f, 0), (3f, 1), (3f, 2), (4f, 2), (5f, 1), (5f, 4), (6f, 4),
+        (7.5f, 1), (8.5f, 0), (8.5f, 1), (8.5f, 2), (8.5f, 3), (9.5f, 0), (10.5f, 4), (12f, 2), (13f, 1),
+    };
+    static readonly (float, int)[] Normal = { (4.5f, 0), (12.5f, 2), (12.5f, 4) };
+    static readonly (float, int)[] Advance = { (1.5f, 2), (2.5f, 4), (8f, 0), (8f, 4), (9f, 4), (13.5f, 4) };
+
+    static string Track((float, int)[] notes) => "[" + string.Join(",", notes.Select((n, i) =>
+        "{\"noteOrder\":" + i + ",\"timeAppear\":" + n.Item1.ToString(System.Globalization.CultureInfo.InvariantCulture) +
+        ",\"duration\":0,\"type\":\"tap\",\"nodeID\":" + i + ",\"stringIndex\":" + n.Item2 +
+        ",\"isSlash\":false,\"isShake\":false,\"numberNoteID\":0}")) + "]";
+
+    // A returning player in Home picks the song, whose chart and audio are in the data folder's Songs/, as FileDownloader keeps them.
+    void PlaySong((float, int)[] easy = null, (float, int)[] normal = null, (float, int)[] advance = null)
+    {
+        StartAtHome();
+        Listen();
+        string songs = System.IO.Path.Combine(dataFolder, "Songs");
+        System.IO.Directory.CreateDirectory(songs);
+        string name = System.IO.Path.Combine(songs, SongFile.Replace(".mp3", string.Empty));
+        System.IO.File.WriteAllText(name + ".bin", "{\"easy\":" + Track(easy ?? Easy) + ",\"normal\":" + Track(normal ?? Normal) + ",\"advance\":" + Track(advance ?? Advance) + "}");
+        System.IO.File.WriteAllBytes(name + ".mp3", new byte[6 * 1024]);
+        HomeController.Instance.PlaySong(SongFile, true);
+        Assert.True(Engine.RunUntil(LevelReady, 10 * Fps), "still in " + ActiveScene);
+    }
+
+    // The level is built: the ball stands at the start of the road and "tap to play" shows.
+    static bool LevelReady() => ActiveScene == Scenes.Game && InfiniteRun.Instance != null && Run.currPosition > 0 && Game.btnPlay.gameObject.activeSelf;
+
+    void Log(string what) => output.WriteLine($"{what} t={Time.time:F2} pos={Run.currPosition:F1} ball={BallX:F2} spl={Run.GetCurrSplineId()} score={Game.GetScore()} gold={Game.GetGold()} box={Game.GetMistery()} playing={Game.isPlaying} step={Run.GetSpeedStep()}");
+
+
+    // Plays the song until something holds, steering as a player does.
+    void PlayUntil(Func<bool> until, int seconds = 30)
+    {
+        Assert.True(Drive(until, seconds * Fps), $"not reached: pos {Run.currPosition} playing {Game.isPlaying}");
+    }
+
+    static bool Dead => !Game.isPlaying && !BallController.Instance.GetComponent<BoxCollider>().enabled;
+
+    static string Label(Text text) => text.text;
+
+    [Fact]
+    public void TheLevelIsBuiltFromTheSongsNotes()
+    {
+        RemoteConfig("{\"ActiveWhiteGate\": false, \"RenderDistance\": 5000}");
+        PlaySong();
+
+        // Three road segments split at the two lone marks (6 s and 10.5 s), half a second short of each.
+        Assert.Equal(13.5f, GSetting.SongLength);
+        Assert.Equal(3, Run.ListSplineSettings.Count);
+        Assert.Equal(50f + 5.5f * 40f, Run.ListSplineSettings[0].EndDistance);
+        Assert.Equal(50f + 6.5f * 40f, Run.ListSplineSettings[1].StartDistance);
+        Assert.Equal(50f + 10f * 40f, Run.ListSplineSettings[1].EndDistance);
+        Assert.Equal(50f + 11f * 40f, Run.ListSplineSettings[2].StartDistance);
+        Assert.Equal(6f / 13.5f * 430f, Game.stars[0].transform.localPosition.y, 3);
+        Assert.Equal(10.5f / 13.5f * 430f, Game.stars[1].transform.localPosition.y, 3);
+        Assert.Equal(430f, Game.stars[2].transform.localPosition.y, 3);
+
+        // Every obstacle of the chart, each at its note's distance: seven rows of three balls, the colour gate and
+        // the troll gate, a fake and a real standing ball, a fake and a real moving ball, one gold coin, and the
+        // mystery boxes of the segments whose box came up.
+        Assert.Equal(new[] { 1f, 2f, 4f, 7.5f, 9.5f, 12f, 13f }.Select(t => 50f + t * 40f), Run.allColorTraps.Select(t => t.point.distance));
+        Assert.Equal(new[] { 1, 0, 2, 1, 0, 2, 1 }, Run.allColorTraps.Select(t => t.point.line));
+        foreach (ColorBallTrap trap in Run.allColorTraps)
+        {
+            Texture own = PrefabSupport.Instance.ballTextures[GSetting.ListColor.IndexOf(trap.point.listColor[0])];
+            Transform balls = trap.transform.Find("Balls");
+            for (int i = 0; i < 3; i++)
+                Assert.Equal(i == trap.point.line, balls.GetChild(i).GetChild(0).GetComponent<Renderer>().materials[0].GetTexture("_MainTex") == own);
+        }
+        Assert.Equal(new[] { 170f, 390f }, Run.allColorGates.Select(g => g.point.distance));
+        Assert.Equal(new[] { (110f, false), (230f, true) }, Run.allStaticBallTraps.Select(b => (b.point.distance, b.isFakeBall)));
+        Assert.Equal(new[] { (370f, false), (550f, true) }, Run.allMoveBallTraps.Select(b => (b.point.distance, b.isFakeBall)));
+        Assert.Equal(new[] { (250f, 1) }, Run.allGoldItems.Select(g => (g.customTrans.distance, g.customTrans.line)));
+        var boxes = new[] { 150f, 410f, 590f }.Where((d, i) => Game.misteryBox[i]);
+        Assert.Equal(boxes, Run.allMisteryBoxs.Select(b => b.customTrans.distance));
+
+        // The ball waits at the start in the first colour; the sky is the song's theme; "tap to play" shows.
+        Assert.Equal(50f, Run.Controller.Position);
+        Assert.Equal(Run.allColorTraps[0].point.listColor[0], BallController.Instance.currColor);
+        Assert.Same(GameSupport.Instance.LoadSkybox(GSetting.ListSong[GSetting.SelectedId].Theme), RenderSettings.skybox);
+        Assert.True(Game.btnPlay.gameObject.activeSelf);
+        Assert.False(Game.tutorialTrans.gameObject.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ATapPlaysTheSongAndADragSteersTheBallAlongTheRoad()
+    {
+        PlaySong();
+        int spawned = Run.allColorTraps.Count;
+        Assert.All(Run.allColorTraps, t => Assert.True(t.point.distance < 50f + RemoteCfg.GetInt(RemoteKey.RenderDistance)));
+
+        Press();
+        Engine.Step(1);
+        SteerTo(3.5f);
+        Engine.Step(29);
+        Assert.True(Game.isPlaying);
+        Assert.True(SuperpoweredSDK.Instance.IsPlaying());
+        // At the song's speed: the road position follows the run clock, the ball is carried along the spline.
+        Assert.Equal(50f + 40f * Run.GetTimer(), Run.currPosition, 3);
+        Assert.InRange(Run.currPosition, 65f, 75f);
+        Assert.InRange(Run.Controller.Position, 65f, 75f);
+        Assert.Equal(Run.CurrSpline.InterpolateByDistance(Run.Controller.Position), Run.Controller.transform.position);
+        Assert.Equal(3.5f, BallX, 1);
+        // Dragging further holds the ball at the road's edge.
+        SteerTo(9f);
+        Engine.Step(5);
+        Assert.Equal(4.75f, BallX, 2);
+        SteerTo(0f);
+        Engine.Step(12);
+        Assert.Equal(0f, BallX, 1);
+
+        // Obstacles come in as the road ahead opens up.
+        PlayUntil(() => Run.currPosition > 200f);
+        Assert.True(Run.allColorTraps.Count > spawned);
+        Assert.All(Run.allColorTraps, t => Assert.True(t.point.distance < Run.currPosition + RemoteCfg.GetInt(RemoteKey.RenderDistance)));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ContactsTakeBallsOfTheBallsColourGoldAndGateColoursAndAnotherColourKills()
+    {
+        RemoteConfig("{\"ActiveWhiteGate\": false}");
+        PlaySong();
+        ColorGate gate = null;
+        PlayUntil(() => (gate = Run.allColorGates.FirstOrDefault()) != null && Run.currPosition > gate.point.distance + 2f);
+        // Three balls taken: 1 + 2 + 3 with the combo, each "+n" over the ball; the gate gave its colour.
+        Assert.Equal(6, Game.GetScore());
+        Assert.Equal(3, Game.combo);
+        Assert.Equal("6", Game.scoreLb.text);
+        Assert.Equal(gate.point.listColor[0], BallController.Instance.currColor);
+
+        PlayUntil(() => Run.currPosition > 260f);
+        Assert.Equal(1, Game.GetGold());
+        Assert.Equal(10, Game.GetScore());
+        // Every fourth ball taken shows a word of praise.
+        Assert.NotEqual(string.Empty, Game.lbScoreStatus.text);
+
+        // Steered into a ball of another colour: the ball dies, the road and the music stop.
+        blunderAt = 340f;
+        PlayUntil(() => Dead);
+        Assert.InRange(Run.currPosition, 345f, 355f);
+        Assert.Equal(10, Game.GetScore());
+        Engine.Step(Fps);
+        Assert.False(Run.Controller.IsPlaying);
+        Assert.False(SuperpoweredSDK.Instance.IsPlaying());
+        // In endless mode the run waits on "Next".
+        Assert.True(Game.btnNextAction.gameObject.activeSelf);
+        Assert.Contains(logs, l => l.Contains("song_fail") && l.Contains("three-ball"));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void EachColourGateDrawsItsNewColourOrderAtRandom()
+    {
+        RemoteConfig("{\"ActiveWhiteGate\": false, \"RenderDistance\": 5000}");
+        var easy = new List<(float, int)> { (1f, 1), (4.5f, 4), (8.5f, 4), (12f, 1) };
+        for (int i = 0; i < 10; i++) easy.AddRange(new[] { (2f + i, 0), (2f + i, 1), (2f + i, 2) });
+        PlaySong(easy.OrderBy(n => n.Item1).ToArray(), new[] { (12f, 0) }, new[] { (12f, 2) });
+
+        List<ColorGate> gates = Run.allColorGates;
+        Assert.Equal(10, gates.Count);
+        // The new order keeps the old first colour last; the colour of the gate is drawn from the three others,
+        // so the gates do not simply rotate through the start order.
+        for (int i = 1; i < gates.Count; i++)
+        {
+            Assert.Equal(gates[i - 1].point.listColor[0], gates[i].point.listColor[3]);
+            Assert.Equal(4, gates[i].point.listColor.Distinct().Count());
+        }
+        Assert.Contains(Enumerable.Range(1, gates.Count - 1), i => gates[i].point.listColor[0] != gates[i - 1].point.listColor[1]);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The chart without its mystery boxes.
+    static readonly (float, int)[] AdvanceNoBoxes = { (1.5f, 2), (8f, 0), (8f, 4) };
+
+    [Fact]
+    public void TheBallJumpsFromSegmentToSegmentAndTheSongsEndBringsTheEndScreen()
+    {
+        PlaySong(advance: AdvanceNoBoxes);
+        GSetting.IsDisableEndlessMode = true; // a build with endless mode off
+        int gold = PlayerData.Instance.Gold;
+
+        // At the first segment's end the ball leaves the road, flies, and runs on along the second spline.
+        PlayUntil(() => Run.currPosition > Run.ListSplineSettings[0].EndDistance);
+        Assert.Equal(1, Run.GetCurrSplineId());
+        Assert.False(Run.Controller.IsPlaying);
+        PlayUntil(() => Run.Controller.IsPlaying);
+        Assert.Same(Run.ListSplines[1], Run.Controller.Spline);
+        Assert.Equal(Run.currPosition - Run.ListSplineSettings[1].StartDistance, Run.Controller.Position, 0);
+        Assert.Equal(1, Game.GetStar());
+        PlayUntil(() => Run.GetCurrSplineId() == 2 && Run.Controller.IsPlaying);
+        Assert.Same(Run.ListSplines[2], Run.Controller.Spline);
+        Assert.Equal(2, Game.GetStar());
+
+        // Past the last note the road slows to the end gate, the screen fades to white and the end screen opens.
+        PlayUntil(() => Game.isShowEndGame);
+        Assert.True(Game.isWin);
+        Assert.True(Game.fadeEndGameEffect.gameObject.activeSelf);
+        Assert.True(EndGame.Instance.window.gameObject.activeSelf);
+        Assert.Equal(3, Game.GetStar());
+        // Seven rows and the two real balls, every one taken: 1 + 2 + ... + 9.
+        Assert.Equal(45, Game.GetScore());
+        Assert.Equal(45, PlayerData.Instance.GetSongBestScore(SongFile));
+        Assert.Equal(3, PlayerData.Instance.GetSongStar(SongFile));
+        Assert.True(PlayerData.Instance.GetSongPercent(SongFile) >= 1f);
+        Engine.Step(4 * Fps);
+        Assert.Equal("45", EndGame.Instance.lbTotalScore.text);
+        Assert.All(EndGame.Instance.stars, star => Assert.Equal(Color.white, star.color));
+        // The coin picked up and the three-star bonus are credited.
+        Assert.Equal(gold + 1 + GSetting.ListSong[GSetting.SelectedId].StarBonus3, PlayerData.Instance.Gold);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void InEndlessModeTheSongsEndStartsAFasterRound()
+    {
+        PlaySong(advance: AdvanceNoBoxes);
+        PlayUntil(() => Run.GetSpeedStep() == 1);
+        Assert.True(Game.isWin);
+        Assert.Equal(48f, Run.Controller.Speed, 3);
+        PlayUntil(() => Game.endlessMode.activeSelf);
+        Assert.EndsWith(" 1", Game.endlessMode.transform.GetChild(0).GetComponent<Text>().text);
+        // The round starts over from the road's start, the music faster from the song's start.
+        PlayUntil(() => Game.isPlaying && Run.currPosition > 60f);
+        Assert.Same(Run.ListSplines[0], Run.Controller.Spline);
+        Assert.Equal(50f + 48f * Run.GetTimer(), Run.currPosition, 2);
+        Assert.InRange(SuperpoweredSDK.Instance.GetPosition(), 0.01f, 1f);
+        Assert.Equal(3, Game.GetStar());
+        PlayUntil(() => Run.currPosition > 300f);
+        Assert.True(Game.isPlaying);
+        Assert.True(Game.GetScore() > 45);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    static Button PopupButton(string name) => ContinuePlay.instance.transform.Find("Window/" + name).GetComponent<Button>();
+
+    [Fact]
+    public void ADeathInALaterSegmentOffersContinuesByAdThenByDiamondsThenTheEndScreen()
+    {
+        PlaySong(advance: AdvanceNoBoxes);
+        GSetting.IsDisableEndlessMode = true;
+        int diamonds = PlayerData.Instance.Diamond;
+
+        // Dies in the second segment: the continue popup; the first continue ("0|10|20") is free, by an ad.
+        blunderAt = 340f;
+        PlayUntil(() => ContinuePlay.instance != null);
+        Engine.Step(Fps / 2);
+        Assert.True(PopupButton("BtnAds").gameObject.activeSelf);
+        Assert.False(PopupButton("BtnDiamond").gameObject.activeSelf);
+        blunderAt = float.MaxValue;
+        PopupButton("BtnAds").onClick.Invoke();
+        Assert.True(Engine.RunUntil(LevelReady, 3 * Fps));
+        // The run starts again a little into the segment, with the score it had there.
+        Assert.Equal(1, Game.GetContinueCount());
+        Assert.Equal(Run.ListSplineSettings[1].StartDistance + 15f, Run.currPosition, 1);
+        Assert.Equal(10, Game.GetScore());
+        Assert.Equal(1, Run.GetCurrSplineId());
+        Assert.True(BallController.Instance.GetComponent<BoxCollider>().enabled);
+
+        // Dies again: the second continue costs 10 diamonds.
+        blunderAt = 420f;
+        PlayUntil(() => ContinuePlay.instance != null);
+        Engine.Step(Fps / 2);
+        Assert.Equal("x10", PopupButton("BtnDiamond").transform.Find("value").GetComponent<Text>().text);
+        Assert.True(PopupButton("BtnDiamond").gameObject.activeSelf);
+        blunderAt = float.MaxValue;
+        PopupButton("BtnDiamond").onClick.Invoke();
+        Assert.True(Engine.RunUntil(LevelReady, 3 * Fps));
+        Assert.Equal(diamonds - 10, PlayerData.Instance.Diamond);
+        Assert.Equal(2, Game.GetContinueCount());
+
+        // A third death uses up the continues: the end screen, with the stars of the segment reached.
+        blunderAt = 420f;
+        PlayUntil(() => Game.isShowEndGame);
+        Assert.Null(ContinuePlay.instance);
+        Assert.True(EndGame.Instance.window.gameObject.activeSelf);
+        Assert.Equal(1, Game.GetStar());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheContinueCountdownAndNoThanksLeadToTheEndScreen()
+    {
+        PlaySong(advance: AdvanceNoBoxes);
+        GSetting.IsDisableEndlessMode = true;
+        blunderAt = 340f;
+        PlayUntil(() => ContinuePlay.instance != null);
+        Assert.False(PopupButton("BtnNoThanks").gameObject.activeSelf);
+        // The count runs down from ContinueWaitTime; "no thanks" shows after DelayShowNothanks.
+        Engine.Step(RemoteCfg.GetInt(RemoteKey.ContinueWaitTime) * Fps - 30);
+        Assert.True(PopupButton("BtnNoThanks").gameObject.activeSelf);
+        Assert.Equal("1", ContinuePlay.instance.transform.Find("Window/CountDown").GetComponent<Text>().text);
+        Assert.False(Game.isShowEndGame);
+        Engine.Step(Fps);
+        Assert.True(Game.isShowEndGame);
+        Assert.True(EndGame.Instance.window.gameObject.activeSelf);
+        Assert.Equal(0, Game.GetContinueCount());
+
+        // Replay (it costs a life) and die again: "no thanks" goes to the end screen at once.
+        int lives = PlayerData.Instance.Live;
+        Engine.Step(3 * Fps);
+        EndGame.Instance.btnReplay.onClick.Invoke();
+        Assert.Equal(lives - 1, PlayerData.Instance.Live);
+        Assert.True(Engine.RunUntil(LevelReady, 3 * Fps));
+        Assert.Equal(0, Game.GetScore());
+        PlayUntil(() => ContinuePlay.instance != null);
+        Engine.Step(RemoteCfg.GetInt(RemoteKey.DelayShowNothanks) * Fps + 10);
+        PopupButton("BtnNoThanks").onClick.Invoke();
+        Engine.Step(1);
+        Assert.True(Game.isShowEndGame);
+        Assert.True(EndGame.Instance.window.gameObject.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ADirectContinueInALaterRoundResumesWhereTheBallDied()
+    {
+        RemoteConfig("{\"ActiveDirectContinue\": true}");
+        PlaySong(advance: AdvanceNoBoxes);
+        // Round 2 (48 units a second): the ball meets a ball of another colour in the first segment.
+        blunderRound = 1;
+        blunderAt = 200f;
+        PlayUntil(() => Run.GetSpeedStep() == 1 && Dead);
+        float died = Run.currPosition;
+        PlayUntil(() => Game.btnNextAction.gameObject.activeSelf);
+        Game.btnNextAction.onClick.Invoke();
+        PlayUntil(() => ContinuePlay.instance != null);
+        Engine.Step(Fps / 2);
+        blunderAt = float.MaxValue;
+        PopupButton("BtnAds").onClick.Invoke();
+        Assert.True(Engine.RunUntil(LevelReady, 3 * Fps));
+
+        // Back by half a second of road from where it died, the music at the same place of the song.
+        Assert.Equal(died - 20f, Run.currPosition, 0);
+        PlayUntil(() => Game.isPlaying);
+        Engine.Step(2);
+        Assert.InRange(Run.currPosition, died - 20f, died - 10f);
+        Assert.Equal((Run.currPosition - 50f) / 40f, SuperpoweredSDK.Instance.GetPosition(), 1);
+        Assert.Equal(Run.currPosition, Run.Controller.Position + Run.ListSplineSettings[Run.GetCurrSplineId()].StartDistance, 0);
+        Assert.Empty(Engine.Exceptions);
+    }
+}
