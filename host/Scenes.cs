@@ -286,14 +286,7 @@ namespace Host
             daily.btnDoubleReward = At<Button>(daily.gameObject, "Window/BtnDoubleReward");
             daily.lbCountDown = At<Text>(daily.gameObject, "Window/CountDown");
 
-            ChallengeUI challenge = Panel<ChallengeUI>(canvas, "ChallengeUI");
-            challenge.lbScores = AtArray<Text>(challenge.gameObject, "Window/Scores", 3);
-            challenge.lbEarnValues = AtArray<Text>(challenge.gameObject, "Window/EarnValues", 3);
-            challenge.sprPoints = AtArray<Image>(challenge.gameObject, "Window/Points", 3);
-            challenge.sprEarnStatus = AtArray<Image>(challenge.gameObject, "Window/EarnStatus", 3);
-            challenge.aniEarnStatus = AtArray<Animator>(challenge.gameObject, "Window/EarnStatus", 3);
-            challenge.objEarn = ObjArray(challenge.gameObject, "Window/Earn", 3);
-            challenge.objDone = ObjArray(challenge.gameObject, "Window/Done", 3);
+            BuildChallenge(canvas);
 
             // Achievements, with the player's ranking in place of the login button once signed in.
             AchievementUI achievements = Panel<AchievementUI>(canvas, "AchievementUI");
@@ -322,6 +315,19 @@ namespace Host
             view3D.camera = Child(view, "Camera").AddComponent<Camera>();
 
             Finish();
+        }
+
+        // The challenge window: over Home, and over the end screen when a challenged song ends.
+        static void BuildChallenge(GameObject canvas)
+        {
+            ChallengeUI challenge = Panel<ChallengeUI>(canvas, "ChallengeUI");
+            challenge.lbScores = AtArray<Text>(challenge.gameObject, "Window/Scores", 3);
+            challenge.lbEarnValues = AtArray<Text>(challenge.gameObject, "Window/EarnValues", 3);
+            challenge.sprPoints = AtArray<Image>(challenge.gameObject, "Window/Points", 3);
+            challenge.sprEarnStatus = AtArray<Image>(challenge.gameObject, "Window/EarnStatus", 3);
+            challenge.aniEarnStatus = AtArray<Animator>(challenge.gameObject, "Window/EarnStatus", 3);
+            challenge.objEarn = ObjArray(challenge.gameObject, "Window/Earn", 3);
+            challenge.objDone = ObjArray(challenge.gameObject, "Window/Done", 3);
         }
 
         static Button TabButton(GameObject root, string path)
@@ -478,6 +484,7 @@ namespace Host
             hidden.Add(pause);
             hidden.Add(game.tutorialTrans.gameObject);
 
+            BuildChallenge(canvas);
             EndGame end = Panel<EndGame>(canvas, "EndGame");
             end.stars = AtArray<Image>(end.gameObject, "Window/Stars", 3);
             end.btnHome = At<Button>(end.gameObject, "Window/Buttons/BtnHome");
