@@ -103,7 +103,7 @@ public class HomeTests : GameTest
         Assert.Equal("icon_diamond", Part(diamond, "BtnUnlock/icon").GetComponent<Image>().sprite.name);
         Assert.Equal("icon_live", Part(Row(LiveSong), "BtnUnlock/icon").GetComponent<Image>().sprite.name);
         Assert.Equal("3", Part(Row(LiveSong), "BtnUnlock/value").GetComponent<Text>().text);
-        // A song unlocked by an ad, the event song bought with notes.
+        // A song unlocked by an ad; further down, the event song bought with notes and the one coming soon.
         Assert.True(Shown(Row(AdsSong), "BtnUnlockAds"));
         Assert.False(Shown(Row(AdsSong), "BtnUnlock"));
         Assert.Null(Row(NoteSong));
