@@ -26,6 +26,8 @@ public abstract class GameTest : IDisposable
         GSetting.IsTryPlay = false;
         GSetting.CurrentChallenge = null;
         Scenes.Register();
+        // A new process would start with the game's statics fresh; GSetting.Init() leaves this one as it was.
+        GSetting.isEventNote = false;
     }
 
     public virtual void Dispose()
