@@ -21,13 +21,10 @@ public abstract class GameTest : IDisposable
         Engine.Reset();
         Engine.DataFolder = dataFolder;
         Environment.SetEnvironmentVariable("REMOTE_CONFIG_FILE", null);
-        // A new start of the program: no note event is known to run, no song is on trial, no challenge is loaded.
-        GSetting.isEventNote = false;
-        GSetting.IsTryPlay = false;
-        GSetting.CurrentChallenge = null;
         Scenes.Register();
-        // A new process would start with the game's statics fresh; GSetting.Init() leaves this one as it was.
+        // A new process would start with the game's statics fresh; GSetting.Init() leaves these as they were.
         GSetting.isEventNote = false;
+        GSetting.CurrentChallenge = null;
     }
 
     public virtual void Dispose()
