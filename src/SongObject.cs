@@ -589,7 +589,7 @@ public class SongObject : MonoBehaviour {
 		AnalyticHelper.Button_Click ("song_try");
 
 		UISupport.Instance.videoReward = VIDEOREWARD.TRYPLAY;
-		GSetting.SelectedId = SongItemData.Instance.GetIndexByLevel (songId);
+		GSetting.SelectedId = SongItemData.Instance.GetIndexByPath (songInfor.Path);
 		AdsManager.instance.ShowRewardAds(VIDEOREWARD.TRYPLAY);
 		if (songInfor.PriceType == Currency.NOTE) {
 			AnalyticHelper.MusicEventClickTry ();
@@ -657,7 +657,7 @@ public class SongObject : MonoBehaviour {
 	{
 		SoundManager.instance.Play(SoundKey.CLICK);
 
-		GSetting.SelectedId = SongItemData.Instance.GetIndexByLevel(songId);
+		GSetting.SelectedId = SongItemData.Instance.GetIndexByPath(songInfor.Path);
 
 		UISupport.Instance.ShowPopup("DeleteSong");
 	}

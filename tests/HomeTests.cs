@@ -35,7 +35,7 @@ public class HomeTests : GameTest
     // tutorial's files; other remote values are added as given.
     void ServeSongs(string extraConfig = "", bool firstMirrorDown = false, bool allMirrorsDown = false)
     {
-        server = new SongServer();
+        server = server ?? new SongServer();
         string mirror1 = server.Url + (firstMirrorDown || allMirrorsDown ? "down/" : "songs/");
         string mirror2 = server.Url + (allMirrorsDown ? "down/" : "songs/");
         RemoteConfig("{\"SongPath\": {\"1\": \"" + mirror1 + "\", \"2\": \"" + mirror2 + "\", \"3\": \"" + mirror2 + "\"}"
@@ -216,9 +216,7 @@ public class HomeTests : GameTest
     [Fact]
     public void TryingALockedSongByAnAdPlaysThatSongOnce()
     {
-        ServeSongs("\"MusicEventAfterUnlockedLevelCount\": 0, "
-            + "\"NoteEvent\": [{\"count\":20,\"earn\":[{\"earnType\":\"GOLD\",\"earn\":200}]},{\"count\":50,\"earn\":[{\"earnType\":\"DIAMOND\",\"earn\":20}]},{\"count\":100,\"earn\":[{\"earnType\":\"SONG\",\"earn\":\"Snowfall_JAMStudio.mp3\"}]}], "
-            + "\"SongEvent\": [{\"path\":\"Snowfall_JAMStudio.mp3\",\"name\":\"Snowfall\",\"author\":\"JAM Studio\",\"background\":\"xmas\"}]");
+        ServeSongs(NoteEvent("Snowfall_JAMStudio.mp3"));
         StartAtHome();
         SongObject eventSong = Row("Snowfall_JAMStudio.mp3");
         Assert.True(Shown(eventSong, "BtnTry"));
@@ -233,6 +231,41 @@ public class HomeTests : GameTest
         Assert.DoesNotContain("Snowfall_JAMStudio.mp3", PlayerData.Instance.UnlockedLevel);
         Assert.Equal(5, PlayerData.Instance.Live);
 
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The note event whose last reward is the given song, listed among the event songs with the others given.
+    static string NoteEvent(string reward, params string[] songs) =>
+        "\"MusicEventAfterUnlockedLevelCount\": 0, "
+        + "\"NoteEvent\": [{\"count\":20,\"earn\":[{\"earnType\":\"GOLD\",\"earn\":200}]},{\"count\":50,\"earn\":[{\"earnType\":\"DIAMOND\",\"earn\":20}]},{\"count\":100,\"earn\":[{\"earnType\":\"SONG\",\"earn\":\"" + reward + "\"}]}], "
+        + "\"SongEvent\": [" + string.Join(",", songs.Prepend(reward).Select(p =>
+            "{\"path\":\"" + p + "\",\"name\":\"" + p.Split('_')[0] + "\",\"author\":\"JAM Studio\",\"background\":\"xmas\"}")) + "]";
+
+    [Fact]
+    public void TryingTheLastEventsSongDuringANewEventPlaysThatSong()
+    {
+        // An event whose song the player never won; the song table saved meanwhile keeps it.
+        server = new SongServer();
+        string table = "\"NewSongConfigPath\": \"" + server.Url + "config/songconfig.csv\", ";
+        ServeSongs(table + NoteEvent("Snowfall_JAMStudio.mp3"));
+        StartAtHome();
+        Tap(Row(FreeSong), "BtnPlay");
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Game, 10 * Fps), "still in " + ActiveScene);
+
+        // A new event starts, on a day the song table cannot be fetched.
+        server.TableDown = true;
+        ServeSongs(table + NoteEvent("Starlight_JAMStudio.mp3", "Snowfall_JAMStudio.mp3"));
+        Restart();
+        SongObject earlier = Row("Snowfall_JAMStudio.mp3");
+        Assert.NotNull(Row("Starlight_JAMStudio.mp3"));
+        Assert.True(Shown(earlier, "BtnTry"));
+
+        Tap(earlier, "BtnTry");
+
+        Assert.True(Engine.RunUntil(() => GSetting.IsTryPlay, Fps));
+        Assert.Equal("Snowfall_JAMStudio.mp3", GSetting.ListSong[GSetting.SelectedId].Path);
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Game, 10 * Fps), "still in " + ActiveScene);
+        Assert.Equal("Snowfall_JAMStudio.mp3", PlayerPrefs.GetString("LastSongId"));
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -505,12 +538,15 @@ public class HomeTests : GameTest
         Assert.Empty(Engine.Exceptions);
     }
 
-    // Song mirrors on 127.0.0.1: "/songs/<name>" answers the tutorial's .mp3 or .bin, any other path 404.
+    // Song mirrors on 127.0.0.1: "/songs/<name>" answers the tutorial's .mp3 or .bin, "/config/songconfig.csv" the
+    // game's own song table until it is taken down, any other path 404.
     sealed class SongServer : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
         readonly byte[] mp3;
         readonly byte[] bin;
+        readonly byte[] table = System.Text.Encoding.UTF8.GetBytes(Resources.Load<TextAsset>("songconfig").text);
+        public volatile bool TableDown;
         public readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
         public readonly string Url;
 
@@ -543,7 +579,8 @@ public class HomeTests : GameTest
                 catch (Exception) { return; }
                 string path = context.Request.Url.AbsolutePath;
                 Requests.Enqueue(path);
-                byte[] body = !path.StartsWith("/songs/") ? null : path.EndsWith(".mp3") ? mp3 : path.EndsWith(".bin") ? bin : null;
+                byte[] body = path == "/config/songconfig.csv" && !TableDown ? table
+                    : !path.StartsWith("/songs/") ? null : path.EndsWith(".mp3") ? mp3 : path.EndsWith(".bin") ? bin : null;
                 if (body == null)
                 {
                     context.Response.StatusCode = 404;
