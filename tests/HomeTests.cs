@@ -320,7 +320,7 @@ public class HomeTests : GameTest
     [Fact]
     public void TheDailyRewardGivesTheDaysDiamondsAndItsCycleMovesOnEachDay()
     {
-        RemoteConfig("{\"DiamondDailyStart\": 7, \"DiamondDailyStep\": 3}");
+        RemoteConfig("{\"DiamondDailyStart\": 7, \"DiamondDailyStep\": 3, \"DiamondDailyFiveStart\": 40, \"DiamondDailyFiveEnd\": 50}");
         StartAtHome();
         DailyReward daily = DailyReward.Instance;
         Assert.True(daily.window.gameObject.activeSelf);
@@ -359,6 +359,20 @@ public class HomeTests : GameTest
         diamonds = PlayerData.Instance.Diamond;
         DailyReward.Instance.btnClaim.onClick.Invoke();
         Assert.Equal(diamonds + 7, PlayerData.Instance.Diamond);
+
+        // The fifth day gives a random amount within the remote bounds, and the cycle starts over.
+        PlayerPrefs.SetInt("DailyGiftReceived", 3);
+        PlayerPrefs.SetInt("DailyGiftUnlocked", 3);
+        PlayerPrefs.SetString("CheckDailyGiftTime", Day(1));
+        PlayerPrefs.SetString("LastLoginDay", Day(1));
+        Restart();
+        Assert.Equal(4, PlayerData.Instance.DailyGiftUnlocked);
+        diamonds = PlayerData.Instance.Diamond;
+        DailyReward.Instance.btnClaim.onClick.Invoke();
+        Assert.InRange(PlayerData.Instance.Diamond - diamonds, 40, 49);
+        Assert.Equal(-1, PlayerData.Instance.DailyGiftReceived);
+        Assert.Equal(0, PlayerData.Instance.DailyGiftUnlocked);
+        Assert.True(Engine.RunUntil(() => !DailyReward.Instance.window.gameObject.activeSelf, 5 * Fps));
         Assert.Empty(Engine.Exceptions);
     }
 
