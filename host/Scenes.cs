@@ -488,7 +488,6 @@ namespace Host
             hidden.Add(pause);
             hidden.Add(game.tutorialTrans.gameObject);
 
-            BuildChallenge(canvas);
             EndGame end = Panel<EndGame>(canvas, "EndGame");
             end.stars = AtArray<Image>(end.gameObject, "Window/Stars", 3);
             end.btnHome = At<Button>(end.gameObject, "Window/Buttons/BtnHome");
@@ -501,6 +500,7 @@ namespace Host
             At<Image>(end.gameObject, "Window/SongUnlock/BG");
             At<Image>(end.gameObject, "Window/SongUnlock/Line/0");
             At<Image>(end.gameObject, "Window/SongUnlock/Line/1");
+            BuildChallenge(canvas);
 
             MisteryBoxReward mistery = Panel<MisteryBoxReward>(canvas, "MisteryBoxReward");
             mistery.objEarn = Child(mistery.gameObject, "Window/Earn").transform;
