@@ -290,14 +290,7 @@ namespace Host
             daily.btnDoubleReward = At<Button>(daily.gameObject, "Window/BtnDoubleReward");
             daily.lbCountDown = At<Text>(daily.gameObject, "Window/CountDown");
 
-            ChallengeUI challenge = Panel<ChallengeUI>(canvas, "ChallengeUI");
-            challenge.lbScores = AtArray<Text>(challenge.gameObject, "Window/Scores", 3);
-            challenge.lbEarnValues = AtArray<Text>(challenge.gameObject, "Window/EarnValues", 3);
-            challenge.sprPoints = AtArray<Image>(challenge.gameObject, "Window/Points", 3);
-            challenge.sprEarnStatus = AtArray<Image>(challenge.gameObject, "Window/EarnStatus", 3);
-            challenge.aniEarnStatus = AtArray<Animator>(challenge.gameObject, "Window/EarnStatus", 3);
-            challenge.objEarn = ObjArray(challenge.gameObject, "Window/Earn", 3);
-            challenge.objDone = ObjArray(challenge.gameObject, "Window/Done", 3);
+            BuildChallenge(canvas);
 
             // Achievements, with the player's ranking in place of the login button once signed in.
             AchievementUI achievements = Panel<AchievementUI>(canvas, "AchievementUI");
@@ -326,6 +319,19 @@ namespace Host
             view3D.camera = Child(view, "Camera").AddComponent<Camera>();
 
             Finish();
+        }
+
+        // The challenge window: over Home, and over the end screen when a challenged song ends.
+        static void BuildChallenge(GameObject canvas)
+        {
+            ChallengeUI challenge = Panel<ChallengeUI>(canvas, "ChallengeUI");
+            challenge.lbScores = AtArray<Text>(challenge.gameObject, "Window/Scores", 3);
+            challenge.lbEarnValues = AtArray<Text>(challenge.gameObject, "Window/EarnValues", 3);
+            challenge.sprPoints = AtArray<Image>(challenge.gameObject, "Window/Points", 3);
+            challenge.sprEarnStatus = AtArray<Image>(challenge.gameObject, "Window/EarnStatus", 3);
+            challenge.aniEarnStatus = AtArray<Animator>(challenge.gameObject, "Window/EarnStatus", 3);
+            challenge.objEarn = ObjArray(challenge.gameObject, "Window/Earn", 3);
+            challenge.objDone = ObjArray(challenge.gameObject, "Window/Done", 3);
         }
 
         static Button TabButton(GameObject root, string path)
@@ -494,6 +500,7 @@ namespace Host
             At<Image>(end.gameObject, "Window/SongUnlock/BG");
             At<Image>(end.gameObject, "Window/SongUnlock/Line/0");
             At<Image>(end.gameObject, "Window/SongUnlock/Line/1");
+            BuildChallenge(canvas);
 
             MisteryBoxReward mistery = Panel<MisteryBoxReward>(canvas, "MisteryBoxReward");
             mistery.objEarn = Child(mistery.gameObject, "Window/Earn").transform;
