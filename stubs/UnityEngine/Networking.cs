@@ -52,6 +52,13 @@ namespace UnityEngine
             {
                 if (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
                 {
+                    // The device here reaches only this machine: an address elsewhere is not looked up, as when offline.
+                    if (!new Uri(url).IsLoopback)
+                    {
+                        r.Error = "Cannot resolve destination host";
+                        r.Bytes = Array.Empty<byte>();
+                        return r;
+                    }
                     using HttpResponseMessage resp = await s_Http.GetAsync(url).ConfigureAwait(false);
                     r.Code = (long)resp.StatusCode;
                     r.Bytes = await resp.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
