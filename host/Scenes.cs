@@ -511,7 +511,7 @@ namespace Host
 
             GameObject box = Child(prefabs, "misterybox");
             run.misteryBoxPrefab = box.AddComponent<MisteryBox>();
-            Trigger(box, "Box", "Mistery", new Vector3(2f, 2f, 2f));
+            Trigger(box, "Box", "Mistery", new Vector3(2f, 4f, 2f)); // tall enough to meet the ball wherever the box bobs (1 to 3 up)
             Ui<ParticleSystem>(box, "Explore");
             Ui<TextMesh>(box, "TimeAppear");
 

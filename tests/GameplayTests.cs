@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Host;
 using UnityEngine;
 using UnityEngine.UI;
@@ -137,10 +140,11 @@ public class GameplayTests : GameTest
         ",\"isSlash\":false,\"isShake\":false,\"numberNoteID\":0}")) + "]";
 
     // A returning player in Home picks the song, whose chart and audio are in the data folder's Songs/, as FileDownloader keeps them.
-    void PlaySong((float, int)[] easy = null, (float, int)[] normal = null, (float, int)[] advance = null)
+    void PlaySong((float, int)[] easy = null, (float, int)[] normal = null, (float, int)[] advance = null, Action<Song> table = null)
     {
         StartAtHome();
         Listen();
+        table?.Invoke(GSetting.ListSong.First(song => song.Path == SongFile));
         string songs = System.IO.Path.Combine(dataFolder, "Songs");
         System.IO.Directory.CreateDirectory(songs);
         string name = System.IO.Path.Combine(songs, SongFile.Replace(".mp3", string.Empty));
@@ -466,6 +470,124 @@ public class GameplayTests : GameTest
         Assert.InRange(Run.currPosition, died - 20f, died - 10f);
         Assert.Equal((Run.currPosition - 50f) / 40f, SuperpoweredSDK.Instance.GetPosition(), 1);
         Assert.Equal(Run.currPosition, Run.Controller.Position + Run.ListSplineSettings[Run.GetCurrSplineId()].StartDistance, 0);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // A song mirror on 127.0.0.1: "/songs/<name>.bin" answers the given chart, "/songs/<name>.mp3" a placeholder.
+    sealed class SongServer : IDisposable
+    {
+        readonly HttpListener listener = new HttpListener();
+        public readonly List<string> Requests = new List<string>();
+        public readonly string Url;
+
+        public SongServer(string chart)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            listener.Prefixes.Add(Url);
+            listener.Start();
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); } catch (Exception) { return; }
+                    string path = context.Request.Url.AbsolutePath;
+                    lock (Requests) Requests.Add(path);
+                    byte[] body = path.EndsWith(".mp3") ? new byte[6 * 1024] : System.Text.Encoding.UTF8.GetBytes(chart);
+                    context.Response.ContentLength64 = body.Length;
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Dispose() => listener.Close();
+    }
+
+    static string Chart((float, int)[] easy, (float, int)[] normal, (float, int)[] advance) =>
+        "{\"easy\":" + Track(easy) + ",\"normal\":" + Track(normal) + ",\"advance\":" + Track(advance) + "}";
+
+    [Fact]
+    public void TheEndScreenSavesTheScoreAndOffersTheNextSongToUnlockAndPlay()
+    {
+        using var server = new SongServer(Chart(Easy, Normal, AdvanceNoBoxes));
+        RemoteConfig("{\"SongPath\": {\"1\": \"" + server.Url + "songs/\", \"2\": \"" + server.Url + "songs/\", \"3\": \"" + server.Url + "songs/\"}}");
+        PlaySong(advance: AdvanceNoBoxes);
+        GSetting.IsDisableEndlessMode = true;
+        int diamonds = PlayerData.Instance.Diamond;
+
+        // Dies in the first segment after three balls: no continue, the end screen.
+        blunderAt = 200f;
+        PlayUntil(() => Game.isShowEndGame);
+        Assert.True(EndGame.Instance.window.gameObject.activeSelf);
+        Engine.Step(3 * Fps);
+        Assert.Equal("6", EndGame.Instance.lbTotalScore.text);
+        Assert.Equal(0, Game.GetStar());
+        Assert.True(EndGame.Instance.objNewRecord.activeSelf);
+        Assert.Equal(6, PlayerData.Instance.GetSongBestScore(SongFile));
+        Assert.Equal(Run.GetProgress(), PlayerData.Instance.GetSongPercent(SongFile));
+        Assert.Contains(logs, l => l == "RequestInterstitialVideo");
+        Assert.DoesNotContain(logs, l => l == "ShowInterstitialVideo");
+
+        // Share: a screenshot of the end screen, counted for the achievement.
+        EndGame.Instance.btnShare.onClick.Invoke();
+        Engine.Step(2);
+        Assert.Equal(1, AchievementData.GetInt(AchievementType.SHARE_SONG));
+
+        // The first locked song the player can pay for: Ocean Drive, 20 diamonds; unlocking it plays it.
+        Song next = GSetting.ListSong.First(song => song.Path == "OceanDrive_EvvezoMusic.mp3");
+        Assert.True(EndGame.Instance.objNewSong.activeSelf);
+        Assert.Equal(next.Name, EndGame.Instance.lbNewSongName.text);
+        EndGame.Instance.btnNewSongUnlock.onClick.Invoke();
+        Assert.Equal(diamonds - next.Price, PlayerData.Instance.Diamond);
+        Assert.Contains(next.Path, PlayerData.Instance.UnlockedLevel);
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Game && GSetting.ListSong[GSetting.SelectedId] == next && Game != null && LevelReady(), 15 * Fps));
+        Assert.Contains("/songs/OceanDrive_EvvezoMusic.bin", server.Requests);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void AMysteryBoxTakenOnTheRoadOpensAtTheEndByAdAndDoublesByAd()
+    {
+        PlaySong(table: song => song.BoxPercent1 = 100);
+        GSetting.IsDisableEndlessMode = true;
+        Assert.True(Game.misteryBox[0]);
+        PlayUntil(() => Run.currPosition > 160f);
+        Assert.Equal(1, Game.GetMistery());
+        Assert.False(Game.misteryBox[0]);
+
+        blunderAt = 200f;
+        PlayUntil(() => MisteryBoxReward.Instance.window.gameObject.activeSelf);
+        Engine.Step(Fps);
+        Transform earn = MisteryBoxReward.Instance.objEarn;
+        int Wallet(int i)
+        {
+            string icon = earn.GetChild(i).Find("Icon").GetComponent<Image>().sprite.name;
+            return icon == "icon_gold" ? PlayerData.Instance.Gold : icon == "icon_diamond" ? PlayerData.Instance.Diamond : PlayerData.Instance.Live;
+        }
+        int Reward(int i) => int.Parse(earn.GetChild(i).Find("Value").GetComponent<Text>().text.TrimStart('+'));
+        int[] before = { Wallet(0), Wallet(1) };
+        Assert.NotEqual(earn.GetChild(0).Find("Icon").GetComponent<Image>().sprite.name, earn.GetChild(1).Find("Icon").GetComponent<Image>().sprite.name);
+
+        // Opened by an ad (AdsOpenMisteryBox): both rewards are credited.
+        Assert.True(MisteryBoxReward.Instance.btnOpenNowAds.gameObject.activeSelf);
+        MisteryBoxReward.Instance.btnOpenNowAds.onClick.Invoke();
+        Engine.Step(Fps);
+        Assert.Equal(before[0] + Reward(0), Wallet(0));
+        Assert.Equal(before[1] + Reward(1), Wallet(1));
+        Assert.Equal(1, AchievementData.GetInt(AchievementType.OPEN_MYSTERY));
+        Assert.Equal(0, Game.GetMistery());
+
+        // Another ad doubles them.
+        Engine.Step(3 * Fps);
+        Assert.True(MisteryBoxReward.Instance.btnDoubleReward.gameObject.activeSelf);
+        MisteryBoxReward.Instance.btnDoubleReward.onClick.Invoke();
+        Engine.Step(Fps);
+        Assert.Equal(before[0] + 2 * Reward(0), Wallet(0));
+        Assert.Equal(before[1] + 2 * Reward(1), Wallet(1));
         Assert.Empty(Engine.Exceptions);
     }
 }
