@@ -33,6 +33,8 @@ public class GameplayTests : GameTest
     // From this road distance on (in this endless round) the player steers into a ball of another colour.
     float blunderAt = float.MaxValue;
     int blunderRound;
+    // The player lets the standing balls of its colour pass by.
+    bool skipReal;
     readonly Dictionary<MoveBall, float> lastMoveX = new Dictionary<MoveBall, float>();
 
     void Press()
@@ -84,7 +86,7 @@ public class GameplayTests : GameTest
         foreach (StaticBall sb in Run.allStaticBallTraps.Where(t => t.gameObject.activeInHierarchy))
         {
             float bx = sb.transform.Find("Ball").localPosition.x;
-            Consider(sb.point.distance, sb.isFakeBall ? Avoid(bx) : bx);
+            Consider(sb.point.distance, sb.isFakeBall || skipReal ? Avoid(bx) : bx);
         }
         foreach (MoveBall mb in Run.allMoveBallTraps.Where(t => t.gameObject.activeInHierarchy))
         {
@@ -588,6 +590,108 @@ public class GameplayTests : GameTest
         Engine.Step(Fps);
         Assert.Equal(before[0] + 2 * Reward(0), Wallet(0));
         Assert.Equal(before[1] + 2 * Reward(1), Wallet(1));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ARealBallLeftBehindBreaksTheCombo()
+    {
+        PlaySong();
+        skipReal = true;
+        PlayUntil(() => Run.currPosition > 100f);
+        Assert.Equal(1, Game.combo);
+        PlayUntil(() => Run.currPosition > 120f);
+        Assert.Equal(0, Game.combo);
+        Assert.Equal("Miss", Game.lbScoreStatus.text);
+        Assert.Equal(1, Game.GetScore());
+        Assert.True(Game.isPlaying);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheBlinkAfterADirectContinueOutlivesAWrongColourThenItKillsAgain()
+    {
+        RemoteConfig("{\"ActiveDirectContinue\": true}");
+        PlaySong(advance: AdvanceNoBoxes);
+        GSetting.IsDisableEndlessMode = true;
+        blunderAt = 200f;
+        PlayUntil(() => ContinuePlay.instance != null);
+        Engine.Step(Fps / 2);
+        PopupButton("BtnAds").onClick.Invoke();
+        Assert.True(Engine.RunUntil(LevelReady, 3 * Fps));
+        // Back before the row it died on, still steering into the wrong ball: the blinking ball goes through.
+        Assert.True(Run.currPosition < 200f);
+        PlayUntil(() => Run.currPosition > 215f);
+        Assert.True(Game.isPlaying);
+        Assert.Equal(6, Game.GetScore());
+        // Once the blink is over (TimeUndeadDirectContinue), a wrong colour kills again.
+        PlayUntil(() => Dead);
+        Assert.InRange(Run.currPosition, 340f, 360f);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheBackKeyPausesTheRunAndResumeGoesOnFromThere()
+    {
+        PlaySong();
+        PlayUntil(() => Run.currPosition > 80f);
+        Input.PressKey(KeyCode.Escape);
+        Engine.Step(1);
+        Input.ReleaseKey(KeyCode.Escape);
+        float music = SuperpoweredSDK.Instance.GetPosition();
+        float position = Run.currPosition;
+        Assert.False(Game.isPlaying);
+        Assert.False(Run.Controller.IsPlaying);
+        Assert.True(Engine.RunUntil(() => PauseGame.instance != null && PauseGame.instance.window.gameObject.activeSelf, Fps));
+        Engine.Step(2 * Fps);
+        Assert.False(SuperpoweredSDK.Instance.IsPlaying());
+        Assert.Equal(position, Run.currPosition, 0);
+
+        // Resume: the music from where it paused, the run on from its place.
+        PauseGame.instance.window.Find("BtnResume").GetComponent<Button>().onClick.Invoke();
+        Engine.Step(1);
+        Assert.True(Game.isPlaying);
+        Assert.True(SuperpoweredSDK.Instance.IsPlaying());
+        Assert.Equal(music, SuperpoweredSDK.Instance.GetPosition(), 1);
+        PlayUntil(() => Run.currPosition > 150f);
+        Assert.True(Game.isPlaying);
+
+        // Pause again and leave for Home.
+        Input.PressKey(KeyCode.Escape);
+        Engine.Step(1);
+        Input.ReleaseKey(KeyCode.Escape);
+        Assert.True(Engine.RunUntil(() => PauseGame.instance != null && PauseGame.instance.window.gameObject.activeSelf, Fps));
+        PauseGame.instance.window.Find("BtnExit").GetComponent<Button>().onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Home, 5 * Fps));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void AFirstPlayShowsTheTutorialAndArrowsOnTheFirstSegment()
+    {
+        Listen();
+        Assert.True(Boot(Scenes.Game), ActiveScene);
+        Assert.True(Engine.RunUntil(() => Game.tutorialTrans.gameObject.activeSelf, 10 * Fps));
+        Assert.True(GSetting.IsFirstPlay);
+        Assert.Contains(logs, l => l.StartsWith("Analytics.CustomEvent: tutorial "));
+        // Arrows point at the balls to take on the first segment.
+        Assert.NotEmpty(Run.allColorTraps);
+        Assert.All(Run.allColorTraps, t => Assert.True(t.transform.Find("Arrow").gameObject.activeSelf));
+
+        // "Go" closes the tutorial; the tap that starts the run counts as its start.
+        Game.btnGo.onClick.Invoke();
+        Engine.Step(Fps);
+        Assert.False(Game.tutorialTrans.gameObject.activeSelf);
+        Assert.True(Game.subTutorial.activeSelf);
+        PlayUntil(() => Game.isPlaying);
+        Assert.Contains(logs, l => l.StartsWith("Analytics.CustomEvent: tutorial_start"));
+        Assert.DoesNotContain(logs, l => l.StartsWith("Analytics.CustomEvent: tutorial_finish"));
+
+        // Past the first segment the tutorial is finished: no more first play.
+        PlayUntil(() => Run.currPosition > Run.ListSplineSettings[0].EndDistance + 1f);
+        Assert.Contains(logs, l => l.StartsWith("Analytics.CustomEvent: tutorial_finish"));
+        Assert.False(GSetting.IsFirstPlay);
+        Assert.True(Game.isPlaying);
         Assert.Empty(Engine.Exceptions);
     }
 }
