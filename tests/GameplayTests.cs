@@ -343,6 +343,8 @@ public class GameplayTests : GameTest
         Assert.All(EndGame.Instance.stars, star => Assert.Equal(Color.white, star.color));
         // The coin picked up and the three-star bonus are credited.
         Assert.Equal(gold + 1 + GSetting.ListSong[GSetting.SelectedId].StarBonus3, PlayerData.Instance.Gold);
+        Assert.Equal(45, AchievementData.GetInt(AchievementType.GET_SCORE));
+        Assert.Equal(1, AchievementData.GetInt(AchievementType.SONG_END));
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -532,7 +534,7 @@ public class GameplayTests : GameTest
         Assert.Equal(6, PlayerData.Instance.GetSongBestScore(SongFile));
         Assert.Equal(Run.GetProgress(), PlayerData.Instance.GetSongPercent(SongFile));
         Assert.Contains(logs, l => l == "RequestInterstitialVideo");
-        Assert.DoesNotContain(logs, l => l == "ShowInterstitialVideo");
+        Assert.DoesNotContain(logs, l => l == "[IronSource stand-in] interstitial shown");
 
         // Share: a screenshot of the end screen, counted for the achievement.
         EndGame.Instance.btnShare.onClick.Invoke();
@@ -590,6 +592,9 @@ public class GameplayTests : GameTest
         Engine.Step(Fps);
         Assert.Equal(before[0] + 2 * Reward(0), Wallet(0));
         Assert.Equal(before[1] + 2 * Reward(1), Wallet(1));
+
+        EndGame.Instance.btnHome.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Home, 5 * Fps));
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -692,6 +697,50 @@ public class GameplayTests : GameTest
         Assert.Contains(logs, l => l.StartsWith("Analytics.CustomEvent: tutorial_finish"));
         Assert.False(GSetting.IsFirstPlay);
         Assert.True(Game.isPlaying);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void WhiteGatesAndTrollGatesBumpTheBallAndLeaveItsColour()
+    {
+        PlaySong(advance: AdvanceNoBoxes);
+        Color start = BallController.Instance.currColor;
+        // The remote default turns the chord of three into a white gate.
+        PlayUntil(() => Run.currPosition > 168f);
+        Assert.Single(Run.allWhiteGates);
+        Assert.Empty(Run.allColorGates);
+        float high = 0f;
+        PlayUntil(() => { high = Math.Max(high, BallController.Instance.transform.localPosition.y); return Run.currPosition > 180f; });
+        Assert.True(high > 2f);
+        Assert.Equal(start, BallController.Instance.currColor);
+        // The troll gate shows another colour; the ball keeps its own.
+        ColorGate troll = null;
+        PlayUntil(() => (troll = Run.allColorGates.FirstOrDefault()) != null && Run.currPosition > troll.point.distance + 2f);
+        Assert.NotEqual(start, troll.transform.Find("Body").GetComponent<Renderer>().materials[0].GetColor("_Color"));
+        Assert.Equal(start, BallController.Instance.currColor);
+        Assert.True(Game.isPlaying);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void AnInterstitialFollowsTheEndScreenOnlyEveryThirdGame()
+    {
+        PlaySong(advance: AdvanceNoBoxes);
+        GSetting.IsDisableEndlessMode = true;
+        blunderAt = 0f;
+        for (int game = 1; game <= 3; game++)
+        {
+            PlayUntil(() => Game.isShowEndGame);
+            Engine.Step(Fps);
+            Assert.Equal(game, logs.Count(l => l == "RequestInterstitialVideo"));
+            Assert.Equal(game == 3 ? 1 : 0, logs.Count(l => l == "[IronSource stand-in] interstitial shown"));
+            if (game < 3)
+            {
+                Engine.Step(2 * Fps);
+                EndGame.Instance.btnReplay.onClick.Invoke();
+                Assert.True(Engine.RunUntil(LevelReady, 3 * Fps));
+            }
+        }
         Assert.Empty(Engine.Exceptions);
     }
 }
