@@ -33,11 +33,11 @@ public class HomeTests : GameTest
 
     // The song mirrors of remote config point at a server of the test's own, which answers every song with the
     // tutorial's files; other remote values are added as given.
-    void ServeSongs(string extraConfig = "", bool firstMirrorDown = false)
+    void ServeSongs(string extraConfig = "", bool firstMirrorDown = false, bool allMirrorsDown = false)
     {
         server = new SongServer();
-        string mirror1 = server.Url + (firstMirrorDown ? "down/" : "songs/");
-        string mirror2 = server.Url + "songs/";
+        string mirror1 = server.Url + (firstMirrorDown || allMirrorsDown ? "down/" : "songs/");
+        string mirror2 = server.Url + (allMirrorsDown ? "down/" : "songs/");
         RemoteConfig("{\"SongPath\": {\"1\": \"" + mirror1 + "\", \"2\": \"" + mirror2 + "\", \"3\": \"" + mirror2 + "\"}"
             + (extraConfig.Length > 0 ? ", " + extraConfig : "") + "}");
     }
@@ -132,6 +132,26 @@ public class HomeTests : GameTest
     }
 
     [Fact]
+    public void TheThirdUnlockedSongStartsTheChallengesAndTheChallengedSongWearsTheBadge()
+    {
+        StartAtHome();
+        Assert.Equal(0, AchievementData.GetInt(AchievementType.ACTIVE_CHALLENGE));
+        Assert.DoesNotContain(Home.allSongItem, r => r.transform.Find("Challenge").gameObject.activeSelf);
+
+        PlayerData.Instance.UnlockLevel(GoldSong);
+        PlayerData.Instance.UnlockLevel(DiamondSong);
+
+        Assert.Equal(1, AchievementData.GetInt(AchievementType.ACTIVE_CHALLENGE));
+        Assert.NotNull(GSetting.CurrentChallenge);
+        Assert.True(Home.btnChallenge.gameObject.activeSelf);
+        SongObject challenged = Row(PlayerData.Instance.CurrChallenge);
+        Assert.True(Shown(challenged, "Challenge"));
+        Assert.Equal("song_challenge", Part(challenged, "Challenge").GetComponent<Image>().sprite.name);
+        Assert.Single(Home.allSongItem, r => r.transform.Find("Challenge").gameObject.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void PlayingASongCostsALifeFetchesItsFilesFromTheMirrorsAndLoadsTheGame()
     {
         ServeSongs(firstMirrorDown: true);
@@ -212,6 +232,7 @@ public class HomeTests : GameTest
         Assert.Equal("Snowfall_JAMStudio.mp3", GSetting.ListSong[GSetting.SelectedId].Path);
         Assert.DoesNotContain("Snowfall_JAMStudio.mp3", PlayerData.Instance.UnlockedLevel);
         Assert.Equal(5, PlayerData.Instance.Live);
+
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -344,12 +365,31 @@ public class HomeTests : GameTest
         Assert.False(PlayerData.Instance.IsSoundOn);
         Assert.True(PlayerData.Instance.IsMusicOn);
         Assert.Equal(Language.Spanish, PlayerData.Instance.Language);
+
+        // A build that is not for release shows the debug buttons.
+        GSetting.IsRelease = false;
+        settings = SettingManager.Instance;
+        UISupport.Instance.LoadLevel(Scenes.Home);
+        Assert.True(Engine.RunUntil(() => SettingManager.Instance != settings && SettingManager.Instance != null, 5 * Fps));
+        Engine.Step(5);
+        settings = SettingManager.Instance;
+        Assert.True(settings.btnShowAds.gameObject.activeSelf);
+        Assert.True(settings.btnSelect.gameObject.activeSelf);
+        Assert.True(settings.btnRemoveNoteEvent.gameObject.activeSelf);
+        Assert.True(settings.btnGodMode.transform.parent.gameObject.activeSelf);
+        settings.btnGodMode.onClick.Invoke();
+        Assert.True(GSetting.IsGodMode);
+        Assert.Equal("btn_bg_0", settings.btnGodMode.transform.Find("On").GetComponent<Image>().sprite.name);
+        settings.btnRemoveNoteEvent.onClick.Invoke();
+        Assert.Equal(100, AchievementData.GetInt(AchievementType.NOTE_EVENT));
+        Assert.Equal(0, AchievementData.GetInt(AchievementType.NOTE_EVENT_EARN));
         Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
     public void ASpentLifeComesBackAfterTheRecoveryTimeWithTheCountdownInTheHeader()
     {
+        ServeSongs();
         StartAtHome();
         PlayerData.Instance.SetIntValue("PlayerLive", 3);
         double now = PlayerData.DTimeToUTime(DateTime.Now);
@@ -373,6 +413,11 @@ public class HomeTests : GameTest
         PlayerData.Instance.SetVIP(true);
         Engine.Step(Fps + 5);
         Assert.Equal("∞", UISupport.Instance.lbLive.text);
+        // and plays without spending one.
+        Tap(Row(FreeSong), "BtnPlay");
+        Assert.Equal(5, PlayerData.Instance.Live);
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Game, 10 * Fps), "still in " + ActiveScene);
+        Assert.Equal(5, PlayerPrefs.GetInt("PlayerLive"));
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -434,6 +479,29 @@ public class HomeTests : GameTest
         Engine.Step(2 * Fps);
         Assert.Equal(Scenes.Home, ActiveScene);
         Assert.Equal(0, PlayerData.Instance.Live);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void WhenNoMirrorHasTheSongTheDownloadErrorTakesThePlayerBackHome()
+    {
+        ServeSongs(allMirrorsDown: true);
+        StartAtHome();
+        HomeController before = Home;
+
+        Tap(Row(FreeSong), "BtnPlay");
+
+        Assert.True(Engine.RunUntil(() => NoticeMessage.instance != null, 10 * Fps), "no notice");
+        Assert.Equal(9, server.Requests.Count(r => r.EndsWith("/CantSlowDown_ReaktorProductions.mp3")));
+        Assert.Equal(LocalizationManager.instance.GetString("DOWNLOAD_ERROR"),
+            NoticeMessage.instance.window.Find("2.Message").GetComponent<Text>().text);
+        Assert.Equal(Scenes.Home, ActiveScene);
+        Assert.False(File.Exists(Path.Combine(dataFolder, "Songs", "CantSlowDown_ReaktorProductions.mp3")));
+
+        NoticeMessage.instance.window.Find("0.BtnClose").GetComponent<Button>().onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => Home != null && Home != before, 5 * Fps));
+        Assert.False(UISupport.Instance.TutorialBackground.gameObject.activeSelf);
+        Assert.Equal(Scenes.Home, ActiveScene);
         Assert.Empty(Engine.Exceptions);
     }
 
