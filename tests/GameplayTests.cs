@@ -119,7 +119,8 @@ public class GameplayTests : GameTest
             }
             else if (Game.isPlaying && pressed)
             {
-                float? x = Target();
+                // In the air over a jump, the ball keeps to the middle where the event notes hang.
+                float? x = Run.Controller.IsPlaying || Run.allNotes.Count == 0 ? Target() : 0f;
                 if (x != null) SteerTo(Math.Clamp(x.Value, -4.5f, 4.5f));
             }
             return false;
@@ -741,6 +742,20 @@ public class GameplayTests : GameTest
                 Assert.True(Engine.RunUntil(LevelReady, 3 * Fps));
             }
         }
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void DuringTheNoteEventTheBallPicksUpTheNotesOverBothJumps()
+    {
+        RemoteConfig("{\"MusicEventAfterUnlockedLevelCount\": 0}");
+        PlaySong(advance: AdvanceNoBoxes, table: song => song.NotePercent = 100);
+        Assert.True(GSetting.isEventNote);
+        Assert.Equal(2, Run.allNotes.Count);
+        PlayUntil(() => Run.GetCurrSplineId() == 2 && Run.Controller.IsPlaying);
+        Assert.Equal(2, Game.GetNote());
+        Assert.Equal(2, AchievementData.GetInt(AchievementType.NOTE_EVENT));
+        Assert.Empty(Run.allNotes);
         Assert.Empty(Engine.Exceptions);
     }
 }
