@@ -282,6 +282,10 @@ public class GameplayTests : GameTest
         // In endless mode the run waits on "Next".
         Assert.True(Game.btnNextAction.gameObject.activeSelf);
         Assert.Contains(logs, l => l.Contains("song_fail") && l.Contains("three-ball"));
+        // "Next" past the first segment offers a continue.
+        Game.btnNextAction.onClick.Invoke();
+        Assert.False(Game.btnNextAction.gameObject.activeSelf);
+        Assert.True(Engine.RunUntil(() => ContinuePlay.instance != null, Fps));
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -756,6 +760,33 @@ public class GameplayTests : GameTest
         Assert.Equal(2, Game.GetNote());
         Assert.Equal(2, AchievementData.GetInt(AchievementType.NOTE_EVENT));
         Assert.Empty(Run.allNotes);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void OnAFirstPlayLiftingTheFingerPausesAndTouchingAgainResumes()
+    {
+        RemoteConfig("{\"ActiveTouchTip\": true}");
+        Listen();
+        Assert.True(Boot(Scenes.Game), ActiveScene);
+        Assert.True(Engine.RunUntil(() => Game.tutorialTrans.gameObject.activeSelf, 10 * Fps));
+        Game.btnGo.onClick.Invoke();
+        PlayUntil(() => Run.currPosition > 100f);
+        Release();
+        Engine.Step(1);
+        float position = Run.currPosition;
+        Engine.Step(Fps);
+        Assert.False(Game.isPlaying);
+        Assert.True(Game.objPause.activeSelf);
+        Assert.False(SuperpoweredSDK.Instance.IsPlaying());
+        Assert.Equal(position, Run.currPosition, 0);
+        Press();
+        Engine.Step(2);
+        Assert.False(Game.objPause.activeSelf);
+        Assert.True(Game.isPlaying);
+        Assert.True(SuperpoweredSDK.Instance.IsPlaying());
+        PlayUntil(() => Run.currPosition > 150f);
+        Assert.Contains(logs, l => l.StartsWith("Analytics.CustomEvent: wrong_touch"));
         Assert.Empty(Engine.Exceptions);
     }
 }
