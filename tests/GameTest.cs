@@ -24,6 +24,7 @@ public abstract class GameTest : IDisposable
         Scenes.Register();
         // A new process would start with the game's statics fresh; GSetting.Init() leaves this one as it was.
         GSetting.isEventNote = false;
+        PauseGame.instance = null;
     }
 
     public virtual void Dispose()
