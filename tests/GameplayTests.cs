@@ -8,17 +8,12 @@ using Host;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
+// "2.Game" as the host builds it, played as a player plays it: the song's chart in the data folder (or on a local
+// mirror), a tap to start, the ball steered by dragging a finger, every contact made by the run itself.
 public class GameplayTests : GameTest
 {
-    readonly ITestOutputHelper output;
     readonly List<string> logs = new List<string>();
-
-    public GameplayTests(ITestOutputHelper output)
-    {
-        this.output = output;
-    }
 
     // What the game logs from now on (a new start of the engine drops the listener).
     void Listen() => Engine.Logged += (type, message) => logs.Add(message);
@@ -160,9 +155,6 @@ public class GameplayTests : GameTest
     // The level is built: the ball stands at the start of the road and "tap to play" shows.
     static bool LevelReady() => ActiveScene == Scenes.Game && InfiniteRun.Instance != null && Run.currPosition > 0 && Game.btnPlay.gameObject.activeSelf;
 
-    void Log(string what) => output.WriteLine($"{what} t={Time.time:F2} pos={Run.currPosition:F1} ball={BallX:F2} spl={Run.GetCurrSplineId()} score={Game.GetScore()} gold={Game.GetGold()} box={Game.GetMistery()} playing={Game.isPlaying} step={Run.GetSpeedStep()}");
-
-
     // Plays the song until something holds, steering as a player does.
     void PlayUntil(Func<bool> until, int seconds = 30)
     {
@@ -170,8 +162,6 @@ public class GameplayTests : GameTest
     }
 
     static bool Dead => !Game.isPlaying && !BallController.Instance.GetComponent<BoxCollider>().enabled;
-
-    static string Label(Text text) => text.text;
 
     [Fact]
     public void TheLevelIsBuiltFromTheSongsNotes()
@@ -263,6 +253,7 @@ public class GameplayTests : GameTest
         Assert.Equal(6, Game.GetScore());
         Assert.Equal(3, Game.combo);
         Assert.Equal("6", Game.scoreLb.text);
+        Assert.Equal("+3", BallController.Instance.transform.Find("Score").GetComponent<TextMesh>().text);
         Assert.Equal(gate.point.listColor[0], BallController.Instance.currColor);
 
         PlayUntil(() => Run.currPosition > 260f);
