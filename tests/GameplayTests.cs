@@ -1,21 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Host;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
+// "2.Game" as the host builds it, played as a player plays it: the song's chart in the data folder (or on a local
+// mirror), a tap to start, the ball steered by dragging a finger, every contact made by the run itself.
 public class GameplayTests : GameTest
 {
-    readonly ITestOutputHelper output;
     readonly List<string> logs = new List<string>();
-
-    public GameplayTests(ITestOutputHelper output)
-    {
-        this.output = output;
-    }
 
     // What the game logs from now on (a new start of the engine drops the listener).
     void Listen() => Engine.Logged += (type, message) => logs.Add(message);
@@ -30,6 +28,8 @@ public class GameplayTests : GameTest
     // From this road distance on (in this endless round) the player steers into a ball of another colour.
     float blunderAt = float.MaxValue;
     int blunderRound;
+    // The player lets the standing balls of its colour pass by.
+    bool skipReal;
     readonly Dictionary<MoveBall, float> lastMoveX = new Dictionary<MoveBall, float>();
 
     void Press()
@@ -81,7 +81,7 @@ public class GameplayTests : GameTest
         foreach (StaticBall sb in Run.allStaticBallTraps.Where(t => t.gameObject.activeInHierarchy))
         {
             float bx = sb.transform.Find("Ball").localPosition.x;
-            Consider(sb.point.distance, sb.isFakeBall ? Avoid(bx) : bx);
+            Consider(sb.point.distance, sb.isFakeBall || skipReal ? Avoid(bx) : bx);
         }
         foreach (MoveBall mb in Run.allMoveBallTraps.Where(t => t.gameObject.activeInHierarchy))
         {
@@ -114,7 +114,8 @@ public class GameplayTests : GameTest
             }
             else if (Game.isPlaying && pressed)
             {
-                float? x = Target();
+                // In the air over a jump, the ball keeps to the middle where the event notes hang.
+                float? x = Run.Controller.IsPlaying || Run.allNotes.Count == 0 ? Target() : 0f;
                 if (x != null) SteerTo(Math.Clamp(x.Value, -4.5f, 4.5f));
             }
             return false;
@@ -137,10 +138,11 @@ public class GameplayTests : GameTest
         ",\"isSlash\":false,\"isShake\":false,\"numberNoteID\":0}")) + "]";
 
     // A returning player in Home picks the song, whose chart and audio are in the data folder's Songs/, as FileDownloader keeps them.
-    void PlaySong((float, int)[] easy = null, (float, int)[] normal = null, (float, int)[] advance = null)
+    void PlaySong((float, int)[] easy = null, (float, int)[] normal = null, (float, int)[] advance = null, Action<Song> table = null)
     {
         StartAtHome();
         Listen();
+        table?.Invoke(GSetting.ListSong.First(song => song.Path == SongFile));
         string songs = System.IO.Path.Combine(dataFolder, "Songs");
         System.IO.Directory.CreateDirectory(songs);
         string name = System.IO.Path.Combine(songs, SongFile.Replace(".mp3", string.Empty));
@@ -153,9 +155,6 @@ public class GameplayTests : GameTest
     // The level is built: the ball stands at the start of the road and "tap to play" shows.
     static bool LevelReady() => ActiveScene == Scenes.Game && InfiniteRun.Instance != null && Run.currPosition > 0 && Game.btnPlay.gameObject.activeSelf;
 
-    void Log(string what) => output.WriteLine($"{what} t={Time.time:F2} pos={Run.currPosition:F1} ball={BallX:F2} spl={Run.GetCurrSplineId()} score={Game.GetScore()} gold={Game.GetGold()} box={Game.GetMistery()} playing={Game.isPlaying} step={Run.GetSpeedStep()}");
-
-
     // Plays the song until something holds, steering as a player does.
     void PlayUntil(Func<bool> until, int seconds = 30)
     {
@@ -163,8 +162,6 @@ public class GameplayTests : GameTest
     }
 
     static bool Dead => !Game.isPlaying && !BallController.Instance.GetComponent<BoxCollider>().enabled;
-
-    static string Label(Text text) => text.text;
 
     [Fact]
     public void TheLevelIsBuiltFromTheSongsNotes()
@@ -256,6 +253,7 @@ public class GameplayTests : GameTest
         Assert.Equal(6, Game.GetScore());
         Assert.Equal(3, Game.combo);
         Assert.Equal("6", Game.scoreLb.text);
+        Assert.Equal("+3", BallController.Instance.transform.Find("Score").GetComponent<TextMesh>().text);
         Assert.Equal(gate.point.listColor[0], BallController.Instance.currColor);
 
         PlayUntil(() => Run.currPosition > 260f);
@@ -275,6 +273,10 @@ public class GameplayTests : GameTest
         // In endless mode the run waits on "Next".
         Assert.True(Game.btnNextAction.gameObject.activeSelf);
         Assert.Contains(logs, l => l.Contains("song_fail") && l.Contains("three-ball"));
+        // "Next" past the first segment offers a continue.
+        Game.btnNextAction.onClick.Invoke();
+        Assert.False(Game.btnNextAction.gameObject.activeSelf);
+        Assert.True(Engine.RunUntil(() => ContinuePlay.instance != null, Fps));
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -337,6 +339,8 @@ public class GameplayTests : GameTest
         Assert.All(EndGame.Instance.stars, star => Assert.Equal(Color.white, star.color));
         // The coin picked up and the three-star bonus are credited.
         Assert.Equal(gold + 1 + GSetting.ListSong[GSetting.SelectedId].StarBonus3, PlayerData.Instance.Gold);
+        Assert.Equal(45, AchievementData.GetInt(AchievementType.GET_SCORE));
+        Assert.Equal(1, AchievementData.GetInt(AchievementType.SONG_END));
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -466,6 +470,314 @@ public class GameplayTests : GameTest
         Assert.InRange(Run.currPosition, died - 20f, died - 10f);
         Assert.Equal((Run.currPosition - 50f) / 40f, SuperpoweredSDK.Instance.GetPosition(), 1);
         Assert.Equal(Run.currPosition, Run.Controller.Position + Run.ListSplineSettings[Run.GetCurrSplineId()].StartDistance, 0);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // A song mirror on 127.0.0.1: "/songs/<name>.bin" answers the given chart, "/songs/<name>.mp3" a placeholder.
+    sealed class SongServer : IDisposable
+    {
+        readonly HttpListener listener = new HttpListener();
+        public readonly List<string> Requests = new List<string>();
+        public readonly string Url;
+
+        public SongServer(string chart)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            listener.Prefixes.Add(Url);
+            listener.Start();
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); } catch (Exception) { return; }
+                    string path = context.Request.Url.AbsolutePath;
+                    lock (Requests) Requests.Add(path);
+                    byte[] body = path.EndsWith(".mp3") ? new byte[6 * 1024] : System.Text.Encoding.UTF8.GetBytes(chart);
+                    context.Response.ContentLength64 = body.Length;
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Dispose() => listener.Close();
+    }
+
+    static string Chart((float, int)[] easy, (float, int)[] normal, (float, int)[] advance) =>
+        "{\"easy\":" + Track(easy) + ",\"normal\":" + Track(normal) + ",\"advance\":" + Track(advance) + "}";
+
+    [Fact]
+    public void TheEndScreenSavesTheScoreAndOffersTheNextSongToUnlockAndPlay()
+    {
+        using var server = new SongServer(Chart(Easy, Normal, AdvanceNoBoxes));
+        RemoteConfig("{\"SongPath\": {\"1\": \"" + server.Url + "songs/\", \"2\": \"" + server.Url + "songs/\", \"3\": \"" + server.Url + "songs/\"}}");
+        PlaySong(advance: AdvanceNoBoxes);
+        GSetting.IsDisableEndlessMode = true;
+        int diamonds = PlayerData.Instance.Diamond;
+
+        // Dies in the first segment after three balls: no continue, the end screen.
+        blunderAt = 200f;
+        PlayUntil(() => Game.isShowEndGame);
+        Assert.True(EndGame.Instance.window.gameObject.activeSelf);
+        Engine.Step(3 * Fps);
+        Assert.Equal("6", EndGame.Instance.lbTotalScore.text);
+        Assert.Equal(0, Game.GetStar());
+        Assert.True(EndGame.Instance.objNewRecord.activeSelf);
+        Assert.Equal(6, PlayerData.Instance.GetSongBestScore(SongFile));
+        Assert.Equal(Run.GetProgress(), PlayerData.Instance.GetSongPercent(SongFile));
+        Assert.Contains(logs, l => l == "RequestInterstitialVideo");
+        Assert.DoesNotContain(logs, l => l == "[IronSource stand-in] interstitial shown");
+
+        // Share: a screenshot of the end screen, counted for the achievement.
+        EndGame.Instance.btnShare.onClick.Invoke();
+        Engine.Step(2);
+        Assert.Equal(1, AchievementData.GetInt(AchievementType.SHARE_SONG));
+
+        // The first locked song the player can pay for: Ocean Drive, 20 diamonds; unlocking it plays it.
+        Song next = GSetting.ListSong.First(song => song.Path == "OceanDrive_EvvezoMusic.mp3");
+        Assert.True(EndGame.Instance.objNewSong.activeSelf);
+        Assert.Equal(next.Name, EndGame.Instance.lbNewSongName.text);
+        EndGame.Instance.btnNewSongUnlock.onClick.Invoke();
+        Assert.Equal(diamonds - next.Price, PlayerData.Instance.Diamond);
+        Assert.Contains(next.Path, PlayerData.Instance.UnlockedLevel);
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Game && GSetting.ListSong[GSetting.SelectedId] == next && Game != null && LevelReady(), 15 * Fps));
+        Assert.Contains("/songs/OceanDrive_EvvezoMusic.bin", server.Requests);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void AMysteryBoxTakenOnTheRoadOpensAtTheEndByAdAndDoublesByAd()
+    {
+        PlaySong(table: song => song.BoxPercent1 = 100);
+        GSetting.IsDisableEndlessMode = true;
+        Assert.True(Game.misteryBox[0]);
+        PlayUntil(() => Run.currPosition > 160f);
+        Assert.Equal(1, Game.GetMistery());
+        Assert.False(Game.misteryBox[0]);
+
+        blunderAt = 200f;
+        PlayUntil(() => MisteryBoxReward.Instance.window.gameObject.activeSelf);
+        Engine.Step(Fps);
+        Transform earn = MisteryBoxReward.Instance.objEarn;
+        int Wallet(int i)
+        {
+            string icon = earn.GetChild(i).Find("Icon").GetComponent<Image>().sprite.name;
+            return icon == "icon_gold" ? PlayerData.Instance.Gold : icon == "icon_diamond" ? PlayerData.Instance.Diamond : PlayerData.Instance.Live;
+        }
+        int Reward(int i) => int.Parse(earn.GetChild(i).Find("Value").GetComponent<Text>().text.TrimStart('+'));
+        int[] before = { Wallet(0), Wallet(1) };
+        Assert.NotEqual(earn.GetChild(0).Find("Icon").GetComponent<Image>().sprite.name, earn.GetChild(1).Find("Icon").GetComponent<Image>().sprite.name);
+
+        // Opened by an ad (AdsOpenMisteryBox): both rewards are credited.
+        Assert.True(MisteryBoxReward.Instance.btnOpenNowAds.gameObject.activeSelf);
+        MisteryBoxReward.Instance.btnOpenNowAds.onClick.Invoke();
+        Engine.Step(Fps);
+        Assert.Equal(before[0] + Reward(0), Wallet(0));
+        Assert.Equal(before[1] + Reward(1), Wallet(1));
+        Assert.Equal(1, AchievementData.GetInt(AchievementType.OPEN_MYSTERY));
+        Assert.Equal(0, Game.GetMistery());
+
+        // Another ad doubles them.
+        Engine.Step(3 * Fps);
+        Assert.True(MisteryBoxReward.Instance.btnDoubleReward.gameObject.activeSelf);
+        MisteryBoxReward.Instance.btnDoubleReward.onClick.Invoke();
+        Engine.Step(Fps);
+        Assert.Equal(before[0] + 2 * Reward(0), Wallet(0));
+        Assert.Equal(before[1] + 2 * Reward(1), Wallet(1));
+
+        EndGame.Instance.btnHome.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Home, 5 * Fps));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ARealBallLeftBehindBreaksTheCombo()
+    {
+        PlaySong();
+        skipReal = true;
+        PlayUntil(() => Run.currPosition > 100f);
+        Assert.Equal(1, Game.combo);
+        PlayUntil(() => Run.currPosition > 120f);
+        Assert.Equal(0, Game.combo);
+        Assert.Equal("Miss", Game.lbScoreStatus.text);
+        Assert.Equal(1, Game.GetScore());
+        Assert.True(Game.isPlaying);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheBlinkAfterADirectContinueOutlivesAWrongColourThenItKillsAgain()
+    {
+        RemoteConfig("{\"ActiveDirectContinue\": true}");
+        PlaySong(advance: AdvanceNoBoxes);
+        GSetting.IsDisableEndlessMode = true;
+        blunderAt = 200f;
+        PlayUntil(() => ContinuePlay.instance != null);
+        Engine.Step(Fps / 2);
+        PopupButton("BtnAds").onClick.Invoke();
+        Assert.True(Engine.RunUntil(LevelReady, 3 * Fps));
+        // Back before the row it died on, still steering into the wrong ball: the blinking ball goes through.
+        Assert.True(Run.currPosition < 200f);
+        PlayUntil(() => Run.currPosition > 215f);
+        Assert.True(Game.isPlaying);
+        Assert.Equal(6, Game.GetScore());
+        // Once the blink is over (TimeUndeadDirectContinue), a wrong colour kills again.
+        PlayUntil(() => Dead);
+        Assert.InRange(Run.currPosition, 340f, 360f);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheBackKeyPausesTheRunAndResumeGoesOnFromThere()
+    {
+        PlaySong();
+        PlayUntil(() => Run.currPosition > 80f);
+        Input.PressKey(KeyCode.Escape);
+        Engine.Step(1);
+        Input.ReleaseKey(KeyCode.Escape);
+        float music = SuperpoweredSDK.Instance.GetPosition();
+        float position = Run.currPosition;
+        Assert.False(Game.isPlaying);
+        Assert.False(Run.Controller.IsPlaying);
+        Assert.True(Engine.RunUntil(() => PauseGame.instance != null && PauseGame.instance.window.gameObject.activeSelf, Fps));
+        Engine.Step(2 * Fps);
+        Assert.False(SuperpoweredSDK.Instance.IsPlaying());
+        Assert.Equal(position, Run.currPosition, 0);
+
+        // Resume: the music from where it paused, the run on from its place.
+        PauseGame.instance.window.Find("BtnResume").GetComponent<Button>().onClick.Invoke();
+        Engine.Step(1);
+        Assert.True(Game.isPlaying);
+        Assert.True(SuperpoweredSDK.Instance.IsPlaying());
+        Assert.Equal(music, SuperpoweredSDK.Instance.GetPosition(), 1);
+        PlayUntil(() => Run.currPosition > 150f);
+        Assert.True(Game.isPlaying);
+
+        // Pause again and leave for Home.
+        Input.PressKey(KeyCode.Escape);
+        Engine.Step(1);
+        Input.ReleaseKey(KeyCode.Escape);
+        Assert.True(Engine.RunUntil(() => PauseGame.instance != null && PauseGame.instance.window.gameObject.activeSelf, Fps));
+        PauseGame.instance.window.Find("BtnExit").GetComponent<Button>().onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Home, 5 * Fps));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void AFirstPlayShowsTheTutorialAndArrowsOnTheFirstSegment()
+    {
+        Listen();
+        Assert.True(Boot(Scenes.Game), ActiveScene);
+        Assert.True(Engine.RunUntil(() => Game.tutorialTrans.gameObject.activeSelf, 10 * Fps));
+        Assert.True(GSetting.IsFirstPlay);
+        Assert.Contains(logs, l => l.StartsWith("Analytics.CustomEvent: tutorial "));
+        // Arrows point at the balls to take on the first segment.
+        Assert.NotEmpty(Run.allColorTraps);
+        Assert.All(Run.allColorTraps, t => Assert.True(t.transform.Find("Arrow").gameObject.activeSelf));
+
+        // "Go" closes the tutorial; the tap that starts the run counts as its start.
+        Game.btnGo.onClick.Invoke();
+        Engine.Step(Fps);
+        Assert.False(Game.tutorialTrans.gameObject.activeSelf);
+        Assert.True(Game.subTutorial.activeSelf);
+        PlayUntil(() => Game.isPlaying);
+        Assert.Contains(logs, l => l.StartsWith("Analytics.CustomEvent: tutorial_start"));
+        Assert.DoesNotContain(logs, l => l.StartsWith("Analytics.CustomEvent: tutorial_finish"));
+
+        // Past the first segment the tutorial is finished: no more first play.
+        PlayUntil(() => Run.currPosition > Run.ListSplineSettings[0].EndDistance + 1f);
+        Assert.Contains(logs, l => l.StartsWith("Analytics.CustomEvent: tutorial_finish"));
+        Assert.False(GSetting.IsFirstPlay);
+        Assert.True(Game.isPlaying);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void WhiteGatesAndTrollGatesBumpTheBallAndLeaveItsColour()
+    {
+        PlaySong(advance: AdvanceNoBoxes);
+        Color start = BallController.Instance.currColor;
+        // The remote default turns the chord of three into a white gate.
+        PlayUntil(() => Run.currPosition > 168f);
+        Assert.Single(Run.allWhiteGates);
+        Assert.Empty(Run.allColorGates);
+        float high = 0f;
+        PlayUntil(() => { high = Math.Max(high, BallController.Instance.transform.localPosition.y); return Run.currPosition > 180f; });
+        Assert.True(high > 2f);
+        Assert.Equal(start, BallController.Instance.currColor);
+        // The troll gate shows another colour; the ball keeps its own.
+        ColorGate troll = null;
+        PlayUntil(() => (troll = Run.allColorGates.FirstOrDefault()) != null && Run.currPosition > troll.point.distance + 2f);
+        Assert.NotEqual(start, troll.transform.Find("Body").GetComponent<Renderer>().materials[0].GetColor("_Color"));
+        Assert.Equal(start, BallController.Instance.currColor);
+        Assert.True(Game.isPlaying);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void AnInterstitialFollowsTheEndScreenOnlyEveryThirdGame()
+    {
+        PlaySong(advance: AdvanceNoBoxes);
+        GSetting.IsDisableEndlessMode = true;
+        blunderAt = 0f;
+        for (int game = 1; game <= 3; game++)
+        {
+            PlayUntil(() => Game.isShowEndGame);
+            Engine.Step(Fps);
+            Assert.Equal(game, logs.Count(l => l == "RequestInterstitialVideo"));
+            Assert.Equal(game == 3 ? 1 : 0, logs.Count(l => l == "[IronSource stand-in] interstitial shown"));
+            if (game < 3)
+            {
+                Engine.Step(2 * Fps);
+                EndGame.Instance.btnReplay.onClick.Invoke();
+                Assert.True(Engine.RunUntil(LevelReady, 3 * Fps));
+            }
+        }
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void DuringTheNoteEventTheBallPicksUpTheNotesOverBothJumps()
+    {
+        RemoteConfig("{\"MusicEventAfterUnlockedLevelCount\": 0}");
+        PlaySong(advance: AdvanceNoBoxes, table: song => song.NotePercent = 100);
+        Assert.True(GSetting.isEventNote);
+        Assert.Equal(2, Run.allNotes.Count);
+        PlayUntil(() => Run.GetCurrSplineId() == 2 && Run.Controller.IsPlaying);
+        Assert.Equal(2, Game.GetNote());
+        Assert.Equal(2, AchievementData.GetInt(AchievementType.NOTE_EVENT));
+        Assert.Empty(Run.allNotes);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void OnAFirstPlayLiftingTheFingerPausesAndTouchingAgainResumes()
+    {
+        RemoteConfig("{\"ActiveTouchTip\": true}");
+        Listen();
+        Assert.True(Boot(Scenes.Game), ActiveScene);
+        Assert.True(Engine.RunUntil(() => Game.tutorialTrans.gameObject.activeSelf, 10 * Fps));
+        Game.btnGo.onClick.Invoke();
+        PlayUntil(() => Run.currPosition > 100f);
+        Release();
+        Engine.Step(1);
+        float position = Run.currPosition;
+        Engine.Step(Fps);
+        Assert.False(Game.isPlaying);
+        Assert.True(Game.objPause.activeSelf);
+        Assert.False(SuperpoweredSDK.Instance.IsPlaying());
+        Assert.Equal(position, Run.currPosition, 0);
+        Press();
+        Engine.Step(2);
+        Assert.False(Game.objPause.activeSelf);
+        Assert.True(Game.isPlaying);
+        Assert.True(SuperpoweredSDK.Instance.IsPlaying());
+        PlayUntil(() => Run.currPosition > 150f);
+        Assert.Contains(logs, l => l.StartsWith("Analytics.CustomEvent: wrong_touch"));
         Assert.Empty(Engine.Exceptions);
     }
 }
