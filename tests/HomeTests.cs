@@ -403,6 +403,7 @@ public class HomeTests : GameTest
         Assert.Equal(Language.Spanish, PlayerData.Instance.Language);
         Assert.Equal("Spanish", settings.btnLanguage.transform.Find("Lang").GetComponent<Text>().text);
         Assert.Equal(Color.white, settings.btnChooseLanguage[(int)Language.Spanish].transform.GetChild(0).GetComponent<Text>().color);
+        Assert.Equal("Valorar ahora", settings.btnRate.transform.Find("Lang").GetComponent<Text>().text);
 
         settings.btnRate.onClick.Invoke();
         Assert.Equal("http://play.google.com/store/apps/details?id=" + Application.identifier, Application.OpenedURLs.Last());
