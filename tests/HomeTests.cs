@@ -231,7 +231,57 @@ public class HomeTests : GameTest
         Assert.DoesNotContain("Snowfall_JAMStudio.mp3", PlayerData.Instance.UnlockedLevel);
         Assert.Equal(5, PlayerData.Instance.Live);
 
+        // The ball dies on the first segment; the end screen offers a replay (TryPlayPerAds 3: two left) and the song for sale.
+        PlayUntilTheEndScreen();
+        EndGame end = EndGame.Instance;
+        Assert.Equal(LocalizationManager.instance.GetString("TryPlay_1"), end.lbTryPlayTitle.text);
+        Assert.Equal(LocalizationManager.instance.GetString("TryPlay_5"), end.lbTryPlayDescription.text);
+        Assert.True(end.btnReplay.gameObject.activeSelf);
+        Assert.False(end.btnReplayAds.gameObject.activeSelf);
+        Assert.False(end.objNewSong.activeSelf);
+        Assert.True(end.btnBuySong.gameObject.activeSelf);
+        Assert.Equal("$1.99", end.btnBuySong.transform.Find("Lb").GetComponent<Text>().text);
+
+        // Replay: a life and a try spent, the same song again.
+        end.btnReplay.onClick.Invoke();
+        Assert.Equal(4, PlayerData.Instance.Live);
+        Assert.Equal(1, GSetting.TryPlayCount);
+        Assert.True(GSetting.IsTryPlay);
+        PlayUntilTheEndScreen();
+
+        // Bought: the song is the player's and plays at once, for a life.
+        UnityEngine.Purchasing.StandInStore.Pays = true;
+        GameController before = GameController.Instance;
+        end.btnBuySong.onClick.Invoke();
+        Assert.Contains(PlayerData.Instance.UnlockedEventSong, song => song.Path == "Snowfall_JAMStudio.mp3");
+        Assert.Equal("Snowfall,Snowfall_JAMStudio.mp3,0", PlayerPrefs.GetString("UnlockedEventSong"));
+        Assert.Equal(3, PlayerData.Instance.Live);
+        Assert.True(Engine.RunUntil(() => GameController.Instance != null && GameController.Instance != before, 10 * Fps));
+        Assert.Equal("Snowfall_JAMStudio.mp3", GSetting.ListSong[GSetting.SelectedId].Path);
         Assert.Empty(Engine.Exceptions);
+    }
+
+    // The player taps to start and holds the finger still until the ball dies; "Next" brings the end screen.
+    static void PlayUntilTheEndScreen()
+    {
+        GameController game = GameController.Instance;
+        Assert.True(Engine.RunUntil(() => game.btnPlay.gameObject.activeSelf && InfiniteRun.Instance.currPosition > 0, 5 * Fps));
+        bool down = false;
+        Assert.True(Engine.RunUntil(() =>
+        {
+            if (game.btnNextAction.gameObject.activeSelf) return true;
+            if (game.btnPlay.gameObject.activeSelf)
+            {
+                if (down) Input.ReleaseMouseButton(0);
+                else Input.PressMouseButton(0);
+                down = !down;
+            }
+            return false;
+        }, 20 * Fps), "no death at " + InfiniteRun.Instance.currPosition);
+        Input.ReleaseMouseButton(0);
+        game.btnNextAction.onClick.Invoke();
+        Assert.True(game.isShowEndGame);
+        Assert.True(EndGame.Instance.window.gameObject.activeSelf);
     }
 
     // The note event whose last reward is the given song, listed among the event songs with the others given.
@@ -239,7 +289,7 @@ public class HomeTests : GameTest
         "\"MusicEventAfterUnlockedLevelCount\": 0, "
         + "\"NoteEvent\": [{\"count\":20,\"earn\":[{\"earnType\":\"GOLD\",\"earn\":200}]},{\"count\":50,\"earn\":[{\"earnType\":\"DIAMOND\",\"earn\":20}]},{\"count\":100,\"earn\":[{\"earnType\":\"SONG\",\"earn\":\"" + reward + "\"}]}], "
         + "\"SongEvent\": [" + string.Join(",", songs.Prepend(reward).Select(p =>
-            "{\"path\":\"" + p + "\",\"name\":\"" + p.Split('_')[0] + "\",\"author\":\"JAM Studio\",\"background\":\"xmas\"}")) + "]";
+            "{\"path\":\"" + p + "\",\"name\":\"" + p.Split('_')[0] + "\",\"author\":\"JAM Studio\",\"background\":\"xmas\",\"iap\":\"com.evvezo.pamadr.event." + p.Split('_')[0].ToLower() + "\",\"price\":1.99}")) + "]";
 
     [Fact]
     public void TryingTheLastEventsSongDuringANewEventPlaysThatSong()
