@@ -261,15 +261,47 @@ public class HomeTests : GameTest
         Assert.Empty(Engine.Exceptions);
     }
 
-    // The player taps to start and holds the finger still until the ball dies; "Next" brings the end screen.
-    static void PlayUntilTheEndScreen()
+    [Fact]
+    public void PastTheFirstSegmentOfATriedEventSongTheEventsOfferEndsTheTry()
+    {
+        ServeSongs(NoteEvent("Snowfall_JAMStudio.mp3"));
+        StartAtHome();
+        // A chart whose balls of the ball's colour all come down the middle, split into segments at 6 s and 10 s.
+        string chart = Path.Combine(dataFolder, "Songs", "Snowfall_JAMStudio");
+        Directory.CreateDirectory(Path.GetDirectoryName(chart));
+        string Notes(params (float, int)[] notes) => "[" + string.Join(",", notes.Select((n, i) => "{\"noteOrder\":" + i
+            + ",\"timeAppear\":" + n.Item1.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",\"duration\":0,\"type\":\"tap\",\"nodeID\":" + i + ",\"stringIndex\":" + n.Item2
+            + ",\"isSlash\":false,\"isShake\":false,\"numberNoteID\":0}")) + "]";
+        File.WriteAllText(chart + ".bin", "{\"easy\":" + Notes((1, 1), (2, 1), (3, 1), (4, 1), (5, 1), (6, 4), (7, 1), (8, 1), (10, 4), (11, 1), (12, 1))
+            + ",\"normal\":" + Notes((12.5f, 0)) + ",\"advance\":" + Notes((12.5f, 0)) + "}");
+        File.WriteAllBytes(chart + ".mp3", new byte[6 * 1024]);
+        Tap(Row("Snowfall_JAMStudio.mp3"), "BtnTry");
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Game && GameController.Instance != null, 10 * Fps), "still in " + ActiveScene);
+
+        // The ball holds the middle through the first segment: the music stops and the event's offer opens.
+        Assert.True(HoldTheMiddle(() => NoteEventTry.instance != null, 20), "no offer at " + InfiniteRun.Instance.currPosition);
+        Assert.False(GameController.Instance.btnNextAction.gameObject.activeSelf);
+        Transform offer = NoteEventTry.instance.window;
+        Assert.Equal("Snowfall", offer.Find("SongName").GetComponent<Text>().text);
+        Assert.Equal("$1.99", offer.Find("BtnUnlock/Lb").GetComponent<Text>().text);
+        Engine.Step(2 * Fps);
+        Assert.False(GSetting.IsGodMode);
+
+        offer.Find("0.BtnClose").GetComponent<Button>().onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Home, 5 * Fps), "still in " + ActiveScene);
+        Assert.DoesNotContain(PlayerData.Instance.UnlockedEventSong, song => song.Path == "Snowfall_JAMStudio.mp3");
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The player taps "tap to play" and holds the finger still in the middle until the given moment.
+    static bool HoldTheMiddle(Func<bool> until, int seconds)
     {
         GameController game = GameController.Instance;
         Assert.True(Engine.RunUntil(() => game.btnPlay.gameObject.activeSelf && InfiniteRun.Instance.currPosition > 0, 5 * Fps));
         bool down = false;
-        Assert.True(Engine.RunUntil(() =>
+        bool reached = Engine.RunUntil(() =>
         {
-            if (game.btnNextAction.gameObject.activeSelf) return true;
+            if (until()) return true;
             if (game.btnPlay.gameObject.activeSelf)
             {
                 if (down) Input.ReleaseMouseButton(0);
@@ -277,8 +309,16 @@ public class HomeTests : GameTest
                 down = !down;
             }
             return false;
-        }, 20 * Fps), "no death at " + InfiniteRun.Instance.currPosition);
+        }, seconds * Fps);
         Input.ReleaseMouseButton(0);
+        return reached;
+    }
+
+    // Played until the ball dies; "Next" brings the end screen.
+    static void PlayUntilTheEndScreen()
+    {
+        GameController game = GameController.Instance;
+        Assert.True(HoldTheMiddle(() => game.btnNextAction.gameObject.activeSelf, 20), "no death at " + InfiniteRun.Instance.currPosition);
         game.btnNextAction.onClick.Invoke();
         Assert.True(game.isShowEndGame);
         Assert.True(EndGame.Instance.window.gameObject.activeSelf);
