@@ -280,14 +280,7 @@ namespace Host
             daily.btnDoubleReward = Ui<Button>(daily.gameObject, "Window/BtnDoubleReward");
             daily.lbCountDown = Ui<Text>(daily.gameObject, "Window/CountDown");
 
-            ChallengeUI challenge = Panel<ChallengeUI>(canvas, "ChallengeUI");
-            challenge.lbScores = UiArray<Text>(challenge.gameObject, "Window/Scores", 3);
-            challenge.lbEarnValues = UiArray<Text>(challenge.gameObject, "Window/EarnValues", 3);
-            challenge.sprPoints = UiArray<Image>(challenge.gameObject, "Window/Points", 3);
-            challenge.sprEarnStatus = UiArray<Image>(challenge.gameObject, "Window/EarnStatus", 3);
-            challenge.aniEarnStatus = UiArray<Animator>(challenge.gameObject, "Window/EarnStatus", 3);
-            challenge.objEarn = ObjArray(challenge.gameObject, "Window/Earn", 3);
-            challenge.objDone = ObjArray(challenge.gameObject, "Window/Done", 3);
+            BuildChallenge(canvas);
 
             Panel<AchievementUI>(canvas, "AchievementUI");
 
@@ -308,6 +301,19 @@ namespace Host
             view3D.camera = Child(view, "Camera").AddComponent<Camera>();
 
             Finish();
+        }
+
+        // The day's challenge window: its three caps with their scores, rewards, points and marks.
+        static void BuildChallenge(GameObject canvas)
+        {
+            ChallengeUI challenge = Panel<ChallengeUI>(canvas, "ChallengeUI");
+            challenge.lbScores = UiArray<Text>(challenge.gameObject, "Window/Scores", 3);
+            challenge.lbEarnValues = UiArray<Text>(challenge.gameObject, "Window/EarnValues", 3);
+            challenge.sprPoints = UiArray<Image>(challenge.gameObject, "Window/Points", 3);
+            challenge.sprEarnStatus = UiArray<Image>(challenge.gameObject, "Window/EarnStatus", 3);
+            challenge.aniEarnStatus = UiArray<Animator>(challenge.gameObject, "Window/EarnStatus", 3);
+            challenge.objEarn = ObjArray(challenge.gameObject, "Window/Earn", 3);
+            challenge.objDone = ObjArray(challenge.gameObject, "Window/Done", 3);
         }
 
         static Button TabButton(GameObject root, string path)
@@ -476,6 +482,9 @@ namespace Host
             Ui<Image>(end.gameObject, "Window/SongUnlock/BG");
             Ui<Image>(end.gameObject, "Window/SongUnlock/Line/0");
             Ui<Image>(end.gameObject, "Window/SongUnlock/Line/1");
+
+            // The end screen raises the challenge's caps and shows them.
+            BuildChallenge(canvas);
 
             MisteryBoxReward mistery = Panel<MisteryBoxReward>(canvas, "MisteryBoxReward");
             mistery.objEarn = Child(mistery.gameObject, "Window/Earn").transform;

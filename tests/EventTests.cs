@@ -22,6 +22,8 @@ public class EventTests : GameTest
 
     public override void Dispose()
     {
+        GSetting.IsGodMode = false;
+        GSetting.IsDisableEndlessMode = false;
         GSetting.isEventNote = false;
         GSetting.EventSongUnlocking = null;
         base.Dispose();
@@ -182,6 +184,92 @@ public class EventTests : GameTest
         Engine.Step(Fps);
         Assert.Contains(PlayerData.Instance.UnlockedEventSong, s => s.Path == "JingleBells_JAMStudio.mp3");
         Assert.Null(Popup<NoteEventTry>());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    const string FreeSong = "CantSlowDown_ReaktorProductions.mp3";
+
+    // Quits and starts the game again on the same save; lands in Home.
+    void Restart()
+    {
+        PlayerPrefs.Save();
+        Engine.Reset();
+        Engine.DataFolder = dataFolder;
+        Scenes.Register();
+        Assert.True(Boot(Scenes.Home), "restart still in " + ActiveScene);
+        Engine.Step(Fps);
+    }
+
+    // The first start draws the first challenge; the player unlocks three songs, which turns challenges on, and
+    // starts again (days later when asked: the start of a new day draws the day's challenge).
+    void ComeBackWithThreeSongs(int daysLater)
+    {
+        Assert.True(Boot(Scenes.Game), "first start still in " + ActiveScene);
+        Assert.Equal(FreeSong, PlayerPrefs.GetString("CurrChallenge"));
+        foreach (string song in new[] { FreeSong, "NeonLights_EvvezoMusic.mp3", "OceanDrive_EvvezoMusic.mp3" })
+            PlayerData.Instance.UnlockLevel(song);
+        Assert.Equal(1, AchievementData.GetInt(AchievementType.ACTIVE_CHALLENGE));
+        if (daysLater > 0)
+            PlayerPrefs.SetString("LastLoginDay", PlayerData.DTimeToUTime(DateTime.Today.AddDays(-daysLater)).ToString());
+        Restart();
+    }
+
+    // Taps play on the loaded level and runs the song to its end screen (a god-mode build with endless mode off:
+    // the ball lives through the road and the song ends the run).
+    static void PlayToTheEndScreen()
+    {
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Game && InfiniteRun.Instance != null
+            && InfiniteRun.Instance.currPosition > 0 && GameController.Instance.btnPlay.gameObject.activeSelf, 15 * Fps), "still in " + ActiveScene);
+        GSetting.IsGodMode = true;
+        GSetting.IsDisableEndlessMode = true;
+        Input.mousePosition = new Vector3(540f, 300f, 0f);
+        Input.PressMouseButton(0);
+        Assert.True(Engine.RunUntil(() => GameController.Instance.isPlaying, Fps));
+        Input.ReleaseMouseButton(0);
+        Assert.True(Engine.RunUntil(() => EndGame.Instance.window.gameObject.activeSelf, 90 * Fps), "no end screen");
+    }
+
+    [Fact]
+    public void TheDaysChallengePlaysItsSongTheEndScreenRaisesTheCapAndClaimGivesItsReward()
+    {
+        RemoteConfig("{\"ActiveMusicEvent\": false, \"ChallengeReward1\": 70, \"ChallengeReward2\": 120}");
+        ComeBackWithThreeSongs(0);
+
+        Assert.Equal(FreeSong, GSetting.CurrentChallenge.Path);
+        Assert.True(HomeController.Instance.btnChallenge.gameObject.activeSelf);
+        HomeController.Instance.btnChallenge.onClick.Invoke();
+        ChallengeUI challenge = ChallengeUI.Instance;
+        Assert.True(challenge.window.gameObject.activeSelf);
+        Assert.Equal("Can't Slow Down", challenge.lbSongName.text);
+        Assert.Equal(new[] { "33", "66", "100" }, challenge.lbScores.Select(t => t.text));
+        Assert.Equal(new[] { "70", "120" }, challenge.lbEarnValues.Take(2).Select(t => t.text));
+        Assert.Equal("Start now", challenge.lbDescription.text);
+        Assert.False(challenge.btnClaim.gameObject.activeSelf);
+
+        HaveSong(FreeSong);
+        challenge.btnStartNow.onClick.Invoke();
+        PlayToTheEndScreen();
+        int score = GameController.Instance.GetScore();
+        Assert.InRange(score, 33, 65);
+        Assert.Equal(1, GSetting.CurrentChallenge.Cap);
+        Assert.Equal(0, GSetting.CurrentChallenge.Earn);
+
+        // The run took mystery boxes: the player leaves them closed. Then the end screen shows the challenge
+        // with the cap reached; claim gives the first reward once.
+        Assert.True(Engine.RunUntil(() => MisteryBoxReward.Instance.window.gameObject.activeSelf, 5 * Fps));
+        MisteryBoxReward.Instance.btnCloseSub.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => ChallengeUI.Instance.window.gameObject.activeSelf, 15 * Fps));
+        challenge = ChallengeUI.Instance;
+        Assert.Equal("Challenge complete!", challenge.lbDescription.text);
+        Assert.True(challenge.btnClaim.gameObject.activeSelf);
+        Engine.Step(2 * Fps);
+        int gold = PlayerData.Instance.Gold;
+        challenge.btnClaim.onClick.Invoke();
+        Engine.Step(2 * Fps);
+        Assert.Equal(gold + 70, PlayerData.Instance.Gold);
+        Assert.Equal(1, GSetting.CurrentChallenge.Earn);
+        Assert.False(challenge.btnClaim.gameObject.activeSelf);
+        Assert.Contains(FreeSong + ",0,0,False,1,1", PlayerPrefs.GetString("Chanllenged"));
         Assert.Empty(Engine.Exceptions);
     }
 }
