@@ -272,4 +272,61 @@ public class EventTests : GameTest
         Assert.Contains(FreeSong + ",0,0,False,1,1", PlayerPrefs.GetString("Chanllenged"));
         Assert.Empty(Engine.Exceptions);
     }
+
+    [Fact]
+    public void ANewDayDrawsANewChallengeAndItsRewardsDoubleByAnAd()
+    {
+        RemoteConfig("{\"ActiveMusicEvent\": false, \"ChallengeReward1\": 70, \"ChallengeReward2\": 120}");
+        ComeBackWithThreeSongs(1);
+
+        // A song unlocked and never challenged yet is the day's challenge.
+        string drawn = PlayerPrefs.GetString("CurrChallenge");
+        Assert.Contains(drawn, new[] { "NeonLights_EvvezoMusic.mp3", "OceanDrive_EvvezoMusic.mp3", "Firefly_EvvezoMusic.mp3" });
+        Assert.Equal(drawn, GSetting.CurrentChallenge.Path);
+        Assert.Equal(2, PlayerData.Instance.ListChallenged.Count);
+
+        // An earlier end screen reached the second cap.
+        GSetting.CurrentChallenge.Cap = 2;
+        PlayerData.Instance.SaveChallenged();
+        int gold = PlayerData.Instance.Gold;
+        HomeController.Instance.btnChallenge.onClick.Invoke();
+        ChallengeUI challenge = ChallengeUI.Instance;
+        Assert.False(challenge.btnStartNow.gameObject.activeSelf);
+        Assert.True(challenge.btnDoubleRewards.gameObject.activeSelf);
+        challenge.btnDoubleRewards.onClick.Invoke();
+        Engine.Step(Fps);
+        Assert.Equal(gold + 2 * (70 + 120), PlayerData.Instance.Gold);
+        Assert.Equal(2, GSetting.CurrentChallenge.Earn);
+        Assert.False(challenge.btnDoubleRewards.gameObject.activeSelf);
+        Assert.True(challenge.btnStartNow.gameObject.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ALockedChallengeSongIsUnlockedByAnAdAndPlayed()
+    {
+        RemoteConfig("{\"ActiveMusicEvent\": false}");
+        Assert.True(Boot(Scenes.Game), "first start still in " + ActiveScene);
+        foreach (string song in new[] { FreeSong, "NeonLights_EvvezoMusic.mp3", "OceanDrive_EvvezoMusic.mp3" })
+            PlayerData.Instance.UnlockLevel(song);
+        // The day's challenge is the song sold for an ad.
+        const string AdsSong = "Firefly_EvvezoMusic.mp3";
+        PlayerPrefs.SetString("Chanllenged", FreeSong + ",0,0,False,0,0|" + AdsSong + ",0,0,False,0,0");
+        PlayerPrefs.SetString("CurrChallenge", AdsSong);
+        Restart();
+        HaveSong(AdsSong);
+
+        HomeController.Instance.btnChallenge.onClick.Invoke();
+        ChallengeUI challenge = ChallengeUI.Instance;
+        Assert.Equal("Firefly", challenge.lbSongName.text);
+        Assert.True(challenge.objAds.activeSelf);
+        int live = PlayerData.Instance.Live;
+        challenge.btnStartNow.onClick.Invoke();
+
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Game, 10 * Fps), "still in " + ActiveScene);
+        Assert.Contains(AdsSong, PlayerData.Instance.UnlockedLevel);
+        Assert.Equal(AdsSong, GSetting.ListSong[GSetting.SelectedId].Path);
+        Assert.Equal(live - 1, PlayerData.Instance.Live);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
