@@ -329,4 +329,41 @@ public class EventTests : GameTest
         Assert.Equal(live - 1, PlayerData.Instance.Live);
         Assert.Empty(Engine.Exceptions);
     }
+
+    [Fact]
+    public void AnAchievementReachedInARunWaitsForHomeWhereItsToastClaimsItAndTheBadgeCountsIt()
+    {
+        RemoteConfig("{\"ActiveMusicEvent\": false}");
+        StartAtHome();
+        Assert.False(HomeController.Instance.achievementClaimDot.activeSelf);
+        // 19 songs started: the 20th reaches "Start 20 songs" (id 22, 100 gold).
+        AchievementData.SetInt(AchievementType.SONG_START, 19);
+        HaveSong(FreeSong);
+        HomeController.Instance.PlaySong(FreeSong, true);
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Game && InfiniteRun.Instance != null
+            && InfiniteRun.Instance.currPosition > 0, 15 * Fps), "still in " + ActiveScene);
+        Assert.Equal(20, AchievementData.GetInt(AchievementType.SONG_START));
+        Assert.Contains(22, PlayerData.Instance.UnlockedAchievement);
+        Engine.Step(3 * Fps);
+        Assert.Null(Popup<AchievementNotice>());
+
+        UISupport.Instance.LoadLevel(Scenes.Home);
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Home, 5 * Fps), "still in " + ActiveScene);
+        Assert.True(Engine.RunUntil(() => Popup<AchievementNotice>() != null, Fps));
+        Assert.True(HomeController.Instance.achievementClaimDot.activeSelf);
+        Engine.Step(Fps / 2);
+        Assert.Equal("1", HomeController.Instance.achievementCount.text);
+        AchievementNotice toast = Popup<AchievementNotice>();
+        Transform window = toast.transform.Find("Window");
+        Assert.Equal("Start 20 songs", Label(window, "Name"));
+        Assert.Equal("+100", Label(window, "Status"));
+        int gold = PlayerData.Instance.Gold;
+        Tap(window, "BtnClaim");
+        Assert.Equal(gold + 100, PlayerData.Instance.Gold);
+        Assert.Contains(22, PlayerData.Instance.ReceivedAchievement);
+        Engine.Step(Fps);
+        Assert.Null(Popup<AchievementNotice>());
+        Assert.False(HomeController.Instance.achievementClaimDot.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
 }

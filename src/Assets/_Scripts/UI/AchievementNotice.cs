@@ -114,6 +114,11 @@ public class AchievementNotice : MonoBehaviour
             AchievementUI.Instance.Init();
         }
 
+        if (HomeController.Instance)
+        {
+            HomeController.Instance.CheckHasAchivementClaim();
+        }
+
         HideUI(0f);
     }
 
