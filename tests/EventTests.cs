@@ -366,4 +366,91 @@ public class EventTests : GameTest
         Assert.False(HomeController.Instance.achievementClaimDot.activeSelf);
         Assert.Empty(Engine.Exceptions);
     }
+
+    const string StoreUrl = "http://play.google.com/store/apps/details?id=com.colorballrun.game";
+
+    // Home after a restart with this many games played and this best score.
+    void ComeBackAfterPlaying(int plays, int bestScore)
+    {
+        AchievementData.SetInt(AchievementType.PLAY_COUNT, plays);
+        AchievementData.SetInt(AchievementType.GET_SCORE, bestScore);
+        Restart();
+    }
+
+    [Fact]
+    public void RateUsOpensAtThePlayCountAndScoreTheRemoteConfigGivesAndRatingOpensTheStore()
+    {
+        RemoteConfig("{\"ActiveMusicEvent\": false, \"RateAtPlayCount\": 3, \"RateAtScore\": 100, \"RateAtSecondScore\": 300}");
+        StartAtHome();
+        Assert.Null(Popup<RateUs>());
+        ComeBackAfterPlaying(2, 150);
+        Assert.Null(Popup<RateUs>());
+
+        ComeBackAfterPlaying(3, 150);
+        RateUs rate = Popup<RateUs>();
+        Assert.NotNull(rate);
+        Assert.Equal("Do you enjoy the game?\nPlease rate us five stars!", Label(rate.window, "Message"));
+        Assert.False(UISupport.Instance.header.gameObject.activeSelf);
+        Tap(rate.window, "BtnYes");
+        Assert.Contains(StoreUrl, Application.OpenedURLs);
+        Assert.Equal(99, PlayerPrefs.GetInt("RateLater"));
+        Assert.Equal(1, AchievementData.GetInt(AchievementType.RATE_FIVE_STAR));
+        Assert.Contains(3, PlayerData.Instance.UnlockedAchievement);
+        Assert.True(UISupport.Instance.header.gameObject.activeSelf);
+        Engine.Step(Fps);
+        Assert.Null(Popup<RateUs>());
+
+        ComeBackAfterPlaying(10, 1000);
+        Assert.Null(Popup<RateUs>());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void RateLaterAsksAgainOnlyAboveTheSecondScoreAndDontAskNeverAgain()
+    {
+        RemoteConfig("{\"ActiveMusicEvent\": false, \"RateAtPlayCount\": 3, \"RateAtScore\": 100, \"RateAtSecondScore\": 300}");
+        StartAtHome();
+        ComeBackAfterPlaying(3, 150);
+        Tap(Popup<RateUs>().window, "BtnNo");
+        Assert.Equal(1, PlayerPrefs.GetInt("RateLater"));
+        Assert.Empty(Application.OpenedURLs);
+
+        ComeBackAfterPlaying(4, 250);
+        Assert.Null(Popup<RateUs>());
+        ComeBackAfterPlaying(5, 350);
+        Tap(Popup<RateUs>().window, "DontAsk");
+        Assert.Equal(99, PlayerPrefs.GetInt("RateLater"));
+
+        ComeBackAfterPlaying(6, 1000);
+        Assert.Null(Popup<RateUs>());
+        Assert.Empty(Application.OpenedURLs);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ForceUpdateAsksForTheNewVersionAndTwoLeavesNoWayToClose()
+    {
+        RemoteConfig("{\"ActiveMusicEvent\": false, \"ForceUpdate\": 2, \"LastVersion\": \"" + Application.version + "\"}");
+        StartAtHome();
+        Assert.Null(Popup<ForceUpdate>());
+
+        RemoteConfig("{\"ActiveMusicEvent\": false, \"ForceUpdate\": 2, \"LastVersion\": \"9.9\"}");
+        Restart();
+        ForceUpdate update = Popup<ForceUpdate>();
+        Assert.NotNull(update);
+        Assert.False(update.window.Find("BtnClose").gameObject.activeSelf);
+        Tap(update.window, "BtnUpdate");
+        Assert.Contains(StoreUrl, Application.OpenedURLs);
+        Engine.Step(Fps);
+        Assert.NotNull(Popup<ForceUpdate>());
+
+        RemoteConfig("{\"ActiveMusicEvent\": false, \"ForceUpdate\": 1, \"LastVersion\": \"9.9\"}");
+        Restart();
+        update = Popup<ForceUpdate>();
+        Assert.True(update.window.Find("BtnClose").gameObject.activeSelf);
+        Tap(update.window, "BtnClose");
+        Engine.Step(Fps);
+        Assert.Null(Popup<ForceUpdate>());
+        Assert.Empty(Engine.Exceptions);
+    }
 }
