@@ -453,4 +453,101 @@ public class EventTests : GameTest
         Assert.Null(Popup<ForceUpdate>());
         Assert.Empty(Engine.Exceptions);
     }
+
+    [Fact]
+    public void ASongThatCannotBeDownloadedGivesANoticeWhoseCloseGoesBackHome()
+    {
+        RemoteConfig("{\"ActiveMusicEvent\": false}");
+        StartAtHome();
+        // No song server answers: every mirror refuses the download.
+        HomeController.Instance.PlaySong(FreeSong, true);
+        Assert.True(Engine.RunUntil(() => Popup<NoticeMessage>() != null, 30 * Fps), "no notice");
+        NoticeMessage notice = Popup<NoticeMessage>();
+        Engine.Step(Fps);
+        Assert.Equal("Download failed. Please check your connection and try again!", Label(notice.window, "2.Message"));
+        Assert.True(UISupport.Instance.TutorialBackground.gameObject.activeSelf);
+
+        Tap(notice.window, "0.BtnClose");
+        Assert.False(UISupport.Instance.TutorialBackground.gameObject.activeSelf);
+        Engine.Step(2 * Fps);
+        Assert.Equal(Scenes.Home, ActiveScene);
+        Assert.NotNull(HomeController.Instance);
+        Assert.Null(Popup<NoticeMessage>());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void AFolderGoneSinceLastTimeGivesTheNoticeOfItsIdAndCloseJustCloses()
+    {
+        RemoteConfig("{\"ActiveMusicEvent\": false}");
+        StartAtHome();
+        // The music folder lists an album folder, which is gone by the time the player taps it.
+        string music = Path.Combine(dataFolder, "Music");
+        Directory.CreateDirectory(Path.Combine(music, "Album"));
+        PlayerData.Instance.SetCurrentFolderPath(music);
+        FileSelector.Instance.Init();
+        Engine.Step(Fps);
+        FileObject album = GSetting.AllFileObject.Single(f => f.transform.Find("1.lb").GetComponent<Text>().text == "Album");
+        Directory.Delete(Path.Combine(music, "Album"));
+        album.GetComponent<Button>().onClick.Invoke();
+        Engine.Step(Fps);
+        NoticeMessage notice = Popup<NoticeMessage>();
+        Assert.NotNull(notice);
+        Assert.Equal("Can't open this folder!", Label(notice.window, "2.Message"));
+        Tap(notice.window, "0.BtnClose");
+        Engine.Step(Fps);
+        Assert.Null(Popup<NoticeMessage>());
+        Assert.Equal(Scenes.Home, ActiveScene);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void SixTapsOnTheIdButtonShowTheFirebaseTokenWhichCopies()
+    {
+        RemoteConfig("{\"ActiveMusicEvent\": false}");
+        StartAtHome();
+        HomeController.Instance.btnSettings.onClick.Invoke();
+        for (int i = 0; i < 5; i++) SettingManager.Instance.btnShowFirebaseId.onClick.Invoke();
+        Engine.Step(Fps);
+        Assert.Null(Popup<SystemMessage>());
+        SettingManager.Instance.btnShowFirebaseId.onClick.Invoke();
+        Engine.Step(Fps);
+        SystemMessage message = Popup<SystemMessage>();
+        Assert.NotNull(message);
+        string token = Label(message.window, "Message");
+        Assert.StartsWith("local-", token);
+
+        Tap(message.window, "BtnCopy");
+        Assert.Equal(token, GUIUtility.systemCopyBuffer);
+        Assert.False(message.window.Find("BtnCopy").gameObject.activeSelf);
+        Tap(message.window, "BtnClose");
+        Engine.Step(Fps);
+        Assert.Null(Popup<SystemMessage>());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void BackOnHomeAsksToQuitResumeStaysAndExitQuits()
+    {
+        RemoteConfig("{\"ActiveMusicEvent\": false}");
+        StartAtHome();
+        DailyReward.Instance.BtnClose_Click();
+        Engine.Step(Fps);
+        Input.PressKey(KeyCode.Escape);
+        Engine.Step(Fps);
+        PauseGame pause = Popup<PauseGame>();
+        Assert.NotNull(pause);
+        Assert.True(UISupport.Instance.isPausePopupShow);
+        Tap(pause.window, "BtnResume");
+        Engine.Step(Fps);
+        Assert.Null(Popup<PauseGame>());
+        Assert.False(Engine.QuitRequested);
+
+        Input.PressKey(KeyCode.Escape);
+        Engine.Step(Fps);
+        Tap(Popup<PauseGame>().window, "BtnExit");
+        Assert.True(Engine.QuitRequested);
+        Assert.Equal(Scenes.Home, ActiveScene);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
