@@ -550,4 +550,25 @@ public class EventTests : GameTest
         Assert.Equal(Scenes.Home, ActiveScene);
         Assert.Empty(Engine.Exceptions);
     }
+
+    [Fact]
+    public void TheStartSchedulesTheDayOneAndRepeatingRemindersWithLocalizedTexts()
+    {
+        Assert.True(Boot(Scenes.Game), "still in " + ActiveScene);
+        const int Day = 86400;
+        var scheduled = UTNotifications.Manager.Instance.Scheduled.OrderBy(n => n.Id)
+            .Select(n => (n.Id, n.Title, n.Text, n.TriggerInSeconds, n.IntervalSeconds)).ToList();
+        Assert.Equal(new[]
+        {
+            (1, "Color Ball Run", "New songs are waiting for you. Come back and play!", Day, 0),
+            (2, "Color Ball Run", "Your lives are full. Let's roll!", 3 * Day, 9 * Day),
+            (3, "Color Ball Run", "We miss you! Play a song today.", 6 * Day, 9 * Day),
+            (4, "Color Ball Run", "New songs are waiting for you. Come back and play!", 9 * Day, 9 * Day),
+        }, scheduled);
+
+        // A second start replaces them.
+        Restart();
+        Assert.Equal(4, UTNotifications.Manager.Instance.Scheduled.Count);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
