@@ -24,6 +24,9 @@ public class EventTests : GameTest
     {
         GSetting.IsGodMode = false;
         GSetting.IsDisableEndlessMode = false;
+        GSetting.IsUseContentTool = false;
+        GSetting.IsInitContentTool = false;
+        Environment.SetEnvironmentVariable("CONTENT_TOOL_FILE", null);
         GSetting.isEventNote = false;
         GSetting.EventSongUnlocking = null;
         base.Dispose();
@@ -569,6 +572,60 @@ public class EventTests : GameTest
         // A second start replaces them.
         Restart();
         Assert.Equal(4, UTNotifications.Manager.Instance.Scheduled.Count);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // The content service's catalogue: two songs, the newer one last in the file.
+    void ContentCatalogue()
+    {
+        string file = Path.Combine(dataFolder, "catalogue.json");
+        File.WriteAllText(file, "[{\"songName\":\"Old One\",\"singer\":\"A\",\"urlSong\":\"http://127.0.0.1:9/c/Old_One.mp3\",\"urlContent\":\"http://127.0.0.1:9/c/Old_One.bin\",\"lastUpdated\":\"2019-01-01T00:00:00Z\"},"
+            + "{\"songName\":\"New One\",\"singer\":\"B\",\"urlSong\":\"http://127.0.0.1:9/c/New_One.mp3\",\"urlContent\":\"http://127.0.0.1:9/c/New_One.bin\",\"lastUpdated\":\"2019-06-01T00:00:00Z\"}]");
+        Environment.SetEnvironmentVariable("CONTENT_TOOL_FILE", file);
+    }
+
+    [Fact]
+    public void SixTapsSwitchTheSongListToTheContentCatalogueAndSixMoreSwitchBack()
+    {
+        RemoteConfig("{\"ActiveMusicEvent\": false}");
+        StartAtHome();
+        ContentCatalogue();
+        int tableSongs = GSetting.ListSong.Count;
+        HomeController.Instance.btnSettings.onClick.Invoke();
+        Engine.Step(Fps);
+        for (int i = 0; i < 6; i++) SettingManager.Instance.btnSwitchContentMode.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => GSetting.IsUseContentTool, 5 * Fps));
+        Engine.Step(Fps);
+
+        Assert.Equal(new[] { "New One", "Old One" }, GSetting.ListSong.Select(s => s.Name));
+        Assert.All(GSetting.ListSong, s => Assert.Equal(Currency.ADS, s.PriceType));
+        Assert.Equal("http://127.0.0.1:9/c/New_One.mp3", GSetting.ListSong[0].ContentPath);
+        Assert.Same(HomeController.Instance.homeTrans, HomeController.Instance.currentCenter);
+        Assert.Equal(new[] { "New One", "Old One" }, HomeController.Instance.allSongItem.OrderBy(r => r.name).Select(r => r.songInfor.Name));
+
+        for (int i = 0; i < 6; i++) SettingManager.Instance.btnSwitchContentMode.onClick.Invoke();
+        Engine.Step(Fps);
+        Assert.False(GSetting.IsUseContentTool);
+        Assert.Equal(tableSongs, GSetting.ListSong.Count);
+        Assert.Equal(FreeSong, GSetting.ListSong[1].Path);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void AContentToolBuildStartsOnTheCatalogue()
+    {
+        RemoteConfig("{\"ActiveMusicEvent\": false}");
+        ContentCatalogue();
+        UnityEngine.SceneManagement.SceneManager.RegisterScene(Scenes.Init, () =>
+        {
+            Scenes.BuildInit();
+            GameObject.Find("InitController").GetComponent<InitController>().isUseContentTool = true;
+        });
+        Assert.True(Boot(Scenes.Home), "still in " + ActiveScene);
+        Engine.Step(Fps);
+        Assert.True(GSetting.IsUseContentTool);
+        Assert.Equal(new[] { "New One", "Old One" }, GSetting.ListSong.Select(s => s.Name));
+        Assert.Equal(new[] { "New One", "Old One" }, HomeController.Instance.allSongItem.OrderBy(r => r.name).Select(r => r.songInfor.Name));
         Assert.Empty(Engine.Exceptions);
     }
 }

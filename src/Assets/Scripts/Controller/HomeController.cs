@@ -852,7 +852,7 @@ public class HomeController : MonoBehaviour
     public void LoadSong(bool isFirst)
     {
         isLoadListSongDone = false;
-        if (isFirst)
+        if (isFirst && !GSetting.IsUseContentTool)
         {
             SongItemData.Instance.LoadData();
         }
