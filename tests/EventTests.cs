@@ -29,6 +29,14 @@ public class EventTests : GameTest
         Environment.SetEnvironmentVariable("CONTENT_TOOL_FILE", null);
         GSetting.isEventNote = false;
         GSetting.EventSongUnlocking = null;
+        // The popups' static instances outlive the engine's reset: the next test starts without them.
+        PauseGame.instance = null;
+        NoticeMessage.instance = null;
+        SystemMessage.instance = null;
+        RateUs.instance = null;
+        ForceUpdate.instance = null;
+        NoteEventUI.instance = null;
+        NoteEventTry.instance = null;
         base.Dispose();
     }
 
