@@ -636,4 +636,64 @@ public class EventTests : GameTest
         Assert.Equal(new[] { "New One", "Old One" }, HomeController.Instance.allSongItem.OrderBy(r => r.name).Select(r => r.songInfor.Name));
         Assert.Empty(Engine.Exceptions);
     }
+
+    [Fact]
+    public void TheNoteEventRunsOnlyInsideItsWindowAndAfterEnoughSongsAndAnEndedOneForgetsItsNotes()
+    {
+        RemoteConfig("{" + NoteEventOpen + "}");
+        StartAtHome();
+        Assert.True(GSetting.isEventNote);
+        AchievementData.SetInt(AchievementType.NOTE_EVENT, 40);
+        AchievementData.SetInt(AchievementType.NOTE_EVENT_EARN, 1);
+
+        // The event ended yesterday: no banner, no event song, its counters start over.
+        string yesterday = DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-ddTHH:mm:ssK");
+        RemoteConfig("{" + NoteEventOpen + ", \"NoteEventEndTime\": \"" + yesterday + "\"}");
+        Restart();
+        Assert.False(GSetting.isEventNote);
+        Assert.Equal(0, AchievementData.GetInt(AchievementType.NOTE_EVENT));
+        Assert.Equal(0, AchievementData.GetInt(AchievementType.NOTE_EVENT_EARN));
+        Assert.DoesNotContain(HomeController.Instance.allSongItem, r => r.objectType == (int)ObjectType.EVENT_NOTE);
+
+        // Inside the window, but the player has unlocked fewer songs than the event asks for.
+        RemoteConfig("{\"MusicEventAfterUnlockedLevelCount\": 3}");
+        Restart();
+        Assert.True(PlayerData.Instance.UnlockedLevel.Count < 3);
+        Assert.False(GSetting.isEventNote);
+        Assert.DoesNotContain(HomeController.Instance.allSongItem, r => r.objectType == (int)ObjectType.EVENT_NOTE);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void NoteEventRewardsByAdAreGivenOnceAndNothingIsGivenBelowTheFirstTier()
+    {
+        RemoteConfig("{" + NoteEventOpen + "}");
+        StartAtHome();
+        AchievementData.SetInt(AchievementType.NOTE_EVENT, 19);
+        int gold = PlayerData.Instance.Gold;
+        Transform window = OpenNoteEvent().window;
+        Assert.False(window.Find("Congratulations").gameObject.activeSelf);
+        Tap(window, "BtnClaim");
+        Assert.Equal(gold, PlayerData.Instance.Gold);
+        Assert.Equal(0, AchievementData.GetInt(AchievementType.NOTE_EVENT_EARN));
+        Tap(window, "0.BtnClose");
+        Engine.Step(Fps);
+
+        AchievementData.SetInt(AchievementType.NOTE_EVENT, 20);
+        window = OpenNoteEvent().window;
+        // The game keeps the x2 button hidden; what it is wired to plays the ad, which gives the reached tier.
+        Assert.False(window.Find("BtnDoubleRewards").gameObject.activeSelf);
+        Tap(window, "BtnDoubleRewards");
+        Engine.Step(Fps);
+        Assert.True(PlayerData.Instance.Gold > gold);
+        Assert.Equal(1, AchievementData.GetInt(AchievementType.NOTE_EVENT_EARN));
+        Assert.True(window.Find("Progress/Step/1/Gift/Finish").gameObject.activeSelf);
+        int after = PlayerData.Instance.Gold;
+        Tap(window, "BtnClaim");
+        Tap(window, "BtnDoubleRewards");
+        Engine.Step(Fps);
+        Assert.Equal(after, PlayerData.Instance.Gold);
+        Assert.True(GSetting.isEventNote);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
