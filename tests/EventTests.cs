@@ -78,6 +78,12 @@ public class EventTests : GameTest
         Assert.Equal("JingleBells_JAMStudio.mp3", eventSong.Path);
         Assert.Equal("JingleBells_JAMStudio.mp3", GSetting.EventSongUnlocking.Path);
         Assert.DoesNotContain(eventSong.Path, PlayerData.Instance.UnlockedLevel);
+        // Its row (past the banner) is locked, priced in notes, with a try button.
+        SongObject row = HomeController.Instance.LoadSongById(GSetting.ListSong.IndexOf(eventSong) + 1);
+        Assert.False(row.transform.Find("BtnPlay").gameObject.activeSelf);
+        Assert.True(row.transform.Find("BtnUnlockNote").gameObject.activeSelf);
+        Assert.Equal("100", Label(row.transform, "BtnUnlockNote/value"));
+        Assert.True(row.transform.Find("BtnTry").gameObject.activeSelf);
 
         // 60 notes: the first two tiers (20, 50) are reached.
         AchievementData.SetInt(AchievementType.NOTE_EVENT, 60);
@@ -95,6 +101,10 @@ public class EventTests : GameTest
         Assert.Equal(diamond + 20, PlayerData.Instance.Diamond);
         Assert.Equal(2, AchievementData.GetInt(AchievementType.NOTE_EVENT_EARN));
         Assert.True(window.Find("Progress/Step/2/Gift/Finish").gameObject.activeSelf);
+        // The coins and diamonds fly to the header, which then shows the new amounts.
+        Engine.Step(2 * Fps);
+        Assert.Equal((gold + 200).ToString(), UISupport.Instance.lbGold.text);
+        Assert.Equal((diamond + 20).ToString(), UISupport.Instance.lbDiamon.text);
         Assert.False(window.Find("Progress/Step/3/Gift/Finish").gameObject.activeSelf);
         // A second tap gives nothing more.
         Tap(window, "BtnClaim");
