@@ -297,7 +297,8 @@ public class EventTests : GameTest
     [Fact]
     public void ANewDayDrawsANewChallengeAndItsRewardsDoubleByAnAd()
     {
-        RemoteConfig("{\"ActiveMusicEvent\": false, \"ChallengeReward1\": 70, \"ChallengeReward2\": 120}");
+        RemoteConfig("{\"ActiveMusicEvent\": false, \"ChallengeReward1\": 70, \"ChallengeReward2\": 120, "
+            + "\"ChallengeReward3\": [{\"EarnType\":\"DIAMOND\",\"Earn\":7}]}");
         ComeBackWithThreeSongs(1);
 
         // A song unlocked and never challenged yet is the day's challenge.
@@ -306,10 +307,11 @@ public class EventTests : GameTest
         Assert.Equal(drawn, GSetting.CurrentChallenge.Path);
         Assert.Equal(2, PlayerData.Instance.ListChallenged.Count);
 
-        // An earlier end screen reached the second cap.
-        GSetting.CurrentChallenge.Cap = 2;
+        // An earlier end screen reached the last cap.
+        GSetting.CurrentChallenge.Cap = 3;
+        GSetting.CurrentChallenge.IsDone = true;
         PlayerData.Instance.SaveChallenged();
-        int gold = PlayerData.Instance.Gold;
+        int gold = PlayerData.Instance.Gold, diamond = PlayerData.Instance.Diamond;
         HomeController.Instance.btnChallenge.onClick.Invoke();
         ChallengeUI challenge = ChallengeUI.Instance;
         Assert.False(challenge.btnStartNow.gameObject.activeSelf);
@@ -317,9 +319,11 @@ public class EventTests : GameTest
         challenge.btnDoubleRewards.onClick.Invoke();
         Engine.Step(Fps);
         Assert.Equal(gold + 2 * (70 + 120), PlayerData.Instance.Gold);
-        Assert.Equal(2, GSetting.CurrentChallenge.Earn);
+        Assert.Equal(diamond + 2 * 7, PlayerData.Instance.Diamond);
+        Assert.Equal(3, GSetting.CurrentChallenge.Earn);
         Assert.False(challenge.btnDoubleRewards.gameObject.activeSelf);
-        Assert.True(challenge.btnStartNow.gameObject.activeSelf);
+        Assert.False(challenge.btnStartNow.gameObject.activeSelf);
+        Assert.All(challenge.objDone, done => Assert.True(done.activeSelf));
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -677,32 +681,35 @@ public class EventTests : GameTest
     [Fact]
     public void NoteEventRewardsByAdAreGivenOnceAndNothingIsGivenBelowTheFirstTier()
     {
-        RemoteConfig("{" + NoteEventOpen + "}");
+        // This event's first tier gives lives at 10 notes.
+        RemoteConfig("{" + NoteEventOpen + ", \"NoteEvent\": [{\"count\":10,\"earn\":[{\"earnType\":\"LIVE\",\"earn\":2}]},"
+            + "{\"count\":30,\"earn\":[{\"earnType\":\"GOLD\",\"earn\":50}]},{\"count\":60,\"earn\":[{\"earnType\":\"SONG\",\"earn\":\"JingleBells_JAMStudio.mp3\"}]}]}");
         StartAtHome();
-        AchievementData.SetInt(AchievementType.NOTE_EVENT, 19);
-        int gold = PlayerData.Instance.Gold;
+        AchievementData.SetInt(AchievementType.NOTE_EVENT, 9);
+        int live = PlayerData.Instance.Live;
         Transform window = OpenNoteEvent().window;
+        Assert.Equal("You have 9/60 notes", Label(window, "Status"));
         Assert.False(window.Find("Congratulations").gameObject.activeSelf);
         Tap(window, "BtnClaim");
-        Assert.Equal(gold, PlayerData.Instance.Gold);
+        Assert.Equal(live, PlayerData.Instance.Live);
         Assert.Equal(0, AchievementData.GetInt(AchievementType.NOTE_EVENT_EARN));
         Tap(window, "0.BtnClose");
         Engine.Step(Fps);
 
-        AchievementData.SetInt(AchievementType.NOTE_EVENT, 20);
+        AchievementData.SetInt(AchievementType.NOTE_EVENT, 10);
         window = OpenNoteEvent().window;
         // The game keeps the x2 button hidden; what it is wired to plays the ad, which gives the reached tier.
         Assert.False(window.Find("BtnDoubleRewards").gameObject.activeSelf);
         Tap(window, "BtnDoubleRewards");
         Engine.Step(Fps);
-        Assert.True(PlayerData.Instance.Gold > gold);
+        Assert.True(PlayerData.Instance.Live > live);
         Assert.Equal(1, AchievementData.GetInt(AchievementType.NOTE_EVENT_EARN));
         Assert.True(window.Find("Progress/Step/1/Gift/Finish").gameObject.activeSelf);
-        int after = PlayerData.Instance.Gold;
+        int after = PlayerData.Instance.Live;
         Tap(window, "BtnClaim");
         Tap(window, "BtnDoubleRewards");
         Engine.Step(Fps);
-        Assert.Equal(after, PlayerData.Instance.Gold);
+        Assert.Equal(after, PlayerData.Instance.Live);
         Assert.True(GSetting.isEventNote);
         Assert.Empty(Engine.Exceptions);
     }
