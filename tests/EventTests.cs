@@ -13,23 +13,25 @@ public class EventTests : GameTest
     // The note event opens to a player who unlocked no song yet.
     const string NoteEventOpen = "\"MusicEventAfterUnlockedLevelCount\": 0";
 
-
-    public EventTests()
-    {
-        GSetting.isEventNote = false;
-        GSetting.EventSongUnlocking = null;
-    }
+    public EventTests() => ForgetStatics();
 
     public override void Dispose()
     {
+        ForgetStatics();
+        Environment.SetEnvironmentVariable("CONTENT_TOOL_FILE", null);
+        base.Dispose();
+    }
+
+    // The game's statics outlive the engine's reset (a new process would start without them): each test starts
+    // and leaves without an event, build flags it set, or popup instances.
+    static void ForgetStatics()
+    {
+        GSetting.isEventNote = false;
+        GSetting.EventSongUnlocking = null;
         GSetting.IsGodMode = false;
         GSetting.IsDisableEndlessMode = false;
         GSetting.IsUseContentTool = false;
         GSetting.IsInitContentTool = false;
-        Environment.SetEnvironmentVariable("CONTENT_TOOL_FILE", null);
-        GSetting.isEventNote = false;
-        GSetting.EventSongUnlocking = null;
-        // The popups' static instances outlive the engine's reset: the next test starts without them.
         PauseGame.instance = null;
         NoticeMessage.instance = null;
         SystemMessage.instance = null;
@@ -37,7 +39,6 @@ public class EventTests : GameTest
         ForceUpdate.instance = null;
         NoteEventUI.instance = null;
         NoteEventTry.instance = null;
-        base.Dispose();
     }
 
     // The open popup of that kind under UISupport's popup layer.
