@@ -321,7 +321,7 @@ namespace Host
             Finish();
         }
 
-        // The day's challenge window: its three caps with their scores, rewards, points and marks.
+        // The challenge window: over Home, and over the end screen when a challenged song ends.
         static void BuildChallenge(GameObject canvas)
         {
             ChallengeUI challenge = Panel<ChallengeUI>(canvas, "ChallengeUI");
@@ -500,8 +500,6 @@ namespace Host
             At<Image>(end.gameObject, "Window/SongUnlock/BG");
             At<Image>(end.gameObject, "Window/SongUnlock/Line/0");
             At<Image>(end.gameObject, "Window/SongUnlock/Line/1");
-
-            // The end screen raises the challenge's caps and shows them.
             BuildChallenge(canvas);
 
             MisteryBoxReward mistery = Panel<MisteryBoxReward>(canvas, "MisteryBoxReward");

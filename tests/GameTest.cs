@@ -22,8 +22,9 @@ public abstract class GameTest : IDisposable
         Engine.DataFolder = dataFolder;
         Environment.SetEnvironmentVariable("REMOTE_CONFIG_FILE", null);
         Scenes.Register();
-        // A new process would start with the game's statics fresh; GSetting.Init() leaves this one as it was.
+        // A new process would start with the game's statics fresh; GSetting.Init() leaves these as they were.
         GSetting.isEventNote = false;
+        GSetting.CurrentChallenge = null;
     }
 
     public virtual void Dispose()
