@@ -201,11 +201,18 @@ public class EventTests : GameTest
         Assert.Empty(PlayerData.Instance.UnlockedEventSong);
         Assert.NotNull(Popup<NoteEventTry>());
 
+        // Paid: the song is the player's and the end screen plays it again at once, for a life.
         UnityEngine.Purchasing.StandInStore.Pays = true;
+        int live = PlayerData.Instance.Live;
+        InfiniteRun tried = InfiniteRun.Instance;
         Tap(offer.window, "BtnUnlock");
         Engine.Step(Fps);
         Assert.Contains(PlayerData.Instance.UnlockedEventSong, s => s.Path == "JingleBells_JAMStudio.mp3");
         Assert.Null(Popup<NoteEventTry>());
+        Assert.Equal(live - 1, PlayerData.Instance.Live);
+        Assert.True(Engine.RunUntil(() => InfiniteRun.Instance != null && InfiniteRun.Instance != tried, 10 * Fps));
+        Assert.Equal(Scenes.Game, ActiveScene);
+        Assert.Equal("JingleBells_JAMStudio.mp3", GSetting.ListSong[GSetting.SelectedId].Path);
         Assert.Empty(Engine.Exceptions);
     }
 
