@@ -721,4 +721,32 @@ public class EventTests : GameTest
         Assert.True(GSetting.isEventNote);
         Assert.Empty(Engine.Exceptions);
     }
+
+    [Fact]
+    public void ALowerScoreKeepsTheCapAlreadyReachedAndItsRewardsStillWait()
+    {
+        RemoteConfig("{\"ActiveMusicEvent\": false, \"ChallengeReward1\": 70, \"ChallengeReward2\": 120}");
+        ComeBackWithThreeSongs(0);
+        // An earlier run reached the second cap (66); its rewards are not claimed yet.
+        GSetting.CurrentChallenge.Cap = 2;
+        PlayerData.Instance.SaveChallenged();
+
+        HaveSong(FreeSong);
+        HomeController.Instance.PlaySong(FreeSong, true);
+        PlayToTheEndScreen();
+        Assert.InRange(GameController.Instance.GetScore(), 33, 65);
+        Assert.Equal(2, GSetting.CurrentChallenge.Cap);
+        Assert.False(GSetting.CurrentChallenge.IsDone);
+
+        Assert.True(Engine.RunUntil(() => MisteryBoxReward.Instance.window.gameObject.activeSelf, 5 * Fps));
+        MisteryBoxReward.Instance.btnCloseSub.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => ChallengeUI.Instance.window.gameObject.activeSelf, 15 * Fps));
+        Engine.Step(2 * Fps);
+        int gold = PlayerData.Instance.Gold;
+        ChallengeUI.Instance.btnClaim.onClick.Invoke();
+        Engine.Step(3 * Fps);
+        Assert.Equal(gold + 70 + 120, PlayerData.Instance.Gold);
+        Assert.Equal(2, GSetting.CurrentChallenge.Earn);
+        Assert.Empty(Engine.Exceptions);
+    }
 }
