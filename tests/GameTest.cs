@@ -25,6 +25,7 @@ public abstract class GameTest : IDisposable
         // A new process would start with the game's statics fresh; GSetting.Init() leaves these as they were.
         GSetting.isEventNote = false;
         GSetting.CurrentChallenge = null;
+        PauseGame.instance = null;
     }
 
     public virtual void Dispose()
