@@ -13,32 +13,10 @@ public class EventTests : GameTest
     // The note event opens to a player who unlocked no song yet.
     const string NoteEventOpen = "\"MusicEventAfterUnlockedLevelCount\": 0";
 
-    public EventTests() => ForgetStatics();
-
     public override void Dispose()
     {
-        ForgetStatics();
         Environment.SetEnvironmentVariable("CONTENT_TOOL_FILE", null);
         base.Dispose();
-    }
-
-    // The game's statics outlive the engine's reset (a new process would start without them): each test starts
-    // and leaves without an event, build flags it set, or popup instances.
-    static void ForgetStatics()
-    {
-        GSetting.isEventNote = false;
-        GSetting.EventSongUnlocking = null;
-        GSetting.IsGodMode = false;
-        GSetting.IsDisableEndlessMode = false;
-        GSetting.IsUseContentTool = false;
-        GSetting.IsInitContentTool = false;
-        PauseGame.instance = null;
-        NoticeMessage.instance = null;
-        SystemMessage.instance = null;
-        RateUs.instance = null;
-        ForceUpdate.instance = null;
-        NoteEventUI.instance = null;
-        NoteEventTry.instance = null;
     }
 
     // The open popup of that kind under UISupport's popup layer.

@@ -22,15 +22,33 @@ public abstract class GameTest : IDisposable
         Engine.DataFolder = dataFolder;
         Environment.SetEnvironmentVariable("REMOTE_CONFIG_FILE", null);
         Scenes.Register();
-        // A new process would start with the game's statics fresh; GSetting.Init() leaves these as they were.
+        ForgetStatics();
+    }
+
+    // A new process would start with the game's statics fresh; GSetting.Init() and the engine's reset leave these
+    // as they were: an event, a challenge, build flags a test set, popup instances.
+    static void ForgetStatics()
+    {
         GSetting.isEventNote = false;
         GSetting.CurrentChallenge = null;
+        GSetting.EventSongUnlocking = null;
+        GSetting.IsGodMode = false;
+        GSetting.IsDisableEndlessMode = false;
+        GSetting.IsUseContentTool = false;
+        GSetting.IsInitContentTool = false;
         PauseGame.instance = null;
+        NoticeMessage.instance = null;
+        SystemMessage.instance = null;
+        RateUs.instance = null;
+        ForceUpdate.instance = null;
+        NoteEventUI.instance = null;
+        NoteEventTry.instance = null;
     }
 
     public virtual void Dispose()
     {
         Engine.Reset();
+        ForgetStatics();
         Engine.DataFolder = null;
         Environment.SetEnvironmentVariable("REMOTE_CONFIG_FILE", null);
         try { Directory.Delete(dataFolder, true); } catch (IOException) { }
