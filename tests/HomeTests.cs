@@ -278,7 +278,7 @@ public class HomeTests : GameTest
         Tap(Row("Snowfall_JAMStudio.mp3"), "BtnTry");
         Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Game && GameController.Instance != null, 10 * Fps), "still in " + ActiveScene);
 
-        // The ball holds the middle through the first segment: the music stops and the event's offer opens.
+        // The ball holds the middle through the first segment, and the event's offer opens; its god mode ends with the fade-in.
         Assert.True(HoldTheMiddle(() => NoteEventTry.instance != null, 20), "no offer at " + InfiniteRun.Instance.currPosition);
         Assert.False(GameController.Instance.btnNextAction.gameObject.activeSelf);
         Transform offer = NoteEventTry.instance.window;
