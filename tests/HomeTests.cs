@@ -290,6 +290,7 @@ public class HomeTests : GameTest
         offer.Find("0.BtnClose").GetComponent<Button>().onClick.Invoke();
         Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Home, 5 * Fps), "still in " + ActiveScene);
         Assert.DoesNotContain(PlayerData.Instance.UnlockedEventSong, song => song.Path == "Snowfall_JAMStudio.mp3");
+        Assert.False(GSetting.IsTryPlay);
         Assert.Empty(Engine.Exceptions);
     }
 

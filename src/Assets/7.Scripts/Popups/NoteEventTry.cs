@@ -146,6 +146,7 @@ public class NoteEventTry : PopupUI
 		Close();
 
 		if(GameController.Instance) {
+			GSetting.IsTryPlay = false;
 			UISupport.Instance.LoadLevel("1.Home");
         }
 	}
