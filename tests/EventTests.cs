@@ -196,17 +196,6 @@ public class EventTests : GameTest
 
     const string FreeSong = "CantSlowDown_ReaktorProductions.mp3";
 
-    // Quits and starts the game again on the same save; lands in Home.
-    void Restart()
-    {
-        PlayerPrefs.Save();
-        Engine.Reset();
-        Engine.DataFolder = dataFolder;
-        Scenes.Register();
-        Assert.True(Boot(Scenes.Home), "restart still in " + ActiveScene);
-        Engine.Step(Fps);
-    }
-
     // The first start draws the first challenge; the player unlocks three songs, which turns challenges on, and
     // starts again (days later when asked: the start of a new day draws the day's challenge).
     void ComeBackWithThreeSongs(int daysLater)

@@ -75,11 +75,17 @@ public abstract class GameTest : IDisposable
     protected void StartAtHome()
     {
         Assert.True(Boot(Scenes.Game), "first start still in " + ActiveScene);
+        Restart();
+    }
+
+    // Quits and starts the game again on the same save; lands in Home.
+    protected virtual void Restart()
+    {
         PlayerPrefs.Save();
         Engine.Reset();
         Engine.DataFolder = dataFolder;
         Scenes.Register();
-        Assert.True(Boot(Scenes.Home), "second start still in " + ActiveScene);
+        Assert.True(Boot(Scenes.Home), "restart still in " + ActiveScene);
         Engine.Step(Fps);
     }
 }

@@ -54,15 +54,10 @@ public class HomeTests : GameTest
     static bool Shown(SongObject row, string name) => Part(row, name).activeSelf;
 
     // Quits and starts the game again on the same save; lands in Home.
-    void Restart()
+    protected override void Restart()
     {
-        PlayerPrefs.Save();
         server?.Reset();
-        Engine.Reset();
-        Engine.DataFolder = dataFolder;
-        Scenes.Register();
-        Assert.True(Boot(Scenes.Home), "restart still in " + ActiveScene);
-        Engine.Step(Fps);
+        base.Restart();
     }
 
     static string Day(int daysAgo) => PlayerData.DTimeToUTime(DateTime.Today.AddDays(-daysAgo)).ToString();

@@ -83,16 +83,6 @@ public class ImportTests : GameTest
 
     static string Notice => NoticeMessage.instance ? NoticeMessage.instance.window.Find("2.Message").GetComponent<Text>().text : null;
 
-    void Restart()
-    {
-        PlayerPrefs.Save();
-        Engine.Reset();
-        Engine.DataFolder = dataFolder;
-        Scenes.Register();
-        Assert.True(Boot(Scenes.Home), "restart still in " + ActiveScene);
-        Engine.Step(Fps);
-    }
-
     [Fact]
     public void BrowsingListsTheStorageRootsFoldersAndNewSongsAndReopensTheChosenFolder()
     {

@@ -51,17 +51,6 @@ public class ShopTests : GameTest
         return Rows(list).Single(row => row.itemInfor.Id == id);
     }
 
-    // The game started again on the same save, back in Home.
-    void Restart()
-    {
-        PlayerPrefs.Save();
-        Engine.Reset();
-        Engine.DataFolder = dataFolder;
-        Scenes.Register();
-        Assert.True(Boot(Scenes.Home), "restart still in " + ActiveScene);
-        Engine.Step(Fps);
-    }
-
     static string Stamp(DateTime time)
     {
         return time.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
