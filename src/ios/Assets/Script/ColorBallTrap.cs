@@ -1,6 +1,5 @@
 // A row of three or four balls across the road; only the one in the point's lane has the ball's colour (point.listColor[0]).
 // BallController knows them by their tag "ColorBall" and their root, named "N-colorball", two levels up.
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -11,8 +10,6 @@ public class ColorBallTrap : MonoBehaviour
     Transform arrow;
     int ballCount;
     int line;
-    const float maxArrowHeight = 6f;
-    const float minArrowHeight = 4f;
 
     public void Init()
     {
@@ -86,30 +83,6 @@ public class ColorBallTrap : MonoBehaviour
     {
         StopAllCoroutines();
         arrow.gameObject.SetActive(true);
-        StartCoroutine(_ArrowAnimation(0.5f));
-    }
-
-    private IEnumerator _ArrowAnimation(float timer)
-    {
-        Vector3 pos = balls[line].transform.localPosition;
-        while (true)
-        {
-            float t = 0;
-            while (t < 1)
-            {
-                t += Time.deltaTime / timer;
-                pos.y = Mathf.Lerp(minArrowHeight, maxArrowHeight, t);
-                arrow.SetLocalPosition(pos);
-                yield return null;
-            }
-            t = 0;
-            while (t < 1)
-            {
-                t += Time.deltaTime / timer;
-                pos.y = Mathf.Lerp(maxArrowHeight, minArrowHeight, t);
-                arrow.SetLocalPosition(pos);
-                yield return null;
-            }
-        }
+        StartCoroutine(GoldItem.ArrowAnimation(arrow, balls[line].transform.localPosition, 0.5f));
     }
 }

@@ -39,12 +39,12 @@ public class GoldItem : MonoBehaviour
     {
         StopAllCoroutines();
         arrow.gameObject.SetActive(true);
-        StartCoroutine(_ArrowAnimation(0.5f));
+        StartCoroutine(ArrowAnimation(arrow, gold.localPosition, 0.5f));
     }
 
-    private IEnumerator _ArrowAnimation(float timer)
+    // The arrow over a road object bobs between its two heights, the way StaticBall's does.
+    public static IEnumerator ArrowAnimation(Transform arrow, Vector3 pos, float timer)
     {
-        Vector3 pos = gold.localPosition;
         while (true)
         {
             float t = 0;
