@@ -306,9 +306,7 @@ namespace Host
             At<Image>(leaderboard.gameObject, "Window/YourScore/Line1");
             At<Image>(leaderboard.gameObject, "Window/YourScore/Line2");
 
-            PremiumShop premium = Panel<PremiumShop>(canvas, "PremiumShop");
-            At<Image>(premium.gameObject, "Window/Background");
-            At<Text>(premium.gameObject, "Window/Background/Title");
+            BuildPremiumShop(canvas);
 
             Panel<SaleShop>(canvas, "SaleShop");
             Panel<FileSelector>(canvas, "FileSelector");
@@ -332,6 +330,14 @@ namespace Host
             challenge.aniEarnStatus = AtArray<Animator>(challenge.gameObject, "Window/EarnStatus", 3);
             challenge.objEarn = ObjArray(challenge.gameObject, "Window/Earn", 3);
             challenge.objDone = ObjArray(challenge.gameObject, "Window/Done", 3);
+        }
+
+        // The premium shop: over Home, and in the game when a continue, a replay or the next song asks for more than the player has.
+        static void BuildPremiumShop(GameObject canvas)
+        {
+            PremiumShop premium = Panel<PremiumShop>(canvas, "PremiumShop");
+            At<Image>(premium.gameObject, "Window/Background");
+            At<Text>(premium.gameObject, "Window/Background/Title");
         }
 
         static Button TabButton(GameObject root, string path)
@@ -501,6 +507,7 @@ namespace Host
             At<Image>(end.gameObject, "Window/SongUnlock/Line/0");
             At<Image>(end.gameObject, "Window/SongUnlock/Line/1");
             BuildChallenge(canvas);
+            BuildPremiumShop(canvas);
 
             MisteryBoxReward mistery = Panel<MisteryBoxReward>(canvas, "MisteryBoxReward");
             mistery.objEarn = Child(mistery.gameObject, "Window/Earn").transform;
@@ -557,7 +564,8 @@ namespace Host
             foreach (string part in new[] { "Explore", "Explore/Beam", "Explore/Dust", "Explore/InnerRing", "Explore/GrowRing" })
                 At<ParticleSystem>(explore, part);
 
-            GameObject note = Trigger(prefabs, "note", "NoteEvent", new Vector3(2f, 2f, 2f));
+            // As wide as the road and tall enough to meet the ball in any lane, however it flies over the note (hung 2 below the flight path).
+            GameObject note = Trigger(prefabs, "note", "NoteEvent", new Vector3(11.5f, 8f, 2f));
             At<ParticleSystem>(note, "Explore");
             run.notePrefab = note;
         }

@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Threading;
 using Host;
 using UnityEngine;
+using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
 
@@ -30,6 +31,8 @@ public class GameplayTests : GameTest
     int blunderRound;
     // The player lets the standing balls of its colour pass by.
     bool skipReal;
+    // The lane the ball flies in over a jump that carries an event note.
+    float airLane;
     readonly Dictionary<MoveBall, float> lastMoveX = new Dictionary<MoveBall, float>();
 
     void Press()
@@ -114,8 +117,8 @@ public class GameplayTests : GameTest
             }
             else if (Game.isPlaying && pressed)
             {
-                // In the air over a jump, the ball keeps to the middle where the event notes hang.
-                float? x = Run.Controller.IsPlaying || Run.allNotes.Count == 0 ? Target() : 0f;
+                // In the air over a jump, the ball keeps to the lane the test picks (the middle unless set).
+                float? x = Run.Controller.IsPlaying || Run.allNotes.Count == 0 ? Target() : airLane;
                 if (x != null) SteerTo(Math.Clamp(x.Value, -4.5f, 4.5f));
             }
             return false;
@@ -408,6 +411,53 @@ public class GameplayTests : GameTest
         Assert.Null(ContinuePlay.instance);
         Assert.True(EndGame.Instance.window.gameObject.activeSelf);
         Assert.Equal(1, Game.GetStar());
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ShortOfDiamondsOrLivesInTheGameThePremiumShopOpensThereAndClosesBackToTheOffer()
+    {
+        RemoteConfig("{\"Continues\": \"30|40|50\"}");
+        PlaySong(advance: AdvanceNoBoxes);
+        GSetting.IsDisableEndlessMode = true;
+        PlayerData.Instance.SetIntValue("PlayerDiamond", 20);
+
+        // A continue for 30 diamonds of 20: the game scene's diamond shop opens over the hidden offer.
+        blunderAt = 340f;
+        PlayUntil(() => ContinuePlay.instance != null);
+        Engine.Step(Fps / 2);
+        PopupButton("BtnDiamond").onClick.Invoke();
+        PremiumShop shop = PremiumShop.Instance;
+        Assert.True(shop.window.gameObject.activeSelf);
+        Assert.Equal("DIAMONDS", shop.window.Find("Background/Title").GetComponent<Text>().text);
+        Assert.False(ContinuePlay.instance.window.gameObject.activeSelf);
+
+        // A pack bought there is credited as in Home; closing the shop brings the offer back, and it is paid.
+        StandInStore.Pays = true;
+        ShopObject pack = shop.shopList.GetComponentsInChildren<ShopObject>().First(row => row.itemInfor.Id == 1);
+        pack.transform.Find("BtnPayUSD").GetComponent<Button>().onClick.Invoke();
+        Engine.Step(Fps);
+        Assert.Equal(70, PlayerData.Instance.Diamond);
+        shop.btnCloseSub.onClick.Invoke();
+        Engine.Step(Fps);
+        Assert.False(shop.window.gameObject.activeSelf);
+        Assert.True(ContinuePlay.instance.window.gameObject.activeSelf);
+        blunderAt = float.MaxValue;
+        PopupButton("BtnDiamond").onClick.Invoke();
+        Assert.True(Engine.RunUntil(LevelReady, 3 * Fps));
+        Assert.Equal(40, PlayerData.Instance.Diamond);
+
+        // With no lives left, Replay on the end screen opens the lives page.
+        blunderAt = 420f;
+        PlayUntil(() => ContinuePlay.instance != null);
+        Engine.Step(RemoteCfg.GetInt(RemoteKey.DelayShowNothanks) * Fps + 10);
+        PopupButton("BtnNoThanks").onClick.Invoke();
+        Engine.Step(3 * Fps);
+        PlayerData.Instance.SetIntValue("PlayerLive", 0);
+        EndGame.Instance.btnReplay.onClick.Invoke();
+        Assert.True(shop.window.gameObject.activeSelf);
+        Assert.Equal("LIVES", shop.window.Find("Background/Title").GetComponent<Text>().text);
+        Assert.Equal(Scenes.Game, ActiveScene);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -747,6 +797,11 @@ public class GameplayTests : GameTest
         PlaySong(advance: AdvanceNoBoxes, table: song => song.NotePercent = 100);
         Assert.True(GSetting.isEventNote);
         Assert.Equal(2, Run.allNotes.Count);
+        // The first jump flown in the left lane, the second in the right: each note is taken.
+        airLane = -4.5f;
+        PlayUntil(() => Run.GetCurrSplineId() == 1 && Run.Controller.IsPlaying);
+        Assert.Equal(1, Game.GetNote());
+        airLane = 4.5f;
         PlayUntil(() => Run.GetCurrSplineId() == 2 && Run.Controller.IsPlaying);
         Assert.Equal(2, Game.GetNote());
         Assert.Equal(2, AchievementData.GetInt(AchievementType.NOTE_EVENT));
