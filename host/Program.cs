@@ -1,6 +1,6 @@
 // The start: does Unity's part and nothing more. Registers the scene builders, loads "0.Init",
 // steps frames until the game quits or --seconds N of game time have passed; the game's log
-// (Debug.Log) goes to standard output.
+// (Debug.Log) goes to standard output. --developer makes the developers' (non-release) build.
 using System;
 using System.Globalization;
 using UnityEngine;
@@ -17,9 +17,11 @@ namespace Host
             {
                 if (args[i] == "--seconds" && i + 1 < args.Length)
                     seconds = double.Parse(args[++i], CultureInfo.InvariantCulture);
+                else if (args[i] == "--developer")
+                    Scenes.Release = false;
                 else
                 {
-                    Console.Error.WriteLine("usage: Host [--seconds N]");
+                    Console.Error.WriteLine("usage: Host [--seconds N] [--developer]");
                     return 2;
                 }
             }

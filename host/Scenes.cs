@@ -17,6 +17,9 @@ namespace Host
         public const string Home = "1.Home";
         public const string Game = "2.Game";
 
+        // The build the start makes: the release build unless the start asks for the developers' build.
+        public static bool Release = true;
+
         // Objects that start hidden (closed windows, loading screens, the pause overlay).
         static readonly List<GameObject> hidden = new List<GameObject>();
 
@@ -34,10 +37,10 @@ namespace Host
         {
             ShapePopups();
 
-            // The boot screen and its controller (release build: ads on, release on, content tool off).
+            // The boot screen and its controller (ads on, release on unless the developers' build is asked for, content tool off).
             GameObject init = UiRoot("InitController");
             InitController ic = init.AddComponent<InitController>();
-            ic.isRelease = true;
+            ic.isRelease = Release;
             ic.isTest = false;
             ic.isGodMode = false;
             ic.isActiveAds = true;

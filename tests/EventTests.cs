@@ -161,6 +161,11 @@ public class EventTests : GameTest
         Assert.Null(Popup<NoteEventTry>());
         Assert.NotNull(Popup<NoteEventUI>());
         Assert.Equal("You have 1/100 notes", Label(Popup<NoteEventUI>().window, "Status"));
+
+        // Closing the event window goes Home, out of try mode.
+        Tap(Popup<NoteEventUI>().window, "0.BtnClose");
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Home, 5 * Fps), "still in " + ActiveScene);
+        Assert.False(GSetting.IsTryPlay);
         Assert.Empty(Engine.Exceptions);
     }
 

@@ -29,6 +29,7 @@ public abstract class GameTest : IDisposable
     // as they were: an event, a challenge, build flags a test set, popup instances.
     static void ForgetStatics()
     {
+        Scenes.Release = true;
         GSetting.isEventNote = false;
         GSetting.CurrentChallenge = null;
         GSetting.EventSongUnlocking = null;

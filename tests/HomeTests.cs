@@ -229,8 +229,8 @@ public class HomeTests : GameTest
         // The ball dies on the first segment; the end screen offers a replay (TryPlayPerAds 3: two left) and the song for sale.
         PlayUntilTheEndScreen();
         EndGame end = EndGame.Instance;
-        Assert.Equal(LocalizationManager.instance.GetString("TryPlay_1"), end.lbTryPlayTitle.text);
-        Assert.Equal(LocalizationManager.instance.GetString("TryPlay_5"), end.lbTryPlayDescription.text);
+        Assert.Equal("Free try", end.lbTryPlayTitle.text);
+        Assert.Equal("Buy this song to play it any time!", end.lbTryPlayDescription.text);
         Assert.True(end.btnReplay.gameObject.activeSelf);
         Assert.False(end.btnReplayAds.gameObject.activeSelf);
         Assert.False(end.objNewSong.activeSelf);

@@ -2,10 +2,8 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Host;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -42,23 +40,21 @@ public class ImportTests : GameTest
         ",\"isSlash\":false,\"isShake\":false,\"numberNoteID\":0}")) + "]";
 
     // A song on the device: its audio, and its chart beside it unless left out.
-    string PutSong(string folder, string name, bool withChart = true)
+    string PutSong(string folder, string name, bool withChart = true, string extension = ".mp3")
     {
         Directory.CreateDirectory(folder);
-        string mp3 = Path.Combine(folder, name + ".mp3");
+        string mp3 = Path.Combine(folder, name + extension);
         File.WriteAllBytes(mp3, Enumerable.Range(0, 6 * 1024).Select(i => (byte)(i * 7)).ToArray());
         if (withChart) File.WriteAllText(Path.Combine(folder, name + ".bin"), Chart());
         return mp3;
     }
 
-    // A returning player in Home of a non-release build, where Settings shows the import button.
+    // A returning player in Home of the developers' build (the start's --developer), where Settings shows the import button.
     void StartAtHomeNonRelease(string storageRoots)
     {
         Environment.SetEnvironmentVariable("STORAGE_PATH", storageRoots);
+        Scenes.Release = false;
         StartAtHome();
-        GSetting.IsRelease = false;
-        SceneManager.LoadScene(Scenes.Home);
-        Engine.Step(Fps);
     }
 
     // Settings' import button opens the file selector.
@@ -121,9 +117,6 @@ public class ImportTests : GameTest
         Engine.Step(Fps);
         Assert.False(FileSelector.Instance.window.gameObject.activeSelf);
         Restart();
-        GSetting.IsRelease = false;
-        SceneManager.LoadScene(Scenes.Home);
-        Engine.Step(Fps);
         OpenFileSelector();
         Assert.Contains("MySong.mp3", Listed());
         Assert.Contains("Known.mp3", Listed());
@@ -134,13 +127,14 @@ public class ImportTests : GameTest
     [Fact]
     public void AnImportedChartPlaysAsTheLevel0SongAndSurvivesARestart()
     {
-        string mp3 = PutSong(Path.Combine(storage, "Music"), "MySong");
+        // Its audio named in capitals, its chart beside it.
+        string mp3 = PutSong(Path.Combine(storage, "Music"), "MySong", extension: ".MP3");
         StartAtHomeNonRelease(storage);
         OpenFileSelector();
         Choose("Music");
-        Choose("MySong.mp3");
+        Choose("MySong.MP3");
         Engine.Step(Fps);
-        Assert.Equal("MySong.mp3", ImportMusic.instance.window.Find("3.Name").GetComponent<Text>().text);
+        Assert.Equal("MySong.MP3", ImportMusic.instance.window.Find("3.Name").GetComponent<Text>().text);
 
         ImportMusic.instance.window.Find("4.BtnImport").GetComponent<Button>().onClick.Invoke();
         Assert.True(Engine.RunUntil(() => Notice != null, 5 * Fps), "no notice");
@@ -204,8 +198,8 @@ public class ImportTests : GameTest
         File.WriteAllText(Songs("NeonLights_EvvezoMusic.bin"), Chart());
         SongObject row = HomeController.Instance.allSongItem.Single(r => r.objectType == 0 && r.songInfor.Path == GoldSong);
 
-        // The row's delete handler (no button in the row calls it) opens the DeleteSong popup.
-        typeof(SongObject).GetMethod("BtnDeleteSong_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(row, null);
+        // The row's delete button opens the DeleteSong popup.
+        row.transform.Find("BtnDeleteSong").GetComponent<Button>().onClick.Invoke();
         Engine.Step(Fps);
         Assert.Equal("Neon Lights", DeleteSong.instance.window.Find("3.Name").GetComponent<Text>().text);
         DeleteSong.instance.window.Find("4.BtnDelete").GetComponent<Button>().onClick.Invoke();

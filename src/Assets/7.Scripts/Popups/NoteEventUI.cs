@@ -291,6 +291,7 @@ public class NoteEventUI : PopupUI
     private void BtnCloseSub_Click() {
 		Close();
         if(GameController.Instance) {
+			GSetting.IsTryPlay = false;
 			UISupport.Instance.LoadLevel("1.Home");
         }
     }

@@ -79,7 +79,7 @@ public class ImportMusic : PopupUI
             return;
         }
 
-        if (!File.Exists(FileSelector.Instance.selectedSongPath.Replace(".mp3", ".bin")))
+        if (!File.Exists(Path.ChangeExtension(FileSelector.Instance.selectedSongPath, ".bin")))
         {
             Close();
             UISupport.Instance.ShowNoticeMessage("MISSING BIN FILE!");
@@ -98,7 +98,7 @@ public class ImportMusic : PopupUI
         }
 
         UISupport.Instance.CopyFile(FileSelector.Instance.selectedSongPath, UISupport.GetPersistentPath() + "Songs/" + songPath + ".mp3");
-        UISupport.Instance.CopyFile(FileSelector.Instance.selectedSongPath.Replace(".mp3", ".bin"), UISupport.GetPersistentPath() + "Songs/" + songPath + ".bin");
+        UISupport.Instance.CopyFile(Path.ChangeExtension(FileSelector.Instance.selectedSongPath, ".bin"), UISupport.GetPersistentPath() + "Songs/" + songPath + ".bin");
     }
 
     public void ImportDone()
