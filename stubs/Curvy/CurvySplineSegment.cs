@@ -8,8 +8,6 @@ namespace FluffyUnderware.Curvy
     {
         CurvySpline spline;
 
-        public CurvySpline Spline => spline;
-
         /// <summary>Marks a point whose rotation steers the road's orientation in Curvy; held here, the stand-in's
         /// orientation is carried along the curve from the first point.</summary>
         public bool OrientationAnchor { get; set; }

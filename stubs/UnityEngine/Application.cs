@@ -41,13 +41,11 @@ namespace UnityEngine
         {
             get
             {
-                string path = Engine.StreamingAssetsFolder ?? Environment.GetEnvironmentVariable("GAME_STREAMING_PATH");
+                string path = Environment.GetEnvironmentVariable("GAME_STREAMING_PATH");
                 if (string.IsNullOrEmpty(path)) path = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
                 return Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar);
             }
         }
-
-        public static string dataPath => AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
 
         public static string version { get; set; } = "1.0";
 

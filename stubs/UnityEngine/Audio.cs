@@ -19,8 +19,6 @@ namespace UnityEngine
 
         public int frequency => m_Frequency;
 
-        public int samples => (int)(length * m_Frequency);
-
         public int channels => m_Channels;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
@@ -50,8 +48,6 @@ namespace UnityEngine
 
         public bool loop { get; set; }
 
-        public bool mute { get; set; }
-
         public bool isPlaying => m_Playing && !m_Paused;
 
         public float time
@@ -71,8 +67,6 @@ namespace UnityEngine
         {
             if (m_Playing) m_Paused = true;
         }
-
-        public void UnPause() => m_Paused = false;
 
         public void Stop()
         {

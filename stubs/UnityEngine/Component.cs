@@ -19,11 +19,7 @@ namespace UnityEngine
             set => m_GameObject.tag = value;
         }
 
-        public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
-
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-
-        public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
 
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
 

@@ -79,13 +79,10 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         internal volatile bool m_IsDone;
-        internal volatile float m_Progress;
 
         public bool isDone => m_IsDone;
 
-        public float progress => m_IsDone ? 1f : m_Progress;
-
-        internal static AsyncOperation Done() => new AsyncOperation { m_IsDone = true, m_Progress = 1f };
+        internal static AsyncOperation Done() => new AsyncOperation { m_IsDone = true };
     }
 
     internal static class Coroutines

@@ -16,25 +16,16 @@ namespace UnityEngine
         /// <summary>Length of one frame in seconds of game time (1/60 unless set).</summary>
         public static float FrameLength { get; set; } = 1f / 60f;
 
-        /// <summary>Folder that Resources.Load reads; null: "Resources" next to the running assembly.</summary>
-        public static string ResourcesFolder { get; set; }
-
         /// <summary>Folder behind Application.persistentDataPath (PlayerPrefs file, saved files);
         /// null: environment variable GAME_DATA_PATH, else a folder under the temp folder.</summary>
         public static string DataFolder { get; set; }
 
-        /// <summary>Folder behind Application.streamingAssetsPath; null: GAME_STREAMING_PATH, else "StreamingAssets" next to the assembly.</summary>
-        public static string StreamingAssetsFolder { get; set; }
-
         /// <summary>Set by Application.Quit(): the host's loop ends.</summary>
         public static bool QuitRequested { get; set; }
 
-        /// <summary>Frames wait, before they start, for WWW/UnityWebRequest requests in flight (so a request is answered
+        /// <summary>Frames wait, before they start, for WWW requests in flight (so a request is answered
         /// by the next frame and runs repeat), each request for at most this many real seconds; 0: frames do not wait.</summary>
         public static float RequestWait { get; set; } = 10f;
-
-        /// <summary>True while a frame is being stepped.</summary>
-        public static bool InFrame => s_InFrame;
 
         /// <summary>Exceptions the game threw in messages, coroutines and callbacks (Unity logs them and goes on).</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
@@ -66,15 +57,6 @@ namespace UnityEngine
         static readonly EngineScheduler s_Scheduler = new EngineScheduler();
         static readonly EngineSyncContext s_SyncContext = new EngineSyncContext();
         internal static TaskScheduler Scheduler => s_Scheduler;
-
-        /// <summary>For scene builders: a prefab (an object outside the scenes, getting no messages, whose copies are
-        /// active), marked as stand-in data like Resources prefabs.</summary>
-        public static GameObject NewPrefab(string name)
-        {
-            GameObject go = StandIn.NewObject(name, null);
-            go.m_PrefabAsset = true;
-            return go;
-        }
 
         // ---- stepping ----
 
@@ -261,10 +243,6 @@ namespace UnityEngine
             if (typeof(RectTransform).IsAssignableFrom(type)) return SwapToRectTransform(go);
             if (type == typeof(Transform)) return go.m_Transform;
             if (type.Namespace != null && type.Namespace.StartsWith("UnityEngine.UI", StringComparison.Ordinal)) SwapToRectTransform(go);
-
-            foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && go.FindComponent(t) == null) AddComponent(go, t);
 
             Component c;
             try

@@ -11,7 +11,7 @@ namespace UnityEngine
         internal bool m_ActiveSelf = true;
         internal bool m_DontDestroyOnLoad;
         internal bool m_StandIn;        // made by a scene builder or by the stand-in: the data rule applies
-        internal bool m_PrefabAsset;    // a prefab (Resources, data rule, Engine.NewPrefab): in no scene, gets no messages
+        internal bool m_PrefabAsset;    // a prefab (Resources, data rule): in no scene, gets no messages
         internal int m_Serial;
         string m_Tag = "Untagged";
 
@@ -79,8 +79,6 @@ namespace UnityEngine
             set => m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value;
         }
 
-        public bool CompareTag(string tag) => m_Tag == tag;
-
         public int layer { get; set; }
 
         public bool isStatic { get; set; }
@@ -115,14 +113,6 @@ namespace UnityEngine
             foreach (Component c in m_Components)
                 if (!c.m_Destroyed && c is T t) list.Add(t);
             return list.ToArray();
-        }
-
-        public T GetComponentInChildren<T>()
-        {
-            foreach (GameObject go in Subtree(false))
-                foreach (Component c in go.m_Components)
-                    if (!c.m_Destroyed && c is T t) return t;
-            return default;
         }
 
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);

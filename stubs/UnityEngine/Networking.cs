@@ -1,10 +1,9 @@
-// Stands in for UnityEngine.WWW, WWWForm and UnityEngine.Networking.UnityWebRequest: a local path or file:// URL
-// is read from disk, http(s):// goes through HttpClient, asynchronously; isDone turns true when finished.
+// Stands in for UnityEngine.WWW and WWWForm: a local path or file:// URL is read from disk, http(s):// goes
+// through HttpClient, asynchronously; isDone turns true when finished.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -91,18 +90,15 @@ namespace UnityEngine
     }
 
     [Obsolete("Use UnityWebRequest")]
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         volatile Fetch.Result m_Result;
         Texture2D m_Texture;
 
         public WWW(string url)
         {
-            this.url = url;
             Fetch.Start(url, r => m_Result = r);
         }
-
-        public string url { get; }
 
         public bool isDone => m_Result != null;
 
@@ -113,8 +109,6 @@ namespace UnityEngine
         public string error => m_Result?.Error;
 
         public byte[] bytes => m_Result?.Bytes ?? Array.Empty<byte>();
-
-        public string text => Encoding.UTF8.GetString(bytes);
 
         public Texture2D texture
         {
@@ -128,8 +122,6 @@ namespace UnityEngine
                 return m_Texture;
             }
         }
-
-        public void Dispose() { }
     }
 
     public class WWWForm
@@ -138,86 +130,5 @@ namespace UnityEngine
 
         public void AddBinaryData(string fieldName, byte[] contents, string fileName)
             => m_Fields.Add((fieldName, contents ?? Array.Empty<byte>(), fileName ?? "file.dat"));
-    }
-}
-
-namespace UnityEngine.Networking
-{
-    public class DownloadHandler
-    {
-        internal byte[] m_Data;
-
-        public byte[] data => m_Data;
-
-        public string text => m_Data == null ? null : Encoding.UTF8.GetString(m_Data);
-
-        public bool isDone => m_Data != null;
-    }
-
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
-
-    public class UnityWebRequest : IDisposable
-    {
-        public enum Result
-        {
-            InProgress = 0,
-            Success = 1,
-            ConnectionError = 2,
-            ProtocolError = 3,
-            DataProcessingError = 4,
-        }
-
-        readonly UnityWebRequestAsyncOperation m_Operation = new UnityWebRequestAsyncOperation();
-        volatile Fetch.Result m_Result;
-
-        public UnityWebRequest(string url) : this(url, "GET") { }
-
-        public UnityWebRequest(string url, string method)
-        {
-            this.url = url;
-            this.method = method;
-            downloadHandler = new DownloadHandler();
-            m_Operation.webRequest = this;
-        }
-
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET");
-
-        public string url { get; set; }
-
-        public string method { get; set; }
-
-        public DownloadHandler downloadHandler { get; set; }
-
-        public bool isDone => m_Result != null;
-
-        public float downloadProgress => isDone ? 1f : 0f;
-
-        public long responseCode => m_Result?.Code ?? 0;
-
-        public string error => m_Result?.Error;
-
-        public bool isNetworkError => m_Result != null && m_Result.Error != null && m_Result.Code == 0;
-
-        public bool isHttpError => m_Result != null && m_Result.Code >= 400;
-
-        public Result result => m_Result == null ? Result.InProgress
-            : m_Result.Error == null ? Result.Success
-            : m_Result.Code >= 400 ? Result.ProtocolError : Result.ConnectionError;
-
-        public UnityWebRequestAsyncOperation SendWebRequest()
-        {
-            Fetch.Start(url, r =>
-            {
-                if (downloadHandler != null) downloadHandler.m_Data = r.Bytes;
-                m_Result = r;
-                m_Operation.m_IsDone = true;
-            });
-            return m_Operation;
-        }
-
-        public void Dispose() { }
     }
 }

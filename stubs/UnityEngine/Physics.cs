@@ -1,5 +1,5 @@
-// Stands in for Unity's physics, only as far as the game needs it: Collider, BoxCollider, SphereCollider,
-// Rigidbody, and trigger contacts (OnTriggerEnter) between overlapping world boxes at each fixed step.
+// Stands in for Unity's physics, only as far as the game needs it: Collider, BoxCollider, Rigidbody,
+// and trigger contacts (OnTriggerEnter) between overlapping world boxes at each fixed step.
 using System;
 using System.Collections.Generic;
 
@@ -38,16 +38,6 @@ namespace UnityEngine
                 max = new Vector3(Math.Max(max.x, w.x), Math.Max(max.y, w.y), Math.Max(max.z, w.z));
             }
         }
-
-        public Bounds bounds
-        {
-            get
-            {
-                WorldBox(out Vector3 min, out Vector3 max);
-                return new Bounds(new Vector3((min.x + max.x) / 2f, (min.y + max.y) / 2f, (min.z + max.z) / 2f),
-                                  new Vector3(max.x - min.x, max.y - min.y, max.z - min.z));
-            }
-        }
     }
 
     public class BoxCollider : Collider
@@ -63,30 +53,8 @@ namespace UnityEngine
         }
     }
 
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; } = new Vector3(0f, 0f, 0f);
-
-        public float radius { get; set; } = 0.5f;
-
-        internal override void WorldBox(out Vector3 min, out Vector3 max)
-        {
-            Transform t = transform;
-            Vector3 c = t.TransformPoint(center);
-            Vector3 s = t.lossyScale;
-            float r = Math.Abs(radius) * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-            min = new Vector3(c.x - r, c.y - r, c.z - r);
-            max = new Vector3(c.x + r, c.y + r, c.z + r);
-        }
-    }
-
     public class Rigidbody : Component
     {
-        public bool isKinematic { get; set; }
-
-        public bool useGravity { get; set; } = true;
-
-        public Vector3 velocity { get; set; }
     }
 
     public static class Physics

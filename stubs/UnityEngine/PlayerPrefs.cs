@@ -75,14 +75,6 @@ namespace UnityEngine
 
         public static void SetFloat(string key, float value) => Set(key, "float", value.ToString("R", CultureInfo.InvariantCulture));
 
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-
-        public static float GetFloat(string key, float defaultValue)
-        {
-            string v = Get(key, "float");
-            return v == null ? defaultValue : float.Parse(v, CultureInfo.InvariantCulture);
-        }
-
         public static void SetString(string key, string value) => Set(key, "string", value ?? "");
 
         public static string GetString(string key) => GetString(key, "");
@@ -92,14 +84,6 @@ namespace UnityEngine
         public static bool HasKey(string key)
         {
             lock (s_Lock) return Values.ContainsKey(key);
-        }
-
-        public static void DeleteKey(string key)
-        {
-            lock (s_Lock)
-            {
-                if (Values.Remove(key)) Write();
-            }
         }
 
         public static void DeleteAll()

@@ -27,12 +27,6 @@ namespace UnityEngine
             set { Vector2 a = anchoredPosition; m_AnchorMax = value; anchoredPosition = a; }
         }
 
-        public Vector2 pivot
-        {
-            get => m_Pivot;
-            set { Vector2 a = anchoredPosition; m_Pivot = value; anchoredPosition = a; }
-        }
-
         public Vector2 sizeDelta
         {
             get => m_SizeDelta;

@@ -26,8 +26,6 @@ namespace UnityEngine
 
         public string text => m_Text ??= DecodeText(m_Bytes);
 
-        public byte[] bytes => m_Bytes ??= Encoding.UTF8.GetBytes(m_Text ?? "");
-
         public override string ToString() => text;
 
         static string DecodeText(byte[] b)
@@ -41,8 +39,8 @@ namespace UnityEngine
     {
         static readonly Dictionary<(string, Type), Object> s_Loaded = new Dictionary<(string, Type), Object>();
 
-        /// <summary>The folder Resources.Load reads: Engine.ResourcesFolder, else "Resources" next to the running assembly.</summary>
-        internal static string Folder => Engine.ResourcesFolder ?? Path.Combine(AppContext.BaseDirectory, "Resources");
+        /// <summary>The folder Resources.Load reads: "Resources" next to the running assembly.</summary>
+        internal static string Folder => Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static Object Load(string path) => Load(path, typeof(Object));
 

@@ -136,12 +136,6 @@ namespace UnityEngine
             set => m_LocalScale = value;
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => TMath.ToEuler(m_LocalRotation);
-            set => m_LocalRotation = TMath.FromEuler(value);
-        }
-
         // ---- world values ----
 
         public Vector3 position
@@ -173,12 +167,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 forward => TMath.Rotate(rotation, new Vector3(0f, 0f, 1f));
-
-        public Vector3 right => TMath.Rotate(rotation, new Vector3(1f, 0f, 0f));
-
-        public Vector3 up => TMath.Rotate(rotation, new Vector3(0f, 1f, 0f));
-
         internal Vector3 TransformPoint(Vector3 p)
         {
             Vector3 scaled = new Vector3(p.x * m_LocalScale.x, p.y * m_LocalScale.y, p.z * m_LocalScale.z);
@@ -192,7 +180,6 @@ namespace UnityEngine
             Vector3 v = TMath.Rotate(TMath.Inverse(m_LocalRotation), TMath.Sub(local, m_LocalPosition));
             return new Vector3(Div(v.x, m_LocalScale.x), Div(v.y, m_LocalScale.y), Div(v.z, m_LocalScale.z));
         }
-
     }
 
     // Quaternion and vector arithmetic on the plain fields, so the hierarchy does not lean on the math types' extras.

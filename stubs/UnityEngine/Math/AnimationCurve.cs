@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AnimationCurve and Keyframe: keys joined by Hermite segments.
+// Stand-in for UnityEngine.AnimationCurve and Keyframe: a curve's keys, in time order.
 using System;
 
 namespace UnityEngine
@@ -9,8 +9,6 @@ namespace UnityEngine
         public float value;
         public float inTangent;
         public float outTangent;
-
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
 
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
@@ -32,23 +30,6 @@ namespace UnityEngine
         {
             float slope = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-
-        public float Evaluate(float time)
-        {
-            if (keys.Length == 0) return 0f;
-            if (time <= keys[0].time) return keys[0].value;
-            for (int i = 1; i < keys.Length; i++)
-            {
-                Keyframe k0 = keys[i - 1], k1 = keys[i];
-                if (time > k1.time) continue;
-                float dt = k1.time - k0.time;
-                if (dt <= 0f) return k1.value;
-                float t = (time - k0.time) / dt, t2 = t * t, t3 = t2 * t;
-                return (2f * t3 - 3f * t2 + 1f) * k0.value + (t3 - 2f * t2 + t) * dt * k0.outTangent
-                     + (-2f * t3 + 3f * t2) * k1.value + (t3 - t2) * dt * k1.inTangent;
-            }
-            return keys[keys.Length - 1].value;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Camera: no picture, but a perspective (or orthographic) projection from the camera's
+// Stand-in for UnityEngine.Camera: no picture, but a perspective projection from the camera's
 // Transform to screen pixels (Screen.width x Screen.height), enough to turn world positions into UI positions.
 using System;
 
@@ -8,8 +8,6 @@ namespace UnityEngine
     {
         [SerializeField] private float m_FieldOfView = 60f;
         [SerializeField] private float m_Depth;
-        [SerializeField] private bool m_Orthographic;
-        [SerializeField] private float m_OrthographicSize = 5f;
 
         public float fieldOfView
         {
@@ -23,21 +21,8 @@ namespace UnityEngine
             set => m_Depth = value;
         }
 
-        public bool orthographic
-        {
-            get => m_Orthographic;
-            set => m_Orthographic = value;
-        }
-
-        public float orthographicSize
-        {
-            get => m_OrthographicSize;
-            set => m_OrthographicSize = value;
-        }
-
-        // Half the view's height at one unit in front of the camera (perspective) or in world units (orthographic).
-        private float HalfHeight(float distance) =>
-            m_Orthographic ? m_OrthographicSize : distance * (float)Math.Tan(m_FieldOfView * Mathf.Deg2Rad * 0.5f);
+        // Half the view's height at that distance in front of the camera.
+        private float HalfHeight(float distance) => distance * (float)Math.Tan(m_FieldOfView * Mathf.Deg2Rad * 0.5f);
 
         // x and y in pixels from the bottom left of the screen, z the distance in front of the camera.
         public Vector3 WorldToScreenPoint(Vector3 position)
@@ -48,18 +33,6 @@ namespace UnityEngine
             if (half == 0f) return new Vector3(w * 0.5f, h * 0.5f, local.z);
             float aspect = h > 0f ? w / h : 1f;
             return new Vector3((local.x / (half * aspect) + 1f) * 0.5f * w, (local.y / half + 1f) * 0.5f * h, local.z);
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            float w = Screen.width, h = Screen.height;
-            float half = HalfHeight(position.z);
-            float aspect = h > 0f ? w / h : 1f;
-            Vector3 local = new Vector3(
-                w > 0f ? (position.x / w * 2f - 1f) * half * aspect : 0f,
-                h > 0f ? (position.y / h * 2f - 1f) * half : 0f,
-                position.z);
-            return transform.position + transform.rotation * local;
         }
     }
 }

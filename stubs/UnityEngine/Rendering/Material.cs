@@ -19,18 +19,6 @@ namespace UnityEngine
             m_Colors = new Dictionary<string, Color>(source.m_Colors);
         }
 
-        public Color color
-        {
-            get => GetColor("_Color");
-            set => SetColor("_Color", value);
-        }
-
-        public Texture mainTexture
-        {
-            get => GetTexture("_MainTex");
-            set => SetTexture("_MainTex", value);
-        }
-
         public void SetTexture(string name, Texture value) => m_Textures[name] = value;
         public Texture GetTexture(string name) => m_Textures.TryGetValue(name, out Texture t) ? t : null;
         public void SetColor(string name, Color value) => m_Colors[name] = value;

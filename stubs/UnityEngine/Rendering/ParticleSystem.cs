@@ -25,12 +25,6 @@ namespace UnityEngine
 
             internal ColorOverLifetimeModule(ParticleSystem system) { m_System = system; }
 
-            public bool enabled
-            {
-                get => m_System.m_ColorOverLifetimeEnabled;
-                set => m_System.m_ColorOverLifetimeEnabled = value;
-            }
-
             public MinMaxGradient color
             {
                 get => m_System.m_ColorOverLifetime;
@@ -38,13 +32,10 @@ namespace UnityEngine
             }
         }
 
-        [SerializeField] private bool m_ColorOverLifetimeEnabled;
         [SerializeField] private MinMaxGradient m_ColorOverLifetime = new MinMaxGradient(Color.white);
         private bool m_Playing;
 
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(this);
-
-        public bool isPlaying => m_Playing;
 
         // As in Unity, the child systems play with their parent.
         public void Play()

@@ -10,14 +10,7 @@ namespace UnityEngine
         // the renderer itself, so an Instantiate that copies fields does not share them.
         private static readonly ConditionalWeakTable<Renderer, Material[]> s_Instanced = new ConditionalWeakTable<Renderer, Material[]>();
 
-        [SerializeField] private bool m_Enabled = true;
         [SerializeField] private Material[] m_Materials = { new Material { name = "Default-Material" } };
-
-        public bool enabled
-        {
-            get => m_Enabled;
-            set => m_Enabled = value;
-        }
 
         public Material[] sharedMaterials
         {
@@ -48,14 +41,7 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer
     {
-        [SerializeField] private Sprite m_Sprite;
         [SerializeField] private Color m_Color = Color.white;
-
-        public Sprite sprite
-        {
-            get => m_Sprite;
-            set => m_Sprite = value;
-        }
 
         public Color color
         {

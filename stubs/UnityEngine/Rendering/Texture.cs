@@ -30,9 +30,5 @@ namespace UnityEngine
             }
             return true;
         }
-
-        public void Apply()
-        {
-        }
     }
 }

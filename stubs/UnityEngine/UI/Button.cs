@@ -7,13 +7,6 @@ namespace UnityEngine.UI
 {
     public class Selectable : UIBehaviour
     {
-        [SerializeField] private bool m_Interactable = true;
-
-        public bool interactable
-        {
-            get => m_Interactable;
-            set => m_Interactable = value;
-        }
     }
 
     public class Button : Selectable

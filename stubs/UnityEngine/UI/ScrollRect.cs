@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.ScrollRect: holds its content and scroll position; setting the position raises onValueChanged.
+// Stand-in for UnityEngine.UI.ScrollRect: holds its scroll position; setting the position raises onValueChanged.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -12,15 +12,8 @@ namespace UnityEngine.UI
         {
         }
 
-        [SerializeField] private RectTransform m_Content;
         [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
         private Vector2 m_NormalizedPosition = new Vector2(0f, 1f);
-
-        public RectTransform content
-        {
-            get => m_Content;
-            set => m_Content = value;
-        }
 
         public ScrollRectEvent onValueChanged
         {
