@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.ParticleSystem: no particles, only whether it was played and the colour over lifetime set on it.
+// Stand-in for UnityEngine.ParticleSystem: no particles, only the colour over lifetime set on it.
 using System;
 
 namespace UnityEngine
@@ -33,14 +33,12 @@ namespace UnityEngine
         }
 
         [SerializeField] private MinMaxGradient m_ColorOverLifetime = new MinMaxGradient(Color.white);
-        private bool m_Playing;
 
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(this);
 
-        // As in Unity, the child systems play with their parent.
+        // Nothing is drawn: playing shows no particles.
         public void Play()
         {
-            foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>()) p.m_Playing = true;
         }
     }
 }
