@@ -24,7 +24,7 @@ namespace UnityEngine
             half = new Vector3(0f, 0f, 0f);
         }
 
-        internal virtual void WorldBox(out Vector3 min, out Vector3 max)
+        internal void WorldBox(out Vector3 min, out Vector3 max)
         {
             LocalBox(out Vector3 c, out Vector3 h);
             Transform t = transform;
