@@ -90,14 +90,20 @@ namespace UnityEngine
     }
 
     [Obsolete("Use UnityWebRequest")]
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         volatile Fetch.Result m_Result;
         Texture2D m_Texture;
 
         public WWW(string url)
         {
-            Fetch.Start(url, r => m_Result = r);
+            Fetch.Start(url, r => System.Threading.Interlocked.CompareExchange(ref m_Result, r, null));
+        }
+
+        // Aborts a request still in flight (its answer is dropped, a coroutine waiting on it goes on with an error).
+        public void Dispose()
+        {
+            System.Threading.Interlocked.CompareExchange(ref m_Result, new Fetch.Result { Error = "Request aborted", Bytes = Array.Empty<byte>() }, null);
         }
 
         public bool isDone => m_Result != null;
