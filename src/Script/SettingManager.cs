@@ -6,6 +6,7 @@ using UnityEngine.SceneManagement;
 using System.IO;
 using Firebase.Analytics;
 using Firebase.InstanceId;
+using Firebase.Extensions;
 using Amanotes.ContentTool;
 
 public class SettingManager : MonoBehaviour
@@ -304,7 +305,7 @@ public class SettingManager : MonoBehaviour
         else
         {
             countShowFirebaseId = 0;
-            FirebaseInstanceId.DefaultInstance.GetTokenAsync().ContinueWith(task =>
+            FirebaseInstanceId.DefaultInstance.GetTokenAsync().ContinueWithOnMainThread(task =>
             {
                 Debug.Log("Abc");
                 if (!task.IsCanceled && !task.IsFaulted && task.IsCompleted)

@@ -1,5 +1,6 @@
 using Facebook.Unity;
 using Firebase.Database;
+using Firebase.Extensions;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -141,7 +142,7 @@ public class LeaderboardUI : SettingUI
         long preRank = 0;
         Debug.Log("AchievementPreLoad 1");
         FirebaseSDK.instance.db.Child("LeaderBoards").Child(selectedBoardId).OrderByValue().StartAt(myScore)
-        .LimitToFirst(maximumRankLoaded).GetValueAsync().ContinueWith(task =>
+        .LimitToFirst(maximumRankLoaded).GetValueAsync().ContinueWithOnMainThread(task =>
         {
             if (task == null || task.IsFaulted || task.IsCanceled || task.Result == null)
             {
@@ -168,7 +169,7 @@ public class LeaderboardUI : SettingUI
                     long newRank = globalList.Count;
 
                     FirebaseSDK.instance.db.Child("LeaderBoards").Child(selectedBoardId).OrderByValue().EndAt(myScore - 1)
-                    .LimitToLast(limit * 2 - globalList.Count).GetValueAsync().ContinueWith(task2 =>
+                    .LimitToLast(limit * 2 - globalList.Count).GetValueAsync().ContinueWithOnMainThread(task2 =>
                     {
                         Debug.Log("AchievementPreLoad 3");
                         if (task2 == null || task2.IsFaulted || task2.IsCanceled || task2.Result == null)
@@ -261,7 +262,7 @@ public class LeaderboardUI : SettingUI
                 globalList = new List<UserEntry>();
                 objLoading.SetActive(true);
                 FirebaseSDK.instance.db.Child("LeaderBoards").Child(selectedBoardId).OrderByValue().StartAt(myScore)
-                .LimitToFirst(maximumRankLoaded).GetValueAsync().ContinueWith(task =>
+                .LimitToFirst(maximumRankLoaded).GetValueAsync().ContinueWithOnMainThread(task =>
                 {
                     if (task == null || task.IsFaulted || task.IsCanceled || task.Result == null)
                     {
@@ -286,7 +287,7 @@ public class LeaderboardUI : SettingUI
                             long newRank = globalList.Count;
 
                             FirebaseSDK.instance.db.Child("LeaderBoards").Child(selectedBoardId).OrderByValue().EndAt(myScore - 1)
-                            .LimitToLast(limit * 2 - globalList.Count).GetValueAsync().ContinueWith(task2 =>
+                            .LimitToLast(limit * 2 - globalList.Count).GetValueAsync().ContinueWithOnMainThread(task2 =>
                             {
                                 if (task2 == null || task2.IsFaulted || task2.IsCanceled || task2.Result == null)
                                 {
@@ -337,7 +338,7 @@ public class LeaderboardUI : SettingUI
         int itemDone = 0;
         foreach (UserEntry entry in globalList)
         {
-            FirebaseSDK.instance.db.Child("Users").Child(entry.auId).GetValueAsync().ContinueWith(task =>
+            FirebaseSDK.instance.db.Child("Users").Child(entry.auId).GetValueAsync().ContinueWithOnMainThread(task =>
             {
                 if (task == null || task.IsFaulted || task.IsCanceled || task.Result == null)
                 {

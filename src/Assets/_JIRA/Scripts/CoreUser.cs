@@ -3,6 +3,7 @@ using System.Collections;
 using Facebook.Unity;
 using Firebase.Auth;
 using Firebase.Database;
+using Firebase.Extensions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using System.Collections.Generic;
@@ -96,7 +97,7 @@ public class CoreUser : MonoBehaviour{
     #endregion
     private void FacebookLoginFireBase(string accessToken) {
         Credential credential = FacebookAuthProvider.GetCredential(accessToken);
-        FirebaseSDK.instance.auth.SignInWithCredentialAsync(credential).ContinueWith(task => {
+        FirebaseSDK.instance.auth.SignInWithCredentialAsync(credential).ContinueWithOnMainThread(task => {
             if (task == null || task.IsFaulted || task.IsCanceled) {
                 Debug.Log("Error");
                 UISupport.Instance.HideOverlay();
@@ -112,7 +113,7 @@ public class CoreUser : MonoBehaviour{
                 user = new UserEntry(FirebaseSDK.instance.auth.CurrentUser, AccessToken.CurrentAccessToken.UserId);
 
                 if (hasLoginFirst) {
-                    FirebaseSDK.instance.db.Child("Users").Child(user.auId).GetValueAsync().ContinueWith(task => {
+                    FirebaseSDK.instance.db.Child("Users").Child(user.auId).GetValueAsync().ContinueWithOnMainThread(task => {
                         if (task == null || task.IsFaulted || task.IsCanceled) {
                             if (task != null)
                                 Debug.Log(task.Exception);
@@ -196,7 +197,7 @@ public class CoreUser : MonoBehaviour{
             else {
                 int totalFriend = 0;
                 foreach (Dictionary<string, object> friend in friends) {
-                    FirebaseSDK.instance.db.Child("Links").Child(friend["id"].ToString()).GetValueAsync().ContinueWith(task => {
+                    FirebaseSDK.instance.db.Child("Links").Child(friend["id"].ToString()).GetValueAsync().ContinueWithOnMainThread(task => {
                         totalFriend++;
                         if (task == null || task.IsFaulted || task.IsCanceled) {
 
@@ -229,7 +230,7 @@ public class CoreUser : MonoBehaviour{
             if (friendList.Count > 0) {
 
                 foreach (UserEntry friend in friendList) {
-                    FirebaseSDK.instance.db.Child("Users").Child(friend.auId).GetValueAsync().ContinueWith(task => {
+                    FirebaseSDK.instance.db.Child("Users").Child(friend.auId).GetValueAsync().ContinueWithOnMainThread(task => {
                         totalFriend++;
                         if (task == null || task.IsFaulted || task.IsCanceled) {
 
