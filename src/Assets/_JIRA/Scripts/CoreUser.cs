@@ -266,6 +266,11 @@ public class CoreUser : MonoBehaviour{
     public void ReportScore(int score, string songID) {
         if (user!=null) {
             int total = 0;
+            foreach (SongScore songScore in PlayerData.Instance.ListSongScore) {
+                if (songScore.BestScore > 0) {
+                    total += songScore.BestScore;
+                }
+            }
 
             user.SaveScores(songID, score, total);
         }
