@@ -632,6 +632,24 @@ public class EventTests : GameTest
     }
 
     [Fact]
+    public void AContentToolBuildWhoseCatalogueNeverLoadsSaysSoAfterAMinute()
+    {
+        // No catalogue: the content service answers each load with a failure.
+        UnityEngine.SceneManagement.SceneManager.RegisterScene(Scenes.Init, () =>
+        {
+            Scenes.BuildInit();
+            GameObject.Find("InitController").GetComponent<InitController>().isUseContentTool = true;
+        });
+        Assert.False(Boot(Scenes.Home, 59));
+        Assert.Null(Popup<NoticeMessage>());
+        Assert.True(Engine.RunUntil(() => Popup<NoticeMessage>() != null, 2 * Fps), "no notice");
+        Engine.Step(Fps);
+        Assert.Equal("Out of time! Load content from server fail please restart application to try again!", Label(Popup<NoticeMessage>().window, "2.Message"));
+        Assert.Equal(Scenes.Init, ActiveScene);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void TheNoteEventRunsOnlyInsideItsWindowAndAfterEnoughSongsAndAnEndedOneForgetsItsNotes()
     {
         RemoteConfig("{" + NoteEventOpen + "}");

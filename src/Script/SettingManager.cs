@@ -431,6 +431,10 @@ public class SettingManager : MonoBehaviour
             else
             {
                 Debug.LogError("Content Tool Load Song Have Error:" + res.info);
+                isContentTimerCount = false;
+                contentTimer = 0f;
+
+                UISupport.Instance.HideOverlay();
             }
         });
     }

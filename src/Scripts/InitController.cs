@@ -120,6 +120,7 @@ public class InitController : MonoBehaviour
             AmaContentTool.InitSortingType(AmaContentSortingType.DESCENDING);
             GSetting.IsInitContentTool = true;
             this.contentTimer = 0;
+            this.isContentTimerCount = true;
             LoadContent();
         }
         else
@@ -160,7 +161,10 @@ public class InitController : MonoBehaviour
             else
             {
                 Debug.LogError("Content Tool Load Song Have Error:"+res.info);
-                LoadContent();
+                if (this.isContentTimerCount)
+                {
+                    LoadContent();
+                }
             }
         });
     }
