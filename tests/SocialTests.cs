@@ -245,6 +245,23 @@ public class SocialTests : GameTest
         Assert.Empty(Engine.Exceptions);
     }
 
+    [Fact]
+    public void ASongsGlobalBoardWithNoScoresYetStopsLoadingAndShowsNoRows()
+    {
+        StartAtHome();
+        LogInFromAchievements();
+        AchievementUI.Instance.btnCloseSub.onClick.Invoke();
+        Engine.Step(Fps / 2);
+
+        SongCard().transform.Find("BtnRanking").GetComponent<Button>().onClick.Invoke();
+        Engine.Step(Fps / 2);
+        LeaderboardUI.Instance.btnGlobal.onClick.Invoke();
+        Assert.True(LeaderboardUI.Instance.objLoading.activeSelf);
+        Assert.True(Engine.RunUntil(() => !LeaderboardUI.Instance.objLoading.activeSelf, Fps), "still loading");
+        Assert.Empty(Rows());
+        Assert.Empty(Engine.Exceptions);
+    }
+
     static AchievementObject AchievementRow(int id) =>
         AchievementUI.Instance.contents.GetComponentsInChildren<AchievementObject>().First(a => a.itemInfor.Id == id);
 

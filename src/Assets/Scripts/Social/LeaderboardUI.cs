@@ -176,7 +176,7 @@ public class LeaderboardUI : SettingUI
                         {
                             Debug.Log("AchievementPreLoad 3_0");
                             AchievementPreDataDone(preRank);
-                            HandleError(task2.Exception.ToString());
+                            HandleError(Convert.ToString(task2.Exception));
                         }
                         else if (task2.IsCompleted)
                         {
@@ -267,8 +267,10 @@ public class LeaderboardUI : SettingUI
                     if (task == null || task.IsFaulted || task.IsCanceled || task.Result == null)
                     {
                         Debug.Log("IsFaulted");
+                        globalList = null;
+                        objLoading.SetActive(false);
                     }
-                    else if (task.IsCompleted)
+                    else if (task.IsCompleted && globalList != null)
                     {
                         long rank = 0;
                         long minIdx = task.Result.ChildrenCount - limit * 2;
@@ -293,14 +295,14 @@ public class LeaderboardUI : SettingUI
                                 {
                                     if (task2 != null)
                                     {
-                                        HandleError(task2.Exception.ToString());
+                                        HandleError(Convert.ToString(task2.Exception));
                                     }
                                     else
                                     {
                                         HandleError("Task Null");
                                     }
                                 }
-                                else if (task2.IsCompleted)
+                                else if (task2.IsCompleted && globalList != null)
                                 {
                                     newRank += task2.Result.ChildrenCount;
                                     foreach (DataSnapshot item in task2.Result.Children)
@@ -336,6 +338,14 @@ public class LeaderboardUI : SettingUI
     private void UpdateEntries()
     {
         int itemDone = 0;
+        if (globalList == null)
+        {
+            return;
+        }
+        if (globalList.Count == 0)
+        {
+            LoadContent(globalList);
+        }
         foreach (UserEntry entry in globalList)
         {
             FirebaseSDK.instance.db.Child("Users").Child(entry.auId).GetValueAsync().ContinueWithOnMainThread(task =>
@@ -344,7 +354,7 @@ public class LeaderboardUI : SettingUI
                 {
                     if (task != null)
                     {
-                        HandleError(task.Exception.ToString());
+                        HandleError(Convert.ToString(task.Exception));
                     }
                     else
                     {
@@ -358,7 +368,7 @@ public class LeaderboardUI : SettingUI
                     entry.scores[selectedBoardId] = savedPoint;
                 }
                 itemDone++;
-                if (itemDone == globalList.Count)
+                if (globalList != null && itemDone == globalList.Count)
                 {
                     LoadContent(globalList);
                 }
