@@ -467,5 +467,6 @@ public class LeaderboardUI : SettingUI
         {
             image.texture = www.texture;
         }
+        www.Dispose();
     }
 }

@@ -118,6 +118,7 @@ public class AchievementUI : SettingUI
             Debug.Log($"LoadAvatar");
             sprAvatar.texture = www.texture;
         }
+        www.Dispose();
     }
 
     public void LoadContent(bool isFirstTime)
