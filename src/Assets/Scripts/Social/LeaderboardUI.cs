@@ -97,6 +97,8 @@ public class LeaderboardUI : SettingUI
         }
         else
         {
+            btnGlobal.gameObject.GetComponent<Image>().sprite = UISupport.Instance.uiAtlas.GetSprite("btn_bg_6");
+            btnFriend.gameObject.GetComponent<Image>().sprite = UISupport.Instance.uiAtlas.GetSprite("btn_bg_8");
             LoadBoardById(LeaderboardType.GLOBAL);
         }
 
