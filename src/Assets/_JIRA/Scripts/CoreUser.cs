@@ -131,7 +131,7 @@ public class CoreUser : MonoBehaviour{
                             } else {
                                 Debug.Log("New User");
                                 SaveProfile();
-                                user.createdDate = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
+                                user.createdDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                                 user.Backup();
                             }
 
@@ -459,7 +459,7 @@ public class UserEntry {
     public void Backup() {
         var childUpdates = new Dictionary<string, System.Object>();
         childUpdates[profileKey + "/gameData"] = GetGameData();
-        childUpdates[profileKey + "/lastDate"] = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
+        childUpdates[profileKey + "/lastDate"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
         childUpdates[profileKey + "/version"] = Application.version;
 
         if (createdDate != null) {
