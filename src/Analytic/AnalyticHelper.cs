@@ -74,7 +74,7 @@ public class AnalyticHelper : MonoBehaviour
             current_location = location;
         }
 
-        if (current_popup != LOCATION_NAME.NONE)
+        if (location != LOCATION_NAME.NONE)
         {
             Screen(location);
         }
