@@ -125,6 +125,24 @@ public class ImportTests : GameTest
     }
 
     [Fact]
+    public void GoingUpReopensAParentFolderWhoseNameHasSpacesAndAccents()
+    {
+        string parent = Path.Combine(storage, "My Música");
+        PutSong(Path.Combine(parent, "Live"), "MySong");
+        StartAtHomeNonRelease(storage);
+        OpenFileSelector();
+        Choose("My Música");
+        Choose("Live");
+        Assert.Equal(new[] { "...", "MySong.mp3" }, Listed());
+
+        Choose("...");
+        Assert.Null(Notice);
+        Assert.Equal(new[] { "...", "Live" }, Listed());
+        Assert.Equal(parent + "/", PlayerData.Instance.CurrentFolderPath);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void AnImportedChartPlaysAsTheLevel0SongAndSurvivesARestart()
     {
         // Its audio named in capitals, its chart beside it.

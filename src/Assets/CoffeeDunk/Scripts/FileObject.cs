@@ -78,7 +78,7 @@ public class FileObject : MonoBehaviour
                 if (!string.IsNullOrEmpty(PlayerData.Instance.CurrentFolderPath))
                 {
                     var uri = new System.Uri(PlayerData.Instance.CurrentFolderPath);
-                    string tmpNewPath = uri.AbsolutePath;
+                    string tmpNewPath = uri.LocalPath;
                     if (!tmpNewPath.Contains("file://"))
                     {
                         tmpNewPath = tmpNewPath.Replace("file://", string.Empty);

@@ -58,7 +58,7 @@ public class FileSelector : SettingUI
             for (int i = 0; i < mainFolder.Length; i++)
             {
                 Uri uri = new Uri(mainFolder[i]);
-                mainFolder[i] = uri.AbsolutePath;
+                mainFolder[i] = uri.LocalPath;
 
                 if (mainFolder[i].Contains("%20"))
                 {
@@ -116,7 +116,7 @@ public class FileSelector : SettingUI
         else
         {
             Uri uri = new System.Uri(PlayerData.Instance.CurrentFolderPath);
-            string currFolder = uri.AbsolutePath;
+            string currFolder = uri.LocalPath;
             if (!currFolder.Contains("file://"))
             {
                 currFolder = currFolder.Replace("file://", string.Empty);
