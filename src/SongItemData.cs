@@ -51,15 +51,14 @@ public class SongItemData : MonoBehaviour
                         indexLine++;
                     }
                 }
-                OnLoadDataDone();
             }
             catch (Exception e)
             {
                 Debug.Log(e.Message);
                 WriteDefaultData();
                 GSetting.ListSong = LoadDefaultData();
-                OnLoadDataDone();
             }
+            OnLoadDataDone();
         }
 
     }

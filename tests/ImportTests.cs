@@ -232,5 +232,17 @@ public class ImportTests : GameTest
         Assert.True(File.Exists(Songs("Unity_TheFatRat_Tutorial.bin")));
         Assert.False(DeleteSong.instance);
         Assert.Empty(Engine.Exceptions);
+
+        // A start on an event config whose last tier lacks its prize fails in the song list; the saved list keeps the deletion.
+        RemoteConfig("{\"MusicEventAfterUnlockedLevelCount\": 0, \"NoteEvent\": [{\"count\":20,\"earn\":[]},{\"count\":50,\"earn\":[]},{\"count\":100}]}");
+        Engine.Reset();
+        Engine.DataFolder = dataFolder;
+        Scenes.Register();
+        Boot(Scenes.Home, 10);
+        Assert.DoesNotContain(GoldSong, File.ReadAllText(Path.Combine(dataFolder, "songconfig.csv")));
+        RemoteConfig("{}");
+        Restart();
+        Assert.DoesNotContain(GSetting.ListSong, s => s.Path == GoldSong);
+        Assert.Empty(Engine.Exceptions);
     }
 }
