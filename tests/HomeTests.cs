@@ -169,6 +169,30 @@ public class HomeTests : GameTest
         Assert.Empty(Engine.Exceptions);
     }
 
+    [Fact]
+    public void AMirrorThatStallsIsGivenUpAfterThreeSecondsAndTheNextOneServesTheSong()
+    {
+        server = new SongServer();
+        RemoteConfig("{\"SongPath\": {\"1\": \"" + server.Url + "stall/\", \"2\": \"" + server.Url + "songs/\", \"3\": \"" + server.Url + "songs/\"}}");
+        StartAtHome();
+        float wait = Engine.RequestWait;
+        Engine.RequestWait = 1f;
+        try
+        {
+            Tap(Row(FreeSong), "BtnPlay");
+            Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Game, 60 * Fps), "still in " + ActiveScene);
+        }
+        finally
+        {
+            Engine.RequestWait = wait;
+        }
+        Assert.Equal(FreeSong, GSetting.ListSong[GSetting.SelectedId].Path);
+        Assert.Equal(4, server.Requests.Count(r => r == "/stall/CantSlowDown_ReaktorProductions.mp3"));
+        Assert.Contains("/songs/CantSlowDown_ReaktorProductions.bin", server.Requests);
+        Assert.True(new FileInfo(Path.Combine(dataFolder, "Songs", "CantSlowDown_ReaktorProductions.mp3")).Length > 5 * 1024);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     [Theory]
     [InlineData(GoldSong, "PlayerGold", 500, 200, 4)]
     [InlineData(DiamondSong, "PlayerDiamond", 20, 0, 4)]
@@ -640,13 +664,14 @@ public class HomeTests : GameTest
     }
 
     // Song mirrors on 127.0.0.1: "/songs/<name>" answers the tutorial's .mp3 or .bin, "/config/songconfig.csv" the
-    // game's own song table until it is taken down, any other path 404.
+    // game's own song table until it is taken down, "/stall/<name>" never answers, any other path 404.
     sealed class SongServer : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
         readonly byte[] mp3;
         readonly byte[] bin;
         readonly byte[] table = System.Text.Encoding.UTF8.GetBytes(Resources.Load<TextAsset>("songconfig").text);
+        readonly ConcurrentBag<HttpListenerContext> stalled = new ConcurrentBag<HttpListenerContext>();
         public volatile bool TableDown;
         public readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
         public readonly string Url;
@@ -680,6 +705,11 @@ public class HomeTests : GameTest
                 catch (Exception) { return; }
                 string path = context.Request.Url.AbsolutePath;
                 Requests.Enqueue(path);
+                if (path.StartsWith("/stall/"))
+                {
+                    stalled.Add(context);
+                    continue;
+                }
                 byte[] body = path == "/config/songconfig.csv" && !TableDown ? table
                     : !path.StartsWith("/songs/") ? null : path.EndsWith(".mp3") ? mp3 : path.EndsWith(".bin") ? bin : null;
                 if (body == null)

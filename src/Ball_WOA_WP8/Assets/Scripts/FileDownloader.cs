@@ -63,6 +63,7 @@ public class FileDownloader : MonoBehaviour {
 					countTime+=1;
 					if(countTime >=timeOut)
 					{
+						www.Dispose();
 						FinishDownload();
 						isDownloadFailed = true;
 					}
