@@ -192,6 +192,34 @@ public class ShopTests : GameTest
     }
 
     [Fact]
+    public void OnACommaDecimalDeviceThePacksKeepTheirPricesThroughTheSavedTable()
+    {
+        System.Globalization.CultureInfo before = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            // A start fetches the shop table online, as the game ships it, and saves it; the next start is offline.
+            string online = System.IO.Path.Combine(dataFolder, "shop-online.csv");
+            System.IO.File.WriteAllText(online, Resources.Load<TextAsset>("shopconfig").text);
+            RemoteConfig("{\"ShopConfigPath\": \"" + online + "\"}");
+            StartAtHome();
+            System.IO.File.Delete(online);
+            Restart();
+            OpenShop();
+            ShopManager shop = ShopManager.Instance;
+            Assert.Equal("$0.99", Label(Row(shop.shopList, 1), "BtnPayUSD/Value"));
+            Assert.Equal("$4.99", shop.lbVIPPrice.text);
+            Assert.Equal("500", Label(Row(shop.shopList, 5), "Value"));
+            Assert.Equal("10", Label(Row(shop.shopList, 5), "BtnPay/Value"));
+            Assert.Empty(Engine.Exceptions);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = before;
+        }
+    }
+
+    [Fact]
     public void TreasureShopDollarPackIsCreditedOnlyWhenTheStorePays()
     {
         StartAtHome();

@@ -199,9 +199,9 @@ public class ShopData : MonoBehaviour
             string strIndex = GSetting.ListShopItem[j].Id + ",";
             strIndex += GSetting.ListShopItem[j].Name + ",";
             strIndex += GSetting.ListShopItem[j].EarnType.ToString() + ",";
-            strIndex += GSetting.ListShopItem[j].Earn + ",";
+            strIndex += GSetting.ListShopItem[j].Earn.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
             strIndex += GSetting.ListShopItem[j].PriceType.ToString() + ",";
-            strIndex += GSetting.ListShopItem[j].Price + ",";
+            strIndex += GSetting.ListShopItem[j].Price.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
             strIndex += GSetting.ListShopItem[j].ShopType.ToString();
 
             data_string += strIndex + "\n";

@@ -25,9 +25,9 @@ public class ShopItem
         Id = int.Parse(strs[0]);
         Name = strs[1];
         EarnType = (Currency)System.Enum.Parse(typeof(Currency), strs[2]);
-        Earn = float.Parse(strs[3]);
+        Earn = float.Parse(strs[3], System.Globalization.CultureInfo.InvariantCulture);
         PriceType = (Currency)System.Enum.Parse(typeof(Currency), strs[4]);
-        Price = float.Parse(strs[5]);
+        Price = float.Parse(strs[5], System.Globalization.CultureInfo.InvariantCulture);
         ShopType = (ShopType)System.Enum.Parse(typeof(ShopType), strs[6]);
     }
 }
