@@ -34,6 +34,27 @@ public class BootTests : GameTest
     }
 
     [Fact]
+    public void NewInstallsAreDrawnIntoBothTestGroups()
+    {
+        var groups = new System.Collections.Generic.List<bool>();
+        for (int seed = 1; seed <= 8; seed++)
+        {
+            Engine.Reset();
+            Engine.DataFolder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dataFolder, "install" + seed)).FullName;
+            Scenes.Register();
+            Random.InitState(seed);
+            SceneManager.LoadScene(Scenes.Init);
+            Assert.True(Engine.RunUntil(() => PlayerData.Instance != null && PlayerData.Instance.isLoadPlayerDataDone, 10 * Fps));
+            Assert.True(GSetting.IsFirstPlay);
+            Assert.Equal(PlayerData.Instance.IsABTest ? 1 : 0, PlayerPrefs.GetInt("ABTest"));
+            groups.Add(PlayerData.Instance.IsABTest);
+        }
+        Assert.Contains(true, groups);
+        Assert.Contains(false, groups);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void ASecondStartLandsInHomeWithTheSaveKept()
     {
         RemoteConfig("{\"InitGold\": 321, \"InitDiamond\": 45, \"InitLive\": 6}");

@@ -382,7 +382,6 @@ public class PlayerData : MonoBehaviour
         SetCurrBall(1);
         SetCurrRoad(1);
         
-        SetABTest(false);
         SetSoundOn(true);
         SetMusicOn(true);
         SetADSOn(true);
