@@ -127,6 +127,30 @@ public class HomeTests : GameTest
     }
 
     [Fact]
+    public void OnACommaDecimalDeviceASongsScoreKeepsItsPercentStarsAndBestScoreOverARestart()
+    {
+        System.Globalization.CultureInfo before = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            StartAtHome();
+            PlayerData.Instance.UnlockLevel(GoldSong);
+            PlayerData.Instance.SetSongScore(GoldSong, 0.85f, 2, 120);
+            Restart();
+            Assert.Equal(0.85f, PlayerData.Instance.GetSongPercent(GoldSong));
+            Assert.Equal(2, PlayerData.Instance.GetSongStar(GoldSong));
+            Assert.Equal(120, PlayerData.Instance.GetSongBestScore(GoldSong));
+            Assert.Equal(new[] { "star_home_bright", "star_home_bright", "star_home_gray" },
+                Enumerable.Range(0, 3).Select(i => Part(Row(GoldSong), "Stars").transform.GetChild(i).GetComponent<Image>().sprite.name));
+            Assert.Empty(Engine.Exceptions);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = before;
+        }
+    }
+
+    [Fact]
     public void TheThirdUnlockedSongStartsTheChallengesAndTheChallengedSongWearsTheBadge()
     {
         StartAtHome();

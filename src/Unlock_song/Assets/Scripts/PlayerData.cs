@@ -1475,7 +1475,7 @@ public class PlayerData : MonoBehaviour
         if (ListSongScore.Count == 1)
         {
             write += ListSongScore[0].Path + ",";
-            write += ListSongScore[0].Percent.ToString() + ",";
+            write += ListSongScore[0].Percent.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
             write += ListSongScore[0].Star + ",";
             write += ListSongScore[0].BestScore;
         }
@@ -1486,14 +1486,14 @@ public class PlayerData : MonoBehaviour
                 if (i != ListSongScore.Count - 1)
                 {
                     write += ListSongScore[i].Path + ",";
-                    write += ListSongScore[i].Percent.ToString() + ",";
+                    write += ListSongScore[i].Percent.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
                     write += ListSongScore[i].Star + ",";
                     write += ListSongScore[i].BestScore + "|";
                 }
                 else
                 {
                     write += ListSongScore[i].Path + ",";
-                    write += ListSongScore[i].Percent.ToString() + ",";
+                    write += ListSongScore[i].Percent.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
                     write += ListSongScore[i].Star + ",";
                     write += ListSongScore[i].BestScore;
                 }
@@ -1518,7 +1518,7 @@ public class PlayerData : MonoBehaviour
                 string[] element = tmp[i].Split(',');
                 SongScore item = new SongScore();
                 item.Path = element[0];
-                item.Percent = float.Parse(element[1]);
+                item.Percent = float.Parse(element[1], System.Globalization.CultureInfo.InvariantCulture);
                 item.Star = int.Parse(element[2]);
                 item.BestScore = int.Parse(element[3]);
                 result.Add(item);
@@ -1544,7 +1544,7 @@ public class PlayerData : MonoBehaviour
                 string[] element = tmp[i].Split(',');
                 SongScore item = new SongScore();
                 item.Path = element[0];
-                item.Percent = float.Parse(element[1]);
+                item.Percent = float.Parse(element[1], System.Globalization.CultureInfo.InvariantCulture);
                 item.Star = int.Parse(element[2]);
                 item.BestScore = int.Parse(element[3]);
                 result.Add(item);
