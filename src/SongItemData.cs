@@ -146,10 +146,10 @@ public class SongItemData : MonoBehaviour
         {
             for (int j = 0; j < GSetting.ListSong.Count; j++)
             {
-                if (pathDupes[i] == GSetting.ListSong[j].Path)
+                if (pathDupes[i] == GSetting.ListSong[j].Path && GSetting.ListSong.FindLastIndex(song => song.Path == pathDupes[i]) != j)
                 {
                     GSetting.ListSong.Remove(GSetting.ListSong[j]);
-                    break;
+                    j--;
                 }
             }
         }
@@ -260,7 +260,7 @@ public class SongItemData : MonoBehaviour
                             GSetting.ListSong[i].BoxPercent3 + "," +
                             GSetting.ListSong[i].MaxBox + "," +
                             GSetting.ListSong[i].Difficulty + "," +
-                            GSetting.ListSong[i].Volume.ToString() + "," +
+                            GSetting.ListSong[i].Volume.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," +
                             GSetting.ListSong[i].Theme + "," +
                             GSetting.ListSong[i].Version + "," +
 

@@ -161,7 +161,7 @@ public class Song {
 
         this.Difficulty = strs[9].ToUpper();
 
-        this.Volume = float.Parse(strs[10]);
+        this.Volume = float.Parse(strs[10], System.Globalization.CultureInfo.InvariantCulture);
 
         this.Theme = int.Parse(strs[11]);
 
@@ -308,6 +308,8 @@ public class Song {
 
 
         this.ContentPath = song.ContentPath;
+
+        this.ContentDate = song.ContentDate;
 
     }
 

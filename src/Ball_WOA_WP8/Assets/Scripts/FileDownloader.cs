@@ -328,7 +328,7 @@ public class FileDownloader : MonoBehaviour {
 			if(retryTime == maxRetryTime)
 			{
 				retryTime = 0;
-				AnalyticHelper.DownloadFailed(GSetting.ListSong[index].Path, "download_error", retryTime);
+				AnalyticHelper.DownloadFailed(GSetting.ListSong[index].Path, "download_error", maxRetryTime);
 				ErrorDownload();
 			}
 			else
@@ -409,7 +409,7 @@ public class FileDownloader : MonoBehaviour {
 						bool check = true;
 						foreach (string item in listOldVersion) 
 						{
-							if(item.Contains((GSetting.ListSong[i].Path+"|")))
+							if(item.StartsWith((GSetting.ListSong[i].Path+"|")))
 							{
 								string[] strSplit = item.Split('|');
 								try
