@@ -125,6 +125,24 @@ public class ImportTests : GameTest
     }
 
     [Fact]
+    public void GoingUpReopensAParentFolderWhoseNameHasSpacesAndAccents()
+    {
+        string parent = Path.Combine(storage, "My Música");
+        PutSong(Path.Combine(parent, "Live"), "MySong");
+        StartAtHomeNonRelease(storage);
+        OpenFileSelector();
+        Choose("My Música");
+        Choose("Live");
+        Assert.Equal(new[] { "...", "MySong.mp3" }, Listed());
+
+        Choose("...");
+        Assert.Null(Notice);
+        Assert.Equal(new[] { "...", "Live" }, Listed());
+        Assert.Equal(parent + "/", PlayerData.Instance.CurrentFolderPath);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void AnImportedChartPlaysAsTheLevel0SongAndSurvivesARestart()
     {
         // Its audio named in capitals, its chart beside it.
@@ -213,6 +231,18 @@ public class ImportTests : GameTest
         Assert.False(File.Exists(Songs("NeonLights_EvvezoMusic.bin")));
         Assert.True(File.Exists(Songs("Unity_TheFatRat_Tutorial.bin")));
         Assert.False(DeleteSong.instance);
+        Assert.Empty(Engine.Exceptions);
+
+        // A start on an event config whose last tier lacks its prize fails in the song list; the saved list keeps the deletion.
+        RemoteConfig("{\"MusicEventAfterUnlockedLevelCount\": 0, \"NoteEvent\": [{\"count\":20,\"earn\":[]},{\"count\":50,\"earn\":[]},{\"count\":100}]}");
+        Engine.Reset();
+        Engine.DataFolder = dataFolder;
+        Scenes.Register();
+        Boot(Scenes.Home, 10);
+        Assert.DoesNotContain(GoldSong, File.ReadAllText(Path.Combine(dataFolder, "songconfig.csv")));
+        RemoteConfig("{}");
+        Restart();
+        Assert.DoesNotContain(GSetting.ListSong, s => s.Path == GoldSong);
         Assert.Empty(Engine.Exceptions);
     }
 }
