@@ -289,6 +289,28 @@ public class SocialTests : GameTest
         Assert.Empty(Engine.Exceptions);
     }
 
+    [Fact]
+    public void AnAchievementWhoseRewardIsASongUnlocksThatSong()
+    {
+        // The achievement table online rewards rating the game with the song of level 2.
+        string table = Path.Combine(dataFolder, "achievements.csv");
+        File.WriteAllText(table, "Id,Name,Condition,ConditionValue,EarnType,Earn\n3,Rate us five stars,RATE_FIVE_STAR,1,SONG,2\n");
+        RemoteConfig("{\"AchievementConfigPath\": \"" + table + "\"}");
+        StartAtHome();
+        HomeController.Instance.btnAchievement.onClick.Invoke();
+        Engine.Step(Fps / 2);
+        Tap(AchievementRow(3), "BtnSpecial");
+        Assert.DoesNotContain("NeonLights_EvvezoMusic.mp3", PlayerData.Instance.UnlockedLevel);
+        Tap(AchievementRow(3), "BtnClaim");
+        Assert.Contains("NeonLights_EvvezoMusic.mp3", PlayerData.Instance.UnlockedLevel);
+        Assert.Contains(3, PlayerData.Instance.ReceivedAchievement);
+        // Home's list offers the song to play, not to buy.
+        SongObject row = HomeController.Instance.allSongItem.First(r => r.songInfor != null && r.songInfor.Path == "NeonLights_EvvezoMusic.mp3");
+        Assert.True(row.transform.Find("BtnPlay").gameObject.activeSelf);
+        Assert.False(row.transform.Find("BtnUnlock").gameObject.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     // A song's chart (three rows of balls: the middle lane's, then the middle lane's, then the left lane's) and its
     // audio in the data folder's Songs/, as FileDownloader keeps them.
     void KeepSongFiles()

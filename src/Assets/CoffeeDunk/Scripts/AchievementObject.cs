@@ -185,6 +185,16 @@ public class AchievementObject : MonoBehaviour
             case Currency.ROAD:
                 PlayerData.Instance.UnlockRoad(itemInfor.Earn);
                 break;
+            case Currency.SONG:
+                for (int i = 0; i < GSetting.ListSong.Count; i++)
+                {
+                    if (GSetting.ListSong[i].Level == itemInfor.Earn)
+                    {
+                        PlayerData.Instance.UnlockLevel(GSetting.ListSong[i].Path);
+                        HomeController.Instance.LoadSong(false);
+                    }
+                }
+                break;
         }
 
         AchievementUI.Instance.LoadContent(false);
