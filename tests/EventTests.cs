@@ -308,6 +308,26 @@ public class EventTests : GameTest
     }
 
     [Fact]
+    public void DoubledRewardsGiveTheLastCapsTwoCurrenciesBesideTheGold()
+    {
+        RemoteConfig("{\"ActiveMusicEvent\": false, \"ChallengeReward1\": 70, \"ChallengeReward2\": 120, "
+            + "\"ChallengeReward3\": [{\"EarnType\":\"DIAMOND\",\"Earn\":7},{\"EarnType\":\"LIVE\",\"Earn\":2}]}");
+        ComeBackWithThreeSongs(1);
+        GSetting.CurrentChallenge.Cap = 3;
+        GSetting.CurrentChallenge.IsDone = true;
+        PlayerData.Instance.SaveChallenged();
+        int gold = PlayerData.Instance.Gold, diamond = PlayerData.Instance.Diamond, live = PlayerData.Instance.Live;
+        HomeController.Instance.btnChallenge.onClick.Invoke();
+        ChallengeUI.Instance.btnDoubleRewards.onClick.Invoke();
+        Engine.Step(Fps);
+        Assert.Equal(gold + 2 * (70 + 120), PlayerData.Instance.Gold);
+        Assert.Equal(diamond + 2 * 7, PlayerData.Instance.Diamond);
+        Assert.Equal(live + 2 * 2, PlayerData.Instance.Live);
+        Assert.Equal(3, GSetting.CurrentChallenge.Earn);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void ALockedChallengeSongIsUnlockedByAnAdAndPlayed()
     {
         RemoteConfig("{\"ActiveMusicEvent\": false}");

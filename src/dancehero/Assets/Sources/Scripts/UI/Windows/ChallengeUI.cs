@@ -370,6 +370,8 @@ public class ChallengeUI : SettingUI
                         }
                         else
                         {
+                            SetEarn(type1, earn1);
+                            SetEarn(type2, earn2);
                         }
                     }
                 }
