@@ -384,6 +384,10 @@ public class EventTests : GameTest
         Assert.Equal("+100", Label(window, "Status"));
         int gold = PlayerData.Instance.Gold;
         Tap(window, "BtnClaim");
+        // A second tap while the toast slides away finds no button to tap.
+        Engine.Step(2);
+        if (window.Find("BtnClaim").gameObject.activeInHierarchy)
+            Tap(window, "BtnClaim");
         Assert.Equal(gold + 100, PlayerData.Instance.Gold);
         Assert.Contains(22, PlayerData.Instance.ReceivedAchievement);
         Engine.Step(Fps);

@@ -84,6 +84,7 @@ public class AchievementNotice : MonoBehaviour
 
     void BtnClaim_Click()
     {
+        btnClaim.gameObject.SetActive(false);
         if (itemInfor != null)
         {
             SoundManager.instance.Play(SoundKey.BUY);
