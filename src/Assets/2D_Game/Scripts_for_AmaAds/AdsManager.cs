@@ -106,6 +106,7 @@ public class AdsManager : MonoBehaviour
 			}
 			else
 			{
+				GameTime.ContinueTimer();
 				UISupport.Instance.ShowNoticeMessage(LocalizationManager.instance.GetString("REWARD_VIDEO_UNAVAILABLE"));
 			}
 		}
@@ -381,10 +382,12 @@ public class AdsManager : MonoBehaviour
 	}
 	public void RewardedVideoAdClosedEvent()
 	{
+		GameTime.ContinueTimer();
 		adn.cacheAdVideo();
 	}
 	public void RewardedVideoAdShowFailedEvent(string error)
 	{
+		GameTime.ContinueTimer();
 		UISupport.Instance.ShowNoticeMessage("VideoError: " + error);
 	}
 	public void RewardedVideoAdEndedEvent()
