@@ -467,7 +467,7 @@ public class SongObject : MonoBehaviour {
 			currEarn = 3;
 		}
 
-		if (earnPercent > 0.33f) {
+		if (earnPercent >= 0.33f) {
 			if (lastEarn < 1) {
 				rewards [0].Find ("Gift").gameObject.GetComponent<Image> ().color = activeColor;
 			} else {
@@ -475,7 +475,7 @@ public class SongObject : MonoBehaviour {
 			}
 		} 
 
-		if (earnPercent > 0.66f) {
+		if (earnPercent >= 0.66f) {
 			if (lastEarn < 2) {
 				rewards [1].Find ("Gift").gameObject.GetComponent<Image> ().color = activeColor;
 			} else {

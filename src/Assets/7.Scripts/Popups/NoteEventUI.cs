@@ -113,12 +113,12 @@ public class NoteEventUI : PopupUI
 			currEarn = 3;
 		}
 
-		if(earnPercent > 0.33f) {
+		if(earnPercent >= 0.33f) {
 			if(lastEarn >= 1) {
 				rewards[0].Find("Gift/Finish").gameObject.SetActive(true);
 				rewards[0].Find("Gift").Find("Box").gameObject.SetActive(false);
 			}
-		} if(earnPercent > 0.66f) {
+		} if(earnPercent >= 0.66f) {
 			if(lastEarn >= 2) {
 				rewards[1].Find("Gift/Finish").gameObject.SetActive(true);
 				rewards[1].Find("Gift").Find("Box").gameObject.SetActive(false);

@@ -83,6 +83,7 @@ public class ReceiveCurrency : PopupUI
 
     private void BtnClaim_Click()
     {
+        btnClaim.gameObject.SetActive(false);
         SoundManager.instance.Play(SoundKey.BUY);
         if (earnType_2 == Currency.NONE)
         {

@@ -66,6 +66,7 @@ public class ChallengeUI : SettingUI
         if (GSetting.IsShowChallengeFirstLoginDay)
             GSetting.IsShowChallengeFirstLoginDay = false;
 
+        currSong = null;
         foreach (Song song in GSetting.ListSong)
         {
             if (song.Path == GSetting.CurrentChallenge.Path)
@@ -499,6 +500,7 @@ public class ChallengeUI : SettingUI
     private IEnumerator DelayClose(float delay)
     {
         yield return new WaitForSeconds(delay);
+        if (isNeedActiveEffectWhenClose) FlatEffect.Instance.snowDrop.gameObject.SetActive(true);
         Close();
     }
 }
