@@ -66,6 +66,7 @@ public class ChallengeUI : SettingUI
         if (GSetting.IsShowChallengeFirstLoginDay)
             GSetting.IsShowChallengeFirstLoginDay = false;
 
+        currSong = null;
         foreach (Song song in GSetting.ListSong)
         {
             if (song.Path == GSetting.CurrentChallenge.Path)
@@ -370,6 +371,8 @@ public class ChallengeUI : SettingUI
                         }
                         else
                         {
+                            SetEarn(type1, earn1);
+                            SetEarn(type2, earn2);
                         }
                     }
                 }
@@ -497,6 +500,7 @@ public class ChallengeUI : SettingUI
     private IEnumerator DelayClose(float delay)
     {
         yield return new WaitForSeconds(delay);
+        if (isNeedActiveEffectWhenClose) FlatEffect.Instance.snowDrop.gameObject.SetActive(true);
         Close();
     }
 }
