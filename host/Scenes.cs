@@ -179,7 +179,7 @@ namespace Host
             return bar;
         }
 
-        // The ball prefabs (one per ball of the shop table), their skins, one road material per road.
+        // The ball prefabs (one per ball of the shop table, each with its own material), their skins, one road material per road.
         static void BuildPrefabSupport(PrefabSupport prefabs)
         {
             CountShopRows(out int balls, out int roads);
@@ -191,7 +191,7 @@ namespace Host
                 GameObject ball = Child(holder, "ball_" + (i + 1));
                 ball.AddComponent<BoxCollider>();
                 GameObject body = Child(ball, "Body");
-                body.AddComponent<Renderer>().sharedMaterials = new[] { Resources.Load<Material>("Materials/Ball") };
+                body.AddComponent<Renderer>().sharedMaterials = new[] { Resources.Load<Material>("Materials/Ball_" + (i + 1)) };
                 ballPrefabs[i] = ball;
             }
             prefabs.ballPrefabs = ballPrefabs;

@@ -96,6 +96,12 @@ public class ShopTests : GameTest
         Assert.Equal(2, PlayerData.Instance.CurrBall);
         Assert.Contains(2, PlayerData.Instance.UnlockedBall);
         Assert.Equal(100, PlayerData.Instance.Gold);
+
+        // The game rolls the selected ball.
+        Tap(HomeController.Instance.btnLetgo);
+        Assert.True(Engine.RunUntil(() => ActiveScene == Scenes.Game, 20 * Fps), "still in " + ActiveScene);
+        Engine.Step(Fps);
+        Assert.Equal("Ball_2 (Instance)", BallController.Instance.transform.Find("Body/Body").GetComponent<Renderer>().materials[0].name);
         Assert.Empty(Engine.Exceptions);
     }
 

@@ -124,7 +124,7 @@ public class BallController : MonoBehaviour
 
 	private void CreateBall()
 	{
-		ball = Instantiate(PrefabSupport.Instance.ballPrefabs[0], Vector3.zero, Quaternion.identity);
+		ball = Instantiate(PrefabSupport.Instance.ballPrefabs[currBall - 1], Vector3.zero, Quaternion.identity);
 		body = ball.transform.GetChild(0).gameObject;
 		ball.gameObject.name = "Body";
 		ball.transform.SetParent(transform);
