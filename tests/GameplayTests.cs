@@ -212,6 +212,16 @@ public class GameplayTests : GameTest
     }
 
     [Fact]
+    public void AChartThatOpensWithALoneMarkStartsItsSecondSegmentThere()
+    {
+        PlaySong(new[] { (3f, 4), (4f, 2), (5f, 1), (6f, 4), (7.5f, 1), (9f, 0) });
+        Assert.Equal(3, Run.ListSplineSettings.Count);
+        Assert.Equal(50f + 2.5f * 40f, Run.ListSplineSettings[0].EndDistance);
+        Assert.Equal(50f + 3.5f * 40f, Run.ListSplineSettings[1].StartDistance);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void ATapPlaysTheSongAndADragSteersTheBallAlongTheRoad()
     {
         PlaySong();

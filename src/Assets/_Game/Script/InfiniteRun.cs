@@ -280,7 +280,7 @@ public partial class InfiniteRun : MonoBehaviour
         int lastValueIndex = 0;
         for (int i = 0; i < dataNoteEasy.Count; i++)
         {
-            if (dataNoteEasy[i].stringIndex == 4 && !Mathf.Approximately(dataNoteEasy[i].timeAppear, dataNoteEasy[i - 1].timeAppear))
+            if (dataNoteEasy[i].stringIndex == 4 && (i == 0 || !Mathf.Approximately(dataNoteEasy[i].timeAppear, dataNoteEasy[i - 1].timeAppear)))
             {
                 if (ListSplineSettings.Count == 0)
                 {
