@@ -115,6 +115,9 @@ public class GameplayTests : GameTest
                 if (pressed) Release();
                 else Press();
             }
+            // A tap that started the run was lifted: the finger comes down again to steer.
+            else if (Game.isPlaying && !pressed)
+                Press();
             else if (Game.isPlaying && pressed)
             {
                 // In the air over a jump, the ball keeps to the lane the test picks (the middle unless set).
@@ -252,6 +255,32 @@ public class GameplayTests : GameTest
         PlayUntil(() => Run.currPosition > 200f);
         Assert.True(Run.allColorTraps.Count > spawned);
         Assert.All(Run.allColorTraps, t => Assert.True(t.point.distance < Run.currPosition + RemoteCfg.GetInt(RemoteKey.RenderDistance)));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // A frame is 1/60 s and a fixed step 0.02 s: the frame after every sixth one runs no fixed step.
+    static void ToAFrameWithoutFixedStep() => Engine.RunUntil(() => Time.frameCount % 6 == 0, 6);
+
+    [Fact]
+    public void ATouchOnAFrameWithoutAFixedStepStartsTheRunAndANewDragFromWhereTheBallIs()
+    {
+        PlaySong();
+        ToAFrameWithoutFixedStep();
+        Press();
+        Engine.Step(1);
+        Assert.True(Engine.RunUntil(() => Game.isPlaying, 5), "the tap was missed");
+        SteerTo(3f);
+        Engine.Step(15);
+        Release();
+        Engine.Step(1);
+        float x = BallX;
+        Assert.InRange(x, 1f, 3.1f);
+
+        // The finger comes down again where it first did: the ball stays until it moves.
+        ToAFrameWithoutFixedStep();
+        Press();
+        Engine.Step(8);
+        Assert.Equal(x, BallX, 2);
         Assert.Empty(Engine.Exceptions);
     }
 

@@ -78,6 +78,9 @@ public class GameController : MonoBehaviour
     public Button btnResume;
     float musicTimer;
     bool isShowTouchTip;
+    // A press on a frame that runs no fixed step, kept for the next fixed step
+    bool isMouseDown;
+    int fixedFrame;
 
     float cameraMoveSpeed = 0.01f; // Follow player
 
@@ -155,8 +158,17 @@ public class GameController : MonoBehaviour
         aniPause.listImage.RemoveAt(index);
     }
 
+    void Update()
+    {
+        if (Input.GetMouseButtonDown(0) && fixedFrame != Time.frameCount)
+        {
+            isMouseDown = true;
+        }
+    }
+
     void FixedUpdate()
     {
+        fixedFrame = Time.frameCount;
         if (isPlaying)
         {
             if (RemoteCfg.GetBool(RemoteKey.ActiveTouchTip) && !Input.GetMouseButton(0)
@@ -166,7 +178,7 @@ public class GameController : MonoBehaviour
             }
             else
             {
-                if (Input.GetMouseButtonDown(0))
+                if (Input.GetMouseButtonDown(0) || isMouseDown)
                 {
                     mouseCenterX = Input.mousePosition.x;
                     mouseCenterXOriginal = mouseCenterX;
@@ -210,7 +222,7 @@ public class GameController : MonoBehaviour
 
             if (btnPlay.gameObject.activeSelf && !tutorialTrans.gameObject.activeSelf)
             {
-                if (Input.GetMouseButtonDown(0))
+                if (Input.GetMouseButtonDown(0) || isMouseDown)
                 {
                     mouseCenterX = Input.mousePosition.x;
                     mouseCenterXOriginal = mouseCenterX;
@@ -230,6 +242,7 @@ public class GameController : MonoBehaviour
         {
             objPause.SetActive(false);
         }
+        isMouseDown = false;
     }
 
     void LateUpdate()
