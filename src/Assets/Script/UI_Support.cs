@@ -1063,7 +1063,7 @@ public class UISupport : MonoBehaviour
 
                 float amount = UnityEngine.Random.value * shakeRange - shakeRange / 2;
 
-                transform.eulerAngles = new Vector3(originalRotation.x, originalRotation.y, originalRotation.z + amount);
+                transform.rotation = originalRotation * Quaternion.Euler(0f, 0f, amount);
                 yield return null;
             }
         }

@@ -1169,11 +1169,20 @@ public class GameController : MonoBehaviour
     }
     #endregion
 
+    Coroutine shakeCoroutine;
+    Transform shakeTransform;
+    Quaternion shakeRotation;
     // Shake camera when get note, mistery, star
     public void Shake(Transform transform, float timer)
     {
-        StopCoroutine(_Shake(transform, timer));
-        StartCoroutine(_Shake(transform, timer));
+        if (shakeCoroutine != null)
+        {
+            StopCoroutine(shakeCoroutine);
+            shakeTransform.rotation = shakeRotation;
+        }
+        shakeTransform = transform;
+        shakeRotation = transform.rotation;
+        shakeCoroutine = StartCoroutine(_Shake(transform, timer));
     }
     IEnumerator _Shake(Transform transform, float timer)
     {
@@ -1186,11 +1195,12 @@ public class GameController : MonoBehaviour
             {
                 t += Time.deltaTime / timer;
                 float z = UnityEngine.Random.value * shakeRange - shakeRange / 2;
-                transform.eulerAngles = new Vector3(originalRotation.x, originalRotation.y, originalRotation.z + z);
+                transform.rotation = originalRotation * Quaternion.Euler(0f, 0f, z);
                 yield return null;
             }
         }
         transform.rotation = originalRotation;
+        shakeCoroutine = null;
     }
 
     // Event note

@@ -1031,7 +1031,7 @@ public class HomeController : MonoBehaviour
             {
                 t += Time.deltaTime / timer;
                 float z = UnityEngine.Random.value * shakeRange - shakeRange / 2f;
-                transform.eulerAngles = new Vector3(originalRotation.x, originalRotation.y, originalRotation.z + z);
+                transform.rotation = originalRotation * Quaternion.Euler(0f, 0f, z);
 
                 yield return null;
             }
