@@ -19,9 +19,8 @@ public class FlatEffect : MonoBehaviour
         if (Instance == null)
         {
             Instance = this;
+            DontDestroyOnLoad(gameObject);
         }
-
-        DontDestroyOnLoad(gameObject);
     }
 
     public static Vector3 WorldToAnimationPos(Vector3 screenPos)

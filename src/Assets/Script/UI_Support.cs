@@ -368,7 +368,7 @@ public class UISupport : MonoBehaviour
                 rate += Time.deltaTime / timer;
                 float alpha = Mathf.Lerp(0, 1, rate);
 
-                bgColor.a += alpha;
+                bgColor.a = alpha;
 
                 if (currBackground == TutorialBackground)
                 {
@@ -435,7 +435,7 @@ public class UISupport : MonoBehaviour
                 rate += Time.deltaTime / timer;
                 float alpha = Mathf.Lerp(0, 1, rate);
 
-                bgColor.a -= alpha;
+                bgColor.a = 1 - alpha;
 
                 if (currBackground == TutorialBackground)
                 {
@@ -823,6 +823,11 @@ public class UISupport : MonoBehaviour
     bool isProcessing = false;
     bool isFocus = false;
 
+    void OnApplicationFocus(bool focus)
+    {
+        isFocus = focus;
+    }
+
     IEnumerator _ShareScreenshotAndroid()
     {
         yield return null;
@@ -844,7 +849,7 @@ public class UISupport : MonoBehaviour
             AndroidJavaObject uriObject = uriClass.CallStatic<AndroidJavaObject>("parse", "file://" + destination);
             intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_STREAM"), uriObject);
             intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_TEXT"), "Can you beat my score?");
-            intentObject.Call<AndroidJavaObject>("setType", "image/jpeg");
+            intentObject.Call<AndroidJavaObject>("setType", "image/png");
             AndroidJavaClass unity = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
             AndroidJavaObject currentActivity = unity.GetStatic<AndroidJavaObject>("currentActivity");
             AndroidJavaObject chooser = intentClass.CallStatic<AndroidJavaObject>("createChooser", intentObject, "Share your new score");
@@ -1180,6 +1185,7 @@ public class UISupport : MonoBehaviour
                 }
             }
         }
+        www.Dispose();
     }
 
     #endregion

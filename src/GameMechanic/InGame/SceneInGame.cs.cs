@@ -754,7 +754,7 @@ public class GameController : MonoBehaviour
             comboMax = combo;
         }
         BallController.Instance.ShowScore(combo);
-        ShowScoreStatus(UnityEngine.Random.RandomRange(1, 12));
+        ShowScoreStatus(UnityEngine.Random.RandomRange(1, 13));
         totalScore = totalScore + combo;
         scoreLb.text = totalScore.ToString();
     }

@@ -240,6 +240,7 @@ public class HomeController : MonoBehaviour
             Debug.Log("LoadAvatar");
             sprAvatar.texture = www.texture;
         }
+        www.Dispose();
     }
 
     private void BtnFreeItem_Click()

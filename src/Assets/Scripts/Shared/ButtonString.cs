@@ -40,9 +40,9 @@ public struct ButtonString
 	public const string shop_road_unlock_ads = "shop_road_unlock_ads";
 	public const string shop_road_select = "shop_road_select";
 
-	public const string setting_sound = "shop_road_select";
-	public const string setting_music = "shop_road_select";
-	public const string setting_language = "shop_road_select";
+	public const string setting_sound = "setting_sound";
+	public const string setting_music = "setting_music";
+	public const string setting_language = "setting_language";
 
 	public const string game_continue_ads = "game_continue_ads";
     public const string game_continue_diamond = "game_continue_diamond";

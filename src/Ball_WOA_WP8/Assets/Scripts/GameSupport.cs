@@ -16,8 +16,8 @@ public class GameSupport : MonoBehaviour {
 		if(Instance==null)
 		{
 			Instance = this;
+			DontDestroyOnLoad(gameObject);
 		}
-		DontDestroyOnLoad(gameObject);
 	}
 	
 	// Use this for initialization
