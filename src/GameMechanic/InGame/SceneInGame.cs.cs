@@ -78,6 +78,9 @@ public class GameController : MonoBehaviour
     public Button btnResume;
     float musicTimer;
     bool isShowTouchTip;
+    // A press on a frame that runs no fixed step, kept for the next fixed step
+    bool isMouseDown;
+    int fixedFrame;
 
     float cameraMoveSpeed = 0.01f; // Follow player
 
@@ -155,8 +158,17 @@ public class GameController : MonoBehaviour
         aniPause.listImage.RemoveAt(index);
     }
 
+    void Update()
+    {
+        if (Input.GetMouseButtonDown(0) && fixedFrame != Time.frameCount)
+        {
+            isMouseDown = true;
+        }
+    }
+
     void FixedUpdate()
     {
+        fixedFrame = Time.frameCount;
         if (isPlaying)
         {
             if (RemoteCfg.GetBool(RemoteKey.ActiveTouchTip) && !Input.GetMouseButton(0)
@@ -166,7 +178,7 @@ public class GameController : MonoBehaviour
             }
             else
             {
-                if (Input.GetMouseButtonDown(0))
+                if (Input.GetMouseButtonDown(0) || isMouseDown)
                 {
                     mouseCenterX = Input.mousePosition.x;
                     mouseCenterXOriginal = mouseCenterX;
@@ -210,7 +222,7 @@ public class GameController : MonoBehaviour
 
             if (btnPlay.gameObject.activeSelf && !tutorialTrans.gameObject.activeSelf)
             {
-                if (Input.GetMouseButtonDown(0))
+                if (Input.GetMouseButtonDown(0) || isMouseDown)
                 {
                     mouseCenterX = Input.mousePosition.x;
                     mouseCenterXOriginal = mouseCenterX;
@@ -230,6 +242,7 @@ public class GameController : MonoBehaviour
         {
             objPause.SetActive(false);
         }
+        isMouseDown = false;
     }
 
     void LateUpdate()
@@ -741,7 +754,7 @@ public class GameController : MonoBehaviour
             comboMax = combo;
         }
         BallController.Instance.ShowScore(combo);
-        ShowScoreStatus(UnityEngine.Random.RandomRange(1, 12));
+        ShowScoreStatus(UnityEngine.Random.RandomRange(1, 13));
         totalScore = totalScore + combo;
         scoreLb.text = totalScore.ToString();
     }
@@ -1156,11 +1169,20 @@ public class GameController : MonoBehaviour
     }
     #endregion
 
+    Coroutine shakeCoroutine;
+    Transform shakeTransform;
+    Quaternion shakeRotation;
     // Shake camera when get note, mistery, star
     public void Shake(Transform transform, float timer)
     {
-        StopCoroutine(_Shake(transform, timer));
-        StartCoroutine(_Shake(transform, timer));
+        if (shakeCoroutine != null)
+        {
+            StopCoroutine(shakeCoroutine);
+            shakeTransform.rotation = shakeRotation;
+        }
+        shakeTransform = transform;
+        shakeRotation = transform.rotation;
+        shakeCoroutine = StartCoroutine(_Shake(transform, timer));
     }
     IEnumerator _Shake(Transform transform, float timer)
     {
@@ -1173,11 +1195,12 @@ public class GameController : MonoBehaviour
             {
                 t += Time.deltaTime / timer;
                 float z = UnityEngine.Random.value * shakeRange - shakeRange / 2;
-                transform.eulerAngles = new Vector3(originalRotation.x, originalRotation.y, originalRotation.z + z);
+                transform.rotation = originalRotation * Quaternion.Euler(0f, 0f, z);
                 yield return null;
             }
         }
         transform.rotation = originalRotation;
+        shakeCoroutine = null;
     }
 
     // Event note

@@ -240,6 +240,7 @@ public class HomeController : MonoBehaviour
             Debug.Log("LoadAvatar");
             sprAvatar.texture = www.texture;
         }
+        www.Dispose();
     }
 
     private void BtnFreeItem_Click()
@@ -300,7 +301,6 @@ public class HomeController : MonoBehaviour
         else
         {
             AchievementData.Instance.SetCanShow(false);
-            PlayerData.Instance.SetIntValue("PlayerLive", PlayerData.Instance.Live - 1);
             PlaySong(songPath);
         }
     }
@@ -1031,7 +1031,7 @@ public class HomeController : MonoBehaviour
             {
                 t += Time.deltaTime / timer;
                 float z = UnityEngine.Random.value * shakeRange - shakeRange / 2f;
-                transform.eulerAngles = new Vector3(originalRotation.x, originalRotation.y, originalRotation.z + z);
+                transform.rotation = originalRotation * Quaternion.Euler(0f, 0f, z);
 
                 yield return null;
             }
