@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using Evvezo.ContentTool;
+using Amanotes.ContentTool;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -117,7 +117,7 @@ public class InitController : MonoBehaviour
         if (isUseContentTool)
         {
             AmaContentTool.InitKey("YOUR_CONTENT_TOOL_KEY");
-            AmaContentTool.InitSortingType(AmaContentSortingType.DESCENDING);
+            AmaContentTool.InitSortingType(AmaContentSortingType.DESCENDING_BY_LATEST_UPDATED);
             GSetting.IsInitContentTool = true;
             this.contentTimer = 0;
             this.isContentTimerCount = true;
@@ -134,7 +134,7 @@ public class InitController : MonoBehaviour
     {
         AmaContentTool.LoadDataWithContentFiles((res) =>
         {
-            if (res.resultCode == AmaContentResultCode.SUCCEESS)
+            if (res.resultCode == AmaContentResultCode.SUCCESS)
             {
                 Debug.LogWarning("Content Tool Load Success With Total Song:" + res.linkData.Count);
                 GSetting.ListSong = new List<Song>();

@@ -1,5 +1,5 @@
-// Stands in for Amanotes.ContentTool (the Amanotes name of the content tool; SettingManager uses it): the remote song catalogue.
-// The tool itself is shared with Evvezo.ContentTool (see ContentCatalogFile.cs); here are its Amanotes names.
+// Stands in for Amanotes.ContentTool (InitController and SettingManager use it): the remote song catalogue.
+// The tool itself reads the catalogue file (see ContentCatalogFile.cs); here are its Amanotes names.
 using System;
 using StandIns;
 

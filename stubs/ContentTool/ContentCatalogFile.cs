@@ -1,8 +1,7 @@
-// Support for the two content-tool stand-ins (Evvezo.ContentTool and Amanotes.ContentTool), which differ only
-// in names: the tool they share reads the song catalogue that stands in for the content service, a JSON file
-// named by the environment variable CONTENT_TOOL_FILE: an array of {"songName", "singer", "urlSong",
-// "urlContent", "lastUpdated"}. With none set, or without a key, the result is a failure. The answer comes at a
-// later frame, as from the service.
+// Support for the content-tool stand-in (Amanotes.ContentTool): the tool reads the song catalogue that stands in
+// for the content service, a JSON file named by the environment variable CONTENT_TOOL_FILE: an array of
+// {"songName", "singer", "urlSong", "urlContent", "lastUpdated"}. With none set, or without a key, the result is a
+// failure. The answer comes at a later frame, as from the service.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -55,7 +55,6 @@ namespace StandIns
             Firebase.Auth.FirebaseAuth.Restart();
             Firebase.Messaging.FirebaseMessaging.Restart();
             UTNotifications.Manager.Instance.Restart();
-            Evvezo.ContentTool.AmaContentTool.Restart();
             Amanotes.ContentTool.AmaContentTool.Restart();
             IronSource.Restart();
             UnityEngine.Purchasing.StandInStore.Restart();
