@@ -10,11 +10,9 @@ using UnityEngine.U2D;
 using UnityEngine.Events;
 using System.Collections.Generic;
 using UnityEngine.Networking;
-using Stores;
 using Firebase;
 using Firebase.InstanceId;
 using Firebase.Messaging;
-using ContentReader;
 using Firebase.Database;
 using Firebase.Analytics;
 

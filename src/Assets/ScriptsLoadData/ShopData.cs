@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using System.IO;
-using OtherTools;
 
 [System.Serializable]
 public class SaleItem

@@ -1,4 +1,4 @@
-using Evvezo.PianoMagicTiles.Util; using UnityEngine; using UnityEngine.UI; using UnityEngine.Purchasing;
+using UnityEngine; using UnityEngine.UI; using UnityEngine.Purchasing;
 
 public class NoteEventTry : PopupUI
 {

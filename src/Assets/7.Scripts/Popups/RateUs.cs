@@ -1,4 +1,4 @@
-using Evvezo.PianoMagicTiles.Util; using UnityEngine;
+using UnityEngine;
 using UnityEngine.UI;
 
 public class RateUs : PopupUI

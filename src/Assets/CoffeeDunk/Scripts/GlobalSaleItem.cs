@@ -1,5 +1,4 @@
 using UnityEngine;
-using JsonHelper;
 using System;
 public class GlobalSaleItem : SaleItem
 {

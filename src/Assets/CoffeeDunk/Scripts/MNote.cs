@@ -1,4 +1,3 @@
-using JsonHelper;
 using UnityEngine;
 
 public class MNote

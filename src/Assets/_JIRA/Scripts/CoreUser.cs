@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using System.Collections.Generic;
 using Firebase.Messaging;
-using Stores;
 using System.Text;
 using Firebase.RemoteConfig;
 

@@ -6,7 +6,6 @@ using Firebase.Database;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Firebase.Messaging;
-using Stores;
 using Firebase.RemoteConfig;
 
 public class FirebaseSDK : MonoBehaviour {
