@@ -41,8 +41,8 @@ public class MisteryBoxReward : SettingUI
         btnDoubleReward.onClick.AddListener(BtnDoubleReward_Click);
         btnCloseSub.onClick.AddListener(BtnCloseSub_Click);
 
-        int a = aniFade.listImage.IndexOf(window.gameObject.GetComponent<Image>());
-        aniFade.listImage.RemoveAt(a);
+        int index = aniFade.listImage.IndexOf(window.gameObject.GetComponent<Image>());
+        aniFade.listImage.RemoveAt(index);
     }
 
     public void Init()
