@@ -88,15 +88,15 @@ public class RateUs : PopupUI
 
 	public static void CheckAndOpenRate()
 	{
-		bool rate = (PlayerPrefs.GetInt("RateLater", 0) == 0);
-		bool rate2 = (PlayerPrefs.GetInt("RateLater", 0) == 1);
+		bool isFirstAsk = (PlayerPrefs.GetInt("RateLater", 0) == 0);
+		bool isSecondAsk = (PlayerPrefs.GetInt("RateLater", 0) == 1);
 
 		if (AchievementData.GetInt(AchievementType.PLAY_COUNT) >= RemoteCfg.GetInt(RemoteKey.RateAtPlayCount))
 		{
-			if (rate || rate2)
+			if (isFirstAsk || isSecondAsk)
 			{
 				int score = AchievementData.GetInt(AchievementType.GET_SCORE);
-				if (score > RemoteCfg.GetInt(RemoteKey.RateAtScore) && rate || score > RemoteCfg.GetInt(RemoteKey.RateAtSecondScore) && rate2)
+				if (score > RemoteCfg.GetInt(RemoteKey.RateAtScore) && isFirstAsk || score > RemoteCfg.GetInt(RemoteKey.RateAtSecondScore) && isSecondAsk)
 				{
 					UISupport.Instance.ShowPopup("RateUs", 0);
 				}
