@@ -108,7 +108,7 @@ public class RateUs : PopupUI
 	{
 		string app_url = "";
 		string url = "http://play.google.com/store/apps/details?id={0}";
-		app_url = url.Replace("{0}", UnityEngine.Application.identifier);
+		app_url = url.Replace("{0}", Application.identifier);
 		return app_url;
 	}
 
