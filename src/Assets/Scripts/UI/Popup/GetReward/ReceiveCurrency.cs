@@ -208,20 +208,20 @@ public class ReceiveCurrency : PopupUI
 
     void SetValue(Text value, Currency currency, int earn)
     {
-        int val = 0;
+        int amountBefore = 0;
         switch (currency)
         {
             case Currency.LIVE:
-                val = PlayerData.Instance.Live - earn;
-                liveBar.Find("Value").gameObject.GetComponent<Text>().text = val.ToString() + "/" + RemoteCfg.GetInt(RemoteKey.MaxLive).ToString();
+                amountBefore = PlayerData.Instance.Live - earn;
+                liveBar.Find("Value").gameObject.GetComponent<Text>().text = amountBefore.ToString() + "/" + RemoteCfg.GetInt(RemoteKey.MaxLive).ToString();
                 break;
             case Currency.GOLD:
-                val = PlayerData.Instance.Gold - earn;
-                goldBar.Find("Value").gameObject.GetComponent<Text>().text = val.ToString();
+                amountBefore = PlayerData.Instance.Gold - earn;
+                goldBar.Find("Value").gameObject.GetComponent<Text>().text = amountBefore.ToString();
                 break;
             case Currency.DIAMOND:
-                val = PlayerData.Instance.Diamond - earn;
-                diamondBar.Find("Value").gameObject.GetComponent<Text>().text = val.ToString();
+                amountBefore = PlayerData.Instance.Diamond - earn;
+                diamondBar.Find("Value").gameObject.GetComponent<Text>().text = amountBefore.ToString();
                 break;
         }
 
