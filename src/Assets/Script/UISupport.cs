@@ -507,7 +507,7 @@ public class UISupport : MonoBehaviour
 
     public void ShowNoticeMessage(NoticeMessageId messageId)
     {
-        GameObject popup = Instantiate(Resources.Load<GameObject>("Prefabs/Popup/" + "NoticeMessage"), Vector3.zero, Quaternion.identity) as GameObject;
+        GameObject popup = Instantiate(Resources.Load<GameObject>("Prefabs/Popup/" + "NoticeMessage"), Vector3.zero, Quaternion.identity);
         popup.transform.SetParent(popupParent);
         popup.transform.localScale = Vector3.one;
         popup.transform.localPosition = Vector3.zero;
@@ -521,7 +521,7 @@ public class UISupport : MonoBehaviour
 
     public void ShowAchievementNotice(Achievement achievement)
     {
-        GameObject popup = Instantiate(Resources.Load<GameObject>("Prefabs/Popup/" + "AchievementNotice"), Vector3.zero, Quaternion.identity) as GameObject;
+        GameObject popup = Instantiate(Resources.Load<GameObject>("Prefabs/Popup/" + "AchievementNotice"), Vector3.zero, Quaternion.identity);
         popup.transform.SetParent(popupParent);
         popup.transform.localScale = Vector3.one;
         popup.transform.localPosition = Vector3.zero;
@@ -535,7 +535,7 @@ public class UISupport : MonoBehaviour
 
     public void ShowNoticeMessage(string message)
     {
-        GameObject popup = Instantiate(Resources.Load<GameObject>("Prefabs/Popup/" + "NoticeMessage"), Vector3.zero, Quaternion.identity) as GameObject;
+        GameObject popup = Instantiate(Resources.Load<GameObject>("Prefabs/Popup/" + "NoticeMessage"), Vector3.zero, Quaternion.identity);
         popup.transform.SetParent(popupParent);
         popup.transform.localScale = Vector3.one;
         popup.transform.localPosition = Vector3.zero;
@@ -549,7 +549,7 @@ public class UISupport : MonoBehaviour
 
     public void ShowSystemMessage(string message)
     {
-        GameObject popup = Instantiate(Resources.Load<GameObject>("Prefabs/Popup/" + "SystemMessage"), Vector3.zero, Quaternion.identity) as GameObject;
+        GameObject popup = Instantiate(Resources.Load<GameObject>("Prefabs/Popup/" + "SystemMessage"), Vector3.zero, Quaternion.identity);
         popup.transform.SetParent(popupParent);
         popup.transform.localScale = Vector3.one;
         popup.transform.localPosition = Vector3.zero;
@@ -562,7 +562,7 @@ public class UISupport : MonoBehaviour
 
     public void ShowReceiveCurrency(Currency earnType1, int earn1, int count1, Currency earnType2 = Currency.NONE, int earn2 = 0, int count2 = 0)
     {
-        GameObject popup = Instantiate(Resources.Load<GameObject>("Prefabs/Popup/" + "ReceiveCurrency"), Vector3.zero, Quaternion.identity) as GameObject;
+        GameObject popup = Instantiate(Resources.Load<GameObject>("Prefabs/Popup/" + "ReceiveCurrency"), Vector3.zero, Quaternion.identity);
         popup.transform.SetParent(popupParent);
         popup.transform.localScale = Vector3.one;
         popup.transform.localPosition = Vector3.zero;
@@ -575,7 +575,7 @@ public class UISupport : MonoBehaviour
 
     public void ShowReceiveSpecial(Currency earnType, int earnId)
     {
-        GameObject popup = Instantiate(Resources.Load<GameObject>("Prefabs/Popup/" + "ReceiveSpecial"), Vector3.zero, Quaternion.identity) as GameObject;
+        GameObject popup = Instantiate(Resources.Load<GameObject>("Prefabs/Popup/" + "ReceiveSpecial"), Vector3.zero, Quaternion.identity);
         popup.transform.SetParent(popupParent);
         popup.transform.localScale = Vector3.one;
         popup.transform.localPosition = Vector3.zero;
@@ -590,7 +590,7 @@ public class UISupport : MonoBehaviour
     {
         yield return new WaitForSeconds(delay);
 
-        GameObject popup = Instantiate(Resources.Load<GameObject>("Prefabs/Popup/" + name), Vector3.zero, Quaternion.identity) as GameObject;
+        GameObject popup = Instantiate(Resources.Load<GameObject>("Prefabs/Popup/" + name), Vector3.zero, Quaternion.identity);
         popup.transform.SetParent(popupParent);
         popup.transform.SetScale(0f);
 
