@@ -528,7 +528,7 @@ public class AnalyticHelper : MonoBehaviour
 
 
         }
-        param.Add("app", UnityEngine.Application.identifier);
+        param.Add("app", Application.identifier);
         LogEvent("share", param);
     }
 

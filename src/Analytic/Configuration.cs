@@ -43,7 +43,7 @@ public class Configuration : MonoBehaviour
     }
     public static void ScheduleNotification()
     {
-        string uTile = UnityEngine.Application.productName;
+        string uTile = Application.productName;
         string u1 = LocalizationManager.instance.GetString("PUSH_1");
         string u2 = LocalizationManager.instance.GetString("PUSH_2");
         string u3 = LocalizationManager.instance.GetString("PUSH_3");

@@ -1529,9 +1529,9 @@ public class UISupport : MonoBehaviour
     #region Flat Effect
     public Texture2D avatarHolderTex;
 
-    public UnityEngine.UI.Button btnMoreGold;
-    public UnityEngine.UI.Button btnMoreDiamon;
-    public UnityEngine.UI.Button btnMoreLive;
+    public Button btnMoreGold;
+    public Button btnMoreDiamon;
+    public Button btnMoreLive;
 
     public int flatEffectCount = 1;
 
