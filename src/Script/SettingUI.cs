@@ -33,12 +33,12 @@ public class SettingUI : MonoBehaviour
                 if (GSetting.ScreenRatio < 16f / 9)
                 {
                     background.rectTransform.SetAnchor(AnchorPresets.HorStretchMiddle, 0, 0);
-                    background.rectTransform.sizeDelta = new Vector2(0, (float)GSetting.WidthRatio * GSetting.ScreenHeight);
+                    background.rectTransform.sizeDelta = new Vector2(0, GSetting.WidthRatio * GSetting.ScreenHeight);
                 }
                 else
                 {
                     background.rectTransform.SetAnchor(AnchorPresets.VertStretchCenter, 0, 0);
-                    background.rectTransform.sizeDelta = new Vector2(((float)1 / GSetting.WidthRatio * GSetting.ScreenWidth), 0);
+                    background.rectTransform.sizeDelta = new Vector2((1f / GSetting.WidthRatio * GSetting.ScreenWidth), 0);
                 }
             }
             else if (background.type == Image.Type.Sliced)
