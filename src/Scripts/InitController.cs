@@ -228,13 +228,13 @@ public class InitController : MonoBehaviour
                 PlayerData.Instance.FirstLoginTimeInDay = PlayerData.Instance.GetFirstLoginTimeInDay();
             }
 
-            if (PlayerData.Instance.GetVersion() < 3)
+            if (PlayerData.Instance.GetVersion() < PlayerData.PlayerDataVersion)
             {
-                for (int i = PlayerData.Instance.GetVersion() + 1; i <= 3; i++)
+                for (int i = PlayerData.Instance.GetVersion() + 1; i <= PlayerData.PlayerDataVersion; i++)
                 {
                     PlayerData.Instance.UpdateVersion(i);
                 }
-                PlayerPrefs.SetInt("PlayerDataVersion", 3);
+                PlayerPrefs.SetInt("PlayerDataVersion", PlayerData.PlayerDataVersion);
             }
 
             loadedSongData = false;

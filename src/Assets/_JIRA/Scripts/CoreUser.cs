@@ -562,11 +562,11 @@ public class UserEntry {
                 PlayerPrefs.Save();
 
                 PlayerData.Instance.NormalLoad();
-                if (PlayerData.Instance.GetVersion() < 3) {
-                    for (int version = PlayerData.Instance.GetVersion() + 1; version <= 3; version++) {
+                if (PlayerData.Instance.GetVersion() < PlayerData.PlayerDataVersion) {
+                    for (int version = PlayerData.Instance.GetVersion() + 1; version <= PlayerData.PlayerDataVersion; version++) {
                         PlayerData.Instance.UpdateVersion(version);
                     }
-                    PlayerPrefs.SetInt("PlayerDataVersion", 3);
+                    PlayerPrefs.SetInt("PlayerDataVersion", PlayerData.PlayerDataVersion);
                 }
             }
         }
