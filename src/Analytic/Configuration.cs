@@ -43,14 +43,14 @@ public class Configuration : MonoBehaviour
     }
     public static void ScheduleNotification()
     {
-        string uTile = Application.productName;
-        string u1 = LocalizationManager.instance.GetString("PUSH_1");
-        string u2 = LocalizationManager.instance.GetString("PUSH_2");
-        string u3 = LocalizationManager.instance.GetString("PUSH_3");
+        string title = Application.productName;
+        string push1Text = LocalizationManager.instance.GetString("PUSH_1");
+        string push2Text = LocalizationManager.instance.GetString("PUSH_2");
+        string push3Text = LocalizationManager.instance.GetString("PUSH_3");
         UTNotifications.Manager.Instance.CancelAllNotifications();
-        UTNotifications.Manager.Instance.ScheduleNotification(UTNotifications.TimeUtils.DaysToSeconds(1), uTile, u1, 1);
-        UTNotifications.Manager.Instance.ScheduleNotificationRepeating(UTNotifications.TimeUtils.DaysToSeconds(3),UTNotifications.TimeUtils.DaysToSeconds(9), uTile, u2, 2);
-        UTNotifications.Manager.Instance.ScheduleNotificationRepeating(UTNotifications.TimeUtils.DaysToSeconds(6), UTNotifications.TimeUtils.DaysToSeconds(9), uTile, u3, 3);
-        UTNotifications.Manager.Instance.ScheduleNotificationRepeating(UTNotifications.TimeUtils.DaysToSeconds(9), UTNotifications.TimeUtils.DaysToSeconds(9), uTile, u1, 4);
+        UTNotifications.Manager.Instance.ScheduleNotification(UTNotifications.TimeUtils.DaysToSeconds(1), title, push1Text, 1);
+        UTNotifications.Manager.Instance.ScheduleNotificationRepeating(UTNotifications.TimeUtils.DaysToSeconds(3),UTNotifications.TimeUtils.DaysToSeconds(9), title, push2Text, 2);
+        UTNotifications.Manager.Instance.ScheduleNotificationRepeating(UTNotifications.TimeUtils.DaysToSeconds(6), UTNotifications.TimeUtils.DaysToSeconds(9), title, push3Text, 3);
+        UTNotifications.Manager.Instance.ScheduleNotificationRepeating(UTNotifications.TimeUtils.DaysToSeconds(9), UTNotifications.TimeUtils.DaysToSeconds(9), title, push1Text, 4);
     }
 }
