@@ -108,10 +108,10 @@ public class CoreUser : MonoBehaviour{
     public void AuthStateChanged() {
         try {
             if (user == null && FirebaseSDK.instance.auth != null && FirebaseSDK.instance.auth.CurrentUser != null && AccessToken.CurrentAccessToken != null) {
-                bool hasLoginFirst = AchievementData.GetInt(AchievementType.FIRST_CONNECT_SOCIAL) == 0;
+                bool isFirstConnect = AchievementData.GetInt(AchievementType.FIRST_CONNECT_SOCIAL) == 0;
                 user = new UserEntry(FirebaseSDK.instance.auth.CurrentUser, AccessToken.CurrentAccessToken.UserId);
 
-                if (hasLoginFirst) {
+                if (isFirstConnect) {
                     FirebaseSDK.instance.db.Child("Users").Child(user.auId).GetValueAsync().ContinueWithOnMainThread(task => {
                         if (task == null || task.IsFaulted || task.IsCanceled) {
                             if (task != null)
