@@ -144,8 +144,8 @@ public class InitController : MonoBehaviour
                     Debug.LogWarning("Content Song " + (i + 1) + ":" + amaInfo.songName + "," + amaInfo.singer + "," + amaInfo.urlSong + "," + amaInfo.urlContent + "," + amaInfo.lastUpdated);
                     Song newSong = new Song();
                     newSong.Level = i;
-                    string[] strs = amaInfo.urlSong.Split('/');
-                    string songName = strs[strs.Length - 1];
+                    string[] urlParts = amaInfo.urlSong.Split('/');
+                    string songName = urlParts[urlParts.Length - 1];
                     newSong.Path = songName;
                     newSong.ContentPath = amaInfo.urlSong;
                     newSong.Name = newSong.Path.Replace(".mp3", string.Empty).Replace("_", " ");
