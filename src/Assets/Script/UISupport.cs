@@ -868,15 +868,13 @@ public class UISupport : MonoBehaviour
 
     public static String GetAppUrl()
     {
-        string appURL = String.Empty;
         string urlString =
 #if UNITY_IOS
            "http://itunes.apple.com/WebObjects/MZStore.woa/wa/viewContentsUserReviews?type=Purple+Software&id={0}";
 #else
            "http://play.google.com/store/apps/details?id={0}";
 #endif
-        appURL = urlString.Replace("{0}", Application.identifier);
-        return appURL;
+        return urlString.Replace("{0}", Application.identifier);
     }
 
     #region Animation
@@ -1140,8 +1138,7 @@ public class UISupport : MonoBehaviour
 
     public static string GetPersistentPath()
     {
-        string path = Application.persistentDataPath + "/";
-        return path;
+        return Application.persistentDataPath + "/";
     }
 
     public void CopyFile(string sourcePath, string desPath)

@@ -59,13 +59,10 @@ public class ForceUpdate : PopupUI
 
     public static string GetAppUrl()
     {
-        string result = string.Empty;
-
         // 1. Android 
         string androidAppUrlFormat = "http://play.google.com/store/apps/details?id={0}";
 
-        result = androidAppUrlFormat.Replace("{0}", Application.identifier);
-        return result;
+        return androidAppUrlFormat.Replace("{0}", Application.identifier);
     }
 
 }
