@@ -144,8 +144,8 @@ public class InitController : MonoBehaviour
                     Debug.LogWarning("Content Song " + (i + 1) + ":" + amaInfo.songName + "," + amaInfo.singer + "," + amaInfo.urlSong + "," + amaInfo.urlContent + "," + amaInfo.lastUpdated);
                     Song newSong = new Song();
                     newSong.Level = i;
-                    string[] strs = amaInfo.urlSong.Split('/');
-                    string songName = strs[strs.Length - 1];
+                    string[] urlParts = amaInfo.urlSong.Split('/');
+                    string songName = urlParts[urlParts.Length - 1];
                     newSong.Path = songName;
                     newSong.ContentPath = amaInfo.urlSong;
                     newSong.Name = newSong.Path.Replace(".mp3", string.Empty).Replace("_", " ");
@@ -228,13 +228,13 @@ public class InitController : MonoBehaviour
                 PlayerData.Instance.FirstLoginTimeInDay = PlayerData.Instance.GetFirstLoginTimeInDay();
             }
 
-            if (PlayerData.Instance.GetVersion() < 3)
+            if (PlayerData.Instance.GetVersion() < PlayerData.PlayerDataVersion)
             {
-                for (int i = PlayerData.Instance.GetVersion() + 1; i <= 3; i++)
+                for (int i = PlayerData.Instance.GetVersion() + 1; i <= PlayerData.PlayerDataVersion; i++)
                 {
                     PlayerData.Instance.UpdateVersion(i);
                 }
-                PlayerPrefs.SetInt("PlayerDataVersion", 3);
+                PlayerPrefs.SetInt("PlayerDataVersion", PlayerData.PlayerDataVersion);
             }
 
             loadedSongData = false;

@@ -108,10 +108,10 @@ public class CoreUser : MonoBehaviour{
     public void AuthStateChanged() {
         try {
             if (user == null && FirebaseSDK.instance.auth != null && FirebaseSDK.instance.auth.CurrentUser != null && AccessToken.CurrentAccessToken != null) {
-                bool hasLoginFirst = AchievementData.GetInt(AchievementType.FIRST_CONNECT_SOCIAL) == 0;
+                bool isFirstConnect = AchievementData.GetInt(AchievementType.FIRST_CONNECT_SOCIAL) == 0;
                 user = new UserEntry(FirebaseSDK.instance.auth.CurrentUser, AccessToken.CurrentAccessToken.UserId);
 
-                if (hasLoginFirst) {
+                if (isFirstConnect) {
                     FirebaseSDK.instance.db.Child("Users").Child(user.auId).GetValueAsync().ContinueWithOnMainThread(task => {
                         if (task == null || task.IsFaulted || task.IsCanceled) {
                             if (task != null)
@@ -562,11 +562,11 @@ public class UserEntry {
                 PlayerPrefs.Save();
 
                 PlayerData.Instance.NormalLoad();
-                if (PlayerData.Instance.GetVersion() < 3) {
-                    for (int version = PlayerData.Instance.GetVersion() + 1; version <= 3; version++) {
+                if (PlayerData.Instance.GetVersion() < PlayerData.PlayerDataVersion) {
+                    for (int version = PlayerData.Instance.GetVersion() + 1; version <= PlayerData.PlayerDataVersion; version++) {
                         PlayerData.Instance.UpdateVersion(version);
                     }
-                    PlayerPrefs.SetInt("PlayerDataVersion", 3);
+                    PlayerPrefs.SetInt("PlayerDataVersion", PlayerData.PlayerDataVersion);
                 }
             }
         }
