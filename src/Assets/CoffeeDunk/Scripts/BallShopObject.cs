@@ -24,7 +24,7 @@ public class BallShopObject : MonoBehaviour
         imgItem.sprite = HomeController.Instance.uiAtlas.GetSprite(spriteName);
 
         CheckLockItem();
-        LoadArrow();
+        LoadBorder();
     }
 
     public void OnSelect()
@@ -37,7 +37,7 @@ public class BallShopObject : MonoBehaviour
         //lay cac item dang de highlight
         for (int i = 0; i < ShopManager.Instance.allBallItem.Count; i++)
         {
-            ShopManager.Instance.allBallItem[i].LoadArrow();
+            ShopManager.Instance.allBallItem[i].LoadBorder();
         }
 
         ShopManager.Instance.btnBallSelect.gameObject.SetActive(false);
@@ -143,7 +143,7 @@ public class BallShopObject : MonoBehaviour
         }
     }
 
-    public void LoadArrow()
+    public void LoadBorder()
     {
         if (ShopManager.Instance.selectedBallId == itemId)
         {

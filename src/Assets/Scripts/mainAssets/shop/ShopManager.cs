@@ -419,7 +419,7 @@ public class ShopManager : MonoBehaviour
             AchievementData.SetInt(AchievementType.BUY_BALL, AchievementData.GetInt(AchievementType.BUY_BALL) + 1);
             for (int i = 0; i < allBallItem.Count; i++)
             {
-                allBallItem[i].LoadArrow();
+                allBallItem[i].LoadBorder();
             }
 
             foreach (ShopItem item in GSetting.ListShopItem)
@@ -454,7 +454,7 @@ public class ShopManager : MonoBehaviour
         AchievementData.SetInt(AchievementType.BUY_BALL, AchievementData.GetInt(AchievementType.BUY_BALL) + 1);
         for (int i = 0; i < allBallItem.Count; i++)
         {
-            allBallItem[i].LoadArrow();
+            allBallItem[i].LoadBorder();
         }
 
         foreach (ShopItem item in GSetting.ListShopItem)
