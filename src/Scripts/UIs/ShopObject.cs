@@ -144,13 +144,13 @@ public class ShopObject : MonoBehaviour {
 
 
 
-            UnityEngine.Purchasing.Product prodFrois = InAppPurchaser.instance.GetProduct("com.evvezo.pamadr.pk" + itemInfor.Id);
+            UnityEngine.Purchasing.Product product = InAppPurchaser.instance.GetProduct("com.evvezo.pamadr.pk" + itemInfor.Id);
 
 
 
-            if (prodFrois != null) {
+            if (product != null) {
 
-                btnPayUSD.transform.Find("Value").gameObject.GetComponent<Text>().text = prodFrois.metadata.localizedPriceString;
+                btnPayUSD.transform.Find("Value").gameObject.GetComponent<Text>().text = product.metadata.localizedPriceString;
 
             }
 
