@@ -83,17 +83,17 @@ public class PurchaseShop : SettingUI
                 itemIcon.sprite = UISupport.Instance.uiAtlas.GetSprite("diamond");
                 Text name = item.transform.GetChild(1).gameObject.GetComponent<Text>();
                 name.text = GSetting.ListShopItem[i].Name;
-                Button buyBtnMolk = item.transform.GetChild(2).gameObject.GetComponent<Button>();
+                Button buyBtnAds = item.transform.GetChild(2).gameObject.GetComponent<Button>();
                 Button buyBtnIap = item.transform.GetChild(3).gameObject.GetComponent<Button>();
 
                 if (GSetting.ListShopItem[i].PriceType == Currency.ADS)
                 {
-                    buyBtnMolk.gameObject.SetActive(true);
+                    buyBtnAds.gameObject.SetActive(true);
                     buyBtnIap.gameObject.SetActive(false);
                 }
                 else if (GSetting.ListShopItem[i].PriceType == Currency.USD)
                 {
-                    buyBtnMolk.gameObject.SetActive(false);
+                    buyBtnAds.gameObject.SetActive(false);
                     buyBtnIap.gameObject.SetActive(true);
 
                     Text buttonIapText = buyBtnIap.transform.GetChild(0).gameObject.GetComponent<Text>();
