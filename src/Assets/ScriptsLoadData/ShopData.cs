@@ -195,15 +195,15 @@ public class ShopData : MonoBehaviour
 
         for (int j = 0; j < GSetting.ListShopItem.Count; j++)
         {
-            string strIndex = GSetting.ListShopItem[j].Id + ",";
-            strIndex += GSetting.ListShopItem[j].Name + ",";
-            strIndex += GSetting.ListShopItem[j].EarnType.ToString() + ",";
-            strIndex += GSetting.ListShopItem[j].Earn.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
-            strIndex += GSetting.ListShopItem[j].PriceType.ToString() + ",";
-            strIndex += GSetting.ListShopItem[j].Price.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
-            strIndex += GSetting.ListShopItem[j].ShopType.ToString();
+            string row = GSetting.ListShopItem[j].Id + ",";
+            row += GSetting.ListShopItem[j].Name + ",";
+            row += GSetting.ListShopItem[j].EarnType.ToString() + ",";
+            row += GSetting.ListShopItem[j].Earn.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
+            row += GSetting.ListShopItem[j].PriceType.ToString() + ",";
+            row += GSetting.ListShopItem[j].Price.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
+            row += GSetting.ListShopItem[j].ShopType.ToString();
 
-            data_string += strIndex + "\n";
+            data_string += row + "\n";
         }
 
         System.IO.File.WriteAllText(UISupport.GetPersistentPath() + "shopconfig.csv", data_string);
