@@ -360,7 +360,7 @@ public class PremiumShop : SettingUI
                 ShopObject item = shopPrefab.Spawn();
                 item.transform.SetParent(this.shopList.transform);
                 item.transform.SetScale(Vector3.one);
-                item.transform.SetLocalPosition(new Vector3(0f, y - i * (shopItemHeight + 20f), 0f));
+                item.transform.SetLocalPosition(new Vector3(0f, y - i * (shopItemHeight + shopItemDistance), 0f));
 
                 item.itemInfor = this.listItem[i];
                 item.Init(isFreeShop);

@@ -686,7 +686,7 @@ public class ShopManager : MonoBehaviour
                 }
             }
 
-            float listHeight = 215 * GSetting.WidthRatio * (listTreasureItem.Count) + 600 * GSetting.WidthRatio; //(195 + 20)
+            float listHeight = (shopItemHeight + shopItemDistance) * GSetting.WidthRatio * (listTreasureItem.Count) + 600 * GSetting.WidthRatio;
             shopList.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, listHeight);
 
             float firstItemY = (shopList.transform.parent.gameObject.GetComponent<RectTransform>().sizeDelta.y / 2) - listHeight / 2;
@@ -706,7 +706,7 @@ public class ShopManager : MonoBehaviour
 
             allShopItem.Clear();
 
-            float itemHeight = 215 * GSetting.WidthRatio;
+            float itemHeight = (shopItemHeight + shopItemDistance) * GSetting.WidthRatio;
             float titleHeight = titleDistance * GSetting.WidthRatio;
             // > title diamond
             titleDiamond.SetScale(GSetting.WidthRatio);
