@@ -71,7 +71,7 @@ public class PurchaseShop : SettingUI
             for (int i = 0; i < GSetting.ListShopItem.Count; i++)
             {
                 GameObject item = Instantiate<GameObject>(Resources.Load("Prefabs/ShopItem") as GameObject, Vector3.zero, Quaternion.identity);
-                ((Object)item.gameObject).name = "shop_" + i.ToString();
+                item.gameObject.name = "shop_" + i.ToString();
                 item.gameObject.tag = "ShopItem";
                 item.transform.SetParent(contentParent);
                 item.transform.localScale = Vector3.one;
