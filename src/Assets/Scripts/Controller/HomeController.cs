@@ -844,7 +844,7 @@ public class HomeController : MonoBehaviour
 
             if (isCanAdd && middleIndexs[i] >= 0 && middleIndexs[i] <= maxIndex)
             {
-                var song = LoadSongById(middleIndexs[i]);
+                LoadSongById(middleIndexs[i]);
             }
         }
     }
