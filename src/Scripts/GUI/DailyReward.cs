@@ -25,8 +25,8 @@ public class DailyReward : SettingUI
         }
         base.SettingWindow();
 
-        this.btnClaim.onClick.AddListener(new UnityEngine.Events.UnityAction(this.BtnReward_Click));
-        this.btnDoubleReward.onClick.AddListener(new UnityEngine.Events.UnityAction(this.BtnDoubleReward_Click));
+        this.btnClaim.onClick.AddListener(this.BtnReward_Click);
+        this.btnDoubleReward.onClick.AddListener(this.BtnDoubleReward_Click);
 
         for (int i = 0; i < this.giftParent.childCount; i++)
         {

@@ -44,7 +44,7 @@ public class FreeItemShop : SettingUI
 
     public void Init()
     {
-        window.gameObject.SetActive(value: true);
+        window.gameObject.SetActive(true);
 
         LoadContent();
 
