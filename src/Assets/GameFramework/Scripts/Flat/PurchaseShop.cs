@@ -71,7 +71,7 @@ public class PurchaseShop : SettingUI
             for (int i = 0; i < GSetting.ListShopItem.Count; i++)
             {
                 GameObject item = Instantiate<GameObject>(Resources.Load("Prefabs/ShopItem") as GameObject, Vector3.zero, Quaternion.identity);
-                ((Object)item.gameObject).name = "shop_" + i.ToString();
+                item.gameObject.name = "shop_" + i.ToString();
                 item.gameObject.tag = "ShopItem";
                 item.transform.SetParent(contentParent);
                 item.transform.localScale = Vector3.one;
@@ -83,17 +83,17 @@ public class PurchaseShop : SettingUI
                 itemIcon.sprite = UISupport.Instance.uiAtlas.GetSprite("diamond");
                 Text name = item.transform.GetChild(1).gameObject.GetComponent<Text>();
                 name.text = GSetting.ListShopItem[i].Name;
-                Button buyBtnMolk = item.transform.GetChild(2).gameObject.GetComponent<Button>();
+                Button buyBtnAds = item.transform.GetChild(2).gameObject.GetComponent<Button>();
                 Button buyBtnIap = item.transform.GetChild(3).gameObject.GetComponent<Button>();
 
                 if (GSetting.ListShopItem[i].PriceType == Currency.ADS)
                 {
-                    buyBtnMolk.gameObject.SetActive(true);
+                    buyBtnAds.gameObject.SetActive(true);
                     buyBtnIap.gameObject.SetActive(false);
                 }
                 else if (GSetting.ListShopItem[i].PriceType == Currency.USD)
                 {
-                    buyBtnMolk.gameObject.SetActive(false);
+                    buyBtnAds.gameObject.SetActive(false);
                     buyBtnIap.gameObject.SetActive(true);
 
                     Text buttonIapText = buyBtnIap.transform.GetChild(0).gameObject.GetComponent<Text>();
