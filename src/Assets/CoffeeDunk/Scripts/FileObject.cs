@@ -49,17 +49,17 @@ public class FileObject : MonoBehaviour
 
 
         imgBackground.sprite = UISupport.Instance.uiAtlas.GetSprite("btn_unlocked");
-        string tmpName = itemInfor.Name;
-        if (tmpName.Length > 20)
+        string displayName = itemInfor.Name;
+        if (displayName.Length > 20)
         {
-            tmpName = tmpName.Remove(20, tmpName.Length - 20);
-            tmpName += "...";
+            displayName = displayName.Remove(20, displayName.Length - 20);
+            displayName += "...";
         }
         else
         {
-            tmpName = itemInfor.Name;
+            displayName = itemInfor.Name;
         }
-        lbName.text = tmpName;
+        lbName.text = displayName;
 
     }
 
@@ -78,18 +78,18 @@ public class FileObject : MonoBehaviour
                 if (!string.IsNullOrEmpty(PlayerData.Instance.CurrentFolderPath))
                 {
                     var uri = new System.Uri(PlayerData.Instance.CurrentFolderPath);
-                    string tmpNewPath = uri.LocalPath;
-                    if (!tmpNewPath.Contains("file://"))
+                    string folderPath = uri.LocalPath;
+                    if (!folderPath.Contains("file://"))
                     {
-                        tmpNewPath = tmpNewPath.Replace("file://", string.Empty);
+                        folderPath = folderPath.Replace("file://", string.Empty);
                     }
 
-                    if (tmpNewPath[tmpNewPath.Length - 1].ToString() != "/")
+                    if (folderPath[folderPath.Length - 1].ToString() != "/")
                     {
-                        tmpNewPath += "/";
+                        folderPath += "/";
                     }
 
-                    PlayerData.Instance.SetCurrentFolderPath(tmpNewPath);
+                    PlayerData.Instance.SetCurrentFolderPath(folderPath);
                     FileSelector.Instance.LoadFolder();
                 }
             }
