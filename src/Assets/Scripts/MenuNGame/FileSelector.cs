@@ -231,7 +231,7 @@ public class FileSelector : SettingUI
 
     private void CreateAllItem()
     {
-        Vector3 newVector = Vector3.zero;
+        Vector3 contentPos = Vector3.zero;
         float newHeight = (allFileObjectItems.Count + 1) * stepY + 300;
         if (newHeight < 1378f)
         {
@@ -239,13 +239,13 @@ public class FileSelector : SettingUI
         }
         else
         {
-            newVector.y = -(newHeight - 1378f) / 2;
+            contentPos.y = -(newHeight - 1378f) / 2;
         }
 
         contentParent.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, newHeight);
         title.SetLocalPosition(new Vector3(0, newHeight / 2 - titleDistance, 0));
 
-        contentParent.transform.localPosition = newVector;
+        contentParent.transform.localPosition = contentPos;
 
         for (int i = 0; i < allFileObjectItems.Count; i++)
         {
