@@ -119,7 +119,7 @@ public class ImportMusic : PopupUI
         }
         else
         {
-            song.Name = song.Name = FileSelector.Instance.selectedSong;
+            song.Name = FileSelector.Instance.selectedSong;
         }
         song.Path = FileSelector.Instance.selectedSongPath;
         song.Version = 1;
