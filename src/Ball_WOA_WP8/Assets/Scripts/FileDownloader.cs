@@ -149,16 +149,16 @@ public class FileDownloader : MonoBehaviour {
                 {
                     if (GSetting.ListSongOnline != null && GSetting.ListSongOnline.Count > 0)
                     {
-                        bool check = false;
+                        bool isLatestVersion = false;
                         for (int i = 0; i < GSetting.ListSongOnline.Count; i++)
                         {
                             if (GSetting.ListSongOnline[i].Path == GSetting.ListSong[index].Path && GSetting.ListSongOnline[i].Version == GSetting.ListSong[index].Version)
                             {
-                                check = true;
+                                isLatestVersion = true;
                                 break;
                             }
                         }
-                        if (check)
+                        if (isLatestVersion)
                         {
                             UISupport.Instance.LoadResourceDone();
                         }
@@ -406,7 +406,7 @@ public class FileDownloader : MonoBehaviour {
 					}
 					for (int i = 0; i < GSetting.ListSong.Count; i++) 
 					{
-						bool check = true;
+						bool isNewSong = true;
 						foreach (string item in listOldVersion) 
 						{
 							if(item.StartsWith((GSetting.ListSong[i].Path+"|")))
@@ -420,11 +420,11 @@ public class FileDownloader : MonoBehaviour {
 								{
 									Debug.Log(ex.Message);
 								}
-								check = false;
+								isNewSong = false;
 								break;
 							}
 						}
-						if(check)
+						if(isNewSong)
 						{
 							GSetting.ListSong[i].Version = 0;
 						}
@@ -444,37 +444,37 @@ public class FileDownloader : MonoBehaviour {
 					{
                         JSONObject json = new JSONObject(RemoteCfg.GetString(RemoteKey.NoteEvent));
                         JSONObject earn = json[2].GetField("earn");
-						string song = string.Empty;
-						int count = (int)json[2].GetField("count").f;;
+						string eventSongPath = string.Empty;
+						int notePrice = (int)json[2].GetField("count").f;;
 						for (int i = 0; i < earn.Count; i++) 
 						{
 							if(earn[i].GetField("earnType").str == "SONG")
 							{
-								song = earn[i].GetField("earn").str;
+								eventSongPath = earn[i].GetField("earn").str;
 								break;
 							}
 						}
-						bool checkSong = true;
+						bool isNewEventSong = true;
 						foreach (Song item in GSetting.ListSong)
 						{
-							if(item.Path == song)
+							if(item.Path == eventSongPath)
 							{
-								checkSong = false;
+								isNewEventSong = false;
 								break;
 							}
 						}
-						if(song != string.Empty && checkSong)
+						if(eventSongPath != string.Empty && isNewEventSong)
 						{
                             JSONObject jsonSong = new JSONObject(RemoteCfg.GetString(RemoteKey.SongEvent));
 							for (int i = 0; i < jsonSong.Count; i++) 
 							{
-								if(jsonSong[i].GetField("path").str == song)
+								if(jsonSong[i].GetField("path").str == eventSongPath)
 								{
 									Song songEvent = new Song();
 									songEvent.Name = jsonSong[i].GetField("name").str;
-									songEvent.Path = song;
+									songEvent.Path = eventSongPath;
 									songEvent.PriceType = Currency.NOTE;
-									songEvent.Price = count;
+									songEvent.Price = notePrice;
 									GSetting.ListSong.Insert(0,songEvent);
 								}
 							}
