@@ -356,8 +356,7 @@ public class FileDownloader : MonoBehaviour {
 	}
 	public static string LocalPath(int index, string ext )
 	{
-		string path = Application.persistentDataPath + "/Songs/"+ GSetting.ListSong[index].Path.Replace(mp3Ext, string.Empty) + ext;
-		return path;
+		return Application.persistentDataPath + "/Songs/"+ GSetting.ListSong[index].Path.Replace(mp3Ext, string.Empty) + ext;
 	}
 
 	IEnumerator GetListSongOnline()
@@ -445,7 +444,7 @@ public class FileDownloader : MonoBehaviour {
                         JSONObject json = new JSONObject(RemoteCfg.GetString(RemoteKey.NoteEvent));
                         JSONObject earn = json[2].GetField("earn");
 						string eventSongPath = string.Empty;
-						int notePrice = (int)json[2].GetField("count").f;;
+						int notePrice = (int)json[2].GetField("count").f;
 						for (int i = 0; i < earn.Count; i++) 
 						{
 							if(earn[i].GetField("earnType").str == "SONG")
@@ -641,10 +640,6 @@ public class FileDownloader : MonoBehaviour {
 	
 	public static string GetPersistentPath()
 	{
-		string path = Application.persistentDataPath + "/";
-
-		path = Application.persistentDataPath + "/";
-		
-		return path;
+		return Application.persistentDataPath + "/";
 	}
 }
