@@ -342,17 +342,17 @@ public class FileDownloader : MonoBehaviour {
             path = RemoteCfg.GetJson(RemoteKey.SongPath).GetField("2").str;
 		else if(Instance.retryTime > 6 && Instance.retryTime <=9)
             path = RemoteCfg.GetJson(RemoteKey.SongPath).GetField("3").str;
-		string _path = string.Empty;
+		string url = string.Empty;
 		switch(type)
 		{
 			case mp3Ext:
-				_path = path + GSetting.ListSong[index].Path.Replace(mp3Ext, string.Empty) + mp3Ext;
+				url = path + GSetting.ListSong[index].Path.Replace(mp3Ext, string.Empty) + mp3Ext;
 			break;
 			case binExt:
-				_path = path + GSetting.ListSong[index].Path.Replace(mp3Ext, string.Empty) + binExt;
+				url = path + GSetting.ListSong[index].Path.Replace(mp3Ext, string.Empty) + binExt;
 			break;
 		}
-		return _path;
+		return url;
 	}
 	public static string LocalPath(int index, string ext )
 	{
