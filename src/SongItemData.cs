@@ -165,7 +165,7 @@ public class SongItemData : MonoBehaviour
     {
         try
         {
-            string csvConfigTxt = (Resources.Load (("songconfig.csv").Replace(".csv", String.Empty), typeof(TextAsset)) as TextAsset).text;
+            string csvConfigTxt = (Resources.Load (GSetting.SONG_CONFIG_FILE.Replace(".csv", String.Empty), typeof(TextAsset)) as TextAsset).text;
             System.IO.File.WriteAllText(System.IO.Path.Combine(Application.persistentDataPath, "songconfig.csv"), csvConfigTxt);
         }
         catch (Exception e)
@@ -176,7 +176,7 @@ public class SongItemData : MonoBehaviour
 
     public List<Song> LoadDefaultData()
     {
-        string csvConfigTxt = (Resources.Load (("songconfig.csv").Replace(".csv", String.Empty), typeof(TextAsset)) as TextAsset).text;
+        string csvConfigTxt = (Resources.Load (GSetting.SONG_CONFIG_FILE.Replace(".csv", String.Empty), typeof(TextAsset)) as TextAsset).text;
 
         string[] lines = csvConfigTxt.Split('\n');
         List<Song> listSong = new List<Song>();
