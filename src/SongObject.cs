@@ -154,16 +154,16 @@ public class SongObject : MonoBehaviour {
 			songName.gameObject.SetActive (true);
 			btnFacebookLogin.gameObject.SetActive(false);
 
-			int tmpId = GSetting.ListSong.IndexOf(songInfor) + 1;
+			int songNumber = GSetting.ListSong.IndexOf(songInfor) + 1;
 			if (PlayerData.Instance.UnlockedEventSong.Count > 0) {
-				tmpId -= PlayerData.Instance.UnlockedEventSong.Count;
+				songNumber -= PlayerData.Instance.UnlockedEventSong.Count;
 			}
 			if (GSetting.isEventNote && AchievementData.GetInt (AchievementType.NOTE_EVENT_EARN) < 3) {
-				tmpId--;
+				songNumber--;
 			}
 
-			if (tmpId > 0) {
-				songIdCount.text = tmpId.ToString();
+			if (songNumber > 0) {
+				songIdCount.text = songNumber.ToString();
 			} else {
 				songIdCount.text = string.Empty;
 			}
@@ -213,9 +213,9 @@ public class SongObject : MonoBehaviour {
 				starsTransform.gameObject.SetActive (true);
 
 				SongScore score = null;
-				foreach (SongScore tmpScore in PlayerData.Instance.ListSongScore) {
-					if (tmpScore.Path == songInfor.Path) {
-						score = tmpScore;
+				foreach (SongScore songScore in PlayerData.Instance.ListSongScore) {
+					if (songScore.Path == songInfor.Path) {
+						score = songScore;
 						break;
 					}
 				}
@@ -293,9 +293,9 @@ public class SongObject : MonoBehaviour {
 						stars [2].sprite = UISupport.Instance.uiAtlas.GetSprite ("star_home_gray");
 
 						SongScore score = null;
-						foreach (SongScore tmpScore in PlayerData.Instance.ListSongScore) {
-							if (tmpScore.Path == songInfor.Path) {
-								score = tmpScore;
+						foreach (SongScore songScore in PlayerData.Instance.ListSongScore) {
+							if (songScore.Path == songInfor.Path) {
+								score = songScore;
 								break;
 							}
 						}
@@ -536,8 +536,8 @@ public class SongObject : MonoBehaviour {
 
 		txtRemainTime = transform.Find ("ObjNoteEvent").Find ("Time").gameObject.GetComponent<Text>();
 
-		int tmpTime = (int)(GSetting.NoteEventEndTime - PlayerData.DTimeToUTime (System.DateTime.Now));
-		int days = tmpTime / 86400;
+		int remainTime = (int)(GSetting.NoteEventEndTime - PlayerData.DTimeToUTime (System.DateTime.Now));
+		int days = remainTime / 86400;
 
 		if (days >= 2) {
 			txtRemainTime.text = days.ToString () + " " + LocalizationManager.instance.GetString ("DaysLeft");
