@@ -358,9 +358,7 @@ public class SongObject : MonoBehaviour {
 					btnRanking.gameObject.SetActive (false);
 				}
 			}
-			string name = songInfor.Name;
-
-			songName.text = name;
+			songName.text = songInfor.Name;
 		} else if(objectType == 1)
 		{
 			Color activeColor = Color.white;
