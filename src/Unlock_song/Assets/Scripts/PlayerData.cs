@@ -499,10 +499,10 @@ public class PlayerData : MonoBehaviour
                     List<string> convert = new List<string>();
                     for (int i = 0; i < UnlockedLevel.Count; i++)
                     {
-                        int level = SongItemData.Instance.GetIndexByLevel(int.Parse(UnlockedLevel[i]));
-                        if (!convert.Contains(GSetting.ListSong[level].Path))
+                        int index = SongItemData.Instance.GetIndexByLevel(int.Parse(UnlockedLevel[i]));
+                        if (!convert.Contains(GSetting.ListSong[index].Path))
                         {
-                            convert.Add(GSetting.ListSong[level].Path);
+                            convert.Add(GSetting.ListSong[index].Path);
                         }
                     }
                     UnlockedLevel.Clear();
@@ -538,10 +538,10 @@ public class PlayerData : MonoBehaviour
                 }
                 case 2:
                 {
-                    int song = PlayerPrefs.GetInt("LastSongId", 0);
+                    int lastSongLevel = PlayerPrefs.GetInt("LastSongId", 0);
                     foreach (var item in GSetting.ListSong)
                     {
-                        if (item.Level == song)
+                        if (item.Level == lastSongLevel)
                         {
                             PlayerPrefs.SetString("LastSongId", item.Path);
                             break;
