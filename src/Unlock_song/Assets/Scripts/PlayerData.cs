@@ -900,12 +900,12 @@ public class PlayerData : MonoBehaviour
         Debug.Log("UnlockedEventSong = " + result);
         if (result.Length >= 1)
         {
-            string[] eventNote = result.Split('|');
-            if (eventNote.Length >= 1)
+            string[] eventSongArray = result.Split('|');
+            if (eventSongArray.Length >= 1)
             {
-                for (int i = 0; i < eventNote.Length; i++)
+                for (int i = 0; i < eventSongArray.Length; i++)
                 {
-                    string[] element = eventNote[i].Split(',');
+                    string[] element = eventSongArray[i].Split(',');
                     Song song = GetEventSong(element[1]);
                     song.Version = int.Parse(element[2]);
                     UnlockedEventSong.Add(song);
@@ -1191,12 +1191,12 @@ public class PlayerData : MonoBehaviour
         Debug.Log("UnlockedRAchievement = " + result);
         if (result.Length >= 1)
         {
-            string[] roadArray = result.Split('|');
-            if (roadArray.Length >= 1)
+            string[] achievementArray = result.Split('|');
+            if (achievementArray.Length >= 1)
             {
-                for (int i = 0; i < roadArray.Length; i++)
+                for (int i = 0; i < achievementArray.Length; i++)
                 {
-                    UnlockedAchievement.Add(int.Parse(roadArray[i]));
+                    UnlockedAchievement.Add(int.Parse(achievementArray[i]));
                 }
             }
         }
@@ -1241,12 +1241,12 @@ public class PlayerData : MonoBehaviour
         Debug.Log("ReceivedRAchievement = " + result);
         if (result.Length >= 1)
         {
-            string[] roadArray = result.Split('|');
-            if (roadArray.Length >= 1)
+            string[] achievementArray = result.Split('|');
+            if (achievementArray.Length >= 1)
             {
-                for (int i = 0; i < roadArray.Length; i++)
+                for (int i = 0; i < achievementArray.Length; i++)
                 {
-                    ReceivedAchievement.Add(int.Parse(roadArray[i]));
+                    ReceivedAchievement.Add(int.Parse(achievementArray[i]));
                 }
             }
         }
