@@ -1505,17 +1505,17 @@ public class PlayerData : MonoBehaviour
     public List<SongScore> GetSongScore()
     {
         List<SongScore> result = new List<SongScore>();
-        string write = PlayerPrefs.GetString("SongScore");
-        if (write == string.Empty || write == null)
+        string savedScores = PlayerPrefs.GetString("SongScore");
+        if (savedScores == string.Empty || savedScores == null)
         {
             return result;
         }
-        string[] tmp = write.Split('|');
-        if (tmp.Length >= 1)
+        string[] scoreArray = savedScores.Split('|');
+        if (scoreArray.Length >= 1)
         {
-            for (int i = 0; i < tmp.Length; i++)
+            for (int i = 0; i < scoreArray.Length; i++)
             {
-                string[] element = tmp[i].Split(',');
+                string[] element = scoreArray[i].Split(',');
                 SongScore item = new SongScore();
                 item.Path = element[0];
                 item.Percent = float.Parse(element[1], System.Globalization.CultureInfo.InvariantCulture);
@@ -1531,17 +1531,17 @@ public class PlayerData : MonoBehaviour
     public List<SongScore> GetSongScoreByStringName(string name)
     {
         List<SongScore> result = new List<SongScore>();
-        string write = PlayerPrefs.GetString(name, String.Empty);
-        if (write == string.Empty || write == null)
+        string savedScores = PlayerPrefs.GetString(name, String.Empty);
+        if (savedScores == string.Empty || savedScores == null)
         {
             return result;
         }
-        string[] tmp = write.Split('|');
-        if (tmp.Length >= 1)
+        string[] scoreArray = savedScores.Split('|');
+        if (scoreArray.Length >= 1)
         {
-            for (int i = 0; i < tmp.Length; i++)
+            for (int i = 0; i < scoreArray.Length; i++)
             {
-                string[] element = tmp[i].Split(',');
+                string[] element = scoreArray[i].Split(',');
                 SongScore item = new SongScore();
                 item.Path = element[0];
                 item.Percent = float.Parse(element[1], System.Globalization.CultureInfo.InvariantCulture);
