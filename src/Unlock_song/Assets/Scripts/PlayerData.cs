@@ -1380,8 +1380,7 @@ public class PlayerData : MonoBehaviour
     public Language GetLanguage()
     {
         int value = PlayerPrefs.GetInt("Language", 0);
-        Language lang = (Language) Enum.ToObject(typeof(Language), value);
-        return lang;
+        return (Language) Enum.ToObject(typeof(Language), value);
     }
     #endregion
 
@@ -1663,9 +1662,7 @@ public class PlayerData : MonoBehaviour
     /// </summary>
     public string GetLastSongId()
     {
-        string id = PlayerPrefs.GetString("LastSongId", string.Empty);
-
-        return id;
+        return PlayerPrefs.GetString("LastSongId", string.Empty);
     }
 
     #endregion
@@ -1691,9 +1688,7 @@ public class PlayerData : MonoBehaviour
     /// </summary>
     public string GetCurrentFolderPath()
     {
-        string path = PlayerPrefs.GetString("CurrentFolderPath", UISupport.GetPersistentPath());
-
-        return path;
+        return PlayerPrefs.GetString("CurrentFolderPath", UISupport.GetPersistentPath());
     }
 
     #endregion
