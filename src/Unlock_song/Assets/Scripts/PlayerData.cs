@@ -2088,7 +2088,6 @@ public class PlayerData : MonoBehaviour
         else // normal case
         {
             List<Song> listNewSong = new List<Song>();
-            bool isNewSong = true;
             for(int i = 0; i < listSongUnlocked.Count; i ++) // get list song that new
             {
                 bool added = false;
@@ -2103,7 +2102,6 @@ public class PlayerData : MonoBehaviour
                 if(!added)
                 {
                     listNewSong.Add(listSongUnlocked[i]);
-                    isNewSong = false;
                 }
             }
              
