@@ -499,10 +499,10 @@ public class PlayerData : MonoBehaviour
                     List<string> convert = new List<string>();
                     for (int i = 0; i < UnlockedLevel.Count; i++)
                     {
-                        int level = SongItemData.Instance.GetIndexByLevel(int.Parse(UnlockedLevel[i]));
-                        if (!convert.Contains(GSetting.ListSong[level].Path))
+                        int index = SongItemData.Instance.GetIndexByLevel(int.Parse(UnlockedLevel[i]));
+                        if (!convert.Contains(GSetting.ListSong[index].Path))
                         {
-                            convert.Add(GSetting.ListSong[level].Path);
+                            convert.Add(GSetting.ListSong[index].Path);
                         }
                     }
                     UnlockedLevel.Clear();
@@ -538,10 +538,10 @@ public class PlayerData : MonoBehaviour
                 }
                 case 2:
                 {
-                    int song = PlayerPrefs.GetInt("LastSongId", 0);
+                    int lastSongLevel = PlayerPrefs.GetInt("LastSongId", 0);
                     foreach (var item in GSetting.ListSong)
                     {
-                        if (item.Level == song)
+                        if (item.Level == lastSongLevel)
                         {
                             PlayerPrefs.SetString("LastSongId", item.Path);
                             break;
@@ -900,12 +900,12 @@ public class PlayerData : MonoBehaviour
         Debug.Log("UnlockedEventSong = " + result);
         if (result.Length >= 1)
         {
-            string[] eventNote = result.Split('|');
-            if (eventNote.Length >= 1)
+            string[] eventSongArray = result.Split('|');
+            if (eventSongArray.Length >= 1)
             {
-                for (int i = 0; i < eventNote.Length; i++)
+                for (int i = 0; i < eventSongArray.Length; i++)
                 {
-                    string[] element = eventNote[i].Split(',');
+                    string[] element = eventSongArray[i].Split(',');
                     Song song = GetEventSong(element[1]);
                     song.Version = int.Parse(element[2]);
                     UnlockedEventSong.Add(song);
@@ -1191,12 +1191,12 @@ public class PlayerData : MonoBehaviour
         Debug.Log("UnlockedRAchievement = " + result);
         if (result.Length >= 1)
         {
-            string[] roadArray = result.Split('|');
-            if (roadArray.Length >= 1)
+            string[] achievementArray = result.Split('|');
+            if (achievementArray.Length >= 1)
             {
-                for (int i = 0; i < roadArray.Length; i++)
+                for (int i = 0; i < achievementArray.Length; i++)
                 {
-                    UnlockedAchievement.Add(int.Parse(roadArray[i]));
+                    UnlockedAchievement.Add(int.Parse(achievementArray[i]));
                 }
             }
         }
@@ -1241,12 +1241,12 @@ public class PlayerData : MonoBehaviour
         Debug.Log("ReceivedRAchievement = " + result);
         if (result.Length >= 1)
         {
-            string[] roadArray = result.Split('|');
-            if (roadArray.Length >= 1)
+            string[] achievementArray = result.Split('|');
+            if (achievementArray.Length >= 1)
             {
-                for (int i = 0; i < roadArray.Length; i++)
+                for (int i = 0; i < achievementArray.Length; i++)
                 {
-                    ReceivedAchievement.Add(int.Parse(roadArray[i]));
+                    ReceivedAchievement.Add(int.Parse(achievementArray[i]));
                 }
             }
         }
@@ -1380,8 +1380,7 @@ public class PlayerData : MonoBehaviour
     public Language GetLanguage()
     {
         int value = PlayerPrefs.GetInt("Language", 0);
-        Language lang = (Language) Enum.ToObject(typeof(Language), value);
-        return lang;
+        return (Language) Enum.ToObject(typeof(Language), value);
     }
     #endregion
 
@@ -1505,17 +1504,17 @@ public class PlayerData : MonoBehaviour
     public List<SongScore> GetSongScore()
     {
         List<SongScore> result = new List<SongScore>();
-        string write = PlayerPrefs.GetString("SongScore");
-        if (write == string.Empty || write == null)
+        string savedScores = PlayerPrefs.GetString("SongScore");
+        if (savedScores == string.Empty || savedScores == null)
         {
             return result;
         }
-        string[] tmp = write.Split('|');
-        if (tmp.Length >= 1)
+        string[] scoreArray = savedScores.Split('|');
+        if (scoreArray.Length >= 1)
         {
-            for (int i = 0; i < tmp.Length; i++)
+            for (int i = 0; i < scoreArray.Length; i++)
             {
-                string[] element = tmp[i].Split(',');
+                string[] element = scoreArray[i].Split(',');
                 SongScore item = new SongScore();
                 item.Path = element[0];
                 item.Percent = float.Parse(element[1], System.Globalization.CultureInfo.InvariantCulture);
@@ -1531,17 +1530,17 @@ public class PlayerData : MonoBehaviour
     public List<SongScore> GetSongScoreByStringName(string name)
     {
         List<SongScore> result = new List<SongScore>();
-        string write = PlayerPrefs.GetString(name, String.Empty);
-        if (write == string.Empty || write == null)
+        string savedScores = PlayerPrefs.GetString(name, String.Empty);
+        if (savedScores == string.Empty || savedScores == null)
         {
             return result;
         }
-        string[] tmp = write.Split('|');
-        if (tmp.Length >= 1)
+        string[] scoreArray = savedScores.Split('|');
+        if (scoreArray.Length >= 1)
         {
-            for (int i = 0; i < tmp.Length; i++)
+            for (int i = 0; i < scoreArray.Length; i++)
             {
-                string[] element = tmp[i].Split(',');
+                string[] element = scoreArray[i].Split(',');
                 SongScore item = new SongScore();
                 item.Path = element[0];
                 item.Percent = float.Parse(element[1], System.Globalization.CultureInfo.InvariantCulture);
@@ -1663,9 +1662,7 @@ public class PlayerData : MonoBehaviour
     /// </summary>
     public string GetLastSongId()
     {
-        string id = PlayerPrefs.GetString("LastSongId", string.Empty);
-
-        return id;
+        return PlayerPrefs.GetString("LastSongId", string.Empty);
     }
 
     #endregion
@@ -1691,9 +1688,7 @@ public class PlayerData : MonoBehaviour
     /// </summary>
     public string GetCurrentFolderPath()
     {
-        string path = PlayerPrefs.GetString("CurrentFolderPath", UISupport.GetPersistentPath());
-
-        return path;
+        return PlayerPrefs.GetString("CurrentFolderPath", UISupport.GetPersistentPath());
     }
 
     #endregion
@@ -2093,7 +2088,6 @@ public class PlayerData : MonoBehaviour
         else // normal case
         {
             List<Song> listNewSong = new List<Song>();
-            bool isNewSong = true;
             for(int i = 0; i < listSongUnlocked.Count; i ++) // get list song that new
             {
                 bool added = false;
@@ -2108,7 +2102,6 @@ public class PlayerData : MonoBehaviour
                 if(!added)
                 {
                     listNewSong.Add(listSongUnlocked[i]);
-                    isNewSong = false;
                 }
             }
              
