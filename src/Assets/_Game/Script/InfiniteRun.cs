@@ -1831,8 +1831,8 @@ public partial class InfiniteRun : MonoBehaviour
     {
 
         CurvyGenerator gen = mGenerators[mCurrentGen++];
-        int num = TrackSpline.ControlPointCount - HeadCP - 1;
-        updateSectionGenerator(gen, num - SectionCPCount, num);
+        int endCP = TrackSpline.ControlPointCount - HeadCP - 1;
+        updateSectionGenerator(gen, endCP - SectionCPCount, endCP);
         if (mCurrentGen == Sections)
         {
             mCurrentGen = 0;
