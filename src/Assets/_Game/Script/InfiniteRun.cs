@@ -248,11 +248,11 @@ public partial class InfiniteRun : MonoBehaviour
 
         try
         {
-            float lastLocationEasy = float.Parse(dataTrapNormal[dataTrapNormal.Count - 1].Split('|')[0]);
-            float endpositiontemp = lastLocationEasy * speedDefault + initPosition;
+            float lastTimeNormal = float.Parse(dataTrapNormal[dataTrapNormal.Count - 1].Split('|')[0]);
+            float endpositiontemp = lastTimeNormal * speedDefault + initPosition;
             if (endpositiontemp > endPosition)
             {
-                GSetting.SongLength = lastLocationEasy;
+                GSetting.SongLength = lastTimeNormal;
                 endPosition = endpositiontemp;
             }
         }
@@ -262,11 +262,11 @@ public partial class InfiniteRun : MonoBehaviour
         }
         try
         {
-            float lastLocationEasy = float.Parse(dataTrapAdvance[dataTrapAdvance.Count - 1].Split('|')[0]);
-            float endpositiontemp = lastLocationEasy * speedDefault + initPosition;
+            float lastTimeAdvance = float.Parse(dataTrapAdvance[dataTrapAdvance.Count - 1].Split('|')[0]);
+            float endpositiontemp = lastTimeAdvance * speedDefault + initPosition;
             if (endpositiontemp > endPosition)
             {
-                GSetting.SongLength = lastLocationEasy;
+                GSetting.SongLength = lastTimeAdvance;
                 endPosition = endpositiontemp;
             }
         }
