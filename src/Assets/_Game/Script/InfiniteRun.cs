@@ -392,8 +392,8 @@ public partial class InfiniteRun : MonoBehaviour
             else
             {
 
-                float distance2 = continueBonusDistance / Controller.Speed;
-                positionTimer = ListSplineSettings[currentId].StartTime / (1 + speedIncrease * currSpeedStep) + distance2;
+                float bonusTime = continueBonusDistance / Controller.Speed;
+                positionTimer = ListSplineSettings[currentId].StartTime / (1 + speedIncrease * currSpeedStep) + bonusTime;
                 currPosition = initPosition + Controller.Speed * positionTimer;
                 for (int i = 0; i < listObstasclePos.Count; i++)
                 {
@@ -404,7 +404,7 @@ public partial class InfiniteRun : MonoBehaviour
                     }
                 }
 
-                Controller.Position = distance2 * Controller.Speed;
+                Controller.Position = bonusTime * Controller.Speed;
                 Vector3 point = ListSplines[currentId].InterpolateByDistance(Controller.Position);
                 float tf = ListSplines[currentId].GetNearestPointTF(point);
                 Quaternion rotation = ListSplines[currentId].GetOrientationFast(tf);
