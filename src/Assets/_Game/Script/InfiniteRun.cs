@@ -1272,7 +1272,7 @@ public partial class InfiniteRun : MonoBehaviour
     #endregion
 
     #region Jump
-    private CSplinePoint GetCSplinePoint(bool isCheck, float distance, int roadType)
+    private CSplinePoint GetCSplinePoint(bool isRightSide, float distance, int roadType)
     {
         CSplinePoint point = new CSplinePoint();
         point.distance = distance;
@@ -1302,7 +1302,7 @@ public partial class InfiniteRun : MonoBehaviour
             point.rotation = ListSplines[currentId].GetOrientationFast(tf);
         }
         point.roadType = roadType;
-        point.isRightSide = isCheck;
+        point.isRightSide = isRightSide;
         return point;
     }
 
