@@ -1325,14 +1325,14 @@ public partial class InfiniteRun : MonoBehaviour
 
     CSplinePoint GetStartPoint(CurvySpline spline)
     {
-        CSplinePoint temp = new CSplinePoint();
+        CSplinePoint startPoint = new CSplinePoint();
         Vector3 point = spline.InterpolateByDistance(0);//Get trap position
         float tf = spline.GetNearestPointTF(point);//Get trap position TF
         Quaternion rotation = spline.GetOrientationFast(tf);//Get Trap Rotation
-        temp.position = point;
-        temp.rotation = rotation;
-        temp.distance = 0;
-        return temp;
+        startPoint.position = point;
+        startPoint.rotation = rotation;
+        startPoint.distance = 0;
+        return startPoint;
     }
 
     public void SwitchSpline()
