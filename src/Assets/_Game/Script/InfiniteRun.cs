@@ -521,16 +521,12 @@ public partial class InfiniteRun : MonoBehaviour
         Controller.Speed = speedDefault * (1 + currSpeedStep * speedIncrease);
         float t = 0;
         Color tempColor = Color.black;
-        var colorTemp = tempColor;
-        colorTemp.a = 0;
-        tempColor = colorTemp;
+        tempColor.a = 0;
         roundSupport.color = tempColor;
         while (t < 1.0f)
         {
             t += Time.deltaTime / timer;
-            var color2 = tempColor;
-            color2.a = Mathf.Lerp(0, 1, t);
-            tempColor = color2;
+            tempColor.a = Mathf.Lerp(0, 1, t);
             roundSupport.color = tempColor;
             yield return null;
         }
@@ -558,9 +554,7 @@ public partial class InfiniteRun : MonoBehaviour
         while (t < 1.0f)
         {
             t += Time.deltaTime / timer;
-            var color2 = tempColor;
-            color2.a = Mathf.Lerp(1, 0, t);
-            tempColor = color2;
+            tempColor.a = Mathf.Lerp(1, 0, t);
             roundSupport.color = tempColor;
             yield return null;
         }
