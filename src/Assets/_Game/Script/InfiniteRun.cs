@@ -1337,8 +1337,7 @@ public partial class InfiniteRun : MonoBehaviour
 
         Controller.Stop();
         Vector3 startPos = CurrSpline.ControlPoints[CurrSpline.ControlPointCount - 2].position;
-        CurvySpline newSpline = GetNextSpline(CurrSpline);
-        CurrSpline = newSpline;
+        CurrSpline = GetNextSpline(CurrSpline);
         CSplinePoint startOrientation = GetStartPoint(CurrSpline);
 
         StartCoroutine(Jump(startPos, CurrSpline.ControlPoints[0].position, 25, animationTimer));

@@ -92,8 +92,7 @@ public class InfiniteTest : MonoBehaviour
         return res ;
     }
     public void SwitchSpline () {
-        var nextSpline = GetNextSpline(TrackSpline);
-        TrackSpline = nextSpline ;
+        TrackSpline = GetNextSpline(TrackSpline) ;
         var startPoint = GetStartPoint(TrackSpline);
         RunnerController.Instance.SwitchTo(TrackSpline,0f,0f) ;
         Debug.Log(RunnerController.Instance.transform.position);
