@@ -147,7 +147,7 @@ public class BallController : MonoBehaviour
 
 	public void UpdateSpeed()
 	{
-		rotateObj.rotateSpeed = 700.0f * (1.0f + InfiniteRun.Instance.GetSpeedStep() * 0.2f);
+		rotateObj.rotateSpeed = 700.0f * (1.0f + InfiniteRun.Instance.GetSpeedStep() * InfiniteRun.speedIncrease);
 	}
 
 	public void SetColor(Color color, float delay)
@@ -441,7 +441,7 @@ public class BallController : MonoBehaviour
 
 	private void BlockJump()
 	{
-		StartCoroutine(_BlockJump(0.08f / (1.0f + InfiniteRun.Instance.GetSpeedStep() * 0.2f)));
+		StartCoroutine(_BlockJump(0.08f / (1.0f + InfiniteRun.Instance.GetSpeedStep() * InfiniteRun.speedIncrease)));
 	}
 	private IEnumerator _BlockJump(float timer)
 	{
