@@ -362,10 +362,10 @@ public class BallController : MonoBehaviour
 		else if (other.tag == "ColorGate")
 		{
 			BlockJump();
-			ColorGate cb = other.GetComponent<ColorGate>();
-			if (cb)
+			ColorGate gate = other.GetComponent<ColorGate>();
+			if (gate)
 			{
-				SetColor(cb.point.listColor[0]);
+				SetColor(gate.point.listColor[0]);
 			}
 		}
 		else if (other.tag == "WhiteGate")
