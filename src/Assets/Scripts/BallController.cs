@@ -70,9 +70,9 @@ public class BallController : MonoBehaviour
 		trail = transform.Find("Trail").gameObject.GetComponent<TrailRenderer>();
 		dieEffect = transform.Find("Die").gameObject.GetComponent<ParticleSystem>();
 		collider = gameObject.GetComponent<BoxCollider>();
-		shadow = (transform.Find("Shadow")).gameObject.GetComponent<SpriteRenderer>();
-		lbScore = (transform.Find("Score")).gameObject.GetComponent<TextMesh>();
-		earnEffect = (transform.Find("Earn")).gameObject.GetComponent<ParticleSystem>();
+		shadow = transform.Find("Shadow").gameObject.GetComponent<SpriteRenderer>();
+		lbScore = transform.Find("Score").gameObject.GetComponent<TextMesh>();
+		earnEffect = transform.Find("Earn").gameObject.GetComponent<ParticleSystem>();
 		earnEffect1 = earnEffect.transform.GetChild(0).gameObject.GetComponent<ParticleSystem>();
 		earnEffect20 = earnEffect.transform.GetChild(1).gameObject.GetComponent<ParticleSystem>();
 		earnEffect21 = earnEffect20.transform.GetChild(0).gameObject.GetComponent<ParticleSystem>();
@@ -297,7 +297,7 @@ public class BallController : MonoBehaviour
 	{
 		if (other.tag == "ColorBall")
 		{
-			if ((ball.transform.GetChild(0)).GetComponent<Renderer>().materials[0].GetTexture("_MainTex") == other.transform.GetChild(0).gameObject.GetComponent<Renderer>().materials[0].GetTexture("_MainTex"))
+			if (ball.transform.GetChild(0).GetComponent<Renderer>().materials[0].GetTexture("_MainTex") == other.transform.GetChild(0).gameObject.GetComponent<Renderer>().materials[0].GetTexture("_MainTex"))
 			{
 				other.gameObject.SetActive(false);
 				if (other.transform.parent.name.Contains("staticball"))

@@ -68,7 +68,7 @@ public class CollectNote : MonoBehaviour
 		shadow.SetLocalPosition(new Vector3(ball.transform.localPosition.x, 0.12f, -1.35f));
 		arrow.SetLocalPosition(ball.transform.localPosition);
 		int id = GSetting.ListColor.IndexOf(point.listColor[0]);
-		(ball.transform.GetChild(0)).GetComponent<Renderer>().materials[0].SetColor("_Color", GSetting.ListColor[id]);
+		ball.transform.GetChild(0).GetComponent<Renderer>().materials[0].SetColor("_Color", GSetting.ListColor[id]);
 		Color shadowColor = point.listColor[0];
 		shadowColor.a = GSetting.ShadownAlpha;
 		transform.Find("Shadow").gameObject.GetComponent<SpriteRenderer>().color = shadowColor;
