@@ -938,10 +938,10 @@ public class GameController : MonoBehaviour
         misteryBox[1] = false;
         misteryBox[2] = false;
 
-        int temp = GSetting.ListSong[GSetting.SelectedId].MaxBox;
+        int boxesLeft = GSetting.ListSong[GSetting.SelectedId].MaxBox;
 
         // Remote: Chance open box
-        if (temp >= 1)
+        if (boxesLeft >= 1)
         {
             if (GSetting.ListSong[GSetting.SelectedId].BoxPercent1 != 0)
             {
@@ -949,12 +949,12 @@ public class GameController : MonoBehaviour
                 if (value)
                 {
                     misteryBox[0] = true;
-                    temp--;
+                    boxesLeft--;
                 }
             }
 
             // Remote: Chance open second box
-            if (temp >= 1)
+            if (boxesLeft >= 1)
             {
                 if (GSetting.ListSong[GSetting.SelectedId].BoxPercent2 != 0)
                 {
@@ -962,13 +962,13 @@ public class GameController : MonoBehaviour
                     if (value)
                     {
                         misteryBox[1] = true;
-                        temp--;
+                        boxesLeft--;
                     }
 
                 }
 
                 // Remote: Chance open third box
-                if (temp >= 1)
+                if (boxesLeft >= 1)
                 {
                     if (GSetting.ListSong[GSetting.SelectedId].BoxPercent3 != 0)
                     {
