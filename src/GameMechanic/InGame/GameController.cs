@@ -1034,12 +1034,12 @@ public class GameController : MonoBehaviour
     public int GetStar()
     {
         int star = 0;
-        int count = InfiniteRun.Instance.GetSpeedStep();
-        if (count == -1)
+        int speedStep = InfiniteRun.Instance.GetSpeedStep();
+        if (speedStep == -1)
         {
             star = 0;
         }
-        else if (count == 0)
+        else if (speedStep == 0)
         {
             if (isWin)
             {
@@ -1059,7 +1059,7 @@ public class GameController : MonoBehaviour
                 }
             }
         }
-        else if (count > 0)
+        else if (speedStep > 0)
         {
             star = 3;
         }
