@@ -552,10 +552,10 @@ public class GameController : MonoBehaviour
             {
                 if (!RemoteCfg.GetBool(RemoteKey.ActiveDirectContinue))
                 {
-                    int totalSpline = InfiniteRun.Instance.GetCurrSplineId();
+                    int splineId = InfiniteRun.Instance.GetCurrSplineId();
 
                     // Endless mode disable
-                    if (totalSpline == 0)
+                    if (splineId == 0)
                     {
                         StartCoroutine(_ShowEndGameDelay());
                     }
@@ -631,10 +631,10 @@ public class GameController : MonoBehaviour
 
         if (!isWin)
         {
-            int spline = InfiniteRun.Instance.GetCurrSplineId();
+            int splineId = InfiniteRun.Instance.GetCurrSplineId();
 
             // Endless mode disable
-            if (spline == 0)
+            if (splineId == 0)
             {
                 isShowEndGame = true;
                 EndGame.Instance.Init();
