@@ -840,9 +840,8 @@ public class GameController : MonoBehaviour
     {
         lbScoreStatus.transform.SetLocalPosition(new Vector3(0, scoreStatusMin));
         lbScoreStatus.transform.SetScale(.7f);
-        Color cl = color;
-        cl.a = 1;
-        lbScoreStatus.color = cl;
+        color.a = 1;
+        lbScoreStatus.color = color;
         float des = 600;
 
         if (timer > 0)
@@ -867,15 +866,15 @@ public class GameController : MonoBehaviour
             while (t < 1.0f)
             {
                 t += Time.deltaTime / timer;
-                cl.a = Mathf.Lerp(1f, 0f, t);
-                lbScoreStatus.color = cl;
+                color.a = Mathf.Lerp(1f, 0f, t);
+                lbScoreStatus.color = color;
                 yield return null;
             }
         }
         lbScoreStatus.transform.SetLocalPosition(new Vector3(0, des));
         lbScoreStatus.transform.SetScale(0);
-        cl.a = 0;
-        lbScoreStatus.color = cl;
+        color.a = 0;
+        lbScoreStatus.color = color;
     }
 
     public int GetComboMax()
