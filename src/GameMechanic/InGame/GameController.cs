@@ -1008,20 +1008,15 @@ public class GameController : MonoBehaviour
 
     Vector3 WorldToAnimationPos(Vector3 screenPos)
     {
-        Vector3 pos = Vector3.zero;
         float ratio = 30 / (float)Screen.height;
         Vector3 tempPos = screenPos - new Vector3(Screen.width / 2f, Screen.height / 2f);
-        pos = new Vector3(tempPos.x * ratio, tempPos.y * ratio);
-        return pos;
+        return new Vector3(tempPos.x * ratio, tempPos.y * ratio);
     }
 
     Vector3 UIToAnimationPos(Vector3 screenPos)
     {
-        Vector3 pos = Vector3.zero;
         float ratio = 1 / 64f;
-        Vector3 tempPos = screenPos;
-        pos = new Vector3(tempPos.x * ratio, tempPos.y * ratio);
-        return pos;
+        return new Vector3(screenPos.x * ratio, screenPos.y * ratio);
     }
 
     public int GetGold()
