@@ -288,14 +288,14 @@ public class EndGame : SettingUI
             
             btnNewSongUnlock.gameObject.SetActive(true);
 
-            var songNameArr = newSong.Name;
+            var newSongName = newSong.Name;
 
-            if (songNameArr.Contains("-"))
+            if (newSongName.Contains("-"))
             {
-                songNameArr = songNameArr.Split('-')[0];
+                newSongName = newSongName.Split('-')[0];
             }
 
-            lbNewSongName.text = songNameArr;
+            lbNewSongName.text = newSongName;
 
             if (newSong.PriceType == Currency.GOLD)
             {
