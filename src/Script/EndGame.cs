@@ -945,7 +945,7 @@ public class EndGame : SettingUI
                 break;
         }
 
-        StartCoroutine(_ShowScore(startGold,endGold));
+        StartCoroutine(_ShowGold(startGold,endGold));
 
         if (timer > 0)
         {
@@ -978,7 +978,7 @@ public class EndGame : SettingUI
         }
     }
 
-    IEnumerator _ShowScore(int startGold, int endGold)
+    IEnumerator _ShowGold(int startGold, int endGold)
     {
         yield return new WaitForSeconds(0.1f);
 
