@@ -11,8 +11,8 @@ public class MisteryBox : MonoBehaviour
      public float timeAppear ;
      TextMesh lbTimer; 
      public ParticleSystem explore ;
-     const float maxArrowHeight = 3f ;
-     const float minArrowHeight = 1f ;
+     const float maxBoxHeight = 3f ;
+     const float minBoxHeight = 1f ;
     public void Init () {
         boxId = customTrans.line ;
         transform.position = customTrans.position;
@@ -33,15 +33,15 @@ public class MisteryBox : MonoBehaviour
         boxTrans = transform.Find("Box");
         boxTrans.gameObject.SetActive(true);
         StopAllCoroutines();
-        StartCoroutine(_ArrowAnimation(0.5f));
+        StartCoroutine(_BoxAnimation(0.5f));
 
     }
    
 
-    private IEnumerator _ArrowAnimation(float timer)
+    private IEnumerator _BoxAnimation(float timer)
     {
         Vector3 pos = boxTrans.localPosition;
-        pos.y = minArrowHeight;
+        pos.y = minBoxHeight;
         boxTrans.SetLocalPosition(pos);
         if (timer > 0)
         {
@@ -49,7 +49,7 @@ public class MisteryBox : MonoBehaviour
             while (t < 1)
             {
                 t += Time.deltaTime / timer;
-                pos.y = Mathf.Lerp(minArrowHeight, maxArrowHeight, t);
+                pos.y = Mathf.Lerp(minBoxHeight, maxBoxHeight, t);
                 boxTrans.SetLocalPosition(pos);
                 yield return null;
             }
@@ -57,13 +57,13 @@ public class MisteryBox : MonoBehaviour
             while (t < 1)
             {
                 t += Time.deltaTime / timer;
-                pos.y = Mathf.Lerp(maxArrowHeight, minArrowHeight, t);
+                pos.y = Mathf.Lerp(maxBoxHeight, minBoxHeight, t);
                 boxTrans.SetLocalPosition(pos);
                 yield return null;
             }
         }
 
-        StartCoroutine(_ArrowAnimation(timer));
+        StartCoroutine(_BoxAnimation(timer));
     }
 
     
