@@ -100,19 +100,19 @@ public class StaticBall : MonoBehaviour
         shadow.SetLocalPosition(new Vector3(ball.transform.localPosition.x, 0.12f,-1.35f));
         arrow.SetLocalPosition(ball.transform.localPosition);
         if(fakeBall){
-              List<Color> temp = new List<Color>();
-              temp.Add(GSetting.Colors[0]);
-              temp.Add(GSetting.Colors[1]);
-              temp.Add(GSetting.Colors[2]);
-              temp.Add(GSetting.Colors[3]);
-               temp.Remove(point.listColor[0]);
+              List<Color> otherColors = new List<Color>();
+              otherColors.Add(GSetting.Colors[0]);
+              otherColors.Add(GSetting.Colors[1]);
+              otherColors.Add(GSetting.Colors[2]);
+              otherColors.Add(GSetting.Colors[3]);
+               otherColors.Remove(point.listColor[0]);
 
               int randomIndex = 0 ;
 
-              int index = GSetting.ListColor.IndexOf(temp[randomIndex]); 
+              int index = GSetting.ListColor.IndexOf(otherColors[randomIndex]); 
                 ball.transform.GetChild(0).GetComponent<Renderer>().materials[0].SetTexture("_MainTex",PrefabSupport.Instance.ballTextures[index]);
-                currColor = temp[randomIndex];
-                var tempColor = temp[randomIndex];
+                currColor = otherColors[randomIndex];
+                var tempColor = otherColors[randomIndex];
                 tempColor.a = GSetting.ShadownAlpha;
             shadow.gameObject.GetComponent<SpriteRenderer>().color = tempColor;
             
