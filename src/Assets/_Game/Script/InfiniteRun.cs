@@ -999,7 +999,7 @@ public partial class InfiniteRun : MonoBehaviour
             }
             listSwitchLineNumber.Sort((x, y) => x.StartDistance.CompareTo(y.StartDistance));
         }
-        listObstasclePos.Sort(new Comparison<CSplinePoint>(SortByDistance));//sort list
+        listObstasclePos.Sort(SortByDistance);//sort list
 
         // Set their road positions
         for (int i = 0; i < listObstasclePos.Count; i++)
