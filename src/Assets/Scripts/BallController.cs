@@ -70,9 +70,9 @@ public class BallController : MonoBehaviour
 		trail = transform.Find("Trail").gameObject.GetComponent<TrailRenderer>();
 		dieEffect = transform.Find("Die").gameObject.GetComponent<ParticleSystem>();
 		collider = gameObject.GetComponent<BoxCollider>();
-		shadow = (transform.Find("Shadow")).gameObject.GetComponent<SpriteRenderer>();
-		lbScore = (transform.Find("Score")).gameObject.GetComponent<TextMesh>();
-		earnEffect = (transform.Find("Earn")).gameObject.GetComponent<ParticleSystem>();
+		shadow = transform.Find("Shadow").gameObject.GetComponent<SpriteRenderer>();
+		lbScore = transform.Find("Score").gameObject.GetComponent<TextMesh>();
+		earnEffect = transform.Find("Earn").gameObject.GetComponent<ParticleSystem>();
 		earnEffect1 = earnEffect.transform.GetChild(0).gameObject.GetComponent<ParticleSystem>();
 		earnEffect20 = earnEffect.transform.GetChild(1).gameObject.GetComponent<ParticleSystem>();
 		earnEffect21 = earnEffect20.transform.GetChild(0).gameObject.GetComponent<ParticleSystem>();
@@ -147,7 +147,7 @@ public class BallController : MonoBehaviour
 
 	public void UpdateSpeed()
 	{
-		rotateObj.rotateSpeed = 700.0f * (1.0f + InfiniteRun.Instance.GetSpeedStep() * 0.2f);
+		rotateObj.rotateSpeed = 700.0f * (1.0f + InfiniteRun.Instance.GetSpeedStep() * InfiniteRun.speedIncrease);
 	}
 
 	public void SetColor(Color color, float delay)
@@ -297,7 +297,7 @@ public class BallController : MonoBehaviour
 	{
 		if (other.tag == "ColorBall")
 		{
-			if ((ball.transform.GetChild(0)).GetComponent<Renderer>().materials[0].GetTexture("_MainTex") == other.transform.GetChild(0).gameObject.GetComponent<Renderer>().materials[0].GetTexture("_MainTex"))
+			if (ball.transform.GetChild(0).GetComponent<Renderer>().materials[0].GetTexture("_MainTex") == other.transform.GetChild(0).gameObject.GetComponent<Renderer>().materials[0].GetTexture("_MainTex"))
 			{
 				other.gameObject.SetActive(false);
 				if (other.transform.parent.name.Contains("staticball"))
@@ -362,10 +362,10 @@ public class BallController : MonoBehaviour
 		else if (other.tag == "ColorGate")
 		{
 			BlockJump();
-			ColorGate cb = other.GetComponent<ColorGate>();
-			if (cb)
+			ColorGate gate = other.GetComponent<ColorGate>();
+			if (gate)
 			{
-				SetColor(cb.point.listColor[0]);
+				SetColor(gate.point.listColor[0]);
 			}
 		}
 		else if (other.tag == "WhiteGate")
@@ -441,7 +441,7 @@ public class BallController : MonoBehaviour
 
 	private void BlockJump()
 	{
-		StartCoroutine(_BlockJump(0.08f / (1.0f + InfiniteRun.Instance.GetSpeedStep() * 0.2f)));
+		StartCoroutine(_BlockJump(0.08f / (1.0f + InfiniteRun.Instance.GetSpeedStep() * InfiniteRun.speedIncrease)));
 	}
 	private IEnumerator _BlockJump(float timer)
 	{

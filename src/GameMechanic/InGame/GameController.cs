@@ -552,10 +552,10 @@ public class GameController : MonoBehaviour
             {
                 if (!RemoteCfg.GetBool(RemoteKey.ActiveDirectContinue))
                 {
-                    int totalSpline = InfiniteRun.Instance.GetCurrSplineId();
+                    int splineId = InfiniteRun.Instance.GetCurrSplineId();
 
                     // Endless mode disable
-                    if (totalSpline == 0)
+                    if (splineId == 0)
                     {
                         StartCoroutine(_ShowEndGameDelay());
                     }
@@ -631,10 +631,10 @@ public class GameController : MonoBehaviour
 
         if (!isWin)
         {
-            int spline = InfiniteRun.Instance.GetCurrSplineId();
+            int splineId = InfiniteRun.Instance.GetCurrSplineId();
 
             // Endless mode disable
-            if (spline == 0)
+            if (splineId == 0)
             {
                 isShowEndGame = true;
                 EndGame.Instance.Init();
@@ -840,9 +840,8 @@ public class GameController : MonoBehaviour
     {
         lbScoreStatus.transform.SetLocalPosition(new Vector3(0, scoreStatusMin));
         lbScoreStatus.transform.SetScale(.7f);
-        Color cl = color;
-        cl.a = 1;
-        lbScoreStatus.color = cl;
+        color.a = 1;
+        lbScoreStatus.color = color;
         float des = 600;
 
         if (timer > 0)
@@ -867,15 +866,15 @@ public class GameController : MonoBehaviour
             while (t < 1.0f)
             {
                 t += Time.deltaTime / timer;
-                cl.a = Mathf.Lerp(1f, 0f, t);
-                lbScoreStatus.color = cl;
+                color.a = Mathf.Lerp(1f, 0f, t);
+                lbScoreStatus.color = color;
                 yield return null;
             }
         }
         lbScoreStatus.transform.SetLocalPosition(new Vector3(0, des));
         lbScoreStatus.transform.SetScale(0);
-        cl.a = 0;
-        lbScoreStatus.color = cl;
+        color.a = 0;
+        lbScoreStatus.color = color;
     }
 
     public int GetComboMax()
@@ -938,10 +937,10 @@ public class GameController : MonoBehaviour
         misteryBox[1] = false;
         misteryBox[2] = false;
 
-        int temp = GSetting.ListSong[GSetting.SelectedId].MaxBox;
+        int boxesLeft = GSetting.ListSong[GSetting.SelectedId].MaxBox;
 
         // Remote: Chance open box
-        if (temp >= 1)
+        if (boxesLeft >= 1)
         {
             if (GSetting.ListSong[GSetting.SelectedId].BoxPercent1 != 0)
             {
@@ -949,12 +948,12 @@ public class GameController : MonoBehaviour
                 if (value)
                 {
                     misteryBox[0] = true;
-                    temp--;
+                    boxesLeft--;
                 }
             }
 
             // Remote: Chance open second box
-            if (temp >= 1)
+            if (boxesLeft >= 1)
             {
                 if (GSetting.ListSong[GSetting.SelectedId].BoxPercent2 != 0)
                 {
@@ -962,13 +961,13 @@ public class GameController : MonoBehaviour
                     if (value)
                     {
                         misteryBox[1] = true;
-                        temp--;
+                        boxesLeft--;
                     }
 
                 }
 
                 // Remote: Chance open third box
-                if (temp >= 1)
+                if (boxesLeft >= 1)
                 {
                     if (GSetting.ListSong[GSetting.SelectedId].BoxPercent3 != 0)
                     {
@@ -1009,20 +1008,15 @@ public class GameController : MonoBehaviour
 
     Vector3 WorldToAnimationPos(Vector3 screenPos)
     {
-        Vector3 pos = Vector3.zero;
         float ratio = 30 / (float)Screen.height;
         Vector3 tempPos = screenPos - new Vector3(Screen.width / 2f, Screen.height / 2f);
-        pos = new Vector3(tempPos.x * ratio, tempPos.y * ratio);
-        return pos;
+        return new Vector3(tempPos.x * ratio, tempPos.y * ratio);
     }
 
     Vector3 UIToAnimationPos(Vector3 screenPos)
     {
-        Vector3 pos = Vector3.zero;
         float ratio = 1 / 64f;
-        Vector3 tempPos = screenPos;
-        pos = new Vector3(tempPos.x * ratio, tempPos.y * ratio);
-        return pos;
+        return new Vector3(screenPos.x * ratio, screenPos.y * ratio);
     }
 
     public int GetGold()
@@ -1034,12 +1028,12 @@ public class GameController : MonoBehaviour
     public int GetStar()
     {
         int star = 0;
-        int count = InfiniteRun.Instance.GetSpeedStep();
-        if (count == -1)
+        int speedStep = InfiniteRun.Instance.GetSpeedStep();
+        if (speedStep == -1)
         {
             star = 0;
         }
-        else if (count == 0)
+        else if (speedStep == 0)
         {
             if (isWin)
             {
@@ -1059,7 +1053,7 @@ public class GameController : MonoBehaviour
                 }
             }
         }
-        else if (count > 0)
+        else if (speedStep > 0)
         {
             star = 3;
         }

@@ -248,11 +248,11 @@ public partial class InfiniteRun : MonoBehaviour
 
         try
         {
-            float lastLocationEasy = float.Parse(dataTrapNormal[dataTrapNormal.Count - 1].Split('|')[0]);
-            float endpositiontemp = lastLocationEasy * speedDefault + initPosition;
+            float lastTimeNormal = float.Parse(dataTrapNormal[dataTrapNormal.Count - 1].Split('|')[0]);
+            float endpositiontemp = lastTimeNormal * speedDefault + initPosition;
             if (endpositiontemp > endPosition)
             {
-                GSetting.SongLength = lastLocationEasy;
+                GSetting.SongLength = lastTimeNormal;
                 endPosition = endpositiontemp;
             }
         }
@@ -262,11 +262,11 @@ public partial class InfiniteRun : MonoBehaviour
         }
         try
         {
-            float lastLocationEasy = float.Parse(dataTrapAdvance[dataTrapAdvance.Count - 1].Split('|')[0]);
-            float endpositiontemp = lastLocationEasy * speedDefault + initPosition;
+            float lastTimeAdvance = float.Parse(dataTrapAdvance[dataTrapAdvance.Count - 1].Split('|')[0]);
+            float endpositiontemp = lastTimeAdvance * speedDefault + initPosition;
             if (endpositiontemp > endPosition)
             {
-                GSetting.SongLength = lastLocationEasy;
+                GSetting.SongLength = lastTimeAdvance;
                 endPosition = endpositiontemp;
             }
         }
@@ -392,8 +392,8 @@ public partial class InfiniteRun : MonoBehaviour
             else
             {
 
-                float distance2 = continueBonusDistance / Controller.Speed;
-                positionTimer = ListSplineSettings[currentId].StartTime / (1 + speedIncrease * currSpeedStep) + distance2;
+                float bonusTime = continueBonusDistance / Controller.Speed;
+                positionTimer = ListSplineSettings[currentId].StartTime / (1 + speedIncrease * currSpeedStep) + bonusTime;
                 currPosition = initPosition + Controller.Speed * positionTimer;
                 for (int i = 0; i < listObstasclePos.Count; i++)
                 {
@@ -404,7 +404,7 @@ public partial class InfiniteRun : MonoBehaviour
                     }
                 }
 
-                Controller.Position = distance2 * Controller.Speed;
+                Controller.Position = bonusTime * Controller.Speed;
                 Vector3 point = ListSplines[currentId].InterpolateByDistance(Controller.Position);
                 float tf = ListSplines[currentId].GetNearestPointTF(point);
                 Quaternion rotation = ListSplines[currentId].GetOrientationFast(tf);
@@ -521,16 +521,12 @@ public partial class InfiniteRun : MonoBehaviour
         Controller.Speed = speedDefault * (1 + currSpeedStep * speedIncrease);
         float t = 0;
         Color tempColor = Color.black;
-        var colorTemp = tempColor;
-        colorTemp.a = 0;
-        tempColor = colorTemp;
+        tempColor.a = 0;
         roundSupport.color = tempColor;
         while (t < 1.0f)
         {
             t += Time.deltaTime / timer;
-            var color2 = tempColor;
-            color2.a = Mathf.Lerp(0, 1, t);
-            tempColor = color2;
+            tempColor.a = Mathf.Lerp(0, 1, t);
             roundSupport.color = tempColor;
             yield return null;
         }
@@ -558,9 +554,7 @@ public partial class InfiniteRun : MonoBehaviour
         while (t < 1.0f)
         {
             t += Time.deltaTime / timer;
-            var color2 = tempColor;
-            color2.a = Mathf.Lerp(1, 0, t);
-            tempColor = color2;
+            tempColor.a = Mathf.Lerp(1, 0, t);
             roundSupport.color = tempColor;
             yield return null;
         }
@@ -1005,7 +999,7 @@ public partial class InfiniteRun : MonoBehaviour
             }
             listSwitchLineNumber.Sort((x, y) => x.StartDistance.CompareTo(y.StartDistance));
         }
-        listObstasclePos.Sort(new Comparison<CSplinePoint>(SortByDistance));//sort list
+        listObstasclePos.Sort(SortByDistance);//sort list
 
         // Set their road positions
         for (int i = 0; i < listObstasclePos.Count; i++)
@@ -1272,7 +1266,7 @@ public partial class InfiniteRun : MonoBehaviour
     #endregion
 
     #region Jump
-    private CSplinePoint GetCSplinePoint(bool isCheck, float distance, int roadType)
+    private CSplinePoint GetCSplinePoint(bool isRightSide, float distance, int roadType)
     {
         CSplinePoint point = new CSplinePoint();
         point.distance = distance;
@@ -1302,7 +1296,7 @@ public partial class InfiniteRun : MonoBehaviour
             point.rotation = ListSplines[currentId].GetOrientationFast(tf);
         }
         point.roadType = roadType;
-        point.isRightSide = isCheck;
+        point.isRightSide = isRightSide;
         return point;
     }
 
@@ -1325,14 +1319,14 @@ public partial class InfiniteRun : MonoBehaviour
 
     CSplinePoint GetStartPoint(CurvySpline spline)
     {
-        CSplinePoint temp = new CSplinePoint();
+        CSplinePoint startPoint = new CSplinePoint();
         Vector3 point = spline.InterpolateByDistance(0);//Get trap position
         float tf = spline.GetNearestPointTF(point);//Get trap position TF
         Quaternion rotation = spline.GetOrientationFast(tf);//Get Trap Rotation
-        temp.position = point;
-        temp.rotation = rotation;
-        temp.distance = 0;
-        return temp;
+        startPoint.position = point;
+        startPoint.rotation = rotation;
+        startPoint.distance = 0;
+        return startPoint;
     }
 
     public void SwitchSpline()
@@ -1343,8 +1337,7 @@ public partial class InfiniteRun : MonoBehaviour
 
         Controller.Stop();
         Vector3 startPos = CurrSpline.ControlPoints[CurrSpline.ControlPointCount - 2].position;
-        CurvySpline newSpline = GetNextSpline(CurrSpline);
-        CurrSpline = newSpline;
+        CurrSpline = GetNextSpline(CurrSpline);
         CSplinePoint startOrientation = GetStartPoint(CurrSpline);
 
         StartCoroutine(Jump(startPos, CurrSpline.ControlPoints[0].position, 25, animationTimer));
@@ -1831,8 +1824,8 @@ public partial class InfiniteRun : MonoBehaviour
     {
 
         CurvyGenerator gen = mGenerators[mCurrentGen++];
-        int num = TrackSpline.ControlPointCount - HeadCP - 1;
-        updateSectionGenerator(gen, num - SectionCPCount, num);
+        int endCP = TrackSpline.ControlPointCount - HeadCP - 1;
+        updateSectionGenerator(gen, endCP - SectionCPCount, endCP);
         if (mCurrentGen == Sections)
         {
             mCurrentGen = 0;
