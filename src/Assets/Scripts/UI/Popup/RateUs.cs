@@ -106,10 +106,8 @@ public class RateUs : PopupUI
 
 	public static string GetAppUrl()
 	{
-		string app_url = "";
 		string url = "http://play.google.com/store/apps/details?id={0}";
-		app_url = url.Replace("{0}", Application.identifier);
-		return app_url;
+		return url.Replace("{0}", Application.identifier);
 	}
 
 	#endregion
